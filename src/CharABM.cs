@@ -1,0 +1,33 @@
+using UnityEngine;
+using Core;
+using AssetBundles;
+
+public static class CharABM {
+
+	public static bool Exists()
+	{
+		return Core.ABMs.Exists(DMBundleUtil.ABM_CHAR);
+	}
+
+	public static Core.ABM Get()
+	{
+        return Core.ABMs.Get(DMBundleUtil.ABM_CHAR);
+	}
+
+    /// <summary>
+    /// Registers once but re-initializes on every call; passes false as the final argument, unlike
+    /// menus.
+    /// </summary>
+    public static Core.ABM Create(string baseURL)
+    {
+		if (!Exists())
+		{
+			Core.ABMs.Create(DMBundleUtil.ABM_CHAR);
+		}
+
+		Core.ABM manager = Get();
+        manager.Initialize(Str.Build(baseURL, DMBundleUtil.ABM_CHAR, "/"), Str.Build("sizes_", DMBundleUtil.ABM_CHAR), "sizes", false);
+
+        return manager;
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+/// Runtime representation of static data defined for a "GSGuildRanks".
+[Serializable]
+public class GSGuildRanks : GSStaticData<GSGuildRanks>
+{
+	// Data
+
+	public string       name;
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// ChangeTopConfig takes no input, so the menu supplies its own state.
+/// </summary>
+public interface IGameMenu
+{
+    void ChangeTopConfig();
+}

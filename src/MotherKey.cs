@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component with no behaviour.
+/// </summary>
+public class MotherKey : MonoBehaviour { }

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty menu; all behaviour comes from GameMenu.
+/// </summary>
+public class menu_DevPurchasing : GameMenu
+{
+
+}
