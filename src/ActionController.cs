@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Core;
 using DG.Tweening;
-using Game.Extensions;
 
 //This is the script that coordinates actions based on what the user inputs in the ActionSetup script - the user can input the character doing the action and the target(s) with GameObject variables. It uses a series of coroutines to control the flow of the action as defined in the main "Start()" coroutine called "startAction()"
 public class ActionController : MonoBehaviour {

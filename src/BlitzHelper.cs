@@ -1,6 +1,4 @@
-using Facebook.Unity;
 using UnityEngine.SceneManagement;
-using UnityEngine.Analytics;
 using UnityEngine;
 using Core;
 using DG.Tweening;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Core;
 using DB;
-using BlitzCommon;
 
 public class CurrencyManager
 {

@@ -5,7 +5,6 @@ using www = UnityEngine.Networking.UnityWebRequest;
 using System;
 using System.Globalization;
 using System.Linq;
-using SimpleJSON;
 using Spine.Unity;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

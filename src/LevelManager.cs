@@ -1,6 +1,5 @@
 using DB;
 using Core;
-using BlitzCommon;
 
 public class LevelManager {
     public delegate void levelUpdated(bool newLvl);

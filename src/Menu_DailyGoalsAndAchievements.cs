@@ -3,7 +3,6 @@ using System.Linq;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
-using DALVETOR.Tutorial;
 using DB;
 
 public class menu_DailyGoalsAndAchievements : GameMenu, IGameMenu

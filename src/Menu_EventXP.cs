@@ -2,9 +2,7 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 using Core;
-using SimpleUI;
 using I2.Loc;
-using BlitzCommon;
 
 public class Menu_EventXP : EventMenu<ExpEvent>
 {

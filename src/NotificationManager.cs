@@ -1,4 +1,3 @@
-using BestHTTP.JSON;
 using ca.emeraldcitygames.localnotifications;
 using ServerObjects;
 using System;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using ServerObjects;
 using System.Linq;
-using NanoEcsCore;
 using System;
 
 /// <summary>

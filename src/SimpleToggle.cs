@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Prime31;
 
 /// <summary>
 /// A toggle whose Select turns off every sibling SimpleToggle under the same parent, giving

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 
 using Core;
-using BlitzCompression;
 
 using DB;
 

@@ -3,7 +3,6 @@ using Spine;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using ArabicSupport;
 
 
 public class SummonSrollList : MonoBehaviour

@@ -2,11 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
-using Phantom;
-using Core.Effects;
 using Core;
 using Core.UI;
-using Core.Effects.Sequences;
 
 public class TeamPanel : MonoBehaviour {
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Phantom;
 using Core;
 
 public class TeamPanelSkill : MonoBehaviour {

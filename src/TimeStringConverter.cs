@@ -111,7 +111,7 @@ public class TimeStringConverter
             }
             else
             {
-                stT.Append("00");
+                stT.Append("00:");
             }
             if (ts.Minutes > 0)
             {
@@ -124,7 +124,7 @@ public class TimeStringConverter
             }
             else
             {
-                stT.Append("00");
+                stT.Append("00:");
             }
             if (ts.Seconds > 0)
             {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using CandyMerge;
 
 /// <summary>
 /// Creates the village model from its prefab and keeps a copy of the scene lightmaps so they can be

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Phantom;
 using I2.Loc;
 
 public class WaveIndicatorPanelBehaviour : MonoBehaviour {

@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Core;
-using SimpleUI;
 using I2.Loc;
-using BlitzCommon;
-using ModestTree;
 using ServerObjects;
 
 public class menu_EventInvasion : EventMenu<InvasionEvent> 

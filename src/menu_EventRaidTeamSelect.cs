@@ -1,4 +1,3 @@
-using GameDataInfo;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

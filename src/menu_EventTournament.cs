@@ -1,5 +1,3 @@
-using DisplayItem;
-using GameDataInfo;
 using I2.Loc;
 using ServerObjects;
 using System;

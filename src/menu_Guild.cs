@@ -2,15 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using I2.Loc;
-using TORRITIX.Core;
-using TORRITIX.Data;
-using TORRITIX.Enums;
-using TORRITIX.Utility;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using CBS;
 
 public class menu_Guild : GameMenu, IGameMenu {
     public UIAnimationSequence gauntletChestDespawnAnimation;

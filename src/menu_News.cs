@@ -1,8 +1,6 @@
 using UnityEngine;
 using Core;
-using SimpleUI;
 using I2.Loc;
-using BlitzCommon;
 using UnityEngine.UI;
 
 public class menu_News : GameMenu, IGameMenu

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CoreGame.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using System;
 using ServerObjects;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using DiffableMatchTest;
 using System.Text.RegularExpressions;
 
 /// <summary>

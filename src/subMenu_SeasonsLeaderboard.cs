@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
-using Blocks;
-using Metrics;
 
 /// <summary>
 /// End-of-season and brawl results screen: shows rank and points for the world season or the brawl,

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using CoreGame.UI;
 using DG.Tweening;
-using UIAnimation;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Newtonsoft.Json;
-using SimpleJSON;
 using System;
 using System.Collections.Generic;
 

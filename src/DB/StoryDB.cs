@@ -1,4 +1,3 @@
-using SimpleJSON;
 using System;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,5 +1,4 @@
 using GooglePlayGames.BasicApi;
-using GooglePlayGames.Native.PInvoke;
 using System;
 
 namespace GooglePlayGames

@@ -1,5 +1,4 @@
 using GooglePlayGames.BasicApi.Multiplayer;
-using GooglePlayGames.OurUtils;
 using System;
 using GooglePlayGames.BasicApi;
 

@@ -1,0 +1,100 @@
+// The standard-input commands: a player's taps, and what a button wired in the scene would call.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Commands
+{
+	/// <summary>Runs one command line; false ends the run.</summary>
+	public static bool Run(string line)
+	{
+		if (line.Length == 0 || line.StartsWith("#")) return true;
+		string[] parts = line.Split(' ', 2);
+		string rest = parts.Length > 1 ? parts[1].Trim() : "";
+		Console.WriteLine("> " + line);
+		try
+		{
+			switch (parts[0])
+			{
+				case "quit": return false;
+				case "frames": PlayerLoop.RunFrames(int.Parse(rest)); break;
+				case "click": Click(rest); break;
+				case "type":
+					string[] nameText = rest.Split(' ', 2);
+					Type(nameText[0], nameText.Length > 1 ? nameText[1] : "");
+					break;
+				case "call": Call(rest); break;
+				default: Console.WriteLine("host: unknown command " + parts[0]); break;
+			}
+		}
+		catch (Exception e)
+		{
+			Console.WriteLine("host: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e));
+		}
+		return true;
+	}
+
+	public static void Click(string name)
+	{
+		GameObject go = GameObject.Find(name);
+		if (go == null) { Console.WriteLine("host: no active object " + name); return; }
+		Toggle toggle = go.GetComponent<Toggle>();
+		if (toggle != null) { toggle.isOn = !toggle.isOn; return; }
+		Button button = go.GetComponent<Button>();
+		if (button == null) { Console.WriteLine("host: " + name + " has no Button"); return; }
+		if (!button.interactable) { Console.WriteLine("host: " + name + " is not interactable"); return; }
+		button.onClick.Invoke();
+	}
+
+	public static void Type(string name, string text)
+	{
+		GameObject go = GameObject.Find(name);
+		InputField field = go != null ? go.GetComponent<InputField>() : null;
+		if (field == null) { Console.WriteLine("host: no InputField " + name); return; }
+		field.text = text;
+		field.onEndEdit.Invoke(text);
+	}
+
+	/// <summary>call Type.Method [args]: a public method, static or on the first active component of that type.</summary>
+	public static object Call(string rest)
+	{
+		string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		int dot = words[0].LastIndexOf('.');
+		string typeName = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
+		string[] args = words.Skip(1).ToArray();
+		System.Type type = FindType(typeName) ?? throw new ArgumentException("no type " + typeName);
+		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)
+			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length)
+			?? throw new ArgumentException("no method " + methodName + " with " + args.Length + " arguments");
+		object target = null;
+		if (!method.IsStatic)
+		{
+			target = UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no active " + typeName);
+		}
+		ParameterInfo[] ps = method.GetParameters();
+		object[] values = new object[args.Length];
+		for (int i = 0; i < args.Length; i++) values[i] = Parse(args[i], ps[i].ParameterType);
+		return method.Invoke(target, values);
+	}
+
+	static object Parse(string text, System.Type type)
+	{
+		if (type == typeof(string)) return text;
+		if (type.IsEnum) return Enum.Parse(type, text, true);
+		return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+	}
+
+	static System.Type FindType(string name)
+	{
+		Assembly.Load("Game");
+		foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+		{
+			System.Type t = assembly.GetType(name) ?? assembly.GetType(name.Replace('.', '+'));
+			if (t != null) return t;
+		}
+		return null;
+	}
+}

@@ -1,0 +1,45 @@
+// The start: plays the Unity player's part. It registers the scenes (scene name -> the root
+// components the game's code shows for it), loads the first scene and runs frames, taking a
+// player's taps as lines on standard input (see README.md).
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+	public const string FirstScene = "real_start_scene";
+
+	public static int Main(string[] args)
+	{
+		int frameLimit = 3000;
+		for (int i = 0; i + 1 < args.Length; i++)
+			if (args[i] == "--frames") frameLimit = int.Parse(args[i + 1]);
+
+		Scenes.Register();
+		SceneManager.LoadScene(FirstScene);
+
+		var lines = new BlockingCollection<string>();
+		var reader = new Thread(() =>
+		{
+			string line;
+			while ((line = Console.In.ReadLine()) != null) lines.Add(line);
+			lines.CompleteAdding();
+		}) { IsBackground = true };
+		reader.Start();
+
+		int frames = 0;
+		while (!Application.isQuitting && frames < frameLimit)
+		{
+			if (lines.TryTake(out string line, lines.IsCompleted ? 0 : 33))
+			{
+				if (!Commands.Run(line.Trim())) break;
+			}
+			PlayerLoop.RunFrame();
+			frames++;
+		}
+		Console.WriteLine($"host: stopped after {frames} frames");
+		return 0;
+	}
+}

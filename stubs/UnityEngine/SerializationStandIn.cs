@@ -1,0 +1,150 @@
+// Stand-in for Unity's serialized scene and prefab data, which are not here: when a component is added,
+// each field Unity would serialize that is null gets a blank value (string "", [Serializable] class new,
+// GameObject/Component a new child placeholder GameObject named after the field, ScriptableObject
+// CreateInstance, other assets a blank one, arrays and lists empty). A placeholder GameObject adds the
+// component that GetComponent<T>()/GetComponentInChildren<T>() asks of it, since the prefab's contents are missing.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    internal static class SerializationStandIn
+    {
+        const int MaxDepth = 3;
+        const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        static readonly Dictionary<Type, List<FieldInfo>> s_Fields = new Dictionary<Type, List<FieldInfo>>();
+
+        internal static void FillComponent(Component c, int depth)
+        {
+            FillFields(c, c.transform, depth);
+        }
+
+        // owner: the transform that new child placeholders go under (null: they are templates).
+        internal static void FillFields(object target, Transform owner, int depth)
+        {
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                if (f.FieldType.IsValueType || f.GetValue(target) != null) continue;
+                object blank = Blank(f.FieldType, f.Name, owner, depth);
+                if (blank != null) f.SetValue(target, blank);
+            }
+        }
+
+        static object Blank(Type t, string name, Transform owner, int depth)
+        {
+            if (t == typeof(string)) return "";
+            if (t.IsArray) return t.GetArrayRank() == 1 ? Array.CreateInstance(t.GetElementType(), 0) : null;
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+            if (typeof(Object).IsAssignableFrom(t))
+            {
+                if (t.IsAbstract) return null;
+                if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
+                {
+                    if (depth >= MaxDepth) return null;
+                    GameObject go = NewPlaceholder(name, owner, depth + 1);
+                    if (t == typeof(GameObject)) return go;
+                    return go.AddComponentInternal(t, depth + 1, true);
+                }
+                if (typeof(ScriptableObject).IsAssignableFrom(t))
+                {
+                    if (depth >= MaxDepth) return null;
+                    ScriptableObject so = ScriptableObject.CreateAt(t, depth + 1);
+                    if (so != null) so.name = name;
+                    return so;
+                }
+                if (t.GetConstructor(Type.EmptyTypes) == null) return null;
+                Object asset = (Object)Activator.CreateInstance(t);
+                asset.name = name;
+                return asset;
+            }
+            if (IsSerializableClass(t) && !t.IsAbstract && depth < MaxDepth)
+            {
+                ConstructorInfo ctor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                if (ctor == null) return null;
+                object o;
+                try
+                {
+                    o = ctor.Invoke(null);
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException ?? e);
+                    return null;
+                }
+                FillFields(o, owner, depth + 1);
+                return o;
+            }
+            return null;
+        }
+
+        // A blank GameObject standing for missing prefab or scene content: a child of owner, or a
+        // template outside the scene when there is no owner.
+        internal static GameObject NewPlaceholder(string name, Transform owner, int depth)
+        {
+            GameObject go = new GameObject(name);
+            go.m_Placeholder = true;
+            go.m_PlaceholderDepth = depth;
+            if (owner == null) go.m_IsAsset = true;
+            else go.transform.SetParent(owner, false);
+            return go;
+        }
+
+        // The placeholder rule: the concrete component type asked of a placeholder is added to it.
+        internal static Component AddRequested(GameObject go, Type t)
+        {
+            if (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface || t.ContainsGenericParameters) return null;
+            return go.AddComponentInternal(t, go.m_PlaceholderDepth, true);
+        }
+
+        // ---- what Unity serializes ----
+
+        // Fields Unity would serialize, on the type and its bases declared outside this assembly
+        // (the game's and plug-ins' classes): public or [SerializeField], not static, readonly, const
+        // or [NonSerialized], of a type Unity serializes.
+        internal static List<FieldInfo> SerializedFields(Type type)
+        {
+            List<FieldInfo> list;
+            if (s_Fields.TryGetValue(type, out list)) return list;
+            list = new List<FieldInfo>();
+            for (Type t = type; t != null && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Declared))
+                {
+                    if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
+                    if (!f.IsPublic && !HasAttribute(f, "SerializeField")) continue;
+                    if (!IsSerializableType(f.FieldType)) continue;
+                    list.Add(f);
+                }
+            }
+            s_Fields[type] = list;
+            return list;
+        }
+
+        static bool HasAttribute(FieldInfo f, string name)
+        {
+            foreach (CustomAttributeData a in f.CustomAttributes)
+                if (a.AttributeType.Name == name || a.AttributeType.Name == name + "Attribute") return true;
+            return false;
+        }
+
+        internal static bool IsSerializableType(Type t)
+        {
+            if (t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializableType(t.GetGenericArguments()[0]);
+            return IsSerializableClass(t);
+        }
+
+        // A [Serializable] class of the game, a plug-in or the engine stand-in (not System's).
+        internal static bool IsSerializableClass(Type t)
+        {
+            if (!t.IsClass || t.IsArray || typeof(Delegate).IsAssignableFrom(t) || typeof(Object).IsAssignableFrom(t)) return false;
+            if ((t.Attributes & TypeAttributes.Serializable) == 0) return false;
+            string assembly = t.Assembly.GetName().Name;
+            return t.Assembly != typeof(object).Assembly && !assembly.StartsWith("System") && !assembly.StartsWith("Microsoft")
+                && !assembly.StartsWith("Newtonsoft") && assembly != "netstandard" && assembly != "mscorlib";
+        }
+    }
+}

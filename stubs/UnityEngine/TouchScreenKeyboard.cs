@@ -1,0 +1,51 @@
+// Stand-in for Unity's TouchScreenKeyboard: Open gives a keyboard object that holds its text and stays open (not done)
+// until closed; no on-screen keyboard is ever shown, so visible is false and area is empty.
+namespace UnityEngine
+{
+    public enum TouchScreenKeyboardType
+    {
+        Default = 0,
+        ASCIICapable = 1,
+        NumbersAndPunctuation = 2,
+        URL = 3,
+        NumberPad = 4,
+        PhonePad = 5,
+        NamePhonePad = 6,
+        EmailAddress = 7,
+        Social = 9,
+        Search = 10
+    }
+
+    public class TouchScreenKeyboard
+    {
+        public enum Status { Visible = 0, Done = 1, Canceled = 2, LostFocus = 3 }
+
+        TouchScreenKeyboard(string text, TouchScreenKeyboardType type)
+        {
+            this.text = text ?? "";
+            this.type = type;
+            active = true;
+            status = Status.Visible;
+        }
+
+        public static bool isSupported => false;
+        public static bool visible => false;
+        public static Rect area => new Rect(0f, 0f, 0f, 0f);
+        public static bool hideInput { get; set; }
+
+        public string text { get; set; }
+        public bool active { get; set; }
+        public TouchScreenKeyboardType type { get; private set; }
+        public Status status { get; private set; }
+        public bool done => status != Status.Visible;
+        public bool wasCanceled => status == Status.Canceled;
+        public int characterLimit { get; set; }
+
+        public static TouchScreenKeyboard Open(string text) => Open(text, TouchScreenKeyboardType.Default);
+
+        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType) => new TouchScreenKeyboard(text, keyboardType);
+
+        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure) =>
+            new TouchScreenKeyboard(text, keyboardType);
+    }
+}
