@@ -104,7 +104,7 @@ public class InvasionEvent : GSInvasionEvent, ISchedulable
             // Stores a DB timestamp in seconds, not a day number; 0 means never seen.
             int day = BlitzPlayerPrefs.GetInt("InvasionEventSeen" + this.id, 0);
             // Seen counts for 86400 seconds after MarkSeen, not until a calendar day ends.
-            return DBTimeHelper.GetCurrentDBTimestamp() - day < Core.Time.SecondsPerDay;
+            return DBTimeHelper.GetCurrentDBTimestamp() - day < 86400L;
         }
     }
 

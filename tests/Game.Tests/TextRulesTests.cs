@@ -23,4 +23,14 @@ public class TextRulesTests
 	{
 		Assert.Equal(expected, NumberFormatter.AddOrdinal(n));
 	}
+
+	[Theory]
+	[InlineData(3725, "01:02:05")]
+	[InlineData(125, "00:02:05")]
+	[InlineData(3605, "01:00:05")]
+	[InlineData(0, "00:00:00")]
+	public void DashedTimesShowHoursMinutesAndSeconds(int seconds, string expected)
+	{
+		Assert.Equal(expected, TimeStringConverter.SecToString(seconds, TimeStringConverter.timeFormat.hourMinSec_Dashes));
+	}
 }
