@@ -212,7 +212,7 @@ public class BattleUIManager : MonoBehaviour
                     PvpEnemyName.text = I2.Loc.ScriptLocalization.TXT_SCRIPTS_Generic_UnknownUser;
                 }
 
-                PvpEnemyTrophies.text = BattleInitData.pvpOpponentData.numTrophies.FormatNumber().ToString();
+                PvpEnemyTrophies.text = GameUtil.FormatNumber(BattleInitData.pvpOpponentData.numTrophies).ToString();
             }
             else
             {
@@ -1329,7 +1329,7 @@ public class BattleUIManager : MonoBehaviour
                 if (Singleton<DraftDungeonManager>.Instance.GetTimer() < 600.0f)
                 {
                     sb.Append("<color=#FFA8A8FF>");
-                    sb.Append(Core.TimeStringConverter.SecToString(Mathf.FloorToInt(Singleton<DraftDungeonManager>.Instance.GetTimer()), TimeStringConverter.timeFormat.dayHourMinSec_Letters_ShowZeros));
+                    sb.Append(TimeStringConverter.SecToString(Mathf.FloorToInt(Singleton<DraftDungeonManager>.Instance.GetTimer()), TimeStringConverter.timeFormat.dayHourMinSec_Letters_ShowZeros));
                     sb.Append("</color>");
                     sb.Append("   ");
                 }

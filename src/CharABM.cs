@@ -9,7 +9,7 @@ public static class CharABM {
 		return Core.ABMs.Exists(DMBundleUtil.ABM_CHAR);
 	}
 
-	public static Core.ABM Get()
+	public static ABM Get()
 	{
         return Core.ABMs.Get(DMBundleUtil.ABM_CHAR);
 	}
@@ -18,14 +18,14 @@ public static class CharABM {
     /// Registers once but re-initializes on every call; passes false as the final argument, unlike
     /// menus.
     /// </summary>
-    public static Core.ABM Create(string baseURL)
+    public static ABM Create(string baseURL)
     {
 		if (!Exists())
 		{
 			Core.ABMs.Create(DMBundleUtil.ABM_CHAR);
 		}
 
-		Core.ABM manager = Get();
+		ABM manager = Get();
         manager.Initialize(Str.Build(baseURL, DMBundleUtil.ABM_CHAR, "/"), Str.Build("sizes_", DMBundleUtil.ABM_CHAR), "sizes", false);
 
         return manager;

@@ -39,7 +39,7 @@ public static class DMBundleUtil
         {
             string managerName = ABM_NAMES[i];
 
-            Core.ABM manager = ABMs.Get(managerName);
+            ABM manager = ABMs.Get(managerName);
             manager.LoadBundle(ABM_PREFABS_BUNDLE[i], true, true);
         }
     }

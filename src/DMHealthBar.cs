@@ -427,13 +427,13 @@ public class DMHealthBar : MonoBehaviour
 			barToAmount = m_IsShieldPreview ? barToAmount : damageFromAmount;
 			PositionAndFillBar(m_DamageBar, damageFromAmount, damageToAmount);
 			PositionAndFillBar(m_GlowBar, damageFromAmount, damageToAmount);
-			m_GlowBar.SetBaseColor(Core.Util.NewColor(m_DamageGlowColour, m_GlowBar.color.a));
+			UITintable.SetBaseColor(m_GlowBar, Core.Util.NewColor(m_DamageGlowColour, m_GlowBar.color.a));
 		}
 		else if (m_IsHealPreview)
 		{
 			PositionAndFillBar(m_HealBar, healFromAmount, healToAmount);
 			PositionAndFillBar(m_GlowBar, healFromAmount, healToAmount);
-			m_GlowBar.SetBaseColor(Core.Util.NewColor(m_HealGlowColour, m_GlowBar.color.a));
+			UITintable.SetBaseColor(m_GlowBar, Core.Util.NewColor(m_HealGlowColour, m_GlowBar.color.a));
 		}
 		else
 		{

@@ -9,7 +9,7 @@ public static class EnvABM
         return Core.ABMs.Exists(DMBundleUtil.ABM_ENV);
     }
 
-    public static Core.ABM Get()
+    public static ABM Get()
     {
         return Core.ABMs.Get(DMBundleUtil.ABM_ENV);
     }
@@ -18,14 +18,14 @@ public static class EnvABM
     /// Registers once but re-initializes on every call; passes false as the final argument, unlike
     /// menus.
     /// </summary>
-    public static Core.ABM Create(string baseURL)
+    public static ABM Create(string baseURL)
     {
         if (!Exists())
         {
             Core.ABMs.Create(DMBundleUtil.ABM_ENV);
         }
 
-        Core.ABM manager = Get();
+        ABM manager = Get();
         manager.Initialize(Str.Build(baseURL, DMBundleUtil.ABM_ENV, "/"), Str.Build("sizes_", DMBundleUtil.ABM_ENV), "sizes", false);
 
         return manager;

@@ -1,6 +1,7 @@
 using System;
 using Core;
 using Newtonsoft.Json;
+using UnityEngine;
 
 /// <summary>
 /// Reads event_type strings into EventType values and writes them back as names.

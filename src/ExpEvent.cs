@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Core.Extensions;
 using Newtonsoft.Json;
 using UnityEngine;
-using Guild;
 using Core;
 
 public class ExpEvent : GSExpEvent, ISchedulable

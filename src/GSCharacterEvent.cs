@@ -4,7 +4,7 @@ using UnityEngine;
 using System;
 
 // HeroState types.
-public enum HeroState { None, Invalid, ComingSoon, New, LimitedTime, Locked };
+// (declared in HeroState.cs, which has every value this file uses)
 
 // ================================================================================================
 public class HeroStateConverter : JsonConverter

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 [System.Serializable]
 public class GSDraftDungeonDifficulty : GSStaticData<GSDraftDungeonDifficulty>

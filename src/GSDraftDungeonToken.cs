@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 [Serializable]
 public class GSDraftDungeonToken : GSStaticData<GSDraftDungeonToken>

@@ -4,7 +4,6 @@ using System.Linq;
 using Core.Extensions;
 using Newtonsoft.Json;
 using UnityEngine;
-using Guild;
 using Core;
 
 /// Runtime representation of static data defined for a "GSEffectType".

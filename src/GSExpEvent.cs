@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Core.Extensions;
 using Newtonsoft.Json;
 using UnityEngine;
-using Guild;
 using Core;
 
 /// Runtime representation of static data defined for a "GSExpEvent".

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Newtonsoft.Json;
+using UnityEngine;
 
 ///
 /// 	{"IAPID":1,

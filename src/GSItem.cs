@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Newtonsoft.Json;
+using UnityEngine;
 
 /// {"id":1011,
 /// "name_id":"bag of key fragments2",

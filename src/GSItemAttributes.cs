@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;using System.Linq;using System.Text;
 
 using Newtonsoft.Json;
+using UnityEngine;
 
 ///
 /// {"id":1,

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Core;
+using UnityEngine;
 
 [System.Serializable]
 public class GSLeaderboardEventReward : GSStaticData<GSLeaderboardEventReward>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using Newtonsoft.Json;
 using Core;
+using UnityEngine;
 
 [System.Serializable]
 public class GSNotifications : GSStaticData<GSNotifications>

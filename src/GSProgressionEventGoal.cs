@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 [System.Serializable]
 public class GSProgressionEventGoal : GSStaticData<GSProgressionEventGoal>

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// One phase of a raid event; the goal's requiredCount is the shared progress at which this phase

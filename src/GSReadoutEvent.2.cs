@@ -1,4 +1,4 @@
-public partial class GSReadoutEvent : GSStaticData<GSReadoutEvent> {
+public partial class GSReadoutEvent {
 	/// <summary>
 	/// Row contracts for readout event data; members mirror the fields of GSReadoutEvent.
 	/// </summary>

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Static settings for a readout event.
 /// </summary>
 [Serializable]
-public class GSReadoutEvent : GSEvent<GSReadoutEvent>
+public partial class GSReadoutEvent : GSEvent<GSReadoutEvent>
 {
     public int item_id;
     public bool appear_in_store;

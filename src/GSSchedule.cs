@@ -6,21 +6,15 @@ using System.Reflection;
 using Core;
 using Newtonsoft.Json;
 
-[Serializable]
-public partial class GSReadoutEvent : GSStaticData<GSReadoutEvent> {
+public partial class GSReadoutEvent {
 	public string readoutEventID;
 	public string backgroundImage;
-	public string title;
 	public string localizedTitle;
-    public string desc;
     public string localizedDesc;
 	public string buttonImage;
 	public int category;
 	public int minPlayerLevel;
 	public int maxPlayerLevel;
-	public string rulesTitleText;
-	public string rulesTooltipHeaderText;
-	public string rulesTooltipInfoText;
 	
 }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using System;
 using Core;
+using UnityEngine;
 
 [Serializable]
 public class GSSkill : GSStaticData<GSSkill>

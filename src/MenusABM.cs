@@ -9,7 +9,7 @@ public static class MenusABM
         return Core.ABMs.Exists(DMBundleUtil.ABM_MENUS);
     }
 
-    public static Core.ABM Get()
+    public static ABM Get()
     {
         return Core.ABMs.Get(DMBundleUtil.ABM_MENUS);
     }
@@ -18,14 +18,14 @@ public static class MenusABM
     /// Registers once but re-initializes on every call; only menus passes true as the final
     /// Initialize argument.
     /// </summary>
-    public static Core.ABM Create(string baseURL)
+    public static ABM Create(string baseURL)
     {
         if (!Exists())
         {
             Core.ABMs.Create(DMBundleUtil.ABM_MENUS);
         }
 
-        Core.ABM manager = Get();
+        ABM manager = Get();
         manager.Initialize(Str.Build(baseURL, DMBundleUtil.ABM_MENUS, "/"), Str.Build("sizes_", DMBundleUtil.ABM_MENUS), "sizes", true);
 
         return manager;

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 
 /// <summary>
 /// Wrapper for GSProgressionEvent
@@ -116,7 +117,7 @@ public class ProgressionEvent : GSProgressionEvent, ISchedulable
 
 	public bool SeenToday()
 	{
-		int lastSeenTime = Core.BlitzPlayerPrefs.GetInt(ProgressionEvent.PROGRESSION_EVENT_SEEN_PREFKEY + this.id, 0);
+		int lastSeenTime = BlitzPlayerPrefs.GetInt(ProgressionEvent.PROGRESSION_EVENT_SEEN_PREFKEY + this.id, 0);
 
 		// 86400 is one day in seconds; a key never set reads as 0, which is far in the past, so an
 		// unseen event is not "seen today".
@@ -126,7 +127,7 @@ public class ProgressionEvent : GSProgressionEvent, ISchedulable
 	public void MarkSeen()
 	{
 		// The timestamp is narrowed to int for player prefs storage.
-		Core.BlitzPlayerPrefs.SetInt(ProgressionEvent.PROGRESSION_EVENT_SEEN_PREFKEY + this.id, (int)DBTimeHelper.GetCurrentDBTimestamp());
+		BlitzPlayerPrefs.SetInt(ProgressionEvent.PROGRESSION_EVENT_SEEN_PREFKEY + this.id, (int)DBTimeHelper.GetCurrentDBTimestamp());
 	}
 
 	public ProgressionEventProgress GetProgress()

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using DB.SideQuestDB;
+using static DB.SideQuestDB;
 
 /// <summary>
 /// Tooltip listing rewards, positioned near the pointer unless an override position is given; a

@@ -971,7 +971,7 @@ public class StartSceneManager : MonoBehaviour
             if (go.GetComponent<ShopPurchaseManager>() != null)
                 preserve = true;
 
-            if (go.GetComponent<Core.ABM>() != null)
+            if (go.GetComponent<ABM>() != null)
                 preserve = true;
 
             if (string.Equals(go.name, "Unity IAP"))

@@ -147,7 +147,7 @@ public class menu_DraftDungeon : GameMenu, IGameMenu
         }
         m_FloorPanels.Clear();
 
-        List<ServerObjects.GSDraftDungeonFloor> floors = draftDungeonManager.GetFloors();
+        List<GSDraftDungeonFloor> floors = draftDungeonManager.GetFloors();
         for (int i = 0; i < floors.Count; ++i)
         {
             listItem_DraftDungeonPanel panel = Instantiate<listItem_DraftDungeonPanel>(m_SourcePanel);

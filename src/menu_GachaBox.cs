@@ -187,7 +187,7 @@ public class menu_GachaBox : GameMenu, IGameMenu
 
         m_PullsRemaining = pullsRemaining;
 
-        LocUtil.AssignText(m_PullsRemainingText, pullsRemaining.FormatNumber());
+        LocUtil.AssignText(m_PullsRemainingText, GameUtil.FormatNumber(pullsRemaining));
         // With no pulls left the button is greyed and the expended tooltip shown, but the button
         // stays interactable unless a purchase flow has set that flag.
         UIDesaturater.SetDesaturated(m_PurchaseButton.gameObject, pullsRemaining <= 0);
@@ -281,9 +281,9 @@ public class menu_GachaBox : GameMenu, IGameMenu
         LocUtil.LocalizeAndAssignText(m_PurchaseText, m_GachaBox.AboveButtonText);
 
         // Empty hex strings fall back to default theme colours.
-        m_HeaderBanner.SetBaseColor(m_GachaBox.bannerColorHex.IsEmpty() ?
+        UITintable.SetBaseColor(m_HeaderBanner, m_GachaBox.bannerColorHex.IsEmpty() ?
             ColorConstants.rankTeal : ColorConstants.FromHex(m_GachaBox.bannerColorHex));
-        m_InsetBackground.SetBaseColor(m_GachaBox.backgroundColorHex.IsEmpty() ?
+        UITintable.SetBaseColor(m_InsetBackground, m_GachaBox.backgroundColorHex.IsEmpty() ?
             ColorConstants.storeLightBlue : ColorConstants.FromHex(m_GachaBox.backgroundColorHex));
 
         InitializeTabs(currentGachaBoxes);
