@@ -1,4 +1,4 @@
-// The start: plays the Unity player's part. It registers the scenes (scene name -> the root
+// The start: plays the Unity player's part. It builds the bindata blobs (BinData), registers the scenes (scene name -> the root
 // components the game's code shows for it), loads the first scene and runs frames, taking a
 // player's taps as lines on standard input (see README.md).
 using System;
@@ -17,6 +17,7 @@ public static class Program
 		for (int i = 0; i + 1 < args.Length; i++)
 			if (args[i] == "--frames") frameLimit = int.Parse(args[i + 1]);
 
+		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
 		Scenes.Register();
 		SceneManager.LoadScene(FirstScene);
 
