@@ -4,11 +4,13 @@ using UnityEngine;
 using System.Linq;
 using AssetBundles;
 
+namespace Core;
+
 /// <summary>
 /// Singleton front end over the per-directory AssetBundleManager instances. The coroutines it
 /// starts run on this component.
 /// </summary>
-public class ABM : Singleton<ABM>
+public partial class ABM : Singleton<ABM>
 {
 	public ABM ()
 	{}
