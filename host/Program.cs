@@ -17,6 +17,10 @@ public static class Program
 		for (int i = 0; i + 1 < args.Length; i++)
 			if (args[i] == "--frames") frameLimit = int.Parse(args[i + 1]);
 
+		// The game server stand-in on a free loopback port, unless the endpoints URL names a server.
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_ENDPOINTS_URL")))
+			Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+
 		Scenes.Register();
 		SceneManager.LoadScene(FirstScene);
 
@@ -40,6 +44,7 @@ public static class Program
 			frames++;
 		}
 		Console.WriteLine($"host: stopped after {frames} frames");
+		GameServer.Stop();
 		return 0;
 	}
 }

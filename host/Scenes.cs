@@ -6,5 +6,6 @@ public static class Scenes
 {
 	public static void Register()
 	{
+		SceneManager.RegisterScene("LoginScene", typeof(LoginManager));
 	}
 }

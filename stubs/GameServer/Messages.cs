@@ -1,0 +1,210 @@
+// Part of the game server stand-in: the users it keeps in memory and the messages it answers, each
+// computed from the request, the user and the game's data (GameData). The wire form is the one
+// src/ServerManager.cs describes. Answered: newUser, login, villageGetTime, addKey, addKeys,
+// giveUserExp, addItem, changeAccountName, changeAvatar, changeUserNameWithCost; any other message
+// gets errorCode 1 ("unknown message").
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+public class Messages
+{
+	// errorCode values of a refused message.
+	public const int UNKNOWN_MESSAGE = 1;
+	public const int LOGIN_FAILED = 2;
+	public const int NOT_ENOUGH_CURRENCY = 3;
+	public const int UNKNOWN_ID = 4;
+	public const int BAD_REQUEST = 5;
+
+	// CurrencyManager's types.
+	private const int CROWNS = 1;
+
+	private class User
+	{
+		public int id;
+		public string password;
+		public string username = "";
+		public long exp;
+		public int level = 1;
+		public long created;
+		public int avatarClassID;
+		public int nextUnitID = 1;
+		public Dictionary<int, int> items = new Dictionary<int, int>();
+		public Dictionary<int, long> currency = new Dictionary<int, long>();
+		public Dictionary<int, int> keys = new Dictionary<int, int>();
+		public Dictionary<int, JObject> units = new Dictionary<int, JObject>();
+	}
+
+	private readonly object m_Lock = new object();
+	private readonly Dictionary<int, User> m_Users = new Dictionary<int, User>();
+	private readonly Random m_Random = new Random(5);
+	private readonly GameData m_Data;
+	private int m_NextUserID = 1;
+
+	public Messages(GameData data)
+	{
+		m_Data = data;
+	}
+
+	public JObject Handle(string body)
+	{
+		JObject request;
+		try { request = JObject.Parse(body); }
+		catch (Exception) { return Error(BAD_REQUEST, "the message is not JSON"); }
+		string msg = (string)request["msg"];
+		JObject data = request["data"] as JObject ?? new JObject();
+
+		lock (m_Lock)
+		{
+			if (msg == "newUser") return LoginAnswer(NewUser());
+
+			User user;
+			if (!m_Users.TryGetValue((int?)request["userID"] ?? 0, out user) || user.password != (string)request["password"])
+			{
+				return Error(LOGIN_FAILED, "unknown user or wrong password");
+			}
+			try
+			{
+				switch (msg)
+				{
+					case "login": return LoginAnswer(user);
+					case "villageGetTime": return Ok();
+					case "addKey": return AddKeys(user, new[] { (int)data["keyID"] }, (bool?)data["unique"] ?? false);
+					case "addKeys": return AddKeys(user, data["keyIDs"].ToObject<int[]>(), (bool?)data["unique"] ?? false);
+					case "giveUserExp": return GiveExp(user, (long)data["exp"]);
+					case "addItem": return AddItem(user, (int)data["itemID"], (int?)data["quantity"] ?? 1, (bool?)data["unique"] ?? false);
+					case "changeAccountName": user.username = (string)data["name"] ?? ""; return Ok();
+					case "changeAvatar": user.avatarClassID = (int)data["classID"]; return Ok();
+					case "changeUserNameWithCost": return ChangeNameWithCost(user, (string)data["name"] ?? "");
+					default: return Error(UNKNOWN_MESSAGE, "unknown message: " + msg);
+				}
+			}
+			catch (Exception e) when (e is NullReferenceException || e is ArgumentException || e is FormatException || e is InvalidCastException)
+			{
+				return Error(BAD_REQUEST, msg + ": missing or malformed data");
+			}
+		}
+	}
+
+	// A new user: the heroes, items, currency and keys of newuser.json that the game's data holds.
+	private User NewUser()
+	{
+		User user = new User { id = m_NextUserID++, created = Now() };
+		user.password = string.Concat(Enumerable.Range(0, 16).Select(_ => "0123456789abcdef"[m_Random.Next(16)]));
+		user.username = "Player" + user.id;
+		JObject start = m_Data.NewUser;
+		foreach (JToken hero in (start["heroes"] as JArray) ?? new JArray())
+		{
+			if (m_Data.Character((int)hero) == null) continue;
+			int unitID = user.nextUnitID++;
+			user.units[unitID] = new JObject { ["unitID"] = unitID, ["classID"] = (int)hero, ["exp"] = 0, ["rank"] = 1, ["unitKeys"] = new JObject() };
+			if (user.avatarClassID == 0) user.avatarClassID = (int)hero;
+		}
+		foreach (KeyValuePair<string, JToken> item in (start["items"] as JObject) ?? new JObject())
+		{
+			if (m_Data.Item(int.Parse(item.Key)) != null) user.items[int.Parse(item.Key)] = (int)item.Value;
+		}
+		foreach (KeyValuePair<string, JToken> cur in (start["currency"] as JObject) ?? new JObject())
+		{
+			user.currency[int.Parse(cur.Key)] = (long)cur.Value;
+		}
+		foreach (JToken key in (start["keys"] as JArray) ?? new JArray())
+		{
+			user.keys[(int)key] = 1;
+		}
+		user.level = m_Data.LevelForExp(user.exp);
+		m_Users[user.id] = user;
+		return user;
+	}
+
+	private JObject LoginAnswer(User user)
+	{
+		JObject answer = Ok();
+		answer["userID"] = user.id;
+		answer["password"] = user.password;
+		answer["user"] = new JObject
+		{
+			["ID"] = user.id,
+			["username"] = user.username,
+			["exp"] = user.exp,
+			["level"] = user.level,
+			["creationTimestamp"] = user.created,
+			["stats"] = new JObject { ["name"] = user.username, ["level"] = user.level, ["avatarClassID"] = user.avatarClassID },
+			["items"] = JObject.FromObject(user.items),
+			["currency"] = JObject.FromObject(user.currency),
+			["keys"] = JObject.FromObject(user.keys),
+			["units"] = new JObject(user.units.Select(u => new JProperty(u.Key.ToString(), u.Value.DeepClone()))),
+		};
+		return answer;
+	}
+
+	// A unique key is added only when the user has none of it.
+	private JObject AddKeys(User user, int[] keyIDs, bool unique)
+	{
+		JArray added = new JArray();
+		foreach (int keyID in keyIDs)
+		{
+			if (unique && user.keys.ContainsKey(keyID)) continue;
+			user.keys[keyID] = (user.keys.TryGetValue(keyID, out int n) ? n : 0) + 1;
+			added.Add(new JObject { ["keyID"] = keyID, ["quantity"] = 1 });
+		}
+		JObject answer = Ok();
+		answer["keysAdded"] = added;
+		return answer;
+	}
+
+	private JObject GiveExp(User user, long exp)
+	{
+		user.exp += exp;
+		user.level = m_Data.LevelForExp(user.exp);
+		JObject answer = Ok();
+		answer["userExpAdded"] = new JArray(exp);
+		return answer;
+	}
+
+	// The item must be one of GSItem; a unique item is added only when the user has none of it.
+	private JObject AddItem(User user, int itemID, int quantity, bool unique)
+	{
+		if (m_Data.Item(itemID) == null) return Error(UNKNOWN_ID, "no item " + itemID);
+		JArray added = new JArray();
+		if (!(unique && user.items.ContainsKey(itemID)))
+		{
+			user.items[itemID] = (user.items.TryGetValue(itemID, out int n) ? n : 0) + quantity;
+			added.Add(new JObject { ["itemID"] = itemID, ["quantity"] = quantity });
+		}
+		JObject answer = Ok();
+		answer["itemsAdded"] = added;
+		return answer;
+	}
+
+	// Costs GSProperties "rename player cost crowns" (the price the game shows); refused when the
+	// user's crowns are short.
+	private JObject ChangeNameWithCost(User user, string name)
+	{
+		int cost = m_Data.PropertyInt("rename player cost crowns");
+		long crowns = user.currency.TryGetValue(CROWNS, out long c) ? c : 0;
+		if (crowns < cost) return Error(NOT_ENOUGH_CURRENCY, "not enough crowns: " + cost + " needed, " + crowns + " held");
+		user.currency[CROWNS] = crowns - cost;
+		user.username = name;
+		JObject answer = Ok();
+		answer["cur"] = JObject.FromObject(user.currency);
+		answer["curAdded"] = new JArray(new JObject { ["amount"] = -cost, ["currencyType"] = CROWNS });
+		return answer;
+	}
+
+	private static JObject Ok()
+	{
+		return new JObject { ["success"] = true, ["currentTime"] = Now() };
+	}
+
+	private static JObject Error(int code, string text)
+	{
+		return new JObject { ["success"] = false, ["errorCode"] = code, ["error"] = text };
+	}
+
+	private static long Now()
+	{
+		return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+	}
+}
