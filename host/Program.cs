@@ -18,6 +18,10 @@ public static class Program
 			if (args[i] == "--frames") frameLimit = int.Parse(args[i + 1]);
 
 		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
+		// The game server stand-in on a free loopback port, unless the endpoints URL names a server.
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_ENDPOINTS_URL")))
+			Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+
 		Scenes.Register();
 		SceneManager.LoadScene(FirstScene);
 
@@ -41,6 +45,7 @@ public static class Program
 			frames++;
 		}
 		Console.WriteLine($"host: stopped after {frames} frames");
+		GameServer.Stop();
 		return 0;
 	}
 }
