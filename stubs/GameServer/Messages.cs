@@ -2,13 +2,15 @@
 // computed from the request, the user and the game's data (GameData). The wire form is the one
 // src/ServerManager.cs describes. Answered: newUser, login, villageGetTime, addKey, addKeys,
 // giveUserExp, addItem, changeAccountName, changeAvatar, changeUserNameWithCost; any other message
-// gets errorCode 1 ("unknown message").
+// gets errorCode 1 ("unknown message"). A feature's messages go in a part of its own (Messages.<Feature>.cs)
+// as private JObject Msg_<message name>(User user, JObject data).
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 
-public class Messages
+public partial class Messages
 {
 	// errorCode values of a refused message.
 	public const int UNKNOWN_MESSAGE = 1;
@@ -20,7 +22,7 @@ public class Messages
 	// CurrencyManager's types.
 	private const int CROWNS = 1;
 
-	private class User
+	private partial class User
 	{
 		public int id;
 		public string password;
@@ -77,7 +79,12 @@ public class Messages
 					case "changeAccountName": user.username = (string)data["name"] ?? ""; return Ok();
 					case "changeAvatar": user.avatarClassID = (int)data["classID"]; return Ok();
 					case "changeUserNameWithCost": return ChangeNameWithCost(user, (string)data["name"] ?? "");
-					default: return Error(UNKNOWN_MESSAGE, "unknown message: " + msg);
+					default:
+						// Each feature's messages stand in their own part of this class as Msg_<name>(user, data).
+						MethodInfo handler = GetType().GetMethod("Msg_" + msg, BindingFlags.NonPublic | BindingFlags.Instance);
+						if (handler == null) return Error(UNKNOWN_MESSAGE, "unknown message: " + msg);
+						try { return (JObject)handler.Invoke(this, new object[] { user, data }); }
+						catch (TargetInvocationException e) { throw e.InnerException; }
 				}
 			}
 			catch (Exception e) when (e is NullReferenceException || e is ArgumentException || e is FormatException || e is InvalidCastException)
