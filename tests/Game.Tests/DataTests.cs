@@ -87,7 +87,7 @@ public class DataTests : GameTest
 		List<GSCraftingRequirement> potion = GSCraftingRequirement.ByCraftingID(35);
 		Assert.Equal(300, potion.Where(r => r.craftingReqType == 3 && r.reqKey == 2).Sum(r => r.reqVal));
 		List<GSCraftingRequirement> awaken = GSCraftingRequirement.ByCraftingID(10);
-		Assert.Equal(new[] { 13001, 13002 }, awaken.Where(r => r.craftingReqType == 1).Select(r => r.reqKey).ToArray());
+		Assert.Equal(new[] { 130001, 130002 }, awaken.Where(r => r.craftingReqType == 1).Select(r => r.reqKey).ToArray());
 		Assert.Null(GSCraftingRequirement.ByCraftingID(12345));
 		// Each item a craft gives is a row of the item table, and each craft item belongs to a craft.
 		HashSet<string> items = new HashSet<string>(JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(
