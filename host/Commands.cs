@@ -41,9 +41,10 @@ public static class Commands
 	{
 		GameObject go = GameObject.Find(name);
 		if (go == null) { Console.WriteLine("host: no active object " + name); return; }
-		Toggle toggle = go.GetComponent<Toggle>();
+		// GetComponents: a blank placeholder object would add the component GetComponent asks for.
+		Toggle toggle = go.GetComponents<Toggle>().FirstOrDefault();
 		if (toggle != null) { toggle.isOn = !toggle.isOn; return; }
-		Button button = go.GetComponent<Button>();
+		Button button = go.GetComponents<Button>().FirstOrDefault();
 		if (button == null) { Console.WriteLine("host: " + name + " has no Button"); return; }
 		if (!button.interactable) { Console.WriteLine("host: " + name + " is not interactable"); return; }
 		button.onClick.Invoke();

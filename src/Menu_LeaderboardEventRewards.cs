@@ -389,18 +389,18 @@ public class Menu_LeaderboardEventRewards : GameMenu, IGameMenu
         }
     }
 
-    public override void ChangeTopConfig()
+    public void ChangeTopConfig()
     {
         if (VillageManager.Instance != null)
         {
             VillageManager.Instance.SetTopVisible(
-                topbar: false, 
-                useRefreshButton: true, 
-                useSettingsButton: true, 
-                useCurrencyButton: true, 
-                showCoins: true, 
-                showGems: true, 
-                showReroll: true
+                stamina: false, 
+                accessories: true, 
+                coins: true, 
+                diamonds: true, 
+                gear: true, 
+                quests: true, 
+                relicHunt: true
             );
         }
     }

@@ -27,7 +27,7 @@ public class PlaySFXButton : MonoBehaviour
 
 	private void PlaySound ()
 	{
-		if (buttonType != AudioManager.ButtonType.none)
+		if (buttonType != AudioManager.ButtonType.NONE)
 		{
 			Singleton<AudioManager>.Instance.PlayButtonSound (buttonType);
 		}

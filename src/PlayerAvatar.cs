@@ -56,7 +56,7 @@ public class PlayerAvatar : MonoBehaviour
         subMenu_EditAvatar.OnAvatarChanged -= OnPlayerAvatarChanged;
     }
 
-    public void SetupForLocalUser( bool showLevelText, System.Action onClickCallback = null )
+    public void SetupForLocalUser( bool showLevelText = true, System.Action onClickCallback = null )
     {
         m_IsLocalUser = true;
         UI.Util.SetPlayerAvatarSprite(m_AvatarSprite);

@@ -20,4 +20,9 @@ public class RewardCardItem : MonoBehaviour {
     public UIPulse pulse;
     public bool showParticles;
     public SpriteSwapper rarityImage;
+    public int rarityId;
+    public Text titleText;
+    public Text typeText;
+    public Text descriptionText;
+    public bool showSkipToken;
 }

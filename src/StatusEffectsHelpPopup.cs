@@ -19,6 +19,12 @@ public class StatusEffectsHelpPopup : MonoBehaviour
         });
     }
 
+    public void Show()
+    {
+        gameObject.SetActive(true);
+        GetComponent<CanvasGroup>().DOFade(1, 0.2f).SetUpdate(true);
+    }
+
     /// <summary>
     /// Fades out on unscaled time so it closes while paused, then deactivates; the alpha is left at
     /// zero for whoever reopens it.

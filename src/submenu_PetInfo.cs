@@ -557,7 +557,7 @@ public class submenu_PetInfo : MonoBehaviour
                 int replacementShown = BlitzPlayerPrefs.GetInt("EquipPetReplacement", 0);
                 if (replacementShown == 0)
                 {
-                    Tooltip.Get().OpenTooltip("ReplaceEquippedPet", null, false, false, null);
+                    Tooltip.Get().OpenTooltip("ReplaceEquippedPet");
                     BlitzPlayerPrefs.SetInt("EquipPetReplacement", 1);
                 }
                 else
@@ -645,7 +645,7 @@ public class submenu_PetInfo : MonoBehaviour
         }
         // Single sales are blocked while mass sell is active, so the two selling flows cannot
         // overlap.
-        Tooltip.Get().OpenTooltip("CantSellPet_MassSell", null, false, false, null);
+        Tooltip.Get().OpenTooltip("CantSellPet_MassSell");
     }
 
     // Called when the pet upgrade button is pressed

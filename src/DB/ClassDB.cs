@@ -165,6 +165,7 @@ namespace DB
 		/// Values start at 1 and count up, so Dark is 2 and Elemental is 5; 0 matches no member.
 		/// </summary>
 		public enum Affinity {
+			NONE = 0,
 			Wyld = 1,
 		    Dark,
 		    Gaea,

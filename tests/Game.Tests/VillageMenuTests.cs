@@ -1,0 +1,103 @@
+// The village's menu framework: menus opened from the village stand on its menu stack, the top of
+// the stack sets the top bar, and the village's buttons and top bar come back when the last closes.
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class VillageMenuTests : GameTest
+{
+	/// <summary>A menu that shows the stamina and coins readouts, as the team and quest menus do.</summary>
+	public class StaminaMenu : GameMenu, IGameMenu
+	{
+		public bool closed;
+
+		public void ChangeTopConfig()
+		{
+			VillageManager.Instance.SetTopVisible(true, false, true);
+		}
+
+		public override void OnMenuClose()
+		{
+			closed = true;
+		}
+	}
+
+	/// <summary>A menu that hides the top bar, as the profile menu does.</summary>
+	public class FullScreenMenu : GameMenu, IGameMenu
+	{
+		public void ChangeTopConfig()
+		{
+			VillageManager.Instance.SetTopVisible(false);
+		}
+	}
+
+	static VillageManager EnterVillage()
+	{
+		Scenes.Register();
+		SceneManager.LoadScene(VillageManager.VILLAGE_SCENE_BUNDLE);
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), 10));
+		return VillageManager.Instance;
+	}
+
+	[Fact]
+	public void AMenuOpenedFromTheVillageSetsTheTopBarAndClosingItGoesBackHome()
+	{
+		VillageManager village = EnterVillage();
+		Assert.Equal(GameState.Village, GameStateManager.GetGameState());
+		Assert.True(village.AtVillageHome());
+		Assert.True(village.m_TopBar.activeSelf);
+		Assert.True(village.m_ReadoutDiamonds.activeSelf);
+		Assert.True(village.m_ButtonStore.gameObject.activeSelf);
+
+		StaminaMenu opened = null;
+		StaminaMenu menu = village.OpenMenu<StaminaMenu>(VillageManager.MenuType.Menu_SideQuests, m => opened = m);
+		PlayerLoop.RunFrames(10);
+
+		Assert.Same(menu, opened);
+		Assert.True(menu.gameObject.activeInHierarchy);
+		Assert.Equal(VillageManager.MenuType.Menu_SideQuests, menu.m_MenuType);
+		Assert.True(village.IsMenuOpen(VillageManager.MenuType.Menu_SideQuests));
+		Assert.Same(menu, VillageManager.TryGetMenu<StaminaMenu>());
+		Assert.False(village.AtVillageHome());
+		Assert.True(village.m_ReadoutStamina.activeSelf);
+		Assert.True(village.m_ReadoutCoins.activeSelf);
+		Assert.False(village.m_ReadoutDiamonds.activeSelf);
+		Assert.False(village.m_ButtonStore.gameObject.activeSelf);
+
+		// A second menu on top sets the bar; closing it gives the bar back to the one below.
+		FullScreenMenu top = village.OpenMenu<FullScreenMenu>(VillageManager.MenuType.Menu_HeroInfo);
+		PlayerLoop.RunFrames(10);
+		Assert.False(village.m_TopBar.activeSelf);
+		top.CloseMenu();
+		PlayerLoop.RunFrames(10);
+		Assert.False(village.IsMenuOpen(VillageManager.MenuType.Menu_HeroInfo));
+		Assert.True(village.m_TopBar.activeSelf);
+		Assert.True(village.m_ReadoutStamina.activeSelf);
+
+		menu.CloseMenu();
+		PlayerLoop.RunFrames(10);
+		Assert.True(menu.closed);
+		Assert.True(menu == null);
+		Assert.False(village.IsAnyMenuOpen());
+		Assert.True(village.AtVillageHome());
+		Assert.True(village.m_ReadoutDiamonds.activeSelf);
+		Assert.True(village.m_ButtonStore.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void AMenuOpenedTwiceIsBroughtBackRatherThanMadeAgain()
+	{
+		VillageManager village = EnterVillage();
+		StaminaMenu first = village.OpenMenu<StaminaMenu>(VillageManager.MenuType.Menu_SideQuests);
+		village.OpenMenu<FullScreenMenu>(VillageManager.MenuType.Menu_HeroInfo);
+		StaminaMenu again = village.OpenMenu<StaminaMenu>(VillageManager.MenuType.Menu_SideQuests);
+		PlayerLoop.RunFrames(10);
+
+		Assert.Same(first, again);
+		Assert.True(village.m_ReadoutStamina.activeSelf);
+
+		village.CloseAllMenus();
+		PlayerLoop.RunFrames(2);
+		Assert.True(village.AtVillageHome());
+	}
+}
