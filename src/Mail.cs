@@ -1,11 +1,12 @@
-using System;
-
 /// <summary>
-/// A letter in the player's mailbox, as the server sends it; readTS is 0 until it is read.
+/// A mail of the user's mailbox as the server sends it: its mail id and when it was read (0 while
+/// unread).
 /// </summary>
-[Serializable]
 public class Mail
 {
+	/// <summary>
+	/// The mail id of the mysterious letter, which the notifications point out until it is read.
+	/// </summary>
 	public const int MYSTERIOUS_LETTER_ID = 1;
 
 	public int mailID;
