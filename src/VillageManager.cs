@@ -482,10 +482,11 @@ public partial class VillageManager : MonoBehaviour
 		if (prefabName == null && m_ClosedMenus.TryGetValue(menuType, out kept))
 		{
 			m_ClosedMenus.Remove(menuType);
-			if (kept != null && menuClass.IsInstanceOfType(kept))
+			if (menuClass.IsInstanceOfType(kept))
 			{
 				return kept;
 			}
+			Destroy(kept.gameObject);
 		}
 
 		if (prefabName == null && !MENU_PREFABS.TryGetValue(menuType, out prefabName))
