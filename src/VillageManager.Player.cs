@@ -1,0 +1,20 @@
+using UnityEngine.UI;
+
+/// <summary>
+/// What the village shows of the player: the coins and the gold (diamonds) on the top bar's
+/// readouts, and the guild button, which leads to the player's guild or, without one, to the
+/// guild hub.
+/// </summary>
+public partial class VillageManager
+{
+	public void ButtonGuilds()
+	{
+		OpenMenu(BlitzHelper.currentUser.guildId > 0 ? MenuType.Menu_Guild : MenuType.Menu_GuildHub);
+	}
+
+	partial void RefreshReadouts()
+	{
+		m_ReadoutCoins.GetComponentInChildren<Text>(true).text = CurrencyManager.getCurrency(CurrencyManager.SOFT_CURRENCY_TYPE).ToString();
+		m_ReadoutDiamonds.GetComponentInChildren<Text>(true).text = CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE).ToString();
+	}
+}
