@@ -48,6 +48,14 @@ public class ActionController : MonoBehaviour {
 	}
 	
 	public enum IntroType {Walk, ActionIn, None}
+
+	/// <summary>
+	/// The hit triggers as overrides name them: First is the default one, the target's get-hit
+	/// reaction on each hit.
+	/// </summary>
+	public static class GetHitTrigger {
+		public const getHitTriggerType First = getHitTriggerType.getHit;
+	}
 	public enum TimingOptions {PreMovement, PostMovement}
 	
 	[Serializable]

@@ -554,7 +554,7 @@ public class BattleManager : MonoBehaviour
 
     public void playBattleOverAudio(bool win)
     {
-        Singleton<AudioManager>.Instance.SetGameState(win ? AudioManager.GameState.BATTLE_WIN : AudioManager.GameState.BATTLE_LSOE);
+        Singleton<AudioManager>.Instance.SetGameState(win ? AudioManager.GameState.BATTLE_WON : AudioManager.GameState.BATTLE_LOST);
     }
 
     public static void StartDebugTimer(string name)
@@ -1073,7 +1073,7 @@ public class BattleManager : MonoBehaviour
         // Every intro passive animation in the list plays before any passive is applied.
         foreach (BattleCharacter bc in needPassives)
         {
-            bc.ApplyPassives();
+            bc.ApplyPassives(false, false);
         }
 
         bool hasEventStory = BattleInitData.eventStories.ContainsKey(currentWave) && !BattleInitData.isDraftDungeon;

@@ -309,7 +309,7 @@ public class CutScene2 : MonoBehaviour
             //
             // These calls just start blending, they don't wait for it to finish.
             //
-            cmc.BlendFOV(cutSceneData[i].fov, cutSceneData[i].blendInDuration);
+            cmc.BlendFOV(cutSceneData[i].fov, cutSceneData[i].blendInDuration, true);
             cmc.BlendInToAnimation(new SimpleTransform(cmc.transform), cutSceneData[i].blendInDuration);
 
             // Clips run strictly one after another; the next blend-in starts only after this clip
@@ -321,7 +321,7 @@ public class CutScene2 : MonoBehaviour
         // Finally, fade characters back in and blend back to the base fov.
         //
         FadeCharactersIn();
-        cmc.BlendFOV(cmc.GetBaseFOV(), blendOutDuration);
+        cmc.BlendFOV(cmc.GetBaseFOV(), blendOutDuration, false);
 
         // Set last so OnDestroy can tell whether fades and FOV were already restored.
         isDone = true;
@@ -387,7 +387,7 @@ public class CutScene2 : MonoBehaviour
         if (!isDone)
         {
             FadeCharactersIn();
-            CameraMovementController.Get().BlendFOV(CameraMovementController.Get().GetBaseFOV(), blendOutDuration);
+            CameraMovementController.Get().BlendFOV(CameraMovementController.Get().GetBaseFOV(), blendOutDuration, false);
         }
     }
 }

@@ -74,7 +74,7 @@ public class RegenerateEffect : Effect
 		}
 		else
 		{            
-			ApplyHeal(applyTo, healAmount);
+			ApplyHeal(applyTo, healAmount, true);
 		}
 		
 		return DOT_TICK_SPACING;

@@ -47,7 +47,7 @@ public class ResetCooldownsEffect : Effect
 		// Text appears only when at least one skill was reset.
 		if (restored == true)
 		{
-			PlayTextWhenApplied();
+			PlayTextWhenApplied(-1);
 		}
 	}
 
