@@ -1,14 +1,100 @@
 // The scene registry: what each scene of the game holds at its root, as the game's code shows it.
-// Each issue that brings a scene's root class into the build registers that scene here.
-using UnityEngine.EventSystems;
+// Each issue that brings a scene's root class into the build registers that scene here. Roots are
+// named, not typeof'd, so that a scene whose root class does not compile yet is only left out (with
+// a line saying so). Also the prefab contents that the game's code shows but never asks a component
+// of (FillStartScenePrefabs), since the prefab files are not here.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 
 public static class Scenes
 {
+	static readonly Dictionary<string, string[]> s_Roots = new Dictionary<string, string[]>
+	{
+		// The dev start screen: its toggles, selectors and buttons, and the EventSystem they need.
+		{ "real_start_scene", new[] { "DevStartManager", "UnityEngine.EventSystems.EventSystem" } },
+		// The start: StartSceneManager; the IAP store it waits for; the camera the intro tutorial turns off.
+		{ "StartScene", new[] { "StartSceneManager", "IAPPurchaser", "UnityEngine.Camera", "UnityEngine.EventSystems.EventSystem" } },
+		{ "SocialAccountCheck", new[] { "SocialAccountCheck" } },
+		{ "LoginScene", new[] { "LoginManager" } },
+		// The village (the main menu): VillageManager, and the EventSystem the menus read.
+		{ "scene_village", new[] { "VillageManager", "UnityEngine.EventSystems.EventSystem" } },
+	};
+
 	public static void Register()
 	{
-		SceneManager.RegisterScene("LoginScene", typeof(LoginManager));
-		// The village (the main menu): VillageManager, and the EventSystem the menus read.
-		SceneManager.RegisterScene(VillageManager.VILLAGE_SCENE_BUNDLE, typeof(VillageManager), typeof(EventSystem));
+		foreach (KeyValuePair<string, string[]> scene in s_Roots)
+		{
+			Type[] roots = Array.ConvertAll(scene.Value, GameType);
+			int missing = Array.IndexOf(roots, null);
+			if (missing >= 0)
+			{
+				Console.WriteLine("host: scene " + scene.Key + " left out, its root " + scene.Value[missing] + " is not in the build");
+				continue;
+			}
+			SceneManager.RegisterScene(scene.Key, roots);
+		}
+		SceneManager.sceneLoaded -= OnSceneLoaded;
+		SceneManager.sceneLoaded += OnSceneLoaded;
+	}
+
+	static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+	{
+		if (scene.name == "StartScene")
+		{
+			FillStartScenePrefabs();
+		}
+	}
+
+	// StartSceneManager instantiates introTutorialPrefab, whose IntroTutorialManager runs the intro;
+	// that manager's canvas holds the "Background" it finds by name and the story screen
+	// (TutorialPrefabScreen) it looks up.
+	static void FillStartScenePrefabs()
+	{
+		Type start = GameType("StartSceneManager"), intro = GameType("IntroTutorialManager"), storyScreen = GameType("TutorialPrefabScreen");
+		if (start == null || intro == null || storyScreen == null)
+		{
+			return;
+		}
+		Component manager = (Component)Resources.Load("Prefabs/IntroTutorial", intro);
+		GameObject canvas = (GameObject)intro.GetField("introTutorialCanvasPrefab").GetValue(manager);
+		Child(canvas, "Background");
+		GameObject story = Child(canvas, "StoryScreen");
+		if (story.GetComponent(storyScreen) == null)
+		{
+			story.AddComponent(storyScreen);
+		}
+		foreach (UnityEngine.Object owner in UnityEngine.Object.FindObjectsOfType(start))
+		{
+			start.GetField("introTutorialPrefab").SetValue(owner, manager.gameObject);
+		}
+	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		Transform child = parent.transform.Find(name);
+		if (child != null)
+		{
+			return child.gameObject;
+		}
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		return go;
+	}
+
+	// A type of the game or the engine by full name, or null.
+	static Type GameType(string name)
+	{
+		foreach (Assembly assembly in new[] { typeof(GSStaticData).Assembly, typeof(GameObject).Assembly })
+		{
+			Type type = assembly.GetType(name);
+			if (type != null)
+			{
+				return type;
+			}
+		}
+		return null;
 	}
 }
