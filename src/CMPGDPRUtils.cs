@@ -102,7 +102,8 @@ public class CMPGDPRUtils : MonoBehaviour
 		GameObject target = GameObject.Find(callbackObjectName);
 		if (target == null)
 		{
-			Debug.LogError("CMPGDPRUtils: no object " + callbackObjectName + " to answer");
+			// The object that asked is gone (its scene was left): the answer is only kept.
+			Debug.LogWarning("CMPGDPRUtils: no object " + callbackObjectName + " to answer");
 			return;
 		}
 		target.SendMessage("onGDPRAgree", agreed ? "true" : "false");

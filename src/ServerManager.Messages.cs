@@ -162,6 +162,12 @@ public partial class ServerManager
 			DBTimeHelper.SetLoginTime(response.currentTime);
 		}
 		LevelManager.SetExp(BlitzHelper.currentUser.exp);
+		// The level from the level table of the bindata bundle, which this loads for the start
+		// (AccountLevelDB.ExpToLevel); a login before the start's downloads keeps the server's level.
+		if (MenusABM.Exists() && MenusABM.Get().IsAssetBundleLoaded("bindata"))
+		{
+			LevelManager.SetLevel(DB.AccountLevelDB.GetAccountLevel(BlitzHelper.currentUser.exp));
+		}
 		if (response.eventData != null)
 		{
 			DataManager.OverrideEventData(response.eventData);

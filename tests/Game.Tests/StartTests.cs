@@ -1,0 +1,152 @@
+// The start, as a player runs it: the dev start screen (real_start_scene), the start scene fetching
+// the endpoints, the social check, the first downloads, the login and the logged-in start, then
+// the intro tutorial, which takes a new player into the intro battle and anyone else to the village.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DB;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class StartTests : GameTest
+{
+	public StartTests()
+	{
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+		Scenes.Register();
+	}
+
+	public override void Dispose()
+	{
+		// The game's own restart clears the statics a session leaves behind (login, settings,
+		// databases, tutorial); the engine's reset then ends the scene it asks for.
+		if (ServerManager.Instance != null)
+		{
+			StartSceneManager.RestartGame();
+		}
+		SocialManager.Instance.userCheckinDone = false;
+		base.Dispose();
+		GameServer.Stop();
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", null);
+	}
+
+	static string ActiveScene
+	{
+		get { return SceneManager.GetActiveScene().name; }
+	}
+
+	static bool InVillage()
+	{
+		return VillageManager.Instance != null && VillageManager.Instance.IsReady() && !LoadingManager.Instance.IsLoading();
+	}
+
+	// The dev start screen, its options set as a player sets them, then "start game".
+	static void DevStart(bool newUser, bool doIntro)
+	{
+		if (ActiveScene != Program.FirstScene)
+		{
+			SceneManager.LoadScene(Program.FirstScene);
+		}
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DevStartManager>() != null, 10));
+		PlayerLoop.RunFrame();
+		DevStartManager dev = UnityEngine.Object.FindObjectOfType<DevStartManager>();
+		dev.newUserToggle.isOn = newUser;
+		dev.doIntroToggle.isOn = doIntro;
+		dev.startGame();
+	}
+
+	[Fact]
+	public void ANewPlayerIsLoggedInAndGetsTheIntroBattle()
+	{
+		List<string> scenes = new List<string>();
+		UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => scenes.Add(scene.name);
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			DevStart(true, true);
+			Assert.True(PlayerLoop.RunUntil(() => scenes.Contains(BattleManager.BATTLE_SCENE_BUNDLE), 1200), "no intro battle: " + string.Join(", ", scenes));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+		// The dev start, the endpoints, the social check, the first downloads, the login, the
+		// logged-in start, the intro battle.
+		Assert.Equal(new[] { Program.FirstScene, "StartScene", "SocialAccountCheck", "StartScene", "LoginScene", "StartScene", BattleManager.BATTLE_SCENE_BUNDLE }, scenes.Take(7));
+		Assert.True(LoginManager.loggedIn);
+		Assert.Equal(BlitzPlayerPrefs.GetInt(LoginManager.USER_ID_KEY), BlitzHelper.currentUser.ID);
+		Assert.Equal(100, BattleInitData.GetBattleID());
+		Assert.Equal(2000, BattleInitData.map.ID);
+		Assert.Equal(GSAchievement.data.Count, AchievementManager.Instance.GetActiveAchievementsAsQuests().Count);
+		Assert.Contains(AnalyticsManager.Instance.events, e => e.EventName == "endpoints");
+		// The loading screen showed its progress once the language had loaded.
+		Assert.EndsWith("%", LoadingManager.Instance.bigLoadingText.text);
+	}
+
+	[Fact]
+	public void WithoutTheIntroANewPlayerGetsLevelFiveAndTheIntroMapsWinsAndReachesTheVillage()
+	{
+		DevStart(true, false);
+		Assert.True(PlayerLoop.RunUntil(InVillage, 1200), "no village, in " + ActiveScene);
+
+		LocalUser user = BlitzHelper.currentUser;
+		Assert.True(AccountLevelDB.GetAccountLevel(user.exp) >= 5, "exp " + user.exp);
+		foreach (BattleDB.BattleDBItem battle in BattleDB.GetAllBattles().Values.Where(b => b.mapID == 2000))
+		{
+			Assert.True(user.HasKey(battle.winKey), "no win key " + battle.winKey);
+		}
+		Assert.True(user.HasKey(IntroTutorialManager.KEY_TUTORIAL_END_1));
+		Assert.True(IntroTutorialManager.IsIntroductoryTutorialComplete());
+		Assert.False(IntroTutorialManager.isTutorial);
+		Assert.Equal(GameState.Village, GameStateManager.GetGameState());
+		Assert.Contains(AnalyticsManager.Instance.events, e => e.EventName == "load_screen");
+
+		// A later loading screen shows a tip.
+		PostBattleClearManager.Instance.EnterVillage();
+		Assert.True(PlayerLoop.RunUntil(() => LoadingManager.Instance.loadingTip.text != "", 30), "no tip");
+		Assert.Contains(LoadingManager.Instance.loadingTip.text, GSLoadingTip.data.Values.Select(t => t.localizedText));
+		Assert.True(PlayerLoop.RunUntil(InVillage, 300));
+	}
+
+	[Fact]
+	public void AReturningPlayerLogsBackInWithHisItemsAfterARestart()
+	{
+		DevStart(true, false);
+		Assert.True(PlayerLoop.RunUntil(InVillage, 1200), "no village, in " + ActiveScene);
+		int userID = BlitzHelper.currentUser.ID;
+		int itemID = GSItem.data.Values.First(i => !BlitzHelper.currentUser.items.ContainsKey(i.ID)).ID;
+		bool added = false;
+		ServerManager.Instance.SendMSG_addItem(itemID, 3, false, response => added = response.success);
+		Assert.True(PlayerLoop.RunUntil(() => added, 100));
+
+		StartSceneManager.RestartGame();
+		Assert.True(PlayerLoop.RunUntil(() => ActiveScene == Program.FirstScene, 10));
+		Assert.False(LoginManager.loggedIn);
+		Assert.Null(BlitzHelper.currentUser);
+
+		DevStart(false, true);
+		Assert.True(PlayerLoop.RunUntil(InVillage, 1200), "no village, in " + ActiveScene);
+		Assert.Equal(userID, BlitzHelper.currentUser.ID);
+		Assert.Equal(3, BlitzHelper.currentUser.items[itemID]);
+		Assert.False(IntroTutorialManager.isIntroBattle);
+	}
+
+	[Fact]
+	public void AnEndpointsFileWithoutAGameServerStopsInTheStartScene()
+	{
+		string endpoints = Path.Combine(dataDir, "endpoints.json");
+		File.WriteAllText(endpoints, "{\"gameServer\": \"\", \"assetBundleLocation\": \"\", \"jsonLocation\": \"\", \"enviroment\": \"dev\"}");
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", new Uri(endpoints).AbsoluteUri);
+
+		DevStart(true, true);
+		PlayerLoop.RunFrames(200);
+		Assert.Equal("StartScene", ActiveScene);
+		Assert.True(string.IsNullOrEmpty(Settings.serverAddress));
+		Assert.False(SocialManager.Instance.userCheckinDone);
+		Assert.False(LoginManager.loggedIn);
+		Assert.True(LoadingManager.Instance.IsLoading());
+	}
+}
