@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // PURPOSE: Based on RewardSequencePVP but with new reward display.
-public class RewardSequencePVP2 : MonoBehaviour
+public partial class RewardSequencePVP2 : MonoBehaviour
 {
 	/// <summary>
 	/// Holds the three widgets of one reward slot; a copy is returned by value, but its fields are

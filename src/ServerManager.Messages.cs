@@ -141,6 +141,7 @@ public partial class ServerManager
 		{
 			user.SetGuildGifts(response.gGifts);
 		}
+		ApplyPvp(response, source);
 	}
 
 	private static Character ToCharacter(unitDataObj data)

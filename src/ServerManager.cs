@@ -31,6 +31,12 @@ public partial class ServerManager : Singleton<ServerManager>
 	private int m_UserID;
 	private string m_Password;
 
+	// Messages go out one at a time, in the order they were sent: each waits for the answer to the
+	// one before (so a message sent without a callback, as pvpSetPVPDefender before pvpStartMatch,
+	// reaches the server before the next).
+	private int m_NextTicket;
+	private int m_ServingTicket;
+
 	/// <summary>
 	/// The account this client speaks for (0 before a login).
 	/// </summary>
@@ -96,6 +102,8 @@ public partial class ServerManager : Singleton<ServerManager>
 	public void ClearData()
 	{
 		StopAllCoroutines();
+		m_NextTicket = 0;
+		m_ServingTicket = 0;
 		m_UserID = 0;
 		m_Password = null;
 	}
@@ -123,6 +131,27 @@ public partial class ServerManager : Singleton<ServerManager>
 	}
 
 	private IEnumerator PostRoutine(string msg, string body, Action<JObject, string> onAnswer)
+	{
+		int ticket = m_NextTicket++;
+		while (ticket != m_ServingTicket)
+		{
+			yield return null;
+		}
+		try
+		{
+			IEnumerator send = SendRoutine(msg, body, onAnswer);
+			while (send.MoveNext())
+			{
+				yield return send.Current;
+			}
+		}
+		finally
+		{
+			m_ServingTicket++;
+		}
+	}
+
+	private IEnumerator SendRoutine(string msg, string body, Action<JObject, string> onAnswer)
 	{
 		JObject answer = null;
 		string text = null;

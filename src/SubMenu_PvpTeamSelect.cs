@@ -546,7 +546,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
         maxLevel = character.GetExperience() >= expForRarity;
         Character from = Character.FromCharacter(GSStaticData<GSCharacter>.ByID(character.id), Mathf.Min(character.GetExperience(), expForRarity), rank, -1);
         for (int level = 1; level <= character.awakenedLevel; ++level)
-          from.AddUnitKey(AwakenDB.s_AwakenKeys[level]);
+          from.AddUnitKey(AwakenDB.s_AwakenKeys[level], 1);
         character = from;
       }
       MapHeroPanelData data = new MapHeroPanelData(panelIndex, character, new System.Action<Character, int>(this.ButtonUnitSelected), new System.Action<Character, int>(this.UnitDragStartEvent), new System.Action<Character, int>(this.UnitHoldEvent));

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Core;
 using System;
 
-public class menu_PvpVersusMenu : GameMenu, IGameMenu
+public partial class menu_PvpVersusMenu : GameMenu, IGameMenu
 {
 	public SubMenu_PvpTeamSelect m_TeamSelect;
 	public bool isClosing = false;
