@@ -7,6 +7,7 @@ using System;
 ///   {"id":"1",
 ///    "challengeEventID":"1",
 ///    "battleIndex":1,
+///    "floor":1,
 ///    "battleID":101,
 ///    "rewardItemID":110086,
 ///    "bonusAllyID":""}
@@ -19,6 +20,10 @@ public class GSChallengeEventBattle : GSStaticData<GSChallengeEventBattle>
 	/// The battle's number in its event, from 1.
 	/// </summary>
 	public int battleIndex;
+	/// <summary>
+	/// The ladder's floor the battle stands on; the menu shows one floor's battles at a time.
+	/// </summary>
+	public int floor;
 	public int battleID;
 	public int rewardItemID;
 	public string bonusAllyID;

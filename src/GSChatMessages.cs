@@ -7,6 +7,16 @@ public class GSChatMessages : GSStaticData<GSChatMessages>
 { 
 	static private Dictionary<ChatType, Dictionary<string, GSChatMessages>> s_ByChatTypeId = new Dictionary<ChatType, Dictionary<string, GSChatMessages>>();
 
+	/// <summary>
+	/// Feed lines that the client makes without a GSChatMessages row (the raid event's boost
+	/// ticker, GSRaidEvent.CreatePhaseMessage); numbered after the ChatType kinds, so that the two
+	/// never meet.
+	/// </summary>
+	public enum MessageType
+	{
+		RaidEventBoostLost = 100,
+	}
+
 	public ChatType type;
 	public string bodyLoc;
 	public string headerLoc;

@@ -28,4 +28,8 @@ public enum ItemCategory
     MultipurposeItem = 26,
     DoNothing = 27,
     RaidEventBoost = 28,
+    // Other names the event menus use for three of the categories above.
+    Currency = GiveCurrency,
+    unit = Unit,
+    pet = SpiritPet,
 }

@@ -745,10 +745,10 @@ public class Menu_EventRaidHeroPicker : GameMenu, IGameMenu
             if (!BlitzHelper.currentUser.units.TryGetValue(unitID, out unitToUpdate))
                 continue;
 
-            MapHeroPanelData data = null;
-            if (m_HeroPanelData.TryGetValue(unitToUpdate.unitID, out data))
+            MapHeroPanelData panelData = null;
+            if (m_HeroPanelData.TryGetValue(unitToUpdate.unitID, out panelData))
             {
-                this.LoadUnit(i, data.Character);
+                this.LoadUnit(i, panelData.Character);
                 // Save Loaded Unit
                 PlayerPrefs.SetInt(string.Format(selectedUnitKey, i), unitToUpdate.unitID);
             }

@@ -133,8 +133,8 @@ public class RewardSequenceRaidEvent : MonoBehaviour
 
 	public void ButtonsEvent()
 	{
-		ZoopAnimation.StartZoop(m_OkayButton.gameObject, popIn: true);
-		ZoopAnimation.StartZoop(m_SharedButton.gameObject, popIn: true);
+		ZoopAnimation.StartZoop(m_OkayButton.gameObject, true);
+		ZoopAnimation.StartZoop(m_SharedButton.gameObject, true);
 	}
 
 	#endregion
@@ -166,12 +166,12 @@ public class RewardSequenceRaidEvent : MonoBehaviour
 	private void StatsEvent()
 	{
 		// The progress bar only starts counting once the stats panel has finished popping in.
-		ZoopAnimation.StartZoop(m_StatsAnimation.gameObject, popIn: true, onComplete: ProgressEvent);
+		ZoopAnimation.StartZoop(m_StatsAnimation.gameObject, true, ProgressEvent);
 	}
 
 	private void RewardsEvent()
 	{
-		ZoopAnimation.StartZoop(m_RewardsAnimation.gameObject, popIn: true);
+		ZoopAnimation.StartZoop(m_RewardsAnimation.gameObject, true);
 		m_RewardsAnimationCoroutine = StartCoroutine(m_RewardsAnimation.RewardListItemAnimate());
 	}
 

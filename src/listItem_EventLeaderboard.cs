@@ -90,7 +90,7 @@ public class listItem_EventLeaderboard : MonoBehaviour, ScrollBox2ListItem<Event
 				m_PlayerAvatar.SetupForLocalUser(true, ButtonShowPlayerProfile);
 			}
 			else {
-				m_PlayerAvatar.SetupForRemoteUser(user.avatarID, user.level, 86f, ButtonShowPlayerProfile);
+				m_PlayerAvatar.SetupForRemoteUser(user.avatarID, user.level, 86, ButtonShowPlayerProfile);
 			}
 			m_UserGuildName.text = !string.IsNullOrEmpty(user.guildName) ? user.guildName : LocUtil.Localize("TXT_SCRIPTS_Generic_NoGuild");
 			// The banner needs both a guild name and a flag ID of zero or above; otherwise the

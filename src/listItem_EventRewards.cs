@@ -80,7 +80,7 @@ public class listItem_EventRewards : MonoBehaviour {
 				listItem_HorizontalReward hlistItem;
 				// Currency entries use the currency sprite with the item passed along, instead of
 				// the item's own icon.
-				if (iter.currencyType != BlitzHelper.CurrencyType.NONE) {
+				if (iter.currencyType != LocalUser.CurrencyEnum.none) {
 					hlistItem = listItem_HorizontalReward.InstantiateAsGeneric(ItemDB.CurrencySpritePath(iter.currencyType), q, iter.item, -1);
 				}
 				else {

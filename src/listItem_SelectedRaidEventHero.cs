@@ -34,7 +34,7 @@ public class listItem_SelectedRaidEventHero : MonoBehaviour, ScrollBox2ListItem<
         Setup(m_ScrollBoxData.Character, m_ScrollBoxData.ShowPet,m_ScrollBoxData.OnClick, m_ScrollBoxData.OnHold);
     }
 
-    public void Setup(Character character, bool showPet , Action<Character> onClick, Action<Character> onHold)
+    public void Setup(Character character, bool showPet , Action<Character> onClick, Action<Character> onHold = null)
     {
         m_Character = character;
         m_ShowPet = showPet;

@@ -183,7 +183,7 @@ public class menu_EventRaidTeamSelect : GameMenu, IGameMenu
         {
             // Every owned hero gets an entry. Heroes already in the team are hidden by the filter
             // rather than left out, so removing one from the team brings it back after a Rebuild.
-            list.Add(new RaidEventScrollBoxHeroData(value, inSquad: true, OnCharacterClicked, OnCharacterHeld));
+            list.Add(new RaidEventScrollBoxHeroData(value, true, OnCharacterClicked, OnCharacterHeld));
         }
         // Arguments are swapped to sort in descending order, so the strongest heroes come first.
         list.Sort((RaidEventScrollBoxHeroData x, RaidEventScrollBoxHeroData y) => y.Character.displayPower.CompareTo(x.Character.displayPower));

@@ -5,6 +5,7 @@
 //                    {"success": false, "errorCode": n, "error": "..."}), see Messages.cs
 //   GET  /endpoints  the endpoints file that EndpointManager fetches
 //   POST /analytics  the analytics server: takes anything, answers {}
+//   GET  /news/<name> a news image (Messages.NewsImage), a PNG
 // Start(port) starts it (0 = a free port) and returns its base URL; Stop() ends it.
 using System;
 using System.IO;
@@ -69,6 +70,12 @@ public static class GameServer
 	private static void Answer(HttpListenerContext context)
 	{
 		string path = context.Request.Url.AbsolutePath.TrimEnd('/');
+		byte[] image = path.StartsWith("/news/") ? s_Messages.NewsImage(path.Substring("/news/".Length)) : null;
+		if (image != null)
+		{
+			Write(context, 200, "image/png", image);
+			return;
+		}
 		string answer;
 		int status = 200;
 		if (path == "/endpoints")
@@ -90,11 +97,15 @@ public static class GameServer
 			status = 404;
 			answer = "{\"success\":false,\"errorCode\":404,\"error\":\"not found\"}";
 		}
-		byte[] bytes = Encoding.UTF8.GetBytes(answer);
+		Write(context, status, "application/json", Encoding.UTF8.GetBytes(answer));
+	}
+
+	private static void Write(HttpListenerContext context, int status, string contentType, byte[] bytes)
+	{
 		try
 		{
 			context.Response.StatusCode = status;
-			context.Response.ContentType = "application/json";
+			context.Response.ContentType = contentType;
 			context.Response.ContentLength64 = bytes.Length;
 			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 			context.Response.Close();

@@ -1,0 +1,672 @@
+// Part of the game server stand-in: the timed events. The schedule is the game's GSSchedule table
+// (src/Resources/json/GSSchedule.json, one event of each kind running), sent with the login answer
+// as eventData.schedule; each answer below is computed from the request, the user and the event
+// tables (GSProgressionEvent/Goal, GSRaidEvent, GSRaidEventBoostTier, GSLeaderboardEvent(Reward),
+// GSChallengeEventBattle, GSPersonalEvent, GSNews, GSItem).
+//   progression  personal progress: an "item" event counts the user's items of its progressionId,
+//                an "xp" event the user's exp, any other kind what was reported to it (the raid's
+//                damage); shared progress is the sum over all users. A goal is collected once, only
+//                when its progress is reached; its reward item is added.
+//   raid         the user's team (UpdateRaidEventTeam), the boost (UseRaidEventBoostItem: one boost
+//                item spent, the level raised by the item's val0 up to the last tier) and the
+//                damage a raid battle reports (TeamShareRaid: one raid ticket spent), which is the
+//                linked progression event's progress and the linked leaderboard's points.
+//   leaderboard  points: the linked progression event's personal progress; rank among all users;
+//                a rank's reward is collected once, after the main phase.
+//   news         the running GSNews rows as the news feed; NewsRead marks them read. Their images
+//                are served at GET /news/<name>.png (NewsImage).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+public partial class Messages
+{
+	// refused event messages
+	public const int EVENT_NOT_RUNNING = 20;
+	public const int GOAL_NOT_REACHED = 21;
+	public const int ALREADY_COLLECTED = 22;
+	public const int NOT_ENOUGH_ITEMS = 23;
+	public const int MAX_LEVEL = 24;
+
+	private partial class User
+	{
+		public Dictionary<string, int> reportedProgress = new Dictionary<string, int>();
+		public Dictionary<string, HashSet<string>> collectedGoals = new Dictionary<string, HashSet<string>>();
+		public Dictionary<string, int> dailyActionsUsed = new Dictionary<string, int>();
+		public Dictionary<string, long> dailyActionsReset = new Dictionary<string, long>();
+		public Dictionary<string, int[]> raidTeams = new Dictionary<string, int[]>();
+		public Dictionary<string, int> raidBoostLevel = new Dictionary<string, int>();
+		public Dictionary<string, long> raidBoostTimestamp = new Dictionary<string, long>();
+		public HashSet<string> leaderboardCollected = new HashSet<string>();
+		public Dictionary<string, HashSet<string>> challengeCompleted = new Dictionary<string, HashSet<string>>();
+		public Dictionary<string, HashSet<string>> challengeCollected = new Dictionary<string, HashSet<string>>();
+		public HashSet<string> newsRead = new HashSet<string>();
+	}
+
+	// ---- the login answer's session data ----
+
+	// The schedule, the raid events' data, and the user's event progress (LocalUser reads
+	// "allProgressionEventProgress" and "eventProgress" from the user).
+	private void Login_Events(User user, JObject answer)
+	{
+		JObject schedule = new JObject();
+		foreach (JObject row in m_Data.Table("GSSchedule").OfType<JObject>())
+		{
+			schedule[(string)row["id"]] = row.DeepClone();
+		}
+		answer["eventData"] = new JObject { ["schedule"] = schedule };
+		answer["raidEventData"] = new JObject(RunningRaids().Select(raid => new JProperty(raid, RaidEventData(user, raid, true, true))));
+		JObject userJson = (JObject)answer["user"];
+		userJson["allProgressionEventProgress"] = new JObject(m_Data.Table("GSProgressionEvent").OfType<JObject>()
+			.Select(e => new JProperty((string)e["id"], ProgressionProgress(user, (string)e["id"]))));
+		userJson["eventProgress"] = new JObject { ["challengeEventProgress"] = ChallengeProgressList(user) };
+	}
+
+	// ---- the schedule ----
+
+	private static DateTime Date(JToken value)
+	{
+		return value.Type == JTokenType.Date ? ((DateTime)value).ToUniversalTime() : DateTime.Parse((string)value, null, System.Globalization.DateTimeStyles.AdjustToUniversal);
+	}
+
+	private static DateTime UtcNow()
+	{
+		return DateTimeOffset.FromUnixTimeSeconds(Now()).UtcDateTime;
+	}
+
+	// "pre", "main", "post", or null outside the schedule row's window, as GSSchedule.state reads it.
+	private static string Phase(JObject row)
+	{
+		DateTime now = UtcNow();
+		DateTime start = Date(row["start"]), end = Date(row["end"]);
+		if (now < start.AddHours((double?)row["prePhaseHours"] ?? 0)) return null;
+		if (now < start) return "pre";
+		if (now < end) return "main";
+		if (now < end.AddHours((double?)row["postPhaseHours"] ?? 0)) return "post";
+		return null;
+	}
+
+	private IEnumerable<JObject> ScheduleRows(string eventType)
+	{
+		return m_Data.Table("GSSchedule").OfType<JObject>().Where(row => (string)row["event_type"] == eventType);
+	}
+
+	private JObject ScheduleOf(string eventType, string itemID)
+	{
+		return ScheduleRows(eventType).FirstOrDefault(row => (string)row["scheduleItemID"] == itemID);
+	}
+
+	// The item id of the event of that type linked to the schedule row (same linkingId), or null.
+	private string Linked(JObject row, string eventType)
+	{
+		string link = row == null ? null : (string)row["linkingId"];
+		if (string.IsNullOrEmpty(link)) return null;
+		JObject linked = ScheduleRows(eventType).FirstOrDefault(r => (string)r["linkingId"] == link);
+		return linked == null ? null : (string)linked["scheduleItemID"];
+	}
+
+	private IEnumerable<string> RunningRaids()
+	{
+		return ScheduleRows("RaidEvent").Where(row => Phase(row) != null).Select(row => (string)row["scheduleItemID"]).Distinct();
+	}
+
+	// ---- progression events ----
+
+	// A progression event's id, or the linking id of a schedule row that links one.
+	private string ProgressionEventID(string id)
+	{
+		if (id == null) return null;
+		if (m_Data.Row("GSProgressionEvent", id) != null) return id;
+		JObject linked = ScheduleRows("ProgressionEvent").FirstOrDefault(row => (string)row["linkingId"] == id);
+		return linked == null ? null : (string)linked["scheduleItemID"];
+	}
+
+	private int PersonalProgress(User user, string eventID)
+	{
+		JObject e = m_Data.Row("GSProgressionEvent", eventID);
+		switch ((string)e["progressionType"])
+		{
+			case "item":
+				return user.items.TryGetValue((int)e["progressionId"], out int held) ? held : 0;
+			case "xp":
+				return (int)user.exp;
+			default:
+				return user.reportedProgress.TryGetValue(eventID, out int reported) ? reported : 0;
+		}
+	}
+
+	private int SharedProgress(string eventID)
+	{
+		return m_Users.Values.Sum(u => PersonalProgress(u, eventID));
+	}
+
+	private IEnumerable<JObject> Goals(string eventID)
+	{
+		return m_Data.Table("GSProgressionEventGoal").OfType<JObject>().Where(g => (string)g["progressionEventID"] == eventID);
+	}
+
+	// The daily actions reset at the next UTC midnight; the count starts again after it.
+	private int DailyActionsUsed(User user, string eventID)
+	{
+		long now = Now();
+		if (!user.dailyActionsReset.TryGetValue(eventID, out long reset) || reset <= now)
+		{
+			user.dailyActionsReset[eventID] = (now / 86400 + 1) * 86400;
+			user.dailyActionsUsed[eventID] = 0;
+		}
+		return user.dailyActionsUsed[eventID];
+	}
+
+	private JObject ProgressionProgress(User user, string eventID)
+	{
+		JObject e = m_Data.Row("GSProgressionEvent", eventID);
+		HashSet<string> collected = user.collectedGoals.TryGetValue(eventID, out HashSet<string> c) ? c : new HashSet<string>();
+		return new JObject
+		{
+			["eventID"] = eventID,
+			["personalProgress"] = PersonalProgress(user, eventID),
+			["sharedProgress"] = SharedProgress(eventID),
+			["goals"] = new JObject(Goals(eventID).Select(g => new JProperty((string)g["id"], new JObject { ["collected"] = collected.Contains((string)g["id"]) }))),
+			["dailyActions"] = new JObject
+			{
+				["actions"] = DailyActionsUsed(user, eventID),
+				["resetTimestamp"] = user.dailyActionsReset[eventID],
+				["maxDailyActions"] = (int?)e["maxDailyActions"] ?? 0,
+			},
+		};
+	}
+
+	private JObject Msg_eventGetProgressionEventProgress(User user, JObject data)
+	{
+		string eventID = ProgressionEventID((string)data["eventID"]);
+		if (eventID == null) return Error(UNKNOWN_ID, "no progression event " + data["eventID"]);
+		JObject answer = Ok();
+		answer["progressionEventProgress"] = ProgressionProgress(user, eventID);
+		return answer;
+	}
+
+	// A goal's reward, once its personal (or shared) progress reaches the goal's count, while the
+	// event is shown (pre, main or post phase).
+	private JObject Msg_eventCollectProgressionReward(User user, JObject data)
+	{
+		string eventID = ProgressionEventID((string)data["eventID"]);
+		string goalID = (string)data["goalID"];
+		JObject goal = eventID == null ? null : Goals(eventID).FirstOrDefault(g => (string)g["id"] == goalID);
+		if (goal == null) return Error(UNKNOWN_ID, "no goal " + goalID + " in event " + data["eventID"]);
+		JObject row = ScheduleOf("ProgressionEvent", eventID);
+		if (row == null || Phase(row) == null) return Error(EVENT_NOT_RUNNING, "event " + eventID + " is not running");
+		int progress = (string)goal["goalType"] == "shared" ? SharedProgress(eventID) : PersonalProgress(user, eventID);
+		if (progress < (int)goal["requiredCount"]) return Error(GOAL_NOT_REACHED, "goal " + goalID + " needs " + goal["requiredCount"] + ", progress " + progress);
+		if (!user.collectedGoals.TryGetValue(eventID, out HashSet<string> collected)) user.collectedGoals[eventID] = collected = new HashSet<string>();
+		if (!collected.Add(goalID)) return Error(ALREADY_COLLECTED, "goal " + goalID + " was collected");
+		JObject answer = GiveItem(user, (int)goal["rewardItemID"], 1);
+		answer["progressionEventProgress"] = ProgressionProgress(user, eventID);
+		return answer;
+	}
+
+	// An item added to the user's inventory, as an answer's itemsAdded.
+	private JObject GiveItem(User user, int itemID, int quantity)
+	{
+		user.items[itemID] = (user.items.TryGetValue(itemID, out int n) ? n : 0) + quantity;
+		JObject answer = Ok();
+		answer["itemsAdded"] = new JArray(new JObject { ["itemID"] = itemID, ["quantity"] = quantity });
+		return answer;
+	}
+
+	// ---- leaderboards ----
+
+	// A leaderboard event's points: the personal progress of the progression event linked to it.
+	private int LeaderboardPoints(User user, string leaderboardID)
+	{
+		string progression = Linked(ScheduleOf("LeaderboardEvent", leaderboardID), "ProgressionEvent");
+		return progression == null ? 0 : PersonalProgress(user, progression);
+	}
+
+	// The users with points, best first (ties by user id).
+	private List<User> Ranked(string leaderboardID)
+	{
+		return m_Users.Values.Where(u => LeaderboardPoints(u, leaderboardID) > 0)
+			.OrderByDescending(u => LeaderboardPoints(u, leaderboardID)).ThenBy(u => u.id).ToList();
+	}
+
+	private int Rank(User user, string leaderboardID)
+	{
+		return Ranked(leaderboardID).IndexOf(user) + 1;
+	}
+
+	private JObject RankingUser(User user, string leaderboardID, int rank)
+	{
+		return new JObject
+		{
+			["userID"] = user.id, ["username"] = user.username, ["level"] = user.level, ["rank"] = rank,
+			["index"] = rank, ["avatarID"] = user.avatarClassID, ["points"] = LeaderboardPoints(user, leaderboardID),
+		};
+	}
+
+	private JObject PersonalReward(string leaderboardID, int rank)
+	{
+		return m_Data.Table("GSLeaderboardEventReward").OfType<JObject>().FirstOrDefault(r =>
+			(string)r["leaderboardEventID"] == leaderboardID && (string)r["type"] == "personal" && (int)r["startRank"] <= rank && rank <= (int)r["endRank"]);
+	}
+
+	private JObject Ranking(User user, string leaderboardID)
+	{
+		int rank = Rank(user, leaderboardID);
+		return new JObject
+		{
+			["points"] = LeaderboardPoints(user, leaderboardID),
+			["rank"] = rank,
+			["isRanked"] = rank > 0 && PersonalReward(leaderboardID, rank) != null,
+			["collected"] = user.leaderboardCollected.Contains(leaderboardID),
+		};
+	}
+
+	private JObject Msg_GetLeaderboardRanking(User user, JObject data)
+	{
+		string id = (string)data["scheduleItemID"];
+		if (m_Data.Row("GSLeaderboardEvent", id) == null) return Error(UNKNOWN_ID, "no leaderboard event " + id);
+		JObject answer = Ok();
+		answer["userRanking"] = Ranking(user, id);
+		answer["guildRanking"] = new JObject { ["points"] = 0, ["rank"] = 0, ["isRanked"] = false, ["collected"] = false };
+		return answer;
+	}
+
+	private JObject Msg_GetLeaderboardUserAndGuildPoints(User user, JObject data)
+	{
+		string id = (string)data["scheduleItemID"];
+		if (m_Data.Row("GSLeaderboardEvent", id) == null) return Error(UNKNOWN_ID, "no leaderboard event " + id);
+		JObject answer = Ok();
+		answer["user_rank"] = Rank(user, id);
+		answer["user_points"] = LeaderboardPoints(user, id);
+		answer["guild_rank"] = 0;
+		answer["guild_points"] = 0;
+		return answer;
+	}
+
+	// 50 rows from fromRank (1 = the top).
+	private JObject Msg_GetEventPlayerLeaderboard(User user, JObject data)
+	{
+		string id = (string)data["eventID"];
+		int from = Math.Max(1, (int?)data["fromRank"] ?? 1);
+		List<User> ranked = Ranked(id);
+		JObject answer = Ok();
+		answer["users"] = new JArray(ranked.Skip(from - 1).Take(50).Select((u, i) => RankingUser(u, id, from + i)));
+		return answer;
+	}
+
+	// The rows around the user's rank (the top rows when unranked).
+	private JObject Msg_GetEventPlayerLeaderboardAtUserRange(User user, JObject data)
+	{
+		int rank = Rank(user, (string)data["eventID"]);
+		data["fromRank"] = Math.Max(1, rank - 25);
+		return Msg_GetEventPlayerLeaderboard(user, data);
+	}
+
+	// The stand-in keeps no guild points: the guild boards are empty.
+	private JObject Msg_GetEventGuildLeaderboard(User user, JObject data)
+	{
+		JObject answer = Ok();
+		answer["guilds"] = new JArray();
+		return answer;
+	}
+
+	private JObject Msg_GetEventGuildLeaderboardAtUserRange(User user, JObject data)
+	{
+		return Msg_GetEventGuildLeaderboard(user, data);
+	}
+
+	private JObject Msg_GetEventPointsForGuildUsers(User user, JObject data)
+	{
+		JObject answer = Ok();
+		answer["users"] = new JArray();
+		return answer;
+	}
+
+	// The personal reward of the user's rank, once the event's main phase is over.
+	private JObject Msg_CollectPersonalLeaderboardReward(User user, JObject data)
+	{
+		string id = (string)data["eventID"];
+		JObject row = ScheduleOf("LeaderboardEvent", id);
+		if (row == null) return Error(UNKNOWN_ID, "no leaderboard event " + id);
+		if (Phase(row) != "post") return Error(EVENT_NOT_RUNNING, "leaderboard " + id + " is not over");
+		JObject reward = PersonalReward(id, Rank(user, id));
+		if (reward == null) return Error(GOAL_NOT_REACHED, "no reward for rank " + Rank(user, id));
+		if (!user.leaderboardCollected.Add(id)) return Error(ALREADY_COLLECTED, "leaderboard " + id + " was collected");
+		return GiveItem(user, (int)reward["itemID"], 1);
+	}
+
+	private JObject Msg_CollectGuildLeaderboardReward(User user, JObject data)
+	{
+		return Error(GOAL_NOT_REACHED, "no guild rank in " + data["eventID"]);
+	}
+
+	// ---- personal events ----
+
+	// The personal event's schedule row, starting now and lasting its durationHrs.
+	private JObject Msg_GetPersonalEventSchedule(User user, JObject data)
+	{
+		JObject personal = m_Data.Row("GSPersonalEvent", (string)data["eventID"]);
+		if (personal == null) return Error(UNKNOWN_ID, "no personal event " + data["eventID"]);
+		string scheduleID = (string)personal["scheduleID"];
+		JObject row = m_Data.Table("GSSchedule").OfType<JObject>().FirstOrDefault(r => (string)r["id"] == scheduleID || (string)r["scheduleItemID"] == scheduleID);
+		if (row == null) return Error(UNKNOWN_ID, "no schedule " + scheduleID);
+		JObject mine = (JObject)row.DeepClone();
+		DateTime now = UtcNow();
+		mine["start"] = now;
+		mine["end"] = now.AddHours((double)personal["durationHrs"]);
+		mine["isPersonal"] = true;
+		JObject answer = Ok();
+		answer["personalEventSchedule"] = new JObject { [(string)row["id"]] = mine };
+		return answer;
+	}
+
+	// ---- challenge events ----
+
+	private JArray ChallengeProgressList(User user)
+	{
+		return new JArray(m_Data.Table("GSChallengeEventBattle").OfType<JObject>().Select(b => (string)b["challengeEventID"]).Distinct().Select(id => new JObject
+		{
+			["eventID"] = id,
+			["completed"] = new JArray((user.challengeCompleted.TryGetValue(id, out HashSet<string> done) ? done : new HashSet<string>()).ToArray()),
+			["collected"] = new JArray((user.challengeCollected.TryGetValue(id, out HashSet<string> got) ? got : new HashSet<string>()).ToArray()),
+		}));
+	}
+
+	// A won checkpoint battle's reward, once.
+	private JObject Msg_eventCollectChallengeEventBattleRewards(User user, JObject data)
+	{
+		JObject battle = m_Data.Row("GSChallengeEventBattle", (string)data["battleID"]);
+		if (battle == null) return Error(UNKNOWN_ID, "no challenge battle " + data["battleID"]);
+		string eventID = (string)battle["challengeEventID"];
+		if (!user.challengeCompleted.TryGetValue(eventID, out HashSet<string> done) || !done.Contains((string)battle["id"]))
+			return Error(GOAL_NOT_REACHED, "challenge battle " + battle["id"] + " is not won");
+		if (!user.challengeCollected.TryGetValue(eventID, out HashSet<string> got)) user.challengeCollected[eventID] = got = new HashSet<string>();
+		if (!got.Add((string)battle["id"])) return Error(ALREADY_COLLECTED, "challenge battle " + battle["id"] + " was collected");
+		JObject answer = GiveItem(user, (int)battle["rewardItemID"], 1);
+		answer["eventProgress"] = new JObject { ["challengeEventProgress"] = ChallengeProgressList(user) };
+		return answer;
+	}
+
+	// ---- raid events ----
+
+	private JObject BoostTier(string raidID, int level)
+	{
+		return m_Data.Table("GSRaidEventBoostTier").OfType<JObject>().FirstOrDefault(t =>
+			(string)t["eventID"] == raidID && (int)t["minLevel"] <= level && level <= (int)t["maxLevel"]);
+	}
+
+	private int MaxBoostLevel(string raidID)
+	{
+		return m_Data.Table("GSRaidEventBoostTier").OfType<JObject>().Where(t => (string)t["eventID"] == raidID).Select(t => (int)t["maxLevel"]).DefaultIfEmpty(0).Max();
+	}
+
+	// The boost level now: each level decays after its tier's decayPeriod, counted from the last
+	// level up, as RaidEventBoostData.GetCurrentLevel reads it.
+	private int BoostLevel(User user, string raidID)
+	{
+		int level = user.raidBoostLevel.TryGetValue(raidID, out int l) ? l : 0;
+		long time = user.raidBoostTimestamp.TryGetValue(raidID, out long ts) ? ts : 0;
+		long now = Now();
+		while (level > 0)
+		{
+			JObject tier = BoostTier(raidID, level);
+			if (tier == null) return 0;
+			time += (long)tier["decayPeriod"];
+			if (time > now) break;
+			level--;
+		}
+		return level;
+	}
+
+	private JObject RaidEventData(User user, string raidID, bool teams, bool boost)
+	{
+		JObject raid = m_Data.Row("GSRaidEvent", raidID);
+		string leaderboard = Linked(ScheduleOf("RaidEvent", raidID), "LeaderboardEvent");
+		JObject data = new JObject
+		{
+			["eventID"] = raidID,
+			["personalRank"] = leaderboard == null ? 0 : Rank(user, leaderboard),
+			["nextAvailableTeamUserID"] = user.raidTeams.ContainsKey(raidID) ? user.id : 0,
+		};
+		if (teams)
+		{
+			data["guildTeams"] = new JObject(m_Users.Values.Where(u => u.raidTeams.ContainsKey(raidID))
+				.Select(u => new JProperty(u.id.ToString(), new JArray(u.raidTeams[raidID].Select((unitID, slot) => RaidUnit(u, unitID, slot))))));
+		}
+		if (boost)
+		{
+			data["guildBoost"] = new JObject
+			{
+				["eventID"] = raidID,
+				["currentLevel"] = user.raidBoostLevel.TryGetValue(raidID, out int level) ? level : (int?)raid["startingBoostLevel"] ?? 0,
+				["lastLevelTSAsUnixTimestamp"] = user.raidBoostTimestamp.TryGetValue(raidID, out long ts) ? ts : 0,
+			};
+		}
+		return data;
+	}
+
+	private JObject RaidUnit(User user, int unitID, int slot)
+	{
+		JObject unit = user.units[unitID];
+		return new JObject
+		{
+			["userID"] = user.id, ["username"] = user.username, ["userLevel"] = user.level, ["avatarID"] = user.avatarClassID,
+			["slot"] = slot, ["unitID"] = unitID, ["availability"] = "Available", ["classID"] = unit["classID"],
+			["rank"] = unit["rank"], ["exp"] = unit["exp"], ["unitKeys"] = unit["unitKeys"],
+		};
+	}
+
+	private JObject RaidAnswer(User user, string raidID, bool teams, bool boost)
+	{
+		JObject answer = Ok();
+		answer["raidEventData"] = new JObject { [raidID] = RaidEventData(user, raidID, teams, boost) };
+		return answer;
+	}
+
+	private string RaidID(JObject data)
+	{
+		string id = (string)data["eventID"];
+		return m_Data.Row("GSRaidEvent", id) != null ? id : null;
+	}
+
+	private JObject Msg_GetRaidEventData(User user, JObject data)
+	{
+		string raidID = RaidID(data);
+		return raidID == null ? Error(UNKNOWN_ID, "no raid event " + data["eventID"]) : RaidAnswer(user, raidID, true, true);
+	}
+
+	private JObject Msg_GetRaidEventTeams(User user, JObject data)
+	{
+		string raidID = RaidID(data);
+		return raidID == null ? Error(UNKNOWN_ID, "no raid event " + data["eventID"]) : RaidAnswer(user, raidID, true, false);
+	}
+
+	private JObject Msg_GetRaidEventBoost(User user, JObject data)
+	{
+		string raidID = RaidID(data);
+		return raidID == null ? Error(UNKNOWN_ID, "no raid event " + data["eventID"]) : RaidAnswer(user, raidID, false, true);
+	}
+
+	// The team the user lends the raid: its own heroes, at most the event's userDonatedHeroes.
+	private JObject Msg_UpdateRaidEventTeam(User user, JObject data)
+	{
+		string raidID = RaidID(data);
+		if (raidID == null) return Error(UNKNOWN_ID, "no raid event " + data["eventID"]);
+		int[] unitIDs = data["unitIDs"].ToObject<int[]>();
+		int max = (int?)m_Data.Row("GSRaidEvent", raidID)["userDonatedHeroes"] ?? 0;
+		if (unitIDs.Length == 0 || unitIDs.Length > max) return Error(BAD_REQUEST, "a raid team holds 1 to " + max + " heroes");
+		if (unitIDs.Any(id => !user.units.ContainsKey(id)) || unitIDs.Distinct().Count() != unitIDs.Length) return Error(UNKNOWN_ID, "not the user's heroes");
+		user.raidTeams[raidID] = unitIDs;
+		return RaidAnswer(user, raidID, true, false);
+	}
+
+	// One boost item spent during the main phase: the level rises by the item's val0 (at least 1),
+	// up to the event's last tier, and its decay starts again now.
+	private JObject Msg_UseRaidEventBoostItem(User user, JObject data)
+	{
+		string raidID = RaidID(data);
+		if (raidID == null) return Error(UNKNOWN_ID, "no raid event " + data["eventID"]);
+		if (Phase(ScheduleOf("RaidEvent", raidID)) != "main") return Error(EVENT_NOT_RUNNING, "raid " + raidID + " is not running");
+		int itemID = (int)data["itemID"];
+		JObject item = m_Data.Item(itemID);
+		if (item == null || (int)item["category"] != 28) return Error(UNKNOWN_ID, "item " + itemID + " is no raid boost");
+		if (!user.items.TryGetValue(itemID, out int held) || held <= 0) return Error(NOT_ENOUGH_ITEMS, "no item " + itemID + " left");
+		int level = BoostLevel(user, raidID);
+		int max = MaxBoostLevel(raidID);
+		if (level >= max) return Error(MAX_LEVEL, "the boost is at its last level " + max);
+		user.items[itemID] = held - 1;
+		user.raidBoostLevel[raidID] = Math.Min(max, level + Math.Max(1, (int?)item["val0"] ?? 1));
+		user.raidBoostTimestamp[raidID] = Now();
+		JObject answer = RaidAnswer(user, raidID, false, true);
+		answer["removedItems"] = new JArray(new JObject { ["itemID"] = itemID, ["quantity"] = 1 });
+		return answer;
+	}
+
+	// A raid battle's report: the damage dealt to the running raid's titan, with the team of
+	// teamUserName. It spends one ticket (the linked progression event's dailyActionItemID) and adds
+	// the damage to that event's progress (and so to the linked leaderboard's points).
+	private JObject Msg_TeamShareRaid(User user, JObject data)
+	{
+		string raidID = ScheduleRows("RaidEvent").Where(row => Phase(row) == "main").Select(row => (string)row["scheduleItemID"]).FirstOrDefault();
+		if (raidID == null) return Error(EVENT_NOT_RUNNING, "no raid is running");
+		int damage = (int)data["damage"];
+		if (damage < 0) return Error(BAD_REQUEST, "negative damage");
+		string progression = Linked(ScheduleOf("RaidEvent", raidID), "ProgressionEvent");
+		if (progression == null) return Error(UNKNOWN_ID, "raid " + raidID + " has no progression event");
+		int ticket = (int?)m_Data.Row("GSProgressionEvent", progression)["dailyActionItemID"] ?? 0;
+		JArray removed = new JArray();
+		if (ticket > 0)
+		{
+			if (!user.items.TryGetValue(ticket, out int held) || held <= 0) return Error(NOT_ENOUGH_ITEMS, "no raid ticket " + ticket + " left");
+			user.items[ticket] = held - 1;
+			removed.Add(new JObject { ["itemID"] = ticket, ["quantity"] = 1 });
+		}
+		user.reportedProgress[progression] = (user.reportedProgress.TryGetValue(progression, out int p) ? p : 0) + damage;
+		JObject answer = RaidAnswer(user, raidID, false, false);
+		answer["removedItems"] = removed;
+		answer["progressionEventProgress"] = ProgressionProgress(user, progression);
+		return answer;
+	}
+
+	// ---- news ----
+
+	private JObject NewsEntry(User user, JObject news, JObject row)
+	{
+		string id = (string)news["id"];
+		return new JObject
+		{
+			["id"] = id,
+			["newsType"] = "event",
+			["newsEnableTime"] = new DateTimeOffset(Date(row["start"])).ToUnixTimeSeconds(),
+			["newsPriority"] = (int)((double?)row["priority"] ?? 0),
+			["isRead"] = user.newsRead.Contains(id),
+			["startTime"] = new DateTimeOffset(Date(row["start"])).ToUnixTimeSeconds(),
+			["endTime"] = new DateTimeOffset(Date(row["end"])).ToUnixTimeSeconds(),
+			["title"] = news["title"],
+			["subtitle"] = news["rightText"],
+			["mainImage"] = id + "_main.png",
+			["mainText"] = news["desc"],
+			["moreInfoImage"] = id + "_info.png",
+			["moreInfoText"] = news["bottomText"],
+			["EventScheduleID"] = row["id"],
+		};
+	}
+
+	// The news of the running GSNews rows (their schedule in its main phase).
+	private IEnumerable<JObject> RunningNews(User user)
+	{
+		foreach (JObject news in m_Data.Table("GSNews").OfType<JObject>())
+		{
+			JObject row = ScheduleOf("News", (string)news["id"]);
+			if (row != null && Phase(row) == "main") yield return NewsEntry(user, news, row);
+		}
+	}
+
+	private JObject Msg_GetNews(User user, JObject data)
+	{
+		JObject answer = Ok();
+		answer["news"] = new JArray(RunningNews(user));
+		return answer;
+	}
+
+	private JObject Msg_NewsRead(User user, JObject data)
+	{
+		string[] ids = data["newsIDs"].ToObject<string[]>();
+		HashSet<string> running = new HashSet<string>(RunningNews(user).Select(n => (string)n["id"]));
+		string unknown = ids.FirstOrDefault(id => !running.Contains(id));
+		if (unknown != null) return Error(UNKNOWN_ID, "no news " + unknown);
+		user.newsRead.UnionWith(ids);
+		return Ok();
+	}
+
+	// A news image: a plain PNG, 128x64 for a main image and 64x64 for another, named
+	// <news id>_<kind>.png after a running or past GSNews row; null for any other name.
+	public byte[] NewsImage(string name)
+	{
+		string[] parts = Path.GetFileNameWithoutExtension(name).Split('_');
+		if (!name.EndsWith(".png") || parts.Length < 2) return null;
+		string id = string.Join("_", parts.Take(parts.Length - 1));
+		lock (m_Lock)
+		{
+			if (m_Data.Row("GSNews", id) == null) return null;
+		}
+		return Png(parts[parts.Length - 1] == "main" ? 128 : 64, 64);
+	}
+
+	// A grey RGB PNG of that size.
+	private static byte[] Png(int width, int height)
+	{
+		MemoryStream png = new MemoryStream();
+		png.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 });
+		byte[] header = new byte[13];
+		BigEndian(header, 0, width);
+		BigEndian(header, 4, height);
+		header[8] = 8;
+		header[9] = 2;
+		Chunk(png, "IHDR", header);
+		MemoryStream pixels = new MemoryStream();
+		using (ZLibStream zlib = new ZLibStream(pixels, CompressionLevel.Fastest, true))
+		{
+			byte[] line = Enumerable.Repeat((byte)0x80, 1 + width * 3).ToArray();
+			line[0] = 0;
+			for (int y = 0; y < height; y++) zlib.Write(line);
+		}
+		Chunk(png, "IDAT", pixels.ToArray());
+		Chunk(png, "IEND", new byte[0]);
+		return png.ToArray();
+	}
+
+	private static void Chunk(Stream png, string type, byte[] data)
+	{
+		byte[] length = new byte[4];
+		BigEndian(length, 0, data.Length);
+		png.Write(length);
+		byte[] typed = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+		png.Write(typed);
+		byte[] crc = new byte[4];
+		BigEndian(crc, 0, (int)Crc32(typed));
+		png.Write(crc);
+	}
+
+	private static void BigEndian(byte[] buffer, int offset, int value)
+	{
+		buffer[offset] = (byte)(value >> 24);
+		buffer[offset + 1] = (byte)(value >> 16);
+		buffer[offset + 2] = (byte)(value >> 8);
+		buffer[offset + 3] = (byte)value;
+	}
+
+	private static uint Crc32(byte[] data)
+	{
+		uint crc = 0xFFFFFFFF;
+		foreach (byte b in data)
+		{
+			crc ^= b;
+			for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+		}
+		return ~crc;
+	}
+}

@@ -1,0 +1,211 @@
+// The timed events against the game server stand-in, as the village runs them: the tracker badges
+// of the running events (an ended one dropped), a progression reward collected once its goal is
+// reached, a raid's boost used and a raid battle reported, and the news marked read.
+using System;
+using System.IO;
+using System.Linq;
+using ServerObjects;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class EventTests : GameTest
+{
+	public EventTests()
+	{
+		BinData.Build(Path.Combine(Application.dataPath, "Bundles"));
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+		Scenes.Register();
+		LoginTests.FetchEndpoints();
+		LoginTests.LoginScene();
+		Assert.True(LoginManager.loggedIn);
+	}
+
+	public override void Dispose()
+	{
+		base.Dispose();
+		GameServer.Stop();
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", null);
+		LoginManager.Reset();
+		Settings.serverAddress = string.Empty;
+		DBTimeHelper.SetLoginTime(0);
+	}
+
+	// A message sent as the game sends it, and its answer once it came.
+	internal static ServerObj_Response Answer(Action<Action<ServerObj_Response>> send)
+	{
+		ServerObj_Response response = null;
+		send(r => response = r);
+		Assert.True(PlayerLoop.RunUntil(() => response != null, 100), "no answer");
+		return response;
+	}
+
+	// The player's level raised by the server's exp, as a battle's exp raises it.
+	static void ReachLevel(int level)
+	{
+		long exp = DB.AccountLevelDB.GetAccountLevelData(level).exp - BlitzHelper.currentUser.exp;
+		ServerManager.Instance.SendMSG_giveUserExp(exp);
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetLevel() == level, 100));
+	}
+
+	// The village, its tracker row ready as the intro tutorial's end leaves it.
+	static VillageManager EnterVillage()
+	{
+		SceneManager.LoadScene(VillageManager.VILLAGE_SCENE_BUNDLE);
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), 10));
+		VillageManager.Instance.m_TrackingBadgeList.SetReadyToTrack();
+		PlayerLoop.RunFrames(2);
+		return VillageManager.Instance;
+	}
+
+	static string[] Badges(VillageManager village)
+	{
+		Transform row = village.m_TrackingBadgeList.transform.Find("m_TrackingBadgeParent");
+		return row.Cast<Transform>().Where(badge => badge.GetComponent<listItem_TrackerBadge>() != null).Select(badge => badge.name).ToArray();
+	}
+
+	[Fact]
+	public void TheBadgesShowTheRunningEventsAndDropOneThatEnded()
+	{
+		VillageManager village = EnterVillage();
+		// A new player: the first three running events by priority that show a badge at level 1.
+		Assert.Equal(new[] { "Badge_xp1", "Badge_inv1", "Badge_ch1" }, Badges(village));
+
+		Commands.Click("Badge_xp1");
+		PlayerLoop.RunFrames(5);
+		Menu_EventXP xpMenu = VillageManager.TryGetMenu<Menu_EventXP>();
+		Assert.NotNull(xpMenu);
+		xpMenu.CloseMenu();
+		PlayerLoop.RunFrames(5);
+
+		// The server's clock past the XP event's end: the schedule manager's next check drops it.
+		ExpEvent xp = ExpEvent.currentEvent;
+		DBTimeHelper.SetLoginTime(DBTimeHelper.ConvertToTimestamp(xp.schedule.end) + 2);
+		PlayerLoop.RunFrames(45);
+		Assert.Equal(new[] { "Badge_inv1", "Badge_ch1" }, Badges(village));
+		Assert.Null(ExpEvent.currentEvent);
+	}
+
+	[Fact]
+	public void AProgressionRewardIsRefusedBeforeItsGoalAndCollectedOnce()
+	{
+		ReachLevel(3);
+		VillageManager village = EnterVillage();
+		Assert.Equal(new[] { "Badge_news1", "Badge_pe1", "Badge_raid1" }, Badges(village));
+
+		Commands.Click("Badge_pe1");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_EventProgression>() != null, 100));
+		ProgressionEvent progression = ProgressionEvent.currentEvent;
+		Assert.Equal("pe1", progression.id);
+		GSProgressionEventGoal goal = progression.GetNextPersonalGoalByProgress(progression.personalProgress);
+		Assert.Equal(0, progression.personalProgress);
+
+		ServerObj_Response refused = Answer(cb => ServerManager.Instance.SendMSG_eventCollectProgressionReward("pe1", goal.id, cb));
+		Assert.False(refused.success);
+		Assert.Equal(Messages.GOAL_NOT_REACHED, refused.errorCode);
+		Assert.False(progression.HasGoalsNeedingCollection());
+
+		// The event's tokens gained: the personal progress reaches the first goal.
+		Answer(cb => ServerManager.Instance.SendMSG_addItem(progression.progressionId, goal.requiredCount, false, cb));
+		ProgressionEventProgress progress = null;
+		ServerManager.Instance.SendMSG_eventGetProgressionEventProgress(progression.schedule.linkingId, p => progress = p);
+		Assert.True(PlayerLoop.RunUntil(() => progress != null, 100));
+		Assert.Equal(goal.requiredCount, progression.personalProgress);
+		Assert.Equal(new[] { goal.id }, progression.GetGoalsNeedingCollection().Select(g => g.id));
+
+		ServerObj_Response collected = Answer(cb => ServerManager.Instance.SendMSG_eventCollectProgressionReward("pe1", goal.id, cb));
+		Assert.True(collected.success, collected.error);
+		Assert.Equal(1, BlitzHelper.currentUser.items[goal.rewardItemID]);
+		Assert.True(progression.GetProgress().IsGoalCollected(goal.id));
+		Assert.False(progression.HasGoalsNeedingCollection());
+		Assert.Equal(Messages.ALREADY_COLLECTED, Answer(cb => ServerManager.Instance.SendMSG_eventCollectProgressionReward("pe1", goal.id, cb)).errorCode);
+	}
+
+	[Fact]
+	public void ARaidBoostIsUsedAndARaidBattleReported()
+	{
+		ReachLevel(3);
+		VillageManager village = EnterVillage();
+		Commands.Click("Badge_raid1");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_EventRaid>() != null, 100));
+		RaidEvent raid = RaidEvent.currentEvent;
+		RaidEventManager raids = Singleton<RaidEventManager>.Instance;
+		Assert.Equal(0, raids.GetCachedBoost(raid.id).GetCurrentLevel());
+
+		// The menu's potion button lists the boost items; a row's tap spends one and raises the boost a level.
+		int potions = BlitzHelper.currentUser.items[28001];
+		Commands.Call("menu_EventRaid.OnPotionButtonClicked");
+		PlayerLoop.RunFrames(2);
+		Commands.Call("listItem_EventRaidRagePotion.ButtonPressed");
+		Assert.True(PlayerLoop.RunUntil(() => raids.GetCachedBoost(raid.id).GetCurrentLevel() == 1, 100));
+		Assert.Equal(potions - 1, BlitzHelper.currentUser.items[28001]);
+		for (int i = 2; i <= potions; i++)
+		{
+			RaidEventBoostData boost = null;
+			raids.UseBoostItem(raid.id, 28001, b => boost = b);
+			Assert.True(PlayerLoop.RunUntil(() => boost != null, 100));
+			Assert.Equal(i, boost.GetCurrentLevel());
+			Assert.Equal(potions - i, BlitzHelper.currentUser.items[28001]);
+		}
+		Assert.Equal(Messages.NOT_ENOUGH_ITEMS, Answer(cb => ServerManager.Instance.SendMSG_UseRaidEventBoostItem(raid.id, 28001, cb)).errorCode);
+		Assert.Equal(potions, raids.GetCachedBoost(raid.id).GetCurrentLevel());
+
+		// The battle's damage reported: the raid's progress and the player's rank follow, a ticket is spent.
+		int tickets = BlitzHelper.currentUser.items[raid.DailyActionItemID];
+		ServerObj_Response report = Answer(cb => ServerManager.Instance.SendMsg_TeamShareRaid(1200, BlitzHelper.currentUser.GetUsername(), new BattleCharacter[0], cb));
+		Assert.True(report.success, report.error);
+		Assert.Equal(1200, raid.GetCurrentProgress());
+		Assert.Equal(tickets - 1, raid.DailyActionsRemaining);
+		Assert.Equal(1, raids.GetCachedEventData(raid.id).PersonalRank);
+		Assert.Equal("raid1_0", raid.GetCurrentPhase().id);
+	}
+
+	[Fact]
+	public void TheNewsIsFetchedWithItsImagesAndMarkedRead()
+	{
+		ReachLevel(2);
+		// The news images' address: the running stand-in's (the data names its default address).
+		GSStaticData<GSProperties>.RuntimeFill(GSStaticData<GSProperties>.data.Values.Select(p => p.id == "news url prefix"
+			? new GSProperties { id = p.id, value = GameServer.BaseUrl + "news/" } : p).ToDictionary(p => p.id));
+
+		NewsManager.CheckForNews();
+		Assert.True(PlayerLoop.RunUntil(() => NewsManager.GetNews() != null && NewsManager.GetNews().Count > 0 && NewsManager.AllSpritesLoaded(), 100));
+		ServerObjects.News news = NewsManager.GetNewsByID("news1");
+		Assert.False(news.isRead);
+		Assert.True(NewsManager.IsNewNewsFound());
+		Assert.Equal(128, Singleton<NewsManager>.Instance.GetSprite(news.mainImage).texture.width);
+
+		NewsManager.MarkNewsRead("news1");
+		Assert.True(PlayerLoop.RunUntil(() => news.isRead, 100));
+		Assert.False(NewsManager.IsNewNewsFound());
+		ServerObj_Response again = Answer(cb => ServerManager.Instance.SendMSG_GetNews("English", cb));
+		Assert.True(again.news.Single(n => n.id == "news1").isRead);
+		Assert.Equal(Messages.UNKNOWN_ID, Answer(cb => ServerManager.Instance.SendMSG_NewsRead(new[] { "news_old" }, cb)).errorCode);
+	}
+
+	[Fact]
+	public void TheServerRefusesWhatTheEventRulesForbid()
+	{
+		int[] heroes = BlitzHelper.currentUser.units.Keys.ToArray();
+		// A raid team is the player's own heroes, at most the event's donated count (2).
+		Assert.Equal(Messages.BAD_REQUEST, Answer(cb => ServerManager.Instance.SendMSG_UpdateRaidEventTeam("raid1", heroes.Take(3).ToArray(), cb)).errorCode);
+		Assert.Equal(Messages.UNKNOWN_ID, Answer(cb => ServerManager.Instance.SendMSG_UpdateRaidEventTeam("raid1", new[] { 999 }, cb)).errorCode);
+		RaidEventUnitData[] team = null;
+		Action<RaidEventUnitData[]> teamUpdated = t => team = t;
+		RaidEventManager.OnUserTeamUpdated += teamUpdated;
+		Singleton<RaidEventManager>.Instance.UpdateUserTeam("raid1", heroes.Take(2).ToArray(), () => { });
+		Assert.True(PlayerLoop.RunUntil(() => team != null, 100));
+		RaidEventManager.OnUserTeamUpdated -= teamUpdated;
+		Assert.Equal(heroes.Take(2), team.Select(u => u.UnitID));
+
+		// A raid that ended takes no boost; an unknown raid is refused.
+		Assert.Equal(Messages.EVENT_NOT_RUNNING, Answer(cb => ServerManager.Instance.SendMSG_UseRaidEventBoostItem("raid2", 28001, cb)).errorCode);
+		Assert.Equal(Messages.UNKNOWN_ID, Answer(cb => ServerManager.Instance.SendMSG_GetRaidEventData("raid9", cb)).errorCode);
+		// A checkpoint not won yet has no reward; a leaderboard pays out only after its main phase.
+		Assert.Equal(Messages.GOAL_NOT_REACHED, Answer(cb => ServerManager.Instance.SendMSG_eventCollectChallengeEventBattleRewards("1", cb)).errorCode);
+		Assert.Equal(Messages.EVENT_NOT_RUNNING, Answer(cb => ServerManager.Instance.SendMSG_CollectPersonalLeaderboardReward("lb1", cb)).errorCode);
+		ServerObj_Response ranking = Answer(cb => ServerManager.Instance.SendMSG_GetLeaderboardRanking("lb1", cb));
+		Assert.False(ranking.userRanking.IsRanked);
+		Assert.Equal(0, ranking.userRanking.Rank);
+	}
+}
