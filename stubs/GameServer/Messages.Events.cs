@@ -59,7 +59,11 @@ public partial class Messages
 		}
 		answer["eventData"] = new JObject { ["schedule"] = schedule };
 		answer["raidEventData"] = new JObject(RunningRaids().Select(raid => new JProperty(raid, RaidEventData(user, raid, true, true))));
-		JObject userJson = (JObject)answer["user"];
+		JObject userJson = answer["user"] as JObject;
+		if (userJson == null)
+		{
+			answer["user"] = userJson = new JObject();
+		}
 		userJson["allProgressionEventProgress"] = new JObject(m_Data.Table("GSProgressionEvent").OfType<JObject>()
 			.Select(e => new JProperty((string)e["id"], ProgressionProgress(user, (string)e["id"]))));
 		userJson["eventProgress"] = new JObject { ["challengeEventProgress"] = ChallengeProgressList(user) };
