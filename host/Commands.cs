@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Commands
@@ -45,9 +46,23 @@ public static class Commands
 		Toggle toggle = go.GetComponents<Toggle>().FirstOrDefault();
 		if (toggle != null) { toggle.isOn = !toggle.isOn; return; }
 		Button button = go.GetComponents<Button>().FirstOrDefault();
+		if (button == null && Tap(go)) return;
 		if (button == null) { Console.WriteLine("host: " + name + " has no Button"); return; }
 		if (!button.interactable) { Console.WriteLine("host: " + name + " is not interactable"); return; }
 		button.onClick.Invoke();
+	}
+
+	// An object that takes the pointer itself (a list row): the tap's up and click; false if none does.
+	static bool Tap(GameObject go)
+	{
+		MonoBehaviour[] handlers = go.GetComponents<MonoBehaviour>().Where(h => h is IPointerUpHandler || h is IPointerClickHandler).ToArray();
+		foreach (MonoBehaviour h in handlers)
+		{
+			PointerEventData tap = new PointerEventData(EventSystem.current);
+			if (h is IPointerUpHandler up) up.OnPointerUp(tap);
+			if (h is IPointerClickHandler click) click.OnPointerClick(tap);
+		}
+		return handlers.Length > 0;
 	}
 
 	public static void Type(string name, string text)

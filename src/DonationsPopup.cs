@@ -13,7 +13,7 @@ using UnityEngine.UI;
 /// m_CurrentDonations and sent to the server as one batch, either after a quiet period or when the
 /// selection changes, closes or is disabled.
 /// </summary>
-public class DonationsPopup : MonoBehaviour
+public partial class DonationsPopup : MonoBehaviour
 {
     /// <summary>
     /// One row of the donation list: the static character, the token count the user owns, and the
@@ -108,7 +108,7 @@ public class DonationsPopup : MonoBehaviour
     {
         m_Window.SetActive(true);
 
-        m_CoinCount = CurrencyManager.getCurrency(LocalUser.UserResoureType.coins);
+        m_CoinCount = CurrencyManager.getCurrency((int)LocalUser.UserResoureType.coins);
         m_Coins.text = ((long)m_CoinCount).ToString();
     }
 

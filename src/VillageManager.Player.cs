@@ -9,8 +9,13 @@ public partial class VillageManager
 {
 	public void ButtonGuilds()
 	{
-		OpenMenu(BlitzHelper.currentUser.guildId > 0 ? MenuType.Menu_Guild : MenuType.Menu_GuildHub);
+		OpenGuildMenu();
 	}
+
+	/// <summary>
+	/// The player's guild, or without one the guild hub (VillageManager.Guild.cs).
+	/// </summary>
+	partial void OpenGuildMenu();
 
 	partial void RefreshReadouts()
 	{

@@ -44,6 +44,15 @@ public class ZoopAnimation : MonoBehaviour
 		zoop.EndCurrentZoop(true);
 	}
 
+	// Zoops the GameObject to the other state: in when it is hidden, out when it shows.
+	public static void StartZoop(GameObject gameObject)
+	{
+		if(gameObject != null)
+		{
+			StartZoop(gameObject, !gameObject.activeSelf);
+		}
+	}
+
 	// Utility to be able to test for and return if a GameObject has a ZoopAnimation on it or not
 	// If not it will just activate or deactivate the GameObject
 	public static void StartZoop(GameObject gameObject, bool active, System.Action onComplete = null)

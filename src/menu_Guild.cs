@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-public class menu_Guild : GameMenu, IGameMenu {
+public partial class menu_Guild : GameMenu, IGameMenu {
     public UIAnimationSequence gauntletChestDespawnAnimation;
     public UIAnimationSequence gauntletChestSpawnAnimation;
     public SkeletonGraphic chestSkeletonGraphic;
@@ -978,7 +978,7 @@ public class menu_Guild : GameMenu, IGameMenu {
         }
     }
 
-    public static void SetTitanBonusText(Text bonusText, int titanID, int level) {
+    public static void SetTitanBonusText(Text bonusText, int titanID, int level = 1) {
         //so now that we have a level we need to determine passive bonus.
         GSGuildTitanPassiveBonus passiveBonus = GSGuildTitanPassiveBonus.ByTitanIDLevel(titanID, level);
         if (passiveBonus == null) {

@@ -12,7 +12,7 @@ using UnityEngine.Events;
 /// Guild detail screen: shows a guild's info and its members ranked by score, and offers join,
 /// request, leave, edit and officer actions on members.
 /// </summary>
-public class menu_GuildMembers : GameMenu, IGameMenu
+public partial class menu_GuildMembers : GameMenu, IGameMenu
 {
     private enum SortType
     {

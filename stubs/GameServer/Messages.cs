@@ -143,6 +143,7 @@ public partial class Messages
 			["keys"] = JObject.FromObject(user.keys),
 			["units"] = new JObject(user.units.Select(u => new JProperty(u.Key.ToString(), u.Value.DeepClone()))),
 		};
+		AddGuildToLogin(user, (JObject)answer["user"]);
 		return answer;
 	}
 
