@@ -45,6 +45,14 @@ public class DataConsistencyTests : GameTest
 		new[] { "GSChallengeEventBattle", "bonusAllyID", "GSBattleEnemy" },
 		new[] { "GSInvasionEventWave", "enemy_id", "GSBattleEnemy" },
 		new[] { "GSDraftDungeonEnemy", "classID", "GSCharacter.classID" },
+		new[] { "GSGuildTitan", "id", "GSCharacter.classID" },
+		new[] { "GSGuildTitanPassiveBonus", "titanID", "GSGuildTitan" },
+		new[] { "GSGuildTitanPassiveBonus", "skillID", "GSSkill.skillID" },
+		new[] { "GSGuildTitanReward", "titanID", "GSGuildTitan" },
+		new[] { "GSGuildTitanReward", "itemID_1", "GSItem" },
+		new[] { "GSGuildTitanReward", "itemID_2", "GSItem" },
+		new[] { "GSGuildGifts", "reward_item_id", "GSItem" },
+		new[] { "GSGuildGifts", "name_id", "GSItem.name_id" },
 	};
 
 	public DataConsistencyTests()
