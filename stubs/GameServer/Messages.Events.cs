@@ -5,14 +5,16 @@
 // GSChallengeEventBattle, GSPersonalEvent, GSNews, GSItem).
 //   progression  personal progress: an "item" event counts the user's items of its progressionId,
 //                an "xp" event the user's exp, any other kind what was reported to it (the raid's
-//                damage); shared progress is the sum over all users. A goal is collected once, only
-//                when its progress is reached; its reward item is added.
+//                damage); shared progress is the sum over the user's guild (Messages.Guild.cs), his
+//                own without one. A goal is collected once, only when its progress is reached (a
+//                shared one by a guild's member of a day or more); its reward item is added.
 //   raid         the user's team (UpdateRaidEventTeam), the boost (UseRaidEventBoostItem: one boost
 //                item spent, the level raised by the item's val0 up to the last tier) and the
 //                damage a raid battle reports (TeamShareRaid: one raid ticket spent), which is the
 //                linked progression event's progress and the linked leaderboard's points.
-//   leaderboard  points: the linked progression event's personal progress; rank among all users;
-//                a rank's reward is collected once, after the main phase.
+//   leaderboard  points: the linked progression event's personal progress; a guild's, its members'
+//                sum; ranks among all players and guilds; a rank's reward is collected once, after
+//                the main phase.
 //   news         the running GSNews rows as the news feed; NewsRead marks them read. Their images
 //                are served at GET /news/<name>.png (NewsImage).
 using System;
@@ -142,9 +144,9 @@ public partial class Messages
 		}
 	}
 
-	private int SharedProgress(string eventID)
+	private int SharedProgress(User user, string eventID)
 	{
-		return m_Users.Values.Sum(u => PersonalProgress(u, eventID));
+		return GuildOf(user) == null ? PersonalProgress(user, eventID) : m_Users.Values.Where(u => u.guildID == user.guildID).Sum(u => PersonalProgress(u, eventID));
 	}
 
 	private IEnumerable<JObject> Goals(string eventID)
@@ -172,7 +174,7 @@ public partial class Messages
 		{
 			["eventID"] = eventID,
 			["personalProgress"] = PersonalProgress(user, eventID),
-			["sharedProgress"] = SharedProgress(eventID),
+			["sharedProgress"] = SharedProgress(user, eventID),
 			["goals"] = new JObject(Goals(eventID).Select(g => new JProperty((string)g["id"], new JObject { ["collected"] = collected.Contains((string)g["id"]) }))),
 			["dailyActions"] = new JObject
 			{
@@ -202,7 +204,16 @@ public partial class Messages
 		if (goal == null) return Error(UNKNOWN_ID, "no goal " + goalID + " in event " + data["eventID"]);
 		JObject row = ScheduleOf("ProgressionEvent", eventID);
 		if (row == null || Phase(row) == null) return Error(EVENT_NOT_RUNNING, "event " + eventID + " is not running");
-		int progress = (string)goal["goalType"] == "shared" ? SharedProgress(eventID) : PersonalProgress(user, eventID);
+		bool shared = (string)goal["goalType"] == "shared";
+		if (shared)
+		{
+			// A shared goal's reward goes to the members of a guild, after their first day in it.
+			GuildState guild = GuildOf(user);
+			if (guild == null) return Error(NOT_IN_A_GUILD, "a shared goal needs a guild");
+			if (Now() - guild.members[user.id].joined < m_Data.PropertyInt("minimum guild seconds for shared progression event goal collect"))
+				return Error(GOAL_NOT_REACHED, "too new in the guild for a shared goal");
+		}
+		int progress = shared ? SharedProgress(user, eventID) : PersonalProgress(user, eventID);
 		if (progress < (int)goal["requiredCount"]) return Error(GOAL_NOT_REACHED, "goal " + goalID + " needs " + goal["requiredCount"] + ", progress " + progress);
 		if (!user.collectedGoals.TryGetValue(eventID, out HashSet<string> collected)) user.collectedGoals[eventID] = collected = new HashSet<string>();
 		if (!collected.Add(goalID)) return Error(ALREADY_COLLECTED, "goal " + goalID + " was collected");
@@ -250,10 +261,37 @@ public partial class Messages
 		};
 	}
 
-	private JObject PersonalReward(string leaderboardID, int rank)
+	private JObject Reward(string leaderboardID, string type, int rank)
 	{
 		return m_Data.Table("GSLeaderboardEventReward").OfType<JObject>().FirstOrDefault(r =>
-			(string)r["leaderboardEventID"] == leaderboardID && (string)r["type"] == "personal" && (int)r["startRank"] <= rank && rank <= (int)r["endRank"]);
+			(string)r["leaderboardEventID"] == leaderboardID && (string)r["type"] == type && (int)r["startRank"] <= rank && rank <= (int)r["endRank"]);
+	}
+
+	private int GuildPoints(GuildState guild, string leaderboardID)
+	{
+		return m_Users.Values.Where(u => u.guildID == guild.id).Sum(u => LeaderboardPoints(u, leaderboardID));
+	}
+
+	// The guilds with points, best first (ties by guild id).
+	private List<GuildState> RankedGuilds(string leaderboardID)
+	{
+		return Guilds.Values.Where(g => GuildPoints(g, leaderboardID) > 0)
+			.OrderByDescending(g => GuildPoints(g, leaderboardID)).ThenBy(g => g.id).ToList();
+	}
+
+	private int GuildRank(User user, string leaderboardID)
+	{
+		GuildState guild = GuildOf(user);
+		return guild == null ? 0 : RankedGuilds(leaderboardID).IndexOf(guild) + 1;
+	}
+
+	private JObject RankingGuild(GuildState guild, string leaderboardID, int rank)
+	{
+		return new JObject
+		{
+			["guildID"] = guild.id, ["rank"] = rank, ["index"] = rank, ["name"] = guild.name, ["flag"] = guild.flag,
+			["level"] = guild.titans[guild.titanID].level, ["titanID"] = guild.titanID, ["points"] = GuildPoints(guild, leaderboardID),
+		};
 	}
 
 	private JObject Ranking(User user, string leaderboardID)
@@ -263,8 +301,21 @@ public partial class Messages
 		{
 			["points"] = LeaderboardPoints(user, leaderboardID),
 			["rank"] = rank,
-			["isRanked"] = rank > 0 && PersonalReward(leaderboardID, rank) != null,
+			["isRanked"] = rank > 0 && Reward(leaderboardID, "personal", rank) != null,
 			["collected"] = user.leaderboardCollected.Contains(leaderboardID),
+		};
+	}
+
+	private JObject GuildRanking(User user, string leaderboardID)
+	{
+		GuildState guild = GuildOf(user);
+		int rank = GuildRank(user, leaderboardID);
+		return new JObject
+		{
+			["points"] = guild == null ? 0 : GuildPoints(guild, leaderboardID),
+			["rank"] = rank,
+			["isRanked"] = rank > 0 && Reward(leaderboardID, "guild", rank) != null,
+			["collected"] = user.leaderboardCollected.Contains(leaderboardID + "/guild"),
 		};
 	}
 
@@ -274,7 +325,7 @@ public partial class Messages
 		if (m_Data.Row("GSLeaderboardEvent", id) == null) return Error(UNKNOWN_ID, "no leaderboard event " + id);
 		JObject answer = Ok();
 		answer["userRanking"] = Ranking(user, id);
-		answer["guildRanking"] = new JObject { ["points"] = 0, ["rank"] = 0, ["isRanked"] = false, ["collected"] = false };
+		answer["guildRanking"] = GuildRanking(user, id);
 		return answer;
 	}
 
@@ -285,8 +336,8 @@ public partial class Messages
 		JObject answer = Ok();
 		answer["user_rank"] = Rank(user, id);
 		answer["user_points"] = LeaderboardPoints(user, id);
-		answer["guild_rank"] = 0;
-		answer["guild_points"] = 0;
+		answer["guild_rank"] = GuildRank(user, id);
+		answer["guild_points"] = GuildOf(user) == null ? 0 : GuildPoints(GuildOf(user), id);
 		return answer;
 	}
 
@@ -309,23 +360,29 @@ public partial class Messages
 		return Msg_GetEventPlayerLeaderboard(user, data);
 	}
 
-	// The stand-in keeps no guild points: the guild boards are empty.
+	// 50 guilds from fromRank.
 	private JObject Msg_GetEventGuildLeaderboard(User user, JObject data)
 	{
+		string id = (string)data["eventID"];
+		int from = Math.Max(1, (int?)data["fromRank"] ?? 1);
 		JObject answer = Ok();
-		answer["guilds"] = new JArray();
+		answer["guilds"] = new JArray(RankedGuilds(id).Skip(from - 1).Take(50).Select((g, i) => RankingGuild(g, id, from + i)));
 		return answer;
 	}
 
 	private JObject Msg_GetEventGuildLeaderboardAtUserRange(User user, JObject data)
 	{
+		data["fromRank"] = Math.Max(1, GuildRank(user, (string)data["eventID"]) - 25);
 		return Msg_GetEventGuildLeaderboard(user, data);
 	}
 
+	// The points of a guild's members.
 	private JObject Msg_GetEventPointsForGuildUsers(User user, JObject data)
 	{
+		string id = (string)data["eventID"];
+		int guildID = (int)data["guildID"];
 		JObject answer = Ok();
-		answer["users"] = new JArray();
+		answer["users"] = new JArray(m_Users.Values.Where(u => u.guildID == guildID && guildID != 0).Select(u => RankingUser(u, id, Rank(u, id))));
 		return answer;
 	}
 
@@ -336,15 +393,26 @@ public partial class Messages
 		JObject row = ScheduleOf("LeaderboardEvent", id);
 		if (row == null) return Error(UNKNOWN_ID, "no leaderboard event " + id);
 		if (Phase(row) != "post") return Error(EVENT_NOT_RUNNING, "leaderboard " + id + " is not over");
-		JObject reward = PersonalReward(id, Rank(user, id));
-		if (reward == null) return Error(GOAL_NOT_REACHED, "no reward for rank " + Rank(user, id));
-		if (!user.leaderboardCollected.Add(id)) return Error(ALREADY_COLLECTED, "leaderboard " + id + " was collected");
-		return GiveItem(user, (int)reward["itemID"], 1);
+		return CollectLeaderboardReward(user, id, "personal", Rank(user, id), id);
 	}
 
+	// The guild reward of the user's guild's rank, once for each member.
 	private JObject Msg_CollectGuildLeaderboardReward(User user, JObject data)
 	{
-		return Error(GOAL_NOT_REACHED, "no guild rank in " + data["eventID"]);
+		string id = (string)data["eventID"];
+		JObject row = ScheduleOf("LeaderboardEvent", id);
+		if (row == null) return Error(UNKNOWN_ID, "no leaderboard event " + id);
+		if (Phase(row) != "post") return Error(EVENT_NOT_RUNNING, "leaderboard " + id + " is not over");
+		if (GuildOf(user) == null) return Error(NOT_IN_A_GUILD, "not in a guild");
+		return CollectLeaderboardReward(user, id, "guild", GuildRank(user, id), id + "/guild");
+	}
+
+	private JObject CollectLeaderboardReward(User user, string id, string type, int rank, string collectedID)
+	{
+		JObject reward = Reward(id, type, rank);
+		if (reward == null) return Error(GOAL_NOT_REACHED, "no " + type + " reward for rank " + rank);
+		if (!user.leaderboardCollected.Add(collectedID)) return Error(ALREADY_COLLECTED, "leaderboard " + id + " was collected");
+		return GiveItem(user, (int)reward["itemID"], 1);
 	}
 
 	// ---- personal events ----
@@ -433,11 +501,12 @@ public partial class Messages
 		{
 			["eventID"] = raidID,
 			["personalRank"] = leaderboard == null ? 0 : Rank(user, leaderboard),
-			["nextAvailableTeamUserID"] = user.raidTeams.ContainsKey(raidID) ? user.id : 0,
+			["guildRank"] = leaderboard == null ? 0 : GuildRank(user, leaderboard),
+			["nextAvailableTeamUserID"] = NextTeamUser(user, raidID),
 		};
 		if (teams)
 		{
-			data["guildTeams"] = new JObject(m_Users.Values.Where(u => u.raidTeams.ContainsKey(raidID))
+			data["guildTeams"] = new JObject(m_Users.Values.Where(u => u.raidTeams.ContainsKey(raidID) && (u == user || (user.guildID != 0 && u.guildID == user.guildID)))
 				.Select(u => new JProperty(u.id.ToString(), new JArray(u.raidTeams[raidID].Select((unitID, slot) => RaidUnit(u, unitID, slot))))));
 		}
 		if (boost)
@@ -450,6 +519,13 @@ public partial class Messages
 			};
 		}
 		return data;
+	}
+
+	// The team a raid battle fights with next: a guild mate's lent team, else the user's own (0: none).
+	private int NextTeamUser(User user, string raidID)
+	{
+		User mate = user.guildID == 0 ? null : m_Users.Values.Where(u => u != user && u.guildID == user.guildID && u.raidTeams.ContainsKey(raidID)).OrderBy(u => u.id).FirstOrDefault();
+		return mate != null ? mate.id : user.raidTeams.ContainsKey(raidID) ? user.id : 0;
 	}
 
 	private JObject RaidUnit(User user, int unitID, int slot)

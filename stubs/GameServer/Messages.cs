@@ -144,6 +144,7 @@ public partial class Messages
 			["keys"] = JObject.FromObject(user.keys),
 			["units"] = new JObject(user.units.Select(u => new JProperty(u.Key.ToString(), u.Value.DeepClone()))),
 		};
+		AddGuildToLogin(user, (JObject)answer["user"]);
 		// Each feature's part adds its session data to the answer as Login_<feature>(user, answer).
 		foreach (MethodInfo part in GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Where(m => m.Name.StartsWith("Login_")))
 		{

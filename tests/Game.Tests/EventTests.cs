@@ -201,6 +201,8 @@ public class EventTests : GameTest
 		// A raid that ended takes no boost; an unknown raid is refused.
 		Assert.Equal(Messages.EVENT_NOT_RUNNING, Answer(cb => ServerManager.Instance.SendMSG_UseRaidEventBoostItem("raid2", 28001, cb)).errorCode);
 		Assert.Equal(Messages.UNKNOWN_ID, Answer(cb => ServerManager.Instance.SendMSG_GetRaidEventData("raid9", cb)).errorCode);
+		// A shared goal's reward is a guild's.
+		Assert.Equal(Messages.NOT_IN_A_GUILD, Answer(cb => ServerManager.Instance.SendMSG_eventCollectProgressionReward("pe1", "goal_pe1_shared_1", cb)).errorCode);
 		// A checkpoint not won yet has no reward; a leaderboard pays out only after its main phase.
 		Assert.Equal(Messages.GOAL_NOT_REACHED, Answer(cb => ServerManager.Instance.SendMSG_eventCollectChallengeEventBattleRewards("1", cb)).errorCode);
 		Assert.Equal(Messages.EVENT_NOT_RUNNING, Answer(cb => ServerManager.Instance.SendMSG_CollectPersonalLeaderboardReward("lb1", cb)).errorCode);
