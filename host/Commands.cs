@@ -28,6 +28,10 @@ public static class Commands
 					Type(nameText[0], nameText.Length > 1 ? nameText[1] : "");
 					break;
 				case "call": Call(rest); break;
+				case "pick":
+					string[] nameOption = rest.Split(' ', 2);
+					Pick(nameOption[0], nameOption.Length > 1 ? nameOption[1] : "");
+					break;
 				default: Console.WriteLine("host: unknown command " + parts[0]); break;
 			}
 		}
@@ -72,6 +76,18 @@ public static class Commands
 		if (field == null) { Console.WriteLine("host: no InputField " + name); return; }
 		field.text = text;
 		field.onEndEdit.Invoke(text);
+	}
+
+	/// <summary>pick: chooses the Dropdown's option of that text, or else the first whose text holds it.</summary>
+	public static void Pick(string name, string option)
+	{
+		GameObject go = GameObject.Find(name);
+		Dropdown dropdown = go != null ? go.GetComponents<Dropdown>().FirstOrDefault() : null;
+		if (dropdown == null) { Console.WriteLine("host: no Dropdown " + name); return; }
+		int index = dropdown.options.FindIndex(o => o.text == option);
+		if (index < 0) index = dropdown.options.FindIndex(o => o.text != null && o.text.Contains(option));
+		if (index < 0) { Console.WriteLine("host: " + name + " has no option " + option); return; }
+		dropdown.value = index;
 	}
 
 	/// <summary>call Type.Method [args]: a public method, static or on the first active component of that type.</summary>

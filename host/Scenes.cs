@@ -13,28 +13,50 @@ public static class Scenes
 {
 	static readonly Dictionary<string, string[]> s_Roots = new Dictionary<string, string[]>
 	{
-		// The dev start screen: its toggles, selectors and buttons, and the EventSystem they need.
-		{ "real_start_scene", new[] { "DevStartManager", "UnityEngine.EventSystems.EventSystem" } },
+		// The dev start screen: its toggles, selectors and buttons, the tutorial progress panel, and the
+		// EventSystem they need.
+		{ "real_start_scene", new[] { "DevStartManager", "?DevTutorialProgress", "UnityEngine.EventSystems.EventSystem" } },
 		// The start: StartSceneManager; the IAP store it waits for; the camera the intro tutorial turns off.
 		{ "StartScene", new[] { "StartSceneManager", "IAPPurchaser", "UnityEngine.Camera", "UnityEngine.EventSystems.EventSystem" } },
 		{ "SocialAccountCheck", new[] { "SocialAccountCheck" } },
 		{ "LoginScene", new[] { "LoginManager" } },
 		// The village (the main menu): VillageManager, and the EventSystem the menus read.
 		{ "scene_village", new[] { "VillageManager", "UnityEngine.EventSystems.EventSystem" } },
+		// The battle tester (DevStartManager.BattleTesterButton): its menu of teams, map and battle.
+		{ "BattleTester", new[] { "menu_BattleTester", "UnityEngine.EventSystems.EventSystem" } },
+		// The custom battle settings that the dev start's test battle (testBattlePressed) reaches through
+		// the start scene: its own screen is not among the game's files, and the battle tester is the
+		// game's custom battle set-up, so the scene holds that.
+		{ "CustomSettings", new[] { "menu_BattleTester", "UnityEngine.EventSystems.EventSystem" } },
+		// The testers, the editor's test scenes, each under its class's name; what their inspector would
+		// set (characters, environments, text types) is what their fields hold blank.
+		{ "ActionTestManager", new[] { "ActionTestManager", "UnityEngine.EventSystems.EventSystem" } },
+		{ "BattleTextTester", new[] { "BattleTextTester", "UnityEngine.EventSystems.EventSystem" } },
+		{ "CameraRailTester", new[] { "CameraRailTester" } },
+		{ "AudioTestManager", new[] { "AudioTestManager" } },
 	};
 
 	public static void Register()
 	{
 		foreach (KeyValuePair<string, string[]> scene in s_Roots)
 		{
-			Type[] roots = Array.ConvertAll(scene.Value, GameType);
-			int missing = Array.IndexOf(roots, null);
+			// A root named with a leading '?' is left out of its scene while its class is not in the build.
+			Type[] roots = Array.ConvertAll(scene.Value, name => GameType(name.TrimStart('?')));
+			int missing = -1;
+			for (int i = 0; i < roots.Length; i++)
+			{
+				if (roots[i] == null && !scene.Value[i].StartsWith("?"))
+				{
+					missing = i;
+					break;
+				}
+			}
 			if (missing >= 0)
 			{
 				Console.WriteLine("host: scene " + scene.Key + " left out, its root " + scene.Value[missing] + " is not in the build");
 				continue;
 			}
-			SceneManager.RegisterScene(scene.Key, roots);
+			SceneManager.RegisterScene(scene.Key, Array.FindAll(roots, type => type != null));
 		}
 		SceneManager.sceneLoaded -= OnSceneLoaded;
 		SceneManager.sceneLoaded += OnSceneLoaded;
