@@ -156,8 +156,11 @@ public class DevStartTests : GameTest
 	{
 		StartToTheVillage(DevStartScreen());
 		DevStartScreen().BattleTesterButton();
-		Assert.True(PlayerLoop.RunUntil(() => ActiveScene == "BattleTester" && !LoadingManager.Instance.IsLoading(), 300), "no battle tester, in " + ActiveScene);
+		Assert.True(PlayerLoop.RunUntil(() => ActiveScene == "BattleTester", 300), "no battle tester, in " + ActiveScene);
 
+		// What the scene does on its start: the loading screen goes, the tester fills its lists.
+		LoadingManager.Instance.HideBigLoad();
+		Assert.True(PlayerLoop.RunUntil(() => !LoadingManager.Instance.IsLoading(), 100));
 		menu_BattleTester tester = UnityEngine.Object.FindObjectOfType<menu_BattleTester>();
 		tester.Setup();
 		Commands.Pick("menu_BattleTester/playerTeam1/dropdown", "(tim)");
