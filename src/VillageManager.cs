@@ -421,6 +421,15 @@ public partial class VillageManager : MonoBehaviour
 		OpenMenu(MenuType.Menu_SideQuests);
 	}
 
+	/// <summary>
+	/// The draft dungeon's menu sets itself up when opened (VillageManager.DraftDungeon.cs).
+	/// </summary>
+	public void ButtonDraftDungeon()
+	{
+		GameMenu menu = OpenMenu(MenuType.Menu_DraftDungeon);
+		SetUpDraftDungeonMenu(menu);
+	}
+
 	private void Awake()
 	{
 		Instance = this;
@@ -430,7 +439,7 @@ public partial class VillageManager : MonoBehaviour
 		m_ButtonHeroes.onClick.AddListener(() => OpenMenu(MenuType.Menu_HeroGrid));
 		m_ButtonStore.onClick.AddListener(() => OpenMenu(MenuType.Menu_Shop));
 		m_ButtonSummon.onClick.AddListener(ButtonSummoner);
-		m_ButtonDraftDungeon.onClick.AddListener(() => OpenMenu(MenuType.Menu_DraftDungeon));
+		m_ButtonDraftDungeon.onClick.AddListener(ButtonDraftDungeon);
 		m_ButtonQuests.onClick.AddListener(ButtonQuests);
 	}
 
@@ -546,4 +555,6 @@ public partial class VillageManager : MonoBehaviour
 	partial void UpdateMenuQueue();
 
 	partial void MenuOpened(GameMenu menu);
+
+	partial void SetUpDraftDungeonMenu(GameMenu menu);
 }

@@ -23,6 +23,12 @@ public class GameData
 	// DB.AccountLevelDB's source: level -> {level, exp, ...}.
 	public JObject AccountLevels { get; private set; }
 
+	// A file of the stand-in's own beside this one (e.g. guilds.json), or null.
+	public JToken ServerFile(string name)
+	{
+		return Read(Path.Combine(m_Root, "stubs", "GameServer", name));
+	}
+
 	// The rows of a GS table (Resources/json/<name>.json).
 	public JArray Table(string name)
 	{

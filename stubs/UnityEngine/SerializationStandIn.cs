@@ -19,6 +19,21 @@ namespace UnityEngine
         internal static void FillComponent(Component c, int depth)
         {
             FillFields(c, c.transform, depth);
+            FillSizedArrays(c, depth);
+        }
+
+        // An array of GameObjects or components that the code sized (e.g. new Image[4]) has each slot
+        // filled in the prefab: a slot left null gets a placeholder child, as a null field does.
+        static void FillSizedArrays(Component c, int depth)
+        {
+            foreach (FieldInfo f in SerializedFields(c.GetType()))
+            {
+                Array array = f.GetValue(c) as Array;
+                Type element = f.FieldType.IsArray ? f.FieldType.GetElementType() : null;
+                if (array == null || element == null || !(element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element))) continue;
+                for (int i = 0; i < array.Length; i++)
+                    if (array.GetValue(i) == null) array.SetValue(Blank(element, f.Name + i, c.transform, depth), i);
+            }
         }
 
         // owner: the transform that new child placeholders go under (null: they are templates).
