@@ -38,7 +38,7 @@ public class DraftDungeonPlayerPanel : MonoBehaviour
 		}
 		else
 		{
-			m_PlayerAvatar.SetupForRemoteUser(players[0].avatarClassID, size:86);
+			m_PlayerAvatar.SetupForRemoteUser(players[0].avatarClassID, null);
 		}
 
 		m_PlayerAvatar.SetOutlineActive(false);
