@@ -46,7 +46,7 @@ namespace Core
 		/// <summary>
 		/// The remainder of a divided by b, with the sign of b: Mod(-370, -360) is -10, Mod(370, 360) is 10.
 		/// </summary>
-		public static float Mod(float a, float b)
+		public static float Mod(this float a, float b)
 		{
 			return a - b * Mathf.Floor(a / b);
 		}
