@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Commands
@@ -27,6 +28,10 @@ public static class Commands
 					Type(nameText[0], nameText.Length > 1 ? nameText[1] : "");
 					break;
 				case "call": Call(rest); break;
+				case "pick":
+					string[] nameOption = rest.Split(' ', 2);
+					Pick(nameOption[0], nameOption.Length > 1 ? nameOption[1] : "");
+					break;
 				default: Console.WriteLine("host: unknown command " + parts[0]); break;
 			}
 		}
@@ -45,9 +50,23 @@ public static class Commands
 		Toggle toggle = go.GetComponents<Toggle>().FirstOrDefault();
 		if (toggle != null) { toggle.isOn = !toggle.isOn; return; }
 		Button button = go.GetComponents<Button>().FirstOrDefault();
+		if (button == null && Tap(go)) return;
 		if (button == null) { Console.WriteLine("host: " + name + " has no Button"); return; }
 		if (!button.interactable) { Console.WriteLine("host: " + name + " is not interactable"); return; }
 		button.onClick.Invoke();
+	}
+
+	// An object that takes the pointer itself (a list row): the tap's up and click; false if none does.
+	static bool Tap(GameObject go)
+	{
+		MonoBehaviour[] handlers = go.GetComponents<MonoBehaviour>().Where(h => h is IPointerUpHandler || h is IPointerClickHandler).ToArray();
+		foreach (MonoBehaviour h in handlers)
+		{
+			PointerEventData tap = new PointerEventData(EventSystem.current);
+			if (h is IPointerUpHandler up) up.OnPointerUp(tap);
+			if (h is IPointerClickHandler click) click.OnPointerClick(tap);
+		}
+		return handlers.Length > 0;
 	}
 
 	public static void Type(string name, string text)
@@ -57,6 +76,18 @@ public static class Commands
 		if (field == null) { Console.WriteLine("host: no InputField " + name); return; }
 		field.text = text;
 		field.onEndEdit.Invoke(text);
+	}
+
+	/// <summary>pick: chooses the Dropdown's option of that text, or else the first whose text holds it.</summary>
+	public static void Pick(string name, string option)
+	{
+		GameObject go = GameObject.Find(name);
+		Dropdown dropdown = go != null ? go.GetComponents<Dropdown>().FirstOrDefault() : null;
+		if (dropdown == null) { Console.WriteLine("host: no Dropdown " + name); return; }
+		int index = dropdown.options.FindIndex(o => o.text == option);
+		if (index < 0) index = dropdown.options.FindIndex(o => o.text != null && o.text.Contains(option));
+		if (index < 0) { Console.WriteLine("host: " + name + " has no option " + option); return; }
+		dropdown.value = index;
 	}
 
 	/// <summary>call Type.Method [args]: a public method, static or on the first active component of that type.</summary>

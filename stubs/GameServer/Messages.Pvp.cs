@@ -45,6 +45,12 @@ public partial class Messages
 	// a week or a season); kept across server starts, so whoever sets it puts it back.
 	public static long PvpClockOffset;
 
+	// The host's way to move it: call Messages.MovePvpClock <seconds>.
+	public static void MovePvpClock(long seconds)
+	{
+		PvpClockOffset += seconds;
+	}
+
 	private const int PVP_COINS = 2;
 	private const int PVP_TEAM_SIZE = 4;
 	private static readonly string[] PVP_RARITY_COLUMNS = { "common", "rare", "veryRare", "epic", "legendary" };

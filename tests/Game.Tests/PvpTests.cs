@@ -99,6 +99,12 @@ public class PvpTests : GameTest
 		return VillageManager.TryGetMenu<menu_Pvp>();
 	}
 
+	// The rank the season results show.
+	static string RankValue(menu_Pvp arena)
+	{
+		return arena.m_SeasonResults.GetComponentsInChildren<UnityEngine.UI.Text>(true).First(t => t.name == "m_RankValueText").text;
+	}
+
 	static int BrawlRank()
 	{
 		return Singleton<BrawlManager>.Instance.GetBrawlCache().UserByID(BlitzHelper.currentUser.ID).rank;
@@ -194,14 +200,19 @@ public class PvpTests : GameTest
 		// The last week's brawl and the season ended: their results show, the brawl's first.
 		Assert.True(PlayerLoop.RunUntil(() => arena.m_SeasonResults.gameObject.activeSelf, 100), "no season results");
 		Assert.True(Singleton<BrawlManager>.Instance.GetBrawlCache().season.ID == 2);
-		Assert.Equal("4", arena.m_SeasonResults.GetComponentsInChildren<UnityEngine.UI.Text>(true).First(t => t.name == "m_RankValueText").text);
+		Assert.Equal("4", RankValue(arena));
 
-		// The season's reward: the 7th of the season gets GSBigTournamentWeekReward's band 2-10.
-		ServerObj_Response claimed = Answer(cb => ServerManager.Instance.SendMSG_claimBigBrawlRewards(cb));
-		Assert.True(claimed.success, claimed.error);
+		// The brawl's rewards (the ended brawl's answer brought them), shown; then the season's
+		// reward, claimed: the 7th of the season gets GSBigTournamentWeekReward's band 2-10.
+		arena.m_SeasonResults.OnCollectRewardsButtonClicked();
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<RewardSequenceScreen>() != null, 100), "no brawl rewards");
+		VillageManager.TryGetMenu<RewardSequenceScreen>().SkipButtonPressed();
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<RewardSequenceScreen>() == null, 300), "the brawl rewards stay");
+		Assert.Equal("7", RankValue(arena));
+		arena.m_SeasonResults.OnCollectRewardsButtonClicked();
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.items.ContainsKey(130002), 100), "no season reward");
 		Assert.Equal(1, BlitzHelper.currentUser.items[130002]);
-		Assert.Equal(7, claimed.season.RankInfo.Rank);
-		Assert.False(claimed.season.HasUncollectedRewards);
+		Assert.False(Singleton<BrawlManager>.Instance.AreSeasonRewardsReady());
 	}
 
 	[Fact]
