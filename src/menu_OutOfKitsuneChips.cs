@@ -13,9 +13,10 @@ public class menu_OutOfKitsuneChips : GameMenu, IGameMenu {
 	// ------------------------------------------------- //
 
 	public void Setup( int amount ) {
-		// The amount is only stored here; the cost is derived from m_MissingKitsuneChips, which no
-		// shown line assigns.
+		// The amount is the chips the player is short of (LocalUser.UserHasResources); the cost is
+		// derived from it.
 		m_RequiredKitsuneChips = amount;
+		m_MissingKitsuneChips = amount;
 
 		Update();
 	}
