@@ -1073,7 +1073,7 @@ public class BattleManager : MonoBehaviour
         // Every intro passive animation in the list plays before any passive is applied.
         foreach (BattleCharacter bc in needPassives)
         {
-            bc.ApplyPassives();
+            bc.ApplyPassives(false, false);
         }
 
         bool hasEventStory = BattleInitData.eventStories.ContainsKey(currentWave) && !BattleInitData.isDraftDungeon;
