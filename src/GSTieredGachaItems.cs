@@ -161,7 +161,7 @@ public class GSTieredGachaItems : GSStaticData<GSTieredGachaItems>
         }
         else
         {
-            tt.GenerateFromCurrency(crown_cost > 0 ? LocalUser.CurrencyEnum.crown : LocalUser.CurrencyEnum.coin);
+            tt.GenerateFromCurrency((int)(crown_cost > 0 ? LocalUser.CurrencyEnum.crown : LocalUser.CurrencyEnum.coin));
         }
     }
 
@@ -178,7 +178,7 @@ public class GSTieredGachaItems : GSStaticData<GSTieredGachaItems>
         else
         {
             // The currency amount is truncated to int.
-            return (int)CurrencyManager.getCurrency(crown_cost > 0 ? LocalUser.CurrencyEnum.crown : LocalUser.CurrencyEnum.coin);
+            return (int)CurrencyManager.getCurrency((int)(crown_cost > 0 ? LocalUser.CurrencyEnum.crown : LocalUser.CurrencyEnum.coin));
         }
         return 0;
     }

@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 
-public class submenu_LevelUp : GameMenu, IGameMenu
+public partial class submenu_LevelUp : GameMenu, IGameMenu
 {
     [SerializeField] List<RectTransform> toSlideLeft;
     [SerializeField] List<RectTransform> toSlideRight;

@@ -4,11 +4,11 @@
 //   villageSummon        spends the summon key (GSSummonKey.itemID) and draws a hero of the key's
 //                        summon group (GSSummonGroup), a rarity drawn by the key's chances: a hero
 //                        the user lacks joins whole, an owned one or a pieces row gives its tokens
-//   doResetableAction    the free summon: once a reset period (ResetTimeDB) a daily summon key
 //   storeNonIAPPurchase  a store item (GSStoreItems) bought with currency or items: its crafting's
 //                        requirements or its multipurpose item's consume rows; gives what they make
 //   storeIAPPurchase     a paid store item: the GSIAP row's item
-//   villageCraft         a crafting (GSCraftingRequirement -> GSCraftingItem), quantity times
+//   villageCraft         a crafting (GSCraftingRequirement -> GSCraftingItem), quantity times; an
+//                        awakening crafting (AwakenDB) gives the unit named by trackingValue its key
 //   buyKitsuneChips      coins for crowns at "crowns per kitsune chip"
 //   getUserGachaItems, BuyGacha, BuyTieredGacha
 //                        a gacha box (GSGachaBox, GSGachaList): each list entry can be drawn as many
@@ -16,6 +16,8 @@
 //   villageUseExpItems   experience items (GSItemAttributes val1) on a hero, up to its rank's cap
 //   villageRankUpUnit    spends the hero's tokens and coins of GSCharacterRankUp
 //   villageEquipPet, villageUnequipPet, villageActivatePet, villageUpgradePet, villageSellPet
+// The login answer's user holds the pets (Login_Heroes). The free summon's key comes with the reset
+// timer's message (doResetableAction, Messages.Quests.cs).
 // Refusals: NOT_ENOUGH_CURRENCY when short of currency, items or tokens; UNKNOWN_ID for an id the
 // data or the user lacks; BAD_REQUEST for a request the rules forbid.
 using System;
@@ -27,8 +29,6 @@ using Newtonsoft.Json.Linq;
 public partial class Messages
 {
 	private const int COINS = 2;
-	private const int RESET_FREE_SUMMON = 1;
-	private const int DAILY_SUMMON_KEY_ITEM = 210;
 	private const int MAX_PET_LEVEL = 60;
 
 	// GSItem categories (src/ItemCategory.cs).
@@ -42,6 +42,9 @@ public partial class Messages
 	private const int REQUIREMENT_KEY = 2;
 	private const int REQUIREMENT_CURRENCY = 3;
 
+	// GSCrafting's type of an awakening.
+	private const int CRAFTING_AWAKEN = 3;
+
 	private static readonly string[] RARITY_NAMES = { "", "common", "rare", "very rare", "epic", "legendary" };
 
 	private partial class User
@@ -50,8 +53,6 @@ public partial class Messages
 		public Dictionary<int, JObject> pets = new Dictionary<int, JObject>();
 		// gacha box -> list entry -> draws left
 		public Dictionary<string, Dictionary<string, int>> gachaLeft = new Dictionary<string, Dictionary<string, int>>();
-		// reset type -> time of the last reset
-		public Dictionary<int, long> resets = new Dictionary<int, long>();
 	}
 
 	// The costs and gains of one message, written into its answer by Answer().
@@ -71,10 +72,12 @@ public partial class Messages
 		}
 	}
 
-	// The user's pets for the login answer: petID -> pet.
-	private static JObject PetsOf(User user)
+	// The login answer's "user" holds the user's pets: petID -> pet.
+	private void Login_Heroes(User user, JObject answer)
 	{
-		return new JObject(user.pets.Select(p => new JProperty(p.Key.ToString(), p.Value.DeepClone())));
+		JObject state = answer["user"] as JObject ?? new JObject();
+		state["pets"] = new JObject(user.pets.Select(p => new JProperty(p.Key.ToString(), p.Value.DeepClone())));
+		answer["user"] = state;
 	}
 
 	// ---- summons ----
@@ -145,34 +148,6 @@ public partial class Messages
 		return Math.Max(1, m_Data.PropertyInt(names[Math.Max(0, Math.Min(5, rarity))] + "TokenCostBase"));
 	}
 
-	// The free summon: a daily summon key once each reset period (ResetTimeDB "sec"); the answer's
-	// resetTimers name when the period started.
-	private JObject Msg_doResetableAction(User user, JObject data)
-	{
-		int type = (int)data["type"];
-		if (type != RESET_FREE_SUMMON) return Error(BAD_REQUEST, "reset type " + type + " has no action here");
-		long now = Now();
-		long last;
-		bool due = !user.resets.TryGetValue(type, out last) || now - last >= ResetSeconds(type);
-		Changes changes = new Changes(user);
-		if (due)
-		{
-			user.resets[type] = now;
-			GiveItem(changes, DAILY_SUMMON_KEY_ITEM, 1);
-		}
-		JObject answer = Answer(changes);
-		answer["resetTimers"] = new JArray(user.resets.Select(r => new JObject { ["ID"] = r.Key, ["lastResetTS"] = r.Value }));
-		return answer;
-	}
-
-	private long ResetSeconds(int type)
-	{
-		string path = Path.Combine(GameServer.FindRepositoryRoot(), "src", "Bundles", "bindata", "ResetTimeDB.json");
-		JArray rows = File.Exists(path) ? JArray.Parse(File.ReadAllText(path)) : new JArray();
-		JObject row = rows.OfType<JObject>().FirstOrDefault(r => (int?)r["ID"] == type);
-		return row == null ? 86400 : (long)row["sec"];
-	}
-
 	// ---- the shop ----
 
 	private JObject Msg_storeNonIAPPurchase(User user, JObject data)
@@ -218,11 +193,35 @@ public partial class Messages
 	private JObject Msg_villageCraft(User user, JObject data)
 	{
 		int craftingID = (int)data["craftingID"];
-		if (m_Data.Row("GSCrafting", craftingID.ToString()) == null) return Error(UNKNOWN_ID, "no crafting " + craftingID);
+		JObject crafting = m_Data.Row("GSCrafting", craftingID.ToString());
+		if (crafting == null) return Error(UNKNOWN_ID, "no crafting " + craftingID);
+		if ((int)crafting["craftingType"] == CRAFTING_AWAKEN) return Awaken(user, craftingID, (int?)data["trackingValue"] ?? 0);
 		Changes changes = new Changes(user);
 		string refused = Craft(changes, craftingID, Math.Max(1, (int?)data["quantity"] ?? 1));
 		if (refused != null) return Error(NOT_ENOUGH_CURRENCY, refused);
 		return Answer(changes);
+	}
+
+	// An awakening crafting (AwakenDB names its class and level) on the unit the tracking value
+	// names: its requirements are spent and the unit gets the awaken level's key (100 + level).
+	private JObject Awaken(User user, int craftingID, int unitID)
+	{
+		JObject unit;
+		if (!user.units.TryGetValue(unitID, out unit)) return Error(UNKNOWN_ID, "no unit " + unitID);
+		string path = Path.Combine(GameServer.FindRepositoryRoot(), "src", "Bundles", "bindata", "AwakenDB.json");
+		JArray rows = File.Exists(path) ? JArray.Parse(File.ReadAllText(path)) : new JArray();
+		JObject awaken = rows.OfType<JObject>().FirstOrDefault(r => (int)r["craftingID"] == craftingID && (int)r["classID"] == (int)unit["classID"]);
+		if (awaken == null) return Error(BAD_REQUEST, "crafting " + craftingID + " does not awaken unit " + unitID);
+		int keyID = 100 + (int)awaken["awakeLvl"];
+		JObject keys = (JObject)unit["unitKeys"];
+		if (keys[keyID.ToString()] != null) return Error(BAD_REQUEST, "unit " + unitID + " is awakened to level " + awaken["awakeLvl"] + " already");
+		Changes changes = new Changes(user);
+		string refused = Craft(changes, craftingID, 1);
+		if (refused != null) return Error(NOT_ENOUGH_CURRENCY, refused);
+		keys[keyID.ToString()] = 1;
+		JObject answer = Answer(changes);
+		answer["unitKeysAdded"] = new JArray(new JObject { ["keyID"] = keyID, ["quantity"] = 1, ["unitID"] = unitID });
+		return answer;
 	}
 
 	private JObject Msg_buyKitsuneChips(User user, JObject data)

@@ -142,7 +142,6 @@ public partial class Messages
 			["currency"] = JObject.FromObject(user.currency),
 			["keys"] = JObject.FromObject(user.keys),
 			["units"] = new JObject(user.units.Select(u => new JProperty(u.Key.ToString(), u.Value.DeepClone()))),
-			["pets"] = PetsOf(user),
 		};
 		return answer;
 	}

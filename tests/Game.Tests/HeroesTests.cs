@@ -1,0 +1,370 @@
+// The hero jobs from the village, through the game's own menus against the game server stand-in:
+// a summon, a gacha box, the shop (an unpaid app store purchase and a coin purchase), experience
+// items and a rank-up on a hero, a pet equipped and upgraded; then the refusals they rest on.
+using System;
+using System.Linq;
+using ServerObjects;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class HeroesTests : GameTest
+{
+	const int COINS = CurrencyManager.SOFT_CURRENCY_TYPE;
+	const int CROWNS = CurrencyManager.HARD_CURRENCY_TYPE;
+	const int TIM = 86, GRUB = 89;
+	const int EVENT_KEY = 205, BASIC_KEY = 201, GOLDEN_KEY = 202;
+	const int SMALL_EXP_POTION = 9001, PET_EGG = 14001, HATCH_PET_EGG = 40;
+
+	readonly VillageManager village;
+
+	public HeroesTests()
+	{
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+		Scenes.Register();
+		LoginTests.FetchEndpoints();
+		LoginTests.LoginScene();
+		Assert.True(LoginManager.loggedIn);
+		SceneManager.LoadScene(VillageManager.VILLAGE_SCENE_BUNDLE);
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), 10));
+		village = VillageManager.Instance;
+	}
+
+	public override void Dispose()
+	{
+		base.Dispose();
+		GameServer.Stop();
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", null);
+		LoginManager.Reset();
+		Settings.serverAddress = string.Empty;
+	}
+
+	static LocalUser User
+	{
+		get { return BlitzHelper.currentUser; }
+	}
+
+	static int Held(int itemID)
+	{
+		return User.items.TryGetValue(itemID, out int n) ? n : 0;
+	}
+
+	static ServerObj_Response Wait(Action<Action<ServerObj_Response>> send)
+	{
+		ServerObj_Response answer = null;
+		send(r => answer = r);
+		Assert.True(PlayerLoop.RunUntil(() => answer != null, 100), "no answer");
+		return answer;
+	}
+
+	static void Give(int itemID, int quantity)
+	{
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_addItem(itemID, quantity, false, done)).success);
+	}
+
+	static T Open<T>(string button) where T : GameMenu
+	{
+		Commands.Click(button);
+		PlayerLoop.RunFrames(10);
+		T menu = VillageManager.TryGetMenu<T>();
+		Assert.NotNull(menu);
+		return menu;
+	}
+
+	// ---- the jobs ----
+
+	[Fact]
+	public void ASummonWithAKeyBringsTheHeroOfItsGroup()
+	{
+		Give(EVENT_KEY, 1);
+		int heroes = User.units.Count;
+		menu_HeroSummoner summoner = Open<menu_HeroSummoner>("m_ButtonSummon");
+
+		// The event key's group is one hero the new player lacks: the key goes in, the hero comes out.
+		Commands.Click("SummonKey_" + EVENT_KEY);
+		Assert.True(PlayerLoop.RunUntil(() => User.units.Count > heroes, 200), "no hero summoned");
+		Assert.NotNull(User.GetUnitByClassID(GRUB));
+		Assert.Equal(0, Held(EVENT_KEY));
+
+		// The sequence ends on the result.
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>() != null, 200));
+		Assert.Equal(GRUB, UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>().GetUnit().classID);
+	}
+
+	[Fact]
+	public void AGachaBoxBuySpendsItsPriceAndDrawsOneOfItsPrizes()
+	{
+		long crowns = CurrencyManager.getCurrency(CROWNS);
+		GSGachaBox box = GSGachaBox.data["box1"];
+		Assert.True(crowns >= box.Cost);
+		menu_Shop shop = Open<menu_Shop>("m_ButtonStore");
+		shop.SetMenuState(menu_Shop.StoreCategory.packs);
+		Commands.Click("StoreItem_" + box.StoreItem);
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_GachaBox>() != null && VillageManager.TryGetMenu<menu_GachaBox>().gameObject.activeInHierarchy, 100));
+
+		int pulls = GSGachaList.ByGachaBoxID(box.id).Sum(entry => entry.Quantity);
+		ServerObj_Response bought = null;
+		ShopPurchaseManager.OnPurchase += item => bought = new ServerObj_Response();
+		VillageManager.TryGetMenu<menu_GachaBox>().ButtonPurchase();
+		Assert.True(PlayerLoop.RunUntil(() => bought != null, 100), "no purchase");
+
+		Assert.Equal(crowns - box.Cost, CurrencyManager.getCurrency(CROWNS));
+		ServerObj_Response left = Wait(done => ServerManager.Instance.SendMSG_getUserGachaItems(box.id, done));
+		Assert.Equal(pulls - 1, left.gachaItems.Values.Sum(entry => entry.quantity));
+	}
+
+	[Fact]
+	public void AnUnpaidAppStorePurchaseChangesNothingWhileACoinPurchaseSpendsCoins()
+	{
+		IAPPurchaser store = new GameObject("IAPPurchaser").AddComponent<IAPPurchaser>();
+		Assert.True(PlayerLoop.RunUntil(() => store.IsInitialized(), 10));
+		menu_Shop shop = Open<menu_Shop>("m_ButtonStore");
+
+		// The billing stand-in answers unpaid: the purchase fails and the player keeps what he had.
+		long crowns = CurrencyManager.getCurrency(CROWNS), coins = CurrencyManager.getCurrency(COINS);
+		int items = User.items.Values.Sum();
+		shop.SetMenuState(menu_Shop.StoreCategory.currencies);
+		Commands.Click("StoreItem_1");
+		Commands.Click("m_ButtonBuy");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_ShopBuyFailed>() != null, 100), "no failure shown");
+		Assert.Contains("iap_pack1", BillingStandIn.PurchasesStarted);
+		Assert.Equal(crowns, CurrencyManager.getCurrency(CROWNS));
+		Assert.Equal(coins, CurrencyManager.getCurrency(COINS));
+		Assert.Equal(items, User.items.Values.Sum());
+		VillageManager.TryGetMenu<menu_ShopBuyFailed>().CloseMenu();
+		PlayerLoop.RunFrames(10);
+
+		// A basic key for coins: its crafting's price is spent, the key is given.
+		int keys = Held(BASIC_KEY);
+		int price = DB.CraftingDB.GetCraftingRequirement(DB.StoreDB.GetStoreItem(3).craftingID).First().reqVal;
+		shop.SetMenuState(menu_Shop.StoreCategory.keys);
+		Commands.Click("StoreItem_3");
+		Commands.Click("m_ButtonBuy");
+		Assert.True(PlayerLoop.RunUntil(() => Held(BASIC_KEY) > keys, 100), "no key bought");
+		Assert.Equal(coins - price, CurrencyManager.getCurrency(COINS));
+	}
+
+	[Fact]
+	public void ExperienceItemsUsedOnAHeroLevelItUp()
+	{
+		Give(SMALL_EXP_POTION, 3);
+		menu_HeroGrid grid = Open<menu_HeroGrid>("m_ButtonHeroes");
+		Commands.Click("Hero_" + TIM);
+		PlayerLoop.RunFrames(10);
+		menu_HeroCollections hero = VillageManager.TryGetMenu<menu_HeroCollections>();
+		Assert.Equal(TIM, hero.GetCharacter().classID);
+		Assert.Equal(1, hero.GetCharacter().level);
+
+		hero.ButtonTemp_Exp();
+		PlayerLoop.RunFrames(5);
+		Assert.True(hero.IsXPItemMenuOpen());
+		listItem_ExpCrystal potion = UnityEngine.Object.FindObjectsOfType<listItem_ExpCrystal>().Single();
+		potion.ButtonPressed();
+		Assert.True(PlayerLoop.RunUntil(() => Held(SMALL_EXP_POTION) == 2, 100), "the potion was not used");
+
+		Character tim = User.GetUnitByClassID(TIM);
+		Assert.Equal(100, tim.GetExperience());
+		Assert.True(tim.level > 1);
+	}
+
+	[Fact]
+	public void ARankUpSpendsTheHerosPiecesAndCoins()
+	{
+		Character grub = SummonGrub();
+		GSCharacterRankUp cost = GSCharacterRankUp.GetRankUpCosts(grub);
+		Give(grub.tokenItemID, cost.tokenQuantity);
+		long coins = CurrencyManager.getCurrency(COINS);
+		village.OpenMenu<menu_HeroCollections>(VillageManager.MenuType.Menu_HeroCollection, menu => menu.Setup(true, grub.unitID));
+		PlayerLoop.RunFrames(10);
+
+		Commands.Click("m_ButtonRankup");
+		Assert.True(PlayerLoop.RunUntil(() => User.units[grub.unitID].rank == 2, 100), "no rank-up");
+		Assert.True(VillageManager.TryGetMenu<menu_HeroCollections>().rankupTutDone);
+		Assert.Equal(0, Held(grub.tokenItemID));
+		Assert.Equal(coins - cost.coinCost, CurrencyManager.getCurrency(COINS));
+	}
+
+	[Fact]
+	public void APetIsEquippedOnAHeroThenUpgraded()
+	{
+		Pet pet = HatchPet();
+		Character tim = User.GetUnitByClassID(TIM);
+		Give(SMALL_EXP_POTION, 1);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_villageUseExpItems(tim.unitID, SMALL_EXP_POTION, 1, done)).success);
+		tim = User.GetUnitByClassID(TIM);
+		Assert.True(tim.level > pet.level);
+
+		village.OpenMenu<menu_HeroCollections>(VillageManager.MenuType.Menu_HeroCollection, menu => menu.Setup(true, tim.unitID));
+		PlayerLoop.RunFrames(10);
+		menu_HeroCollections hero = VillageManager.TryGetMenu<menu_HeroCollections>();
+		hero.SetMenuState((int)menu_HeroCollections.MenuState.PETS);
+		PlayerLoop.RunFrames(5);
+
+		// The first equip is free; the pet becomes the hero's active one.
+		long coins = CurrencyManager.getCurrency(COINS);
+		Commands.Click("Pet_" + pet.petID);
+		PlayerLoop.RunFrames(5);
+		Commands.Click("m_EquipButton");
+		Assert.True(PlayerLoop.RunUntil(() => User.pets[pet.petID].timesEquipped == 1, 100), "not equipped");
+		Assert.Equal(tim.unitID, User.pets[pet.petID].unitID);
+		Assert.Same(User.pets[pet.petID], User.GetUnitByClassID(TIM).activePet);
+		Assert.Equal(coins, CurrencyManager.getCurrency(COINS));
+
+		// An upgrade spends its coins and raises the level; the server takes it when the panel moves on.
+		int cost = User.pets[pet.petID].upgradeCost;
+		Commands.Click("m_UpgradeButton");
+		PlayerLoop.RunFrames(5);
+		Assert.Equal(2, User.pets[pet.petID].level);
+		Assert.Equal(coins - cost, CurrencyManager.getCurrency(COINS));
+		UnityEngine.Object.FindObjectOfType<submenu_PetInfo>().Setup(null, User.GetUnitByClassID(TIM));
+		PlayerLoop.RunFrames(30);
+		Assert.Equal(coins - cost, CurrencyManager.getCurrency(COINS));
+	}
+
+	// ---- the rules ----
+
+	[Fact]
+	public void ASummonWithoutTheKeyIsRefused()
+	{
+		Assert.Equal(0, Held(GOLDEN_KEY));
+		int heroes = User.units.Count;
+		ServerObj_Response answer = Wait(done => ServerManager.Instance.SendMSG_villageSummon(GSSummonKey.ByItemID(GOLDEN_KEY).id, 1, done));
+
+		Assert.False(answer.success);
+		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, answer.errorCode);
+		Assert.Equal(heroes, User.units.Count);
+
+		// In the summoner, a key held none of opens the out-of-keys panel instead.
+		menu_HeroSummoner summoner = Open<menu_HeroSummoner>("m_ButtonSummon");
+		Commands.Click("SummonKey_" + GOLDEN_KEY);
+		PlayerLoop.RunFrames(5);
+		Assert.True(UnityEngine.Object.FindObjectOfType<submenu_SummonOutOfKeys>() != null);
+		Assert.Equal(heroes, User.units.Count);
+	}
+
+	[Fact]
+	public void AnOwnedHeroSummonedAgainGivesItsPieces()
+	{
+		// The basic key's group holds only heroes a new player has.
+		Assert.True(Held(BASIC_KEY) > 0);
+		int heroes = User.units.Count;
+		ServerObj_Response answer = Wait(done => ServerManager.Instance.SendMSG_villageSummon(GSSummonKey.ByItemID(BASIC_KEY).id, 1, done));
+
+		Assert.True(answer.success);
+		Assert.Equal(heroes, User.units.Count);
+		itemsAddedObj pieces = answer.itemsAdded.Single();
+		Assert.Equal((int)ItemCategory.UnitPiece, DB.ItemDB.GetItem(pieces.itemID).category);
+		Assert.Equal(pieces.quantity, Held(pieces.itemID));
+	}
+
+	[Fact]
+	public void APurchaseShortOfCurrencyIsRefusedAndSpendsNothing()
+	{
+		// Silver keys cost crowns: buy until the crowns run short.
+		ServerObj_Response answer = null;
+		for (int i = 0; i < 100; i++)
+		{
+			answer = Wait(done => ServerManager.Instance.SendMSG_villageCraft(204, "test", 0, done));
+			if (!answer.success) break;
+		}
+		long crowns = CurrencyManager.getCurrency(CROWNS);
+		int keys = Held(204);
+
+		Assert.False(answer.success);
+		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, answer.errorCode);
+		Assert.True(crowns < 50);
+		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, Wait(done => ServerManager.Instance.SendMSG_BuyGacha("box1", done)).errorCode);
+		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, Wait(done => ServerManager.Instance.SendMSG_buyKitsuneChips(1000, done)).errorCode);
+		Assert.Equal(crowns, CurrencyManager.getCurrency(CROWNS));
+		Assert.Equal(keys, Held(204));
+	}
+
+	[Fact]
+	public void KitsuneChipsAreBoughtWithCrowns()
+	{
+		long crowns = CurrencyManager.getCurrency(CROWNS), coins = CurrencyManager.getCurrency(COINS);
+		int rate = GSProperties.ByIdAsInt("crowns per kitsune chip");
+
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_buyKitsuneChips(10, done)).success);
+
+		Assert.Equal(coins + 10, CurrencyManager.getCurrency(COINS));
+		Assert.Equal(crowns - 10 * rate, CurrencyManager.getCurrency(CROWNS));
+	}
+
+	[Fact]
+	public void ARankUpWithoutTheHerosPiecesIsRefused()
+	{
+		Character tim = User.GetUnitByClassID(TIM);
+		Assert.False(tim.canRankUp);
+		ServerObj_Response answer = Wait(done => ServerManager.Instance.SendMSG_villageRankUpUnit(tim.unitID, done));
+
+		Assert.False(answer.success);
+		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, answer.errorCode);
+		Assert.Equal(1, User.GetUnitByClassID(TIM).rank);
+	}
+
+	[Fact]
+	public void ExperienceItemsStopAtTheRanksLevelCap()
+	{
+		Character tim = User.GetUnitByClassID(TIM);
+		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, Wait(done => ServerManager.Instance.SendMSG_villageUseExpItems(tim.unitID, SMALL_EXP_POTION, 1, done)).errorCode);
+
+		Give(9002, 50);
+		ServerObj_Response answer = Wait(done => ServerManager.Instance.SendMSG_villageUseExpItems(tim.unitID, 9002, 50, done));
+		Assert.True(answer.success);
+		tim = User.GetUnitByClassID(TIM);
+		Assert.Equal(tim.maxLevel, tim.level);
+
+		Give(SMALL_EXP_POTION, 1);
+		answer = Wait(done => ServerManager.Instance.SendMSG_villageUseExpItems(tim.unitID, SMALL_EXP_POTION, 1, done));
+		Assert.False(answer.success);
+		Assert.Equal(Messages.BAD_REQUEST, answer.errorCode);
+		Assert.Equal(1, Held(SMALL_EXP_POTION));
+	}
+
+	[Fact]
+	public void APetCannotPassItsHerosLevelNorBeSoldWhileEquipped()
+	{
+		Pet pet = HatchPet();
+		Character tim = User.GetUnitByClassID(TIM);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_villageEquipPet(pet.petID, tim.unitID, done)).success);
+		Assert.Equal(tim.unitID, User.pets[pet.petID].unitID);
+
+		Assert.Equal(Messages.BAD_REQUEST, Wait(done => ServerManager.Instance.SendMSG_villageUpgradePet(pet.petID, 1, done)).errorCode);
+		Assert.Equal(Messages.BAD_REQUEST, Wait(done => ServerManager.Instance.SendMSG_villageSellPet(new System.Collections.Generic.List<int> { pet.petID }, done)).errorCode);
+		Assert.True(User.pets.ContainsKey(pet.petID));
+
+		// Unequipped, it sells for coins.
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_villageUnequipPet(pet.petID, tim.unitID, done)).success);
+		long coins = CurrencyManager.getCurrency(COINS);
+		ServerObj_Response sold = Wait(done => ServerManager.Instance.SendMSG_villageSellPet(new System.Collections.Generic.List<int> { pet.petID }, done));
+		Assert.True(sold.success);
+		Assert.False(User.pets.ContainsKey(pet.petID));
+		Assert.Equal(coins + sold.petsRemoved.Single().sellValue, CurrencyManager.getCurrency(COINS));
+		Assert.Equal(Mathf.RoundToInt(pet.sellPrice), sold.petsRemoved.Single().sellValue);
+	}
+
+	// ---- helpers ----
+
+	Character SummonGrub()
+	{
+		Give(EVENT_KEY, 1);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_villageSummon(GSSummonKey.ByItemID(EVENT_KEY).id, 1, done)).success);
+		Character grub = User.GetUnitByClassID(GRUB);
+		Assert.NotNull(grub);
+		return grub;
+	}
+
+	// A pet egg hatched by its crafting.
+	Pet HatchPet()
+	{
+		Give(PET_EGG, 1);
+		ServerObj_Response answer = Wait(done => ServerManager.Instance.SendMSG_villageCraft(HATCH_PET_EGG, "test", 0, done));
+		Assert.True(answer.success);
+		Pet pet = User.pets[answer.petAdded.Single().petID];
+		Assert.Equal(1, pet.level);
+		Assert.Equal(0, pet.unitID);
+		return pet;
+	}
+}
