@@ -45,7 +45,13 @@ public class ShopPurchaseManager : Singleton<ShopPurchaseManager>
 			Debug.Log("ShopPurchaseManager.BuyIAP: store item " + item.ID + " not bought: " + reason + " " + message);
 			Done(onComplete, false);
 		};
-		IAPPurchaser.Instance.BuyProduct(product.productID, operation);
+		IAPPurchaser.Instance.BuyProduct(product.productID, paid =>
+		{
+			// Paid: the server gives what the item gives, on the store's receipt.
+			operation.product = paid;
+			ServerManager.Instance.SendMSG_storeIAPPurchase(item.id, paid.definition.id, paid.receipt, response => operation.onComplete(paid, response));
+		},
+		(declined, reason) => operation.onFailure(declined, reason, product.productID));
 	}
 
 	/// <summary>
