@@ -95,6 +95,17 @@ public class AlertManager : Singleton<AlertManager>
 		manager.m_ChangedCategories.Add(AlertCategory.Pet);
 	}
 
+	/// <summary>
+	/// The events' badges are drawn again (a summon may have moved an event's progress).
+	/// </summary>
+	public static void UpdateEventNotifications()
+	{
+		AlertManager manager = Get();
+		manager.m_ChangedCategories.Add(AlertCategory.ProgressionEvent);
+		manager.m_ChangedCategories.Add(AlertCategory.RaidEvent);
+		manager.m_ChangedCategories.Add(AlertCategory.TournamentEvent);
+	}
+
 	public void ClearNotification(int associatedID, AlertType type, AlertCategory category, bool pushUpdate = false)
 	{
 		m_Alerts.RemoveAll(alert => alert.m_AssociatedID == associatedID && alert.m_Type == type && alert.m_Category == category);

@@ -8,8 +8,9 @@ using UnityEngine.UI;
 /// A summon group's entry in the summoner's key list: its keys (key item ID -> quantity held), the
 /// first key's image and the count held. Pressing it hands the entry to the summoner, which starts
 /// dragging its key (menu_HeroSummoner.KeyItemSelected). The entry's object is named after its
-/// first key ("SummonKey_&lt;item ID&gt;").
+/// first key ("SummonKey_&lt;item ID&gt;"), whose Button is the entry's own.
 /// </summary>
+[RequireComponent(typeof(Button))]
 public class expandListItem_SummonKey : ExpandableListItem
 {
 	/// <summary>
@@ -19,8 +20,6 @@ public class expandListItem_SummonKey : ExpandableListItem
 
 	private static readonly string PREFAB_PATH = "UI/ListItems/expandListItem_SummonKey";
 
-	[SerializeField]
-	private Button m_Button;
 	[SerializeField]
 	private SpriteSwapper m_KeyImage;
 	[SerializeField]
@@ -50,8 +49,9 @@ public class expandListItem_SummonKey : ExpandableListItem
 			m_TxtName.text = first.localizedDisplayName;
 		}
 		m_TxtQuantity.text = "x" + GetItemQuantity();
-		m_Button.onClick.RemoveAllListeners();
-		m_Button.onClick.AddListener(ButtonSelected);
+		Button button = GetComponent<Button>();
+		button.onClick.RemoveAllListeners();
+		button.onClick.AddListener(ButtonSelected);
 	}
 
 	/// <summary>

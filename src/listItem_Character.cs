@@ -5,8 +5,9 @@ using UnityEngine.UI;
 /// <summary>
 /// A hero's card in the hero grid: an owned hero (its level and power; "Hero_&lt;class ID&gt;"), or a
 /// hero the player has not got yet (locked, or new in the shop's events; "LockedHero_&lt;class ID&gt;").
-/// Pressing it hands the hero to the grid.
+/// Pressing it (its own Button) hands the hero to the grid.
 /// </summary>
+[RequireComponent(typeof(Button))]
 public class listItem_Character : MonoBehaviour
 {
 	private static readonly string PREFAB_PATH = "UI/ListItems/listItem_Character";
@@ -25,8 +26,6 @@ public class listItem_Character : MonoBehaviour
 	private RankStars m_RankStars;
 	[SerializeField]
 	private GameObject m_LockedOverlay;
-	[SerializeField]
-	private Button m_Button;
 
 	private Character m_Character;
 	private GSCharacter m_StaticCharacter;
@@ -45,7 +44,7 @@ public class listItem_Character : MonoBehaviour
 		item.m_TxtState.text = string.Empty;
 		item.m_RankStars.SetStars(character.rank, character.maxRank);
 		item.m_LockedOverlay.SetActive(false);
-		item.m_Button.onClick.AddListener(() => onSelected(character));
+		item.GetComponent<Button>().onClick.AddListener(() => onSelected(character));
 		return item;
 	}
 
@@ -70,7 +69,7 @@ public class listItem_Character : MonoBehaviour
 		item.m_TxtState.text = string.Empty;
 		item.m_RankStars.SetStars(0, character.maxRank);
 		item.m_LockedOverlay.SetActive(true);
-		item.m_Button.onClick.AddListener(() => onSelected(character));
+		item.GetComponent<Button>().onClick.AddListener(() => onSelected(character));
 		return item;
 	}
 

@@ -4,8 +4,9 @@ using UnityEngine.UI;
 /// <summary>
 /// A pet's card in the pet list: image, rarity, level and the hero it is on; it glows while
 /// selected and shows its mark while chosen for a mass sell. Tapping it hands the pet to the list.
-/// The card is named "Pet_&lt;pet ID&gt;".
+/// The card is named "Pet_&lt;pet ID&gt;"; its Button is the card's own.
 /// </summary>
+[RequireComponent(typeof(Button))]
 public class listItem_CollectionPet : MonoBehaviour, ScrollBox2ListItem<PetItemData>
 {
 	[SerializeField]
@@ -20,14 +21,12 @@ public class listItem_CollectionPet : MonoBehaviour, ScrollBox2ListItem<PetItemD
 	private GameObject m_Glow;
 	[SerializeField]
 	private GameObject m_MassSellMark;
-	[SerializeField]
-	private Button m_Button;
 
 	private PetItemData m_Data;
 
 	private void Awake()
 	{
-		m_Button.onClick.AddListener(ButtonTapped);
+		GetComponent<Button>().onClick.AddListener(ButtonTapped);
 	}
 
 	public void Setup(PetItemData data)

@@ -8,8 +8,9 @@ using UnityEngine.UI;
 /// power and its hero pieces toward the next rank, and the panels it hosts: experience items
 /// (menu_ExpItems, each use sent as villageUseExpItems), rank-up (villageRankUpUnit, then
 /// subMenu_RankUpgrade), level-up (submenu_LevelUp), skills (subMenu_HeroSkills) and pets
-/// (submenu_Pets with its pet info, and the previews of the hero's equipped pets). The previous and
-/// next buttons go through the player's other heroes unless the screen is locked to one.
+/// (submenu_Pets, from its own prefab, with its pet info; and the previews of the hero's equipped
+/// pets). The previous and next buttons go through the player's other heroes unless the screen is
+/// locked to one.
 /// </summary>
 public class menu_HeroCollections : GameMenu, IGameMenu
 {
@@ -66,9 +67,16 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 	[SerializeField]
 	private subMenu_HeroSkills m_SkillsMenu;
 	[SerializeField]
-	private submenu_Pets m_PetsMenu;
+	private submenu_PetPreview m_PetPreview1;
 	[SerializeField]
-	private submenu_PetPreview[] m_PetPreviews = new submenu_PetPreview[0];
+	private submenu_PetPreview m_PetPreview2;
+	[SerializeField]
+	private submenu_PetPreview m_PetPreview3;
+
+	private static readonly string PETS_PREFAB_PATH = "UI/Menus/submenu_Pets";
+
+	// The pets panel comes from its own prefab, made under the screen the first time it shows.
+	private submenu_Pets m_PetsMenu;
 
 	private Character m_Character;
 	private bool m_LockedToHero;
@@ -88,6 +96,13 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 
 	private void Awake()
 	{
+		// The hosted panels show only when asked for.
+		m_ExpItemsMenu.gameObject.SetActive(false);
+		m_RankUpgradeMenu.gameObject.SetActive(false);
+		m_LevelUpMenu.gameObject.SetActive(false);
+		m_SkillsMenu.gameObject.SetActive(false);
+		ClosePetPreviews();
+
 		m_ButtonRankup.onClick.AddListener(ButtonRankup);
 		m_ButtonExp.onClick.AddListener(ButtonTemp_Exp);
 		m_ButtonSkills.onClick.AddListener(() => SetMenuState((int)MenuState.SKILLS));
@@ -154,7 +169,7 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 		{
 			m_SkillsMenu.gameObject.SetActive(false);
 		}
-		if (m_State != MenuState.PETS)
+		if (m_State != MenuState.PETS && m_PetsMenu != null)
 		{
 			m_PetsMenu.gameObject.SetActive(false);
 			ClosePetPreviews();
@@ -165,6 +180,10 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 				m_SkillsMenu.Setup(m_Character);
 				break;
 			case MenuState.PETS:
+				if (m_PetsMenu == null)
+				{
+					m_PetsMenu = Instantiate(Resources.Load<submenu_Pets>(PETS_PREFAB_PATH), transform, false);
+				}
 				m_PetsMenu.gameObject.SetActive(true);
 				m_PetsMenu.Setup(m_Character);
 				break;
@@ -301,16 +320,17 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 			return;
 		}
 		Pet[] pets = m_Character.GetAllEquippedPets();
-		for (int i = 0; i < m_PetPreviews.Length; i++)
+		submenu_PetPreview[] previews = PetPreviews();
+		for (int i = 0; i < previews.Length; i++)
 		{
-			m_PetPreviews[i].gameObject.SetActive(true);
-			m_PetPreviews[i].Setup(i < pets.Length ? pets[i] : null, PetPreviewSelected);
+			previews[i].gameObject.SetActive(true);
+			previews[i].Setup(i < pets.Length ? pets[i] : null, PetPreviewSelected);
 		}
 	}
 
 	public void ClosePetPreviews()
 	{
-		foreach (submenu_PetPreview preview in m_PetPreviews)
+		foreach (submenu_PetPreview preview in PetPreviews())
 		{
 			preview.gameObject.SetActive(false);
 		}
@@ -318,10 +338,15 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 
 	public void ClosePetInfo()
 	{
-		if (m_PetsMenu.petInfo != null && m_PetsMenu.petInfo.gameObject.activeSelf)
+		if (m_PetsMenu != null && m_PetsMenu.petInfo != null && m_PetsMenu.petInfo.gameObject.activeSelf)
 		{
 			m_PetsMenu.petInfo.HidePanel();
 		}
+	}
+
+	private submenu_PetPreview[] PetPreviews()
+	{
+		return new[] { m_PetPreview1, m_PetPreview2, m_PetPreview3 };
 	}
 
 	public void OnPetEquipped(Pet pet)
@@ -336,7 +361,10 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 
 	private void PetPreviewSelected(submenu_PetPreview preview)
 	{
-		m_PetsMenu.petInfo.Setup(preview.pet, m_Character);
+		if (m_PetsMenu != null)
+		{
+			m_PetsMenu.petInfo.Setup(preview.pet, m_Character);
+		}
 	}
 
 	// ---- the hero ----

@@ -45,6 +45,21 @@ public class menu_Shop : GameMenu, IGameMenu
 		get { return m_TutorialKeyBought; }
 	}
 
+	private void Awake()
+	{
+		m_ConfirmMenu.gameObject.SetActive(false);
+	}
+
+	/// <summary>
+	/// Opened without a Setup (the village's store button), the shop shows the category it last
+	/// showed.
+	/// </summary>
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+		SetMenuState(m_Category, false);
+	}
+
 	public StoreCategory GetCategory()
 	{
 		return m_Category;
