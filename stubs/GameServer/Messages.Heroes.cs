@@ -28,19 +28,19 @@ using Newtonsoft.Json.Linq;
 
 public partial class Messages
 {
-	private const int COINS = 2;
+	private const int COIN_TYPE = 2;
 	private const int MAX_PET_LEVEL = 60;
 
 	// GSItem categories (src/ItemCategory.cs).
-	private const int CATEGORY_PACK = 2;
-	private const int CATEGORY_UNIT = 3;
-	private const int CATEGORY_GIVE_CURRENCY = 10;
-	private const int CATEGORY_SPIRIT_PET = 12;
+	private const int ITEM_PACK = 2;
+	private const int ITEM_UNIT = 3;
+	private const int ITEM_GIVE_CURRENCY = 10;
+	private const int ITEM_SPIRIT_PET = 12;
 
 	// CraftingDB's requirement types.
-	private const int REQUIREMENT_ITEM = 1;
-	private const int REQUIREMENT_KEY = 2;
-	private const int REQUIREMENT_CURRENCY = 3;
+	private const int REQ_ITEM = 1;
+	private const int REQ_KEY = 2;
+	private const int REQ_CURRENCY = 3;
 
 	// GSCrafting's type of an awakening.
 	private const int CRAFTING_AWAKEN = 3;
@@ -55,7 +55,7 @@ public partial class Messages
 		public Dictionary<string, Dictionary<string, int>> gachaLeft = new Dictionary<string, Dictionary<string, int>>();
 	}
 
-	// The costs and gains of one message, written into its answer by Answer().
+	// The costs and gains of one message, written into its answer by ChangesAnswer().
 	private sealed class Changes
 	{
 		public readonly User user;
@@ -88,7 +88,7 @@ public partial class Messages
 		if (key == null) return Error(UNKNOWN_ID, "no summon key " + data["summonKeyID"]);
 		int quantity = Math.Max(1, (int?)data["quantity"] ?? 1);
 		int keyItem = (int)key["itemID"];
-		if (Held(user, keyItem) < quantity) return Error(NOT_ENOUGH_CURRENCY, "no summon key " + keyItem + " held");
+		if (ItemsHeld(user, keyItem) < quantity) return Error(NOT_ENOUGH_CURRENCY, "no summon key " + keyItem + " held");
 		List<JObject> group = m_Data.Table("GSSummonGroup").OfType<JObject>().Where(row => (string)row["summonGroupID"] == (string)key["summonGroupID"]).ToList();
 		if (group.Count == 0) return Error(UNKNOWN_ID, "summon group " + key["summonGroupID"] + " is empty");
 
@@ -112,7 +112,7 @@ public partial class Messages
 				GiveItem(changes, (int)hero["tokenItemID"], m_Random.Next(pieces, piecesMax + 1));
 			}
 		}
-		return Answer(changes);
+		return ChangesAnswer(changes);
 	}
 
 	// A rarity drawn by the key's chances among the rarities the group holds, then one of the
@@ -175,7 +175,7 @@ public partial class Messages
 		{
 			return Error(BAD_REQUEST, "store item " + data["storeItemID"] + " has no price");
 		}
-		return Answer(changes);
+		return ChangesAnswer(changes);
 	}
 
 	// A paid purchase that the app store took: the GSIAP row's item.
@@ -187,7 +187,7 @@ public partial class Messages
 		if (string.IsNullOrEmpty((string)data["receipt"])) return Error(BAD_REQUEST, "no receipt");
 		Changes changes = new Changes(user);
 		GiveItem(changes, (int)iap["giveItemID"], 1);
-		return Answer(changes);
+		return ChangesAnswer(changes);
 	}
 
 	private JObject Msg_villageCraft(User user, JObject data)
@@ -199,7 +199,7 @@ public partial class Messages
 		Changes changes = new Changes(user);
 		string refused = Craft(changes, craftingID, Math.Max(1, (int?)data["quantity"] ?? 1));
 		if (refused != null) return Error(NOT_ENOUGH_CURRENCY, refused);
-		return Answer(changes);
+		return ChangesAnswer(changes);
 	}
 
 	// An awakening crafting (AwakenDB names its class and level) on the unit the tracking value
@@ -219,7 +219,7 @@ public partial class Messages
 		string refused = Craft(changes, craftingID, 1);
 		if (refused != null) return Error(NOT_ENOUGH_CURRENCY, refused);
 		keys[keyID.ToString()] = 1;
-		JObject answer = Answer(changes);
+		JObject answer = ChangesAnswer(changes);
 		answer["unitKeysAdded"] = new JArray(new JObject { ["keyID"] = keyID, ["quantity"] = 1, ["unitID"] = unitID });
 		return answer;
 	}
@@ -231,9 +231,9 @@ public partial class Messages
 		double rate = PropertyDouble("crowns per kitsune chip");
 		int crowns = (int)Math.Ceiling(amount * rate);
 		Changes changes = new Changes(user);
-		if (!Spend(changes, CROWNS, crowns)) return Error(NOT_ENOUGH_CURRENCY, "not enough crowns: " + crowns + " needed");
-		GiveCurrency(changes, COINS, amount);
-		return Answer(changes);
+		if (!SpendCurrency(changes, CROWNS, crowns)) return Error(NOT_ENOUGH_CURRENCY, "not enough crowns: " + crowns + " needed");
+		GiveCurrency(changes, COIN_TYPE, amount);
+		return ChangesAnswer(changes);
 	}
 
 	// Checks every requirement of the crafting (times quantity), spends them, then gives one draw of
@@ -244,21 +244,21 @@ public partial class Messages
 		foreach (JObject req in requirements)
 		{
 			int type = (int)req["craftingReqType"], key = (int)req["reqKey"], value = (int)req["reqVal"] * quantity;
-			if (type == REQUIREMENT_ITEM && Held(changes.user, key) < value) return "not enough of item " + key + ": " + value + " needed";
-			if (type == REQUIREMENT_KEY && !changes.user.keys.ContainsKey(key)) return "key " + key + " needed";
-			if (type == REQUIREMENT_CURRENCY && Currency(changes.user, key) < value) return "not enough currency " + key + ": " + value + " needed";
+			if (type == REQ_ITEM && ItemsHeld(changes.user, key) < value) return "not enough of item " + key + ": " + value + " needed";
+			if (type == REQ_KEY && !changes.user.keys.ContainsKey(key)) return "key " + key + " needed";
+			if (type == REQ_CURRENCY && CurrencyHeld(changes.user, key) < value) return "not enough currency " + key + ": " + value + " needed";
 		}
 		foreach (JObject req in requirements)
 		{
 			int type = (int)req["craftingReqType"], key = (int)req["reqKey"], value = (int)req["reqVal"] * quantity;
-			if (type == REQUIREMENT_ITEM) TakeItem(changes, key, value);
-			if (type == REQUIREMENT_CURRENCY) Spend(changes, key, value);
+			if (type == REQ_ITEM) TakeItem(changes, key, value);
+			if (type == REQ_CURRENCY) SpendCurrency(changes, key, value);
 		}
 		List<JObject> outputs = m_Data.Table("GSCraftingItem").OfType<JObject>().Where(r => (int)r["craftingID"] == craftingID).ToList();
 		for (int i = 0; i < quantity && outputs.Count > 0; i++)
 		{
-			JObject output = Weighted(outputs, "weight");
-			GiveItem(changes, (int)output["itemID"], Between((int?)output["min"] ?? 1, (int?)output["max"] ?? 1));
+			JObject output = RollWeighted(outputs, "weight");
+			GiveItem(changes, (int)output["itemID"], RollBetween((int?)output["min"] ?? 1, (int?)output["max"] ?? 1));
 		}
 		return null;
 	}
@@ -272,25 +272,25 @@ public partial class Messages
 		foreach (JObject row in consume)
 		{
 			int amount = (int?)row["max"] ?? 0;
-			if (row["currency_type"].Type != JTokenType.Null && Currency(changes.user, (int)row["currency_type"]) < amount) return "not enough currency " + row["currency_type"] + ": " + amount + " needed";
+			if (row["currency_type"].Type != JTokenType.Null && CurrencyHeld(changes.user, (int)row["currency_type"]) < amount) return "not enough currency " + row["currency_type"] + ": " + amount + " needed";
 			int item = ItemByNameID((string)row["item_nameid"]);
-			if (item != 0 && Held(changes.user, item) < amount) return "not enough of item " + item + ": " + amount + " needed";
+			if (item != 0 && ItemsHeld(changes.user, item) < amount) return "not enough of item " + item + ": " + amount + " needed";
 		}
 		foreach (JObject row in consume)
 		{
 			int amount = (int?)row["max"] ?? 0;
-			if (row["currency_type"].Type != JTokenType.Null) Spend(changes, (int)row["currency_type"], amount);
+			if (row["currency_type"].Type != JTokenType.Null) SpendCurrency(changes, (int)row["currency_type"], amount);
 			int item = ItemByNameID((string)row["item_nameid"]);
 			if (item != 0) TakeItem(changes, item, amount);
 		}
 		List<JObject> gains = rows.Where(r => (int)r["action_type"] == 2).ToList();
 		foreach (IGrouping<int?, JObject> chance in rows.Where(r => (int)r["action_type"] == 3).GroupBy(r => (int?)r["chance_group"]))
 		{
-			gains.Add(Weighted(chance.ToList(), "weight"));
+			gains.Add(RollWeighted(chance.ToList(), "weight"));
 		}
 		foreach (JObject row in gains)
 		{
-			int amount = Between((int?)row["min"] ?? 1, (int?)row["max"] ?? 1);
+			int amount = RollBetween((int?)row["min"] ?? 1, (int?)row["max"] ?? 1);
 			if (row["currency_type"].Type != JTokenType.Null) GiveCurrency(changes, (int)row["currency_type"], amount);
 			int item = ItemByNameID((string)row["item_nameid"]);
 			if (item != 0) GiveItem(changes, item, amount);
@@ -353,13 +353,13 @@ public partial class Messages
 				user.gachaLeft.Remove((string)box["id"]);
 				left = GachaLeft(user, box);
 			}
-			string entryID = WeightedKey(left);
+			string entryID = RollLeft(left);
 			left[entryID]--;
 			JObject entry = m_Data.Row("GSGachaList", entryID);
 			GiveItem(changes, (int)entry["ItemID"], (int)entry["Quantity"] * Math.Max(1, (int?)entry["multiplier"] ?? 1));
 			lastDraw = new JObject { ["gachaItemsLeft"] = left.Values.Sum(), ["gachaBoxID"] = box["id"], ["gachaItemListID"] = entryID };
 		}
-		JObject answer = Answer(changes);
+		JObject answer = ChangesAnswer(changes);
 		answer["gacha"] = lastDraw;
 		answer["gachaItems"] = new JObject(left.Select(e => new JProperty(e.Key, new JObject { ["quantity"] = e.Value, ["listItemID"] = e.Key })));
 		return answer;
@@ -372,23 +372,23 @@ public partial class Messages
 			int item = (int)tier["item_required_id"], itemQty = (int)tier["item_required_qty"];
 			if (item > 0 && itemQty > 0)
 			{
-				if (Held(changes.user, item) < itemQty) return "not enough of item " + item + ": " + itemQty + " needed";
+				if (ItemsHeld(changes.user, item) < itemQty) return "not enough of item " + item + ": " + itemQty + " needed";
 				TakeItem(changes, item, itemQty);
 				return null;
 			}
-			if ((int)tier["crown_cost"] > 0) return Spend(changes, CROWNS, (int)tier["crown_cost"]) ? null : "not enough crowns: " + tier["crown_cost"] + " needed";
-			if ((int)tier["coin_cost"] > 0) return Spend(changes, COINS, (int)tier["coin_cost"]) ? null : "not enough coins: " + tier["coin_cost"] + " needed";
+			if ((int)tier["crown_cost"] > 0) return SpendCurrency(changes, CROWNS, (int)tier["crown_cost"]) ? null : "not enough crowns: " + tier["crown_cost"] + " needed";
+			if ((int)tier["coin_cost"] > 0) return SpendCurrency(changes, COIN_TYPE, (int)tier["coin_cost"]) ? null : "not enough coins: " + tier["coin_cost"] + " needed";
 			return null;
 		}
 		int cost = (int?)box["Cost"] ?? 0;
 		if (cost > 0 && box["CurrencyType"] != null && box["CurrencyType"].Type != JTokenType.Null)
 		{
-			return Spend(changes, (int)box["CurrencyType"], cost) ? null : "not enough currency " + box["CurrencyType"] + ": " + cost + " needed";
+			return SpendCurrency(changes, (int)box["CurrencyType"], cost) ? null : "not enough currency " + box["CurrencyType"] + ": " + cost + " needed";
 		}
 		if (cost > 0 && (int?)box["CostItem"] > 0)
 		{
 			int item = (int)box["CostItem"];
-			if (Held(changes.user, item) < cost) return "not enough of item " + item + ": " + cost + " needed";
+			if (ItemsHeld(changes.user, item) < cost) return "not enough of item " + item + ": " + cost + " needed";
 			TakeItem(changes, item, cost);
 			return null;
 		}
@@ -399,13 +399,13 @@ public partial class Messages
 		foreach (JObject req in m_Data.Table("GSCraftingRequirement").OfType<JObject>().Where(r => (int)r["craftingID"] == craftingID))
 		{
 			int type = (int)req["craftingReqType"], key = (int)req["reqKey"], value = (int)req["reqVal"];
-			if (type == REQUIREMENT_ITEM && Held(changes.user, key) < value) return "not enough of item " + key + ": " + value + " needed";
-			if (type == REQUIREMENT_CURRENCY && Currency(changes.user, key) < value) return "not enough currency " + key + ": " + value + " needed";
+			if (type == REQ_ITEM && ItemsHeld(changes.user, key) < value) return "not enough of item " + key + ": " + value + " needed";
+			if (type == REQ_CURRENCY && CurrencyHeld(changes.user, key) < value) return "not enough currency " + key + ": " + value + " needed";
 		}
 		foreach (JObject req in m_Data.Table("GSCraftingRequirement").OfType<JObject>().Where(r => (int)r["craftingID"] == craftingID))
 		{
-			if ((int)req["craftingReqType"] == REQUIREMENT_ITEM) TakeItem(changes, (int)req["reqKey"], (int)req["reqVal"]);
-			if ((int)req["craftingReqType"] == REQUIREMENT_CURRENCY) Spend(changes, (int)req["reqKey"], (int)req["reqVal"]);
+			if ((int)req["craftingReqType"] == REQ_ITEM) TakeItem(changes, (int)req["reqKey"], (int)req["reqVal"]);
+			if ((int)req["craftingReqType"] == REQ_CURRENCY) SpendCurrency(changes, (int)req["reqKey"], (int)req["reqVal"]);
 		}
 		return null;
 	}
@@ -432,7 +432,7 @@ public partial class Messages
 		int itemID = (int)data["itemID"], quantity = Math.Max(1, (int?)data["quantity"] ?? 1);
 		JObject item = m_Data.Item(itemID);
 		if (item == null || (int)item["category"] != 9) return Error(BAD_REQUEST, "item " + itemID + " gives no experience");
-		if (Held(user, itemID) < quantity) return Error(NOT_ENOUGH_CURRENCY, "not enough of item " + itemID + ": " + quantity + " needed");
+		if (ItemsHeld(user, itemID) < quantity) return Error(NOT_ENOUGH_CURRENCY, "not enough of item " + itemID + ": " + quantity + " needed");
 		int rarity = (int)m_Data.Character((int)unit["classID"])["rarity"];
 		int maxExp = LevelTotal(Math.Max(1, (int)unit["rank"]) * 10, rarity);
 		int exp = (int)unit["exp"];
@@ -442,7 +442,7 @@ public partial class Messages
 		Changes changes = new Changes(user);
 		TakeItem(changes, itemID, quantity);
 		unit["exp"] = Math.Min(maxExp, exp + gain);
-		JObject answer = Answer(changes);
+		JObject answer = ChangesAnswer(changes);
 		answer["unitExp"] = new JArray(new JObject { ["unitID"] = unit["unitID"], ["exp"] = unit["exp"], ["level"] = LevelOf((int)unit["exp"], rarity) });
 		return answer;
 	}
@@ -457,14 +457,14 @@ public partial class Messages
 		JObject cost = RankUpCost(hero, rank + 1);
 		if (cost == null) return Error(UNKNOWN_ID, "no rank-up cost for " + hero["id"] + " to rank " + (rank + 1));
 		int tokens = (int)cost["tokenQuantity"], coins = (int)cost["coinCost"], token = (int)hero["tokenItemID"];
-		if (Held(user, token) < tokens) return Error(NOT_ENOUGH_CURRENCY, "not enough hero pieces: " + tokens + " needed");
-		if (Currency(user, COINS) < coins) return Error(NOT_ENOUGH_CURRENCY, "not enough coins: " + coins + " needed");
+		if (ItemsHeld(user, token) < tokens) return Error(NOT_ENOUGH_CURRENCY, "not enough hero pieces: " + tokens + " needed");
+		if (CurrencyHeld(user, COIN_TYPE) < coins) return Error(NOT_ENOUGH_CURRENCY, "not enough coins: " + coins + " needed");
 
 		Changes changes = new Changes(user);
 		TakeItem(changes, token, tokens);
-		Spend(changes, COINS, coins);
+		SpendCurrency(changes, COIN_TYPE, coins);
 		unit["rank"] = rank + 1;
-		JObject answer = Answer(changes);
+		JObject answer = ChangesAnswer(changes);
 		answer["unitData"] = unit.DeepClone();
 		return answer;
 	}
@@ -517,10 +517,10 @@ public partial class Messages
 		JObject costRow = m_Data.Table("GSPetCosts").OfType<JObject>().Where(r => (int)r["times_equipped"] <= times).OrderBy(r => (int)r["times_equipped"]).LastOrDefault();
 		int cost = costRow == null ? 0 : (int)costRow["cost"];
 		Changes changes = new Changes(user);
-		if (!Spend(changes, COINS, cost)) return Error(NOT_ENOUGH_CURRENCY, "not enough coins: " + cost + " needed");
+		if (!SpendCurrency(changes, COIN_TYPE, cost)) return Error(NOT_ENOUGH_CURRENCY, "not enough coins: " + cost + " needed");
 		pet["unitID"] = unit["unitID"];
 		pet["timesEquipped"] = times + 1;
-		JObject answer = Answer(changes);
+		JObject answer = ChangesAnswer(changes);
 		answer["equips"] = times + 1;
 		answer["petEquipped"] = pet.DeepClone();
 		return answer;
@@ -572,9 +572,9 @@ public partial class Messages
 			cost += (long)Math.Round(PetUpgradeTotal(l + 1, rarity) - PetUpgradeTotal(l, rarity), MidpointRounding.AwayFromZero);
 		}
 		Changes changes = new Changes(user);
-		if (!Spend(changes, COINS, cost)) return Error(NOT_ENOUGH_CURRENCY, "not enough coins: " + cost + " needed");
+		if (!SpendCurrency(changes, COIN_TYPE, cost)) return Error(NOT_ENOUGH_CURRENCY, "not enough coins: " + cost + " needed");
 		pet["level"] = level + upgrades;
-		JObject answer = Answer(changes);
+		JObject answer = ChangesAnswer(changes);
 		answer["petUpgraded"] = pet.DeepClone();
 		return answer;
 	}
@@ -599,10 +599,10 @@ public partial class Messages
 			double flat = PropertyDouble("pet sell " + rarity.ToLower() + " offset");
 			int price = (int)Math.Round(PetUpgradeTotal(level, rarity) * PropertyDouble("pet sell upgrade total fraction") + flat - (level - 1) / (MAX_PET_LEVEL - 1.0) * flat, MidpointRounding.AwayFromZero);
 			user.pets.Remove(petID);
-			GiveCurrency(changes, COINS, price);
+			GiveCurrency(changes, COIN_TYPE, price);
 			removed.Add(new JObject { ["petID"] = petID, ["unitID"] = 0, ["sellValue"] = price });
 		}
-		JObject answer = Answer(changes);
+		JObject answer = ChangesAnswer(changes);
 		answer["petsRemoved"] = removed;
 		return answer;
 	}
@@ -649,20 +649,20 @@ public partial class Messages
 		JObject item = m_Data.Item(itemID);
 		int category = item == null ? 0 : (int)item["category"];
 		List<JObject> attributes = m_Data.Table("GSItemAttributes").OfType<JObject>().Where(a => (int)a["itemID"] == itemID).ToList();
-		if (category == CATEGORY_GIVE_CURRENCY && attributes.Count > 0)
+		if (category == ITEM_GIVE_CURRENCY && attributes.Count > 0)
 		{
 			GiveCurrency(changes, (int)attributes[0]["val1"], (int)attributes[0]["val2"] * quantity);
 			return;
 		}
-		if (category == CATEGORY_PACK && attributes.Count > 0)
+		if (category == ITEM_PACK && attributes.Count > 0)
 		{
 			for (int i = 0; i < quantity; i++)
 			{
-				foreach (JObject a in attributes) GiveItem(changes, (int)a["val1"], Between((int)a["val2"], (int)a["val3"]));
+				foreach (JObject a in attributes) GiveItem(changes, (int)a["val1"], RollBetween((int)a["val2"], (int)a["val3"]));
 			}
 			return;
 		}
-		if (category == CATEGORY_UNIT && attributes.Count > 0)
+		if (category == ITEM_UNIT && attributes.Count > 0)
 		{
 			JObject hero = m_Data.Character((int)attributes[0]["val1"]);
 			for (int i = 0; i < quantity && hero != null; i++)
@@ -672,19 +672,19 @@ public partial class Messages
 			}
 			return;
 		}
-		if (category == CATEGORY_SPIRIT_PET)
+		if (category == ITEM_SPIRIT_PET)
 		{
 			JObject gsPet = m_Data.Table("GSPet").OfType<JObject>().FirstOrDefault(p => (int)p["itemID"] == itemID);
 			for (int i = 0; i < quantity && gsPet != null; i++) changes.petAdded.Add(NewPet(changes.user, gsPet).DeepClone());
 			if (gsPet != null) return;
 		}
-		changes.user.items[itemID] = Held(changes.user, itemID) + quantity;
+		changes.user.items[itemID] = ItemsHeld(changes.user, itemID) + quantity;
 		changes.itemsAdded.Add(new JObject { ["itemID"] = itemID, ["quantity"] = quantity });
 	}
 
 	private void TakeItem(Changes changes, int itemID, int quantity)
 	{
-		int left = Held(changes.user, itemID) - quantity;
+		int left = ItemsHeld(changes.user, itemID) - quantity;
 		if (left > 0) changes.user.items[itemID] = left;
 		else changes.user.items.Remove(itemID);
 		changes.removedItems.Add(new JObject { ["itemID"] = itemID, ["quantity"] = quantity });
@@ -699,11 +699,11 @@ public partial class Messages
 		changes.unitsAdded[unitID.ToString()] = unit.DeepClone();
 	}
 
-	private static bool Spend(Changes changes, int type, long amount)
+	private static bool SpendCurrency(Changes changes, int type, long amount)
 	{
 		if (amount <= 0) return true;
-		if (Currency(changes.user, type) < amount) return false;
-		changes.user.currency[type] = Currency(changes.user, type) - amount;
+		if (CurrencyHeld(changes.user, type) < amount) return false;
+		changes.user.currency[type] = CurrencyHeld(changes.user, type) - amount;
 		changes.curAdded.Add(new JObject { ["amount"] = -amount, ["currencyType"] = type });
 		changes.currencyChanged = true;
 		return true;
@@ -711,12 +711,12 @@ public partial class Messages
 
 	private static void GiveCurrency(Changes changes, int type, long amount)
 	{
-		changes.user.currency[type] = Currency(changes.user, type) + amount;
+		changes.user.currency[type] = CurrencyHeld(changes.user, type) + amount;
 		changes.curAdded.Add(new JObject { ["amount"] = amount, ["currencyType"] = type });
 		changes.currencyChanged = true;
 	}
 
-	private JObject Answer(Changes changes)
+	private JObject ChangesAnswer(Changes changes)
 	{
 		JObject answer = Ok();
 		if (changes.itemsAdded.Count > 0) answer["itemsAdded"] = changes.itemsAdded;
@@ -731,22 +731,22 @@ public partial class Messages
 		return answer;
 	}
 
-	private static int Held(User user, int itemID)
+	private static int ItemsHeld(User user, int itemID)
 	{
 		return user.items.TryGetValue(itemID, out int n) ? n : 0;
 	}
 
-	private static long Currency(User user, int type)
+	private static long CurrencyHeld(User user, int type)
 	{
 		return user.currency.TryGetValue(type, out long n) ? n : 0;
 	}
 
-	private int Between(int min, int max)
+	private int RollBetween(int min, int max)
 	{
 		return max > min ? m_Random.Next(min, max + 1) : min;
 	}
 
-	private JObject Weighted(List<JObject> rows, string field)
+	private JObject RollWeighted(List<JObject> rows, string field)
 	{
 		int total = rows.Sum(r => Math.Max(0, (int?)r[field] ?? 1));
 		if (total <= 0) return rows[m_Random.Next(rows.Count)];
@@ -759,7 +759,7 @@ public partial class Messages
 		return rows[rows.Count - 1];
 	}
 
-	private string WeightedKey(Dictionary<string, int> left)
+	private string RollLeft(Dictionary<string, int> left)
 	{
 		int roll = m_Random.Next(left.Values.Sum());
 		foreach (KeyValuePair<string, int> entry in left.OrderBy(e => e.Key, StringComparer.Ordinal))
