@@ -16,7 +16,7 @@
 //   villageUseExpItems   experience items (GSItemAttributes val1) on a hero, up to its rank's cap
 //   villageRankUpUnit    spends the hero's tokens and coins of GSCharacterRankUp
 //   villageEquipPet, villageUnequipPet, villageActivatePet, villageUpgradePet, villageSellPet
-// The login answer's user holds the pets (Login_Heroes). The free summon's key comes with the reset
+// The login answer's user holds the pets (AddPetsToLogin). The free summon's key comes with the reset
 // timer's message (doResetableAction, Messages.Quests.cs).
 // Refusals: NOT_ENOUGH_CURRENCY when short of currency, items or tokens; UNKNOWN_ID for an id the
 // data or the user lacks; BAD_REQUEST for a request the rules forbid.
@@ -73,11 +73,9 @@ public partial class Messages
 	}
 
 	// The login answer's "user" holds the user's pets: petID -> pet.
-	private void Login_Heroes(User user, JObject answer)
+	private void AddPetsToLogin(User user, JObject userObject)
 	{
-		JObject state = answer["user"] as JObject ?? new JObject();
-		state["pets"] = new JObject(user.pets.Select(p => new JProperty(p.Key.ToString(), p.Value.DeepClone())));
-		answer["user"] = state;
+		userObject["pets"] = new JObject(user.pets.Select(p => new JProperty(p.Key.ToString(), p.Value.DeepClone())));
 	}
 
 	// ---- summons ----

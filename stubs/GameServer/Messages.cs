@@ -144,6 +144,7 @@ public partial class Messages
 			["units"] = new JObject(user.units.Select(u => new JProperty(u.Key.ToString(), u.Value.DeepClone()))),
 		};
 		AddGuildToLogin(user, (JObject)answer["user"]);
+		AddPetsToLogin(user, (JObject)answer["user"]);
 		return answer;
 	}
 
