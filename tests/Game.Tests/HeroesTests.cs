@@ -96,7 +96,7 @@ public class HeroesTests : GameTest
 	public void AGachaBoxBuySpendsItsPriceAndDrawsOneOfItsPrizes()
 	{
 		long crowns = CurrencyManager.getCurrency(CROWNS);
-		GSGachaBox box = GSGachaBox.data["box1"];
+		GSGachaBox box = GSGachaBox.data["box3"];
 		Assert.True(crowns >= box.Cost);
 		menu_Shop shop = Open<menu_Shop>("m_ButtonStore");
 		shop.SetMenuState(menu_Shop.StoreCategory.packs);
@@ -104,10 +104,19 @@ public class HeroesTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_GachaBox>() != null && VillageManager.TryGetMenu<menu_GachaBox>().gameObject.activeInHierarchy, 100));
 
 		int pulls = GSGachaList.ByGachaBoxID(box.id).Sum(entry => entry.Quantity);
-		ServerObj_Response bought = null;
-		ShopPurchaseManager.OnPurchase += item => bought = new ServerObj_Response();
-		VillageManager.TryGetMenu<menu_GachaBox>().ButtonPurchase();
-		Assert.True(PlayerLoop.RunUntil(() => bought != null, 100), "no purchase");
+		GSStoreItems bought = null;
+		ShopPurchaseManager.Purchase purchased = item => bought = item;
+		ShopPurchaseManager.OnPurchase += purchased;
+		try
+		{
+			VillageManager.TryGetMenu<menu_GachaBox>().ButtonPurchase();
+			Assert.True(PlayerLoop.RunUntil(() => bought != null, 100), "no purchase");
+		}
+		finally
+		{
+			ShopPurchaseManager.OnPurchase -= purchased;
+		}
+		Assert.Equal(box.StoreItem, bought.ID);
 
 		Assert.Equal(crowns - box.Cost, CurrencyManager.getCurrency(CROWNS));
 		ServerObj_Response left = Wait(done => ServerManager.Instance.SendMSG_getUserGachaItems(box.id, done));
@@ -274,7 +283,7 @@ public class HeroesTests : GameTest
 		Assert.False(answer.success);
 		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, answer.errorCode);
 		Assert.True(crowns < 50);
-		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, Wait(done => ServerManager.Instance.SendMSG_BuyGacha("box1", done)).errorCode);
+		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, Wait(done => ServerManager.Instance.SendMSG_BuyGacha("box3", done)).errorCode);
 		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, Wait(done => ServerManager.Instance.SendMSG_buyKitsuneChips(1000, done)).errorCode);
 		Assert.Equal(crowns, CurrencyManager.getCurrency(CROWNS));
 		Assert.Equal(keys, Held(204));
