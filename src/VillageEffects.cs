@@ -1,37 +1,40 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The village's UI effects: an effect made under a UI element at an offset, gone after its life.
-/// The effects are placeholders named after their type, since nothing is drawn.
+/// The village's one-shot effects on the menus (a flash over a stat that went up): each effect is
+/// made from its prefab, Resources/FX/&lt;effect type&gt;, under the UI element at an offset, and
+/// removed after its lifetime.
 /// </summary>
-public class VillageEffects : MonoBehaviour
+public class VillageEffects : Singleton<VillageEffects>
 {
 	public enum EffectType
 	{
 		FX_Magic_YellowFlash_Small,
-		FX_Magic_YellowFlash_Big,
 	}
 
-	private static VillageEffects s_Instance;
+	private const string EFFECT_PREFAB_PATH = "FX/";
+
+	private readonly Dictionary<EffectType, GameObject> m_Prefabs = new Dictionary<EffectType, GameObject>();
 
 	public static VillageEffects Get()
 	{
-		if (s_Instance == null)
-		{
-			s_Instance = FindObjectOfType<VillageEffects>();
-			if (s_Instance == null)
-			{
-				s_Instance = new GameObject("VillageEffects").AddComponent<VillageEffects>();
-			}
-		}
-		return s_Instance;
+		return Instance;
 	}
 
 	public void InstantiateUIEffect(EffectType type, RectTransform parent, Vector3 offset, float lifetime)
 	{
-		GameObject effect = new GameObject(type.ToString());
-		effect.AddComponent<RectTransform>();
-		effect.transform.SetParent(parent, false);
+		GameObject prefab;
+		if (!m_Prefabs.TryGetValue(type, out prefab))
+		{
+			prefab = Resources.Load<GameObject>(EFFECT_PREFAB_PATH + type);
+			m_Prefabs[type] = prefab;
+		}
+		if (prefab == null)
+		{
+			return;
+		}
+		GameObject effect = Instantiate(prefab, parent, false);
 		effect.transform.localPosition = offset;
 		Destroy(effect, lifetime);
 	}
