@@ -1,9 +1,9 @@
 // Part of the game server stand-in: the users it keeps in memory and the messages it answers, each
 // computed from the request, the user and the game's data (GameData). The wire form is the one
 // src/ServerManager.cs describes. Answered: newUser, login, villageGetTime, addKey, addKeys,
-// giveUserExp, addItem, changeAccountName, changeAvatar, changeUserNameWithCost; any other message
-// gets errorCode 1 ("unknown message"). A feature's messages go in a part of its own (Messages.<Feature>.cs)
-// as private JObject Msg_<message name>(User user, JObject data).
+// giveUserExp, addItem; any other message gets errorCode 1 ("unknown message"). A feature's messages
+// go in a part of its own (Messages.<Feature>.cs) as private JObject Msg_<message name>(User user,
+// JObject data): the profile's in Messages.Profile.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,9 +76,6 @@ public partial class Messages
 					case "addKeys": return AddKeys(user, data["keyIDs"].ToObject<int[]>(), (bool?)data["unique"] ?? false);
 					case "giveUserExp": return GiveExp(user, (long)data["exp"]);
 					case "addItem": return AddItem(user, (int)data["itemID"], (int?)data["quantity"] ?? 1, (bool?)data["unique"] ?? false);
-					case "changeAccountName": user.username = (string)data["name"] ?? ""; return Ok();
-					case "changeAvatar": user.avatarClassID = (int)data["classID"]; return Ok();
-					case "changeUserNameWithCost": return ChangeNameWithCost(user, (string)data["name"] ?? "");
 					default:
 						// Each feature's messages stand in their own part of this class as Msg_<name>(user, data).
 						MethodInfo handler = GetType().GetMethod("Msg_" + msg, BindingFlags.NonPublic | BindingFlags.Instance);
@@ -182,21 +179,6 @@ public partial class Messages
 		}
 		JObject answer = Ok();
 		answer["itemsAdded"] = added;
-		return answer;
-	}
-
-	// Costs GSProperties "rename player cost crowns" (the price the game shows); refused when the
-	// user's crowns are short.
-	private JObject ChangeNameWithCost(User user, string name)
-	{
-		int cost = m_Data.PropertyInt("rename player cost crowns");
-		long crowns = user.currency.TryGetValue(CROWNS, out long c) ? c : 0;
-		if (crowns < cost) return Error(NOT_ENOUGH_CURRENCY, "not enough crowns: " + cost + " needed, " + crowns + " held");
-		user.currency[CROWNS] = crowns - cost;
-		user.username = name;
-		JObject answer = Ok();
-		answer["cur"] = JObject.FromObject(user.currency);
-		answer["curAdded"] = new JArray(new JObject { ["amount"] = -cost, ["currencyType"] = CROWNS });
 		return answer;
 	}
 

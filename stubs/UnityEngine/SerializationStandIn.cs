@@ -1,7 +1,8 @@
 // Stand-in for Unity's serialized scene and prefab data, which are not here: when a component is added,
 // each field Unity would serialize that is null gets a blank value (string "", [Serializable] class new,
 // GameObject/Component a new child placeholder GameObject named after the field, ScriptableObject
-// CreateInstance, other assets a blank one, arrays and lists empty). A placeholder GameObject adds the
+// CreateInstance, other assets a blank one, arrays and lists empty; a sized array of a serialized class
+// gets blank elements). A placeholder GameObject adds the
 // component that GetComponent<T>()/GetComponentInChildren<T>() asks of it, since the prefab's contents are missing.
 using System;
 using System.Collections.Generic;
@@ -26,9 +27,20 @@ namespace UnityEngine
         {
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
-                if (f.FieldType.IsValueType || f.GetValue(target) != null) continue;
-                object blank = Blank(f.FieldType, f.Name, owner, depth);
-                if (blank != null) f.SetValue(target, blank);
+                if (f.FieldType.IsValueType) continue;
+                object value = f.GetValue(target);
+                if (value == null)
+                {
+                    object blank = Blank(f.FieldType, f.Name, owner, depth);
+                    if (blank != null) f.SetValue(target, blank);
+                }
+                else if (value is Array array && IsSerializableClass(f.FieldType.GetElementType()))
+                {
+                    // Unity leaves no element of a serialized class null: an array the code sized
+                    // gets blank elements.
+                    for (int i = 0; i < array.Length; i++)
+                        if (array.GetValue(i) == null) array.SetValue(Blank(f.FieldType.GetElementType(), f.Name, owner, depth), i);
+                }
             }
         }
 

@@ -1,0 +1,91 @@
+// Part of the game server stand-in: the player profile's messages. getPlayerProfile answers any
+// player's profile (ServerObjects.PlayerProfile reads found, stats, heroes, favouriteHeroes) from that
+// user's state; changeAccountName and changeUserNameWithCost rename the user (names must match the
+// GSProperties "name validation regex", as the client checks; the second costs "rename player cost
+// crowns"); changeAvatar makes one of the user's hero classes the avatar.
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+
+public partial class Messages
+{
+	private JObject Msg_getPlayerProfile(User user, JObject data)
+	{
+		int playerID = (int)data["playerID"];
+		JObject answer = Ok();
+		User player;
+		if (!m_Users.TryGetValue(playerID, out player))
+		{
+			answer["found"] = false;
+			return answer;
+		}
+		answer["found"] = true;
+		answer["favouriteHeroes"] = new JArray();
+		JObject heroes = new JObject();
+		foreach (JObject unit in player.units.Values)
+		{
+			JObject hero = (JObject)unit.DeepClone();
+			hero["name"] = (string)m_Data.Character((int)unit["classID"])?["name"] ?? "";
+			heroes[(string)unit["unitID"]] = hero;
+		}
+		answer["heroes"] = heroes;
+		// The strongest hero: the highest rank, then the most exp.
+		JObject strongest = player.units.Values.OrderByDescending(u => (int)u["rank"]).ThenByDescending(u => (long)u["exp"]).FirstOrDefault();
+		answer["stats"] = new JObject
+		{
+			["name"] = player.username,
+			["level"] = player.level,
+			["avatarClassID"] = player.avatarClassID,
+			// The one asking is online; the stand-in keeps no sessions of the others.
+			["isOnline"] = player == user,
+			["strongestHeroUnitID"] = strongest == null ? 0 : (int)strongest["unitID"],
+			["strongestHeroClassID"] = strongest == null ? 0 : (int)strongest["classID"],
+			["strongestHeroName"] = strongest == null ? "" : (string)heroes[(string)strongest["unitID"]]["name"],
+			["strongestHeroExp"] = strongest == null ? 0 : (long)strongest["exp"],
+			["lifetimeAwards"] = new JArray(),
+		};
+		return answer;
+	}
+
+	private JObject Msg_changeAccountName(User user, JObject data)
+	{
+		string name = (string)data["name"] ?? "";
+		if (!IsValidName(name)) return Error(BAD_REQUEST, "invalid name: " + name);
+		user.username = name;
+		return Ok();
+	}
+
+	// Refused when the user has no hero of the class.
+	private JObject Msg_changeAvatar(User user, JObject data)
+	{
+		int classID = (int)data["classID"];
+		if (!user.units.Values.Any(u => (int)u["classID"] == classID)) return Error(UNKNOWN_ID, "no hero of class " + classID);
+		user.avatarClassID = classID;
+		return Ok();
+	}
+
+	// Costs GSProperties "rename player cost crowns" (the price the game shows); refused when the
+	// user's crowns are short.
+	private JObject Msg_changeUserNameWithCost(User user, JObject data)
+	{
+		string name = (string)data["name"] ?? "";
+		if (!IsValidName(name)) return Error(BAD_REQUEST, "invalid name: " + name);
+		int cost = m_Data.PropertyInt("rename player cost crowns");
+		long crowns = user.currency.TryGetValue(CROWNS, out long c) ? c : 0;
+		if (crowns < cost) return Error(NOT_ENOUGH_CURRENCY, "not enough crowns: " + cost + " needed, " + crowns + " held");
+		user.currency[CROWNS] = crowns - cost;
+		user.username = name;
+		JObject answer = Ok();
+		answer["cur"] = JObject.FromObject(user.currency);
+		answer["curAdded"] = new JArray(new JObject { ["amount"] = -cost, ["currencyType"] = CROWNS });
+		return answer;
+	}
+
+	// The client's rule (menu_AccountName.validate): the pattern matches somewhere in the name.
+	private bool IsValidName(string name)
+	{
+		JObject row = m_Data.Row("GSProperties", "name validation regex");
+		string pattern = row == null ? null : (string)row["value"];
+		return !string.IsNullOrEmpty(name) && (pattern == null || Regex.IsMatch(name, pattern));
+	}
+}
