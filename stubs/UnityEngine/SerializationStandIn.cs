@@ -91,15 +91,20 @@ namespace UnityEngine
             return null;
         }
 
-        // A blank GameObject standing for missing prefab or scene content: a child of owner, or a
-        // template outside the scene when there is no owner.
+        // A blank GameObject standing for missing prefab or scene content: a child of owner (with a
+        // RectTransform under a RectTransform), or a template outside the scene when there is no owner.
         internal static GameObject NewPlaceholder(string name, Transform owner, int depth)
         {
             GameObject go = new GameObject(name);
             go.m_Placeholder = true;
             go.m_PlaceholderDepth = depth;
             if (owner == null) go.m_IsAsset = true;
-            else go.transform.SetParent(owner, false);
+            else
+            {
+                // Under a UI object (RectTransform) the prefab's children are UI objects too.
+                if (owner is RectTransform) go.ReplaceTransformWithRect();
+                go.transform.SetParent(owner, false);
+            }
             return go;
         }
 
