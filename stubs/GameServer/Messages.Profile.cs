@@ -26,7 +26,7 @@ public partial class Messages
 		{
 			JObject hero = (JObject)unit.DeepClone();
 			hero["name"] = (string)m_Data.Character((int)unit["classID"])?["name"] ?? "";
-			heroes[(string)unit["unitID"]] = hero;
+			heroes[unit["unitID"].ToString()] = hero;
 		}
 		answer["heroes"] = heroes;
 		// The strongest hero: the highest rank, then the most exp.
@@ -40,7 +40,7 @@ public partial class Messages
 			["isOnline"] = player == user,
 			["strongestHeroUnitID"] = strongest == null ? 0 : (int)strongest["unitID"],
 			["strongestHeroClassID"] = strongest == null ? 0 : (int)strongest["classID"],
-			["strongestHeroName"] = strongest == null ? "" : (string)heroes[(string)strongest["unitID"]]["name"],
+			["strongestHeroName"] = strongest == null ? "" : (string)heroes[strongest["unitID"].ToString()]["name"],
 			["strongestHeroExp"] = strongest == null ? 0 : (long)strongest["exp"],
 			["lifetimeAwards"] = new JArray(),
 		};
