@@ -10,7 +10,7 @@ namespace DB
     using System;
     using UnityEngine;
 
-    public class CraftingDB
+    public partial class CraftingDB
     {
         public class QuantityChanceItem
         {
