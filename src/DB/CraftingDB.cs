@@ -10,7 +10,7 @@ namespace DB
     using System;
     using UnityEngine;
 
-    public partial class CraftingDB
+    public class CraftingDB
     {
         public class QuantityChanceItem
         {
@@ -50,6 +50,15 @@ namespace DB
         public const int ITEM_CRAFTING_REQUIREMENT_TYPE = 1;
         public const int KEY_CRAFTING_REQUIREMENT_TYPE = 2;
         public const int CURRENCY_CRAFTING_REQUIREMENT_TYPE = 3;
+
+        /// <summary>
+        /// The currency kinds a craft cost names (CraftCost.type), numbered as CurrencyManager numbers them.
+        /// </summary>
+        public static class CurrencyType
+        {
+            public const int CROWNS = CurrencyManager.HARD_CURRENCY_TYPE;
+            public const int COINS = CurrencyManager.SOFT_CURRENCY_TYPE;
+        }
 
         /// <summary>
         /// structure to co-ordinate costs from all different locations in staticdata, extendable for future a

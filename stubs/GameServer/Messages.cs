@@ -1,9 +1,11 @@
 // Part of the game server stand-in: the users it keeps in memory and the messages it answers, each
 // computed from the request, the user and the game's data (GameData). The wire form is the one
 // src/ServerManager.cs describes. Answered: newUser, login, villageGetTime, addKey, addKeys,
-// giveUserExp, addItem; any other message gets errorCode 1 ("unknown message"). A feature's messages
-// go in a part of its own (Messages.<Feature>.cs) as private JObject Msg_<message name>(User user,
-// JObject data): the profile's in Messages.Profile.cs.
+// giveUserExp, addItem; any other message gets errorCode 1 ("unknown message"). A feature's messages go
+// in a part of its own (Messages.<Feature>.cs) as private JObject Msg_<message name>(User user, JObject
+// data), and what it adds to the login answer as private void Login_<feature>(User user, JObject answer);
+// the profile's (getPlayerProfile, changeAccountName, changeAvatar, changeUserNameWithCost) are in
+// Messages.Profile.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -141,6 +143,11 @@ public partial class Messages
 			["units"] = new JObject(user.units.Select(u => new JProperty(u.Key.ToString(), u.Value.DeepClone()))),
 		};
 		AddGuildToLogin(user, (JObject)answer["user"]);
+		// Each feature's part adds its session data to the answer as Login_<feature>(user, answer).
+		foreach (MethodInfo part in GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Where(m => m.Name.StartsWith("Login_")))
+		{
+			part.Invoke(this, new object[] { user, answer });
+		}
 		return answer;
 	}
 
