@@ -255,9 +255,12 @@ public partial class ServerManager
 		Send("getDailyQuests", null, callback);
 	}
 
-	public void SendMSG_claimQuestReward(int questID, Action<ServerObj_Response> callback)
+	/// <summary>
+	/// activeQuestID: the ActiveQuest's ID (the goal given), not its questID (the goal's row).
+	/// </summary>
+	public void SendMSG_claimQuestReward(int activeQuestID, Action<ServerObj_Response> callback)
 	{
-		Send("claimQuestReward", new { questID }, callback);
+		Send("claimQuestReward", new { activeQuestID }, callback);
 	}
 
 	public void SendMSG_setDailyGoalProgress(GoalProgressObj[] goals, Action<ServerObj_Response> callback)
@@ -280,24 +283,28 @@ public partial class ServerManager
 		Send("refreshQuestsToPickFrom", null, callback);
 	}
 
-	public void SendMSG_acceptSideQuest(int sideQuestID, int[] unitIDs, float displayPower, int slot, Action<ServerObj_Response> callback)
+	/// <summary>
+	/// userSideQuestID: the UserSideQuest's ID (the quest offered or taken), not its sideQuestID (the
+	/// quest's row); the same for hurry, complete and collect.
+	/// </summary>
+	public void SendMSG_acceptSideQuest(int userSideQuestID, int[] unitIDs, float displayPower, int slot, Action<ServerObj_Response> callback)
 	{
-		Send("acceptSideQuest", new { sideQuestID, unitIDs, displayPower, slot }, callback);
+		Send("acceptSideQuest", new { userSideQuestID, unitIDs, displayPower, slot }, callback);
 	}
 
-	public void SendMSG_hurrySideQuest(int sideQuestID, Action<ServerObj_Response> callback)
+	public void SendMSG_hurrySideQuest(int userSideQuestID, Action<ServerObj_Response> callback)
 	{
-		Send("hurrySideQuest", new { sideQuestID }, callback);
+		Send("hurrySideQuest", new { userSideQuestID }, callback);
 	}
 
-	public void SendMSG_completeSideQuest(int sideQuestID, Action<ServerObj_Response> callback)
+	public void SendMSG_completeSideQuest(int userSideQuestID, Action<ServerObj_Response> callback)
 	{
-		Send("completeSideQuest", new { sideQuestID }, callback);
+		Send("completeSideQuest", new { userSideQuestID }, callback);
 	}
 
-	public void SendMSG_collectSideQuest(int sideQuestID, Action<ServerObj_Response> callback)
+	public void SendMSG_collectSideQuest(int userSideQuestID, Action<ServerObj_Response> callback)
 	{
-		Send("collectSideQuest", new { sideQuestID }, callback);
+		Send("collectSideQuest", new { userSideQuestID }, callback);
 	}
 
 	// ---- battles ----

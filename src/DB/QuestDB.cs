@@ -109,7 +109,8 @@ namespace DB
             EquipPet,
             CreateOrJoinGuild,
             CompleteSideQuest,
-            CompleteDungeonFloor
+            CompleteDungeonFloor,
+            LevelCharacter
         }
 
         public static void Reset()

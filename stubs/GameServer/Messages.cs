@@ -127,6 +127,13 @@ public partial class Messages
 
 	private JObject LoginAnswer(User user)
 	{
+		// Each feature's part may add to the login answer (and to its "user"), as
+		// private void Login_<feature>(User user, JObject answer), before the user's state is written.
+		JObject parts = new JObject();
+		foreach (MethodInfo part in GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Where(m => m.Name.StartsWith("Login_")))
+		{
+			part.Invoke(this, new object[] { user, parts });
+		}
 		JObject answer = Ok();
 		answer["userID"] = user.id;
 		answer["password"] = user.password;
@@ -143,6 +150,7 @@ public partial class Messages
 			["keys"] = JObject.FromObject(user.keys),
 			["units"] = new JObject(user.units.Select(u => new JProperty(u.Key.ToString(), u.Value.DeepClone()))),
 		};
+		answer.Merge(parts);
 		return answer;
 	}
 

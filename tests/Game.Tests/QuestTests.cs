@@ -1,0 +1,277 @@
+// Side quests, daily goals and the daily reward, each job from the village through the game's own
+// menus and client as the README's host lines run it; then the rules the server stand-in keeps.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ServerObjects;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class QuestTests : GameTest
+{
+	const int SIDE_QUEST_GOAL = 6;      // QuestDB_DailyQuests: complete a side quest
+	const int OTHER_GOALS_GOAL = 8;     // QuestDB_DailyQuests: collect other goals
+
+	public QuestTests()
+	{
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+		Scenes.Register();
+		LoginTests.FetchEndpoints();
+		LoginTests.LoginScene();
+		Assert.True(LoginManager.loggedIn);
+	}
+
+	public override void Dispose()
+	{
+		base.Dispose();
+		GameServer.Stop();
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", null);
+		LoginManager.Reset();
+		Settings.serverAddress = string.Empty;
+	}
+
+	static ServerObj_Response Wait(Action<Action<ServerObj_Response>> send)
+	{
+		ServerObj_Response answer = null;
+		send(r => answer = r);
+		Assert.True(PlayerLoop.RunUntil(() => answer != null, 100), "no answer");
+		return answer;
+	}
+
+	/// <summary>
+	/// The village, where the day's first visit opens the daily rewards calendar (closed here unless
+	/// asked to stay).
+	/// </summary>
+	static VillageManager EnterVillage(bool keepCalendar = false)
+	{
+		SceneManager.LoadScene(VillageManager.VILLAGE_SCENE_BUNDLE);
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), 30));
+		VillageManager village = VillageManager.Instance;
+		Assert.True(PlayerLoop.RunUntil(() => village.GetMenu<menu_DailyRewards>(VillageManager.MenuType.Menu_DailyRewards) != null, 60), "no calendar");
+		PlayerLoop.RunFrames(10);
+		if (!keepCalendar)
+		{
+			village.CloseAllMenus();
+			PlayerLoop.RunFrames(5);
+		}
+		return village;
+	}
+
+	static int ItemTotal()
+	{
+		return BlitzHelper.currentUser.items.Values.Sum();
+	}
+
+	static ActiveQuest Goal(int questID)
+	{
+		return BlitzHelper.currentUser.activeQuests.FirstOrDefault(q => q.questID == questID);
+	}
+
+	/// <summary>
+	/// The side quest job: the quest menu, slot 0's pick button, the first quest offered, the auto
+	/// team, the fight button, the speed-up, the chest.
+	/// </summary>
+	static UserSideQuest PlaySideQuest(VillageManager village)
+	{
+		Commands.Click("m_ButtonQuests");
+		Assert.True(PlayerLoop.RunUntil(() => village.GetMenu<menu_SideQuests>(VillageManager.MenuType.Menu_SideQuests) != null, 30));
+		menu_SideQuests menu = village.GetMenu<menu_SideQuests>(VillageManager.MenuType.Menu_SideQuests);
+		PlayerLoop.RunFrames(30);
+		Assert.Equal(3, menu.questFrames.Count);
+		Assert.Null(menu.questFrames[0].currentUserSideQuest);
+
+		Commands.Call("SideQuestFrame.PickQuestClicked");
+		Assert.True(PlayerLoop.RunUntil(() => menu.questListItems.Count > 0, 60));
+		Assert.Equal(menu_SideQuests.ScreenState.questList, menu.currentState);
+		int offered = menu.questListItems[0].sideQuestID;
+
+		Commands.Click("button");
+		PlayerLoop.RunFrames(5);
+		Assert.Equal(menu_SideQuests.ScreenState.teamSelect, menu.currentState);
+		Commands.Call("submenu_sideQuestTeamSelect.ButtonAutoTeam");
+		Commands.Call("submenu_sideQuestTeamSelect.FightButtonClicked");
+		Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[0].currentUserSideQuest != null, 60), "not accepted");
+		UserSideQuest quest = menu.questFrames[0].currentUserSideQuest;
+		Assert.Equal(offered, quest.sideQuestID);
+		Assert.Equal(0, quest.complete);
+		Assert.NotEmpty(quest.units);
+
+		long crowns = CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE);
+		Commands.Call("SideQuestFrame.SpeedUpClicked");
+		Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[0].currentUserSideQuest != null && menu.questFrames[0].currentUserSideQuest.complete == 1, 120), "not completed");
+		Assert.True(CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE) < crowns);
+		Assert.Equal(1, menu.questFrames[0].currentUserSideQuest.won);
+
+		int items = ItemTotal();
+		Commands.Call("SideQuestFrame.OpenChestClicked");
+		Assert.True(PlayerLoop.RunUntil(() => ItemTotal() > items, 60), "no reward");
+		PlayerLoop.RunFrames(30);
+		Assert.Empty(Singleton<SideQuestManager>.Instance.GetCachedUserSideQuests() ?? new List<UserSideQuest>());
+		return quest;
+	}
+
+	[Fact]
+	public void ASideQuestIsAcceptedHurriedCompletedAndCollected()
+	{
+		VillageManager village = EnterVillage();
+		PlaySideQuest(village);
+
+		// The quest counts for the day's side quest goal.
+		Assert.Equal(1f, Goal(SIDE_QUEST_GOAL).progress);
+	}
+
+	[Fact]
+	public void ADailyGoalProgressedByPlayingIsClaimed()
+	{
+		VillageManager village = EnterVillage();
+		Assert.Equal(0f, Goal(SIDE_QUEST_GOAL).progress);
+		PlaySideQuest(village);
+		Assert.True(Goal(SIDE_QUEST_GOAL).IsComplete());
+		PlayerLoop.RunUntil(() => !village.IsAnyMenuOpen(), 300);
+		village.CloseAllMenus();
+		PlayerLoop.RunFrames(10);
+
+		Commands.Call("VillageManager.ButtonGoals");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_DailyGoalsAndAchievements>() != null, 60));
+		PlayerLoop.RunFrames(10);
+		submenu_DailyGoals goals = UnityEngine.Object.FindObjectOfType<submenu_DailyGoals>();
+		Assert.NotNull(goals);
+		Assert.Contains(goals.GetComponentsInChildren<listItem_DailyGoal>(), item => item.Quest.questID == SIDE_QUEST_GOAL);
+
+		int items = ItemTotal();
+		Commands.Click("m_CollectButton");
+		Assert.True(PlayerLoop.RunUntil(() => Goal(SIDE_QUEST_GOAL) == null, 60), "not claimed");
+		Assert.True(ItemTotal() > items);
+		PlayerLoop.RunFrames(5);
+		Assert.DoesNotContain(goals.GetComponentsInChildren<listItem_DailyGoal>(), item => item.Quest.questID == SIDE_QUEST_GOAL);
+		// Claiming a goal counts for the goal of collecting others.
+		Assert.True(Goal(OTHER_GOALS_GOAL).progress > 0f);
+	}
+
+	[Fact]
+	public void TheDaysRewardIsTakenOnce()
+	{
+		// The day's first login took day 1 of the first-time calendar; the village shows it.
+		ServerObj_Response calendar = menu_DailyRewards.GetDailyRewardsResponse();
+		Assert.NotNull(calendar);
+		Assert.True(calendar.totalDays == 1);
+		long coins = CurrencyManager.getCurrency(CurrencyManager.SOFT_CURRENCY_TYPE);
+
+		VillageManager village = EnterVillage(true);
+		listItem_DailyRewards[] days = village.GetMenu<menu_DailyRewards>(VillageManager.MenuType.Menu_DailyRewards).GetComponentsInChildren<listItem_DailyRewards>();
+		Assert.Equal(7, days.Length);
+
+		// Asking again the same day takes nothing more.
+		ServerManager.Instance.SendMSG_getDailyReward(true);
+		Assert.True(PlayerLoop.RunUntil(() => menu_DailyRewards.GetDailyRewardsResponse() != calendar, 100));
+		ServerObj_Response again = menu_DailyRewards.GetDailyRewardsResponse();
+		Assert.Null(again.itemsAdded);
+		Assert.Null(again.curAdded);
+		Assert.Equal(1, again.totalDays);
+		Assert.Equal(coins, CurrencyManager.getCurrency(CurrencyManager.SOFT_CURRENCY_TYPE));
+	}
+
+	// ---- the rules ----
+
+	static UserSideQuest Offered(int sideQuestID)
+	{
+		ServerObj_Response pick = Wait(done => ServerManager.Instance.SendMSG_getSideQuestsToPickFrom(done));
+		Assert.True(pick.success);
+		return pick.sideQuests.First(q => q.sideQuestID == sideQuestID);
+	}
+
+	static int Unit(int classID)
+	{
+		return BlitzHelper.currentUser.units.Values.First(u => u.classID == classID).unitID;
+	}
+
+	[Fact]
+	public void ATeamMustMeetTheQuestsHeroesSlotAndLevel()
+	{
+		int[] team = BlitzHelper.currentUser.units.Keys.Take(3).ToArray();
+
+		// Quest 2 wants a Wyld hero; the new player has none.
+		ServerObj_Response answer = Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(Offered(2).ID, team, 3000f, 0, done));
+		Assert.Equal(Messages.QUEST_REFUSED, answer.errorCode);
+		// Quest 1 takes two heroes, each once.
+		answer = Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(Offered(1).ID, team, 3000f, 0, done));
+		Assert.Equal(Messages.QUEST_REFUSED, answer.errorCode);
+		answer = Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(Offered(1).ID, new[] { team[0], team[0] }, 3000f, 0, done));
+		Assert.Equal(Messages.QUEST_REFUSED, answer.errorCode);
+		// Slot 1 opens at level 5.
+		answer = Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(Offered(1).ID, team.Take(2).ToArray(), 3000f, 1, done));
+		Assert.Equal(Messages.QUEST_REFUSED, answer.errorCode);
+		// Quest 3, offered at level 1, is for levels 1 and 2.
+		UserSideQuest levelled = Offered(3);
+		ServerManager.Instance.SendMSG_giveUserExp(1000);
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetLevel() > 2, 100));
+		answer = Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(levelled.ID, new[] { Unit(86) }, 3000f, 0, done));
+		Assert.Equal(Messages.QUEST_REFUSED, answer.errorCode);
+
+		Assert.Empty(Wait(done => ServerManager.Instance.SendMSG_getSideQuests(done)).sideQuests);
+	}
+
+	[Fact]
+	public void AnUnfinishedQuestCannotBeCompletedOrCollectedAndAWeakTeamFails()
+	{
+		UserSideQuest offered = Offered(3);
+		ServerObj_Response answer = Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(offered.ID, new[] { Unit(86) }, 100f, 0, done));
+		Assert.True(answer.success);
+
+		Assert.Equal(Messages.QUEST_NOT_FINISHED, Wait(done => ServerManager.Instance.SendMSG_completeSideQuest(offered.ID, done)).errorCode);
+		Assert.Equal(Messages.QUEST_NOT_FINISHED, Wait(done => ServerManager.Instance.SendMSG_collectSideQuest(offered.ID, done)).errorCode);
+
+		// Hurrying costs the crowns the game shows; without them it is refused.
+		long crowns = CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE);
+		int cost = Mathf.CeilToInt(Mathf.Max(1f, SideQuestManager.sideQuestHurryCost(4 * 3600)));
+		Assert.True(crowns < cost);
+		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, Wait(done => ServerManager.Instance.SendMSG_hurrySideQuest(offered.ID, done)).errorCode);
+	}
+
+	[Fact]
+	public void AWeakTeamFailsAndGetsTheFailItem()
+	{
+		// Quest 1 hurried is cheap; a team below its power fails it.
+		UserSideQuest offered = Offered(1);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(offered.ID, new[] { Unit(86) }, 1f, 0, done)).success);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_hurrySideQuest(offered.ID, done)).success);
+		ServerObj_Response completed = Wait(done => ServerManager.Instance.SendMSG_completeSideQuest(offered.ID, done));
+		Assert.Equal(0, completed.sideQuests.Single().won);
+
+		int potions = BlitzHelper.currentUser.items.TryGetValue(9001, out int held) ? held : 0;
+		ServerObj_Response collected = Wait(done => ServerManager.Instance.SendMSG_collectSideQuest(offered.ID, done));
+		Assert.True(collected.success);
+		Assert.Equal(potions + 1, BlitzHelper.currentUser.items[9001]);
+		Assert.Equal(Messages.UNKNOWN_ID, Wait(done => ServerManager.Instance.SendMSG_collectSideQuest(offered.ID, done)).errorCode);
+	}
+
+	[Fact]
+	public void QuestsToPickFromRefreshOnceAnInterval()
+	{
+		ServerObj_Response first = Wait(done => ServerManager.Instance.SendMSG_refreshQuestsToPickFrom(done));
+		Assert.True(first.success);
+		Assert.True(first.sideQuestLastRefresh > 0);
+		Assert.Equal(Messages.QUEST_NOT_FINISHED, Wait(done => ServerManager.Instance.SendMSG_refreshQuestsToPickFrom(done)).errorCode);
+	}
+
+	[Fact]
+	public void AnUnfinishedGoalCannotBeClaimed()
+	{
+		ServerObj_Response goals = Wait(done => ServerManager.Instance.SendMSG_getDailyQuests(done));
+		ActiveQuest goal = goals.activeQuests.First(q => q.questID == SIDE_QUEST_GOAL);
+		Assert.Equal(Messages.QUEST_NOT_FINISHED, Wait(done => ServerManager.Instance.SendMSG_claimQuestReward(goal.ID, done)).errorCode);
+
+		ServerManager.Instance.SendMSG_setDailyGoalProgress(new[] { new ServerManager.GoalProgressObj(goal.ID, 1f) }, null);
+		PlayerLoop.RunFrames(30);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_claimQuestReward(goal.ID, done)).success);
+		Assert.Equal(Messages.UNKNOWN_ID, Wait(done => ServerManager.Instance.SendMSG_claimQuestReward(goal.ID, done)).errorCode);
+	}
+
+	[Fact]
+	public void AResetTimerRunsOutBeforeTheActionAgain()
+	{
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_doResetableAction(ResetTimerManager.ResetType.freeSummon, done)).success);
+		Assert.Equal(Messages.QUEST_NOT_FINISHED, Wait(done => ServerManager.Instance.SendMSG_doResetableAction(ResetTimerManager.ResetType.freeSummon, done)).errorCode);
+	}
+}
