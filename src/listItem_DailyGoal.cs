@@ -6,11 +6,11 @@ using UnityEngine.UI;
 
 /// <summary>
 /// One goal (a daily goal or an achievement) in the goals menu: its name, description, progress
-/// (done of needed) and rewards, a Go button that takes the player where the goal is played, and,
-/// once the goal is complete, a Collect button in its place. A goal that counts the other goals
-/// has no Go button.
+/// (done of needed) and rewards, a Go button that takes the player where the goal is played
+/// (listItem_DailyGoal.Go.cs), and, once the goal is complete, a Collect button in its place. A goal
+/// that counts the other goals has no Go button.
 /// </summary>
-public class listItem_DailyGoal : MonoBehaviour
+public partial class listItem_DailyGoal : MonoBehaviour
 {
 	private static readonly string PREFAB_PATH = "UI/ListItems/listItem_DailyGoal";
 
@@ -37,13 +37,23 @@ public class listItem_DailyGoal : MonoBehaviour
 		get { return m_Quest; }
 	}
 
-	public static listItem_DailyGoal Instantiate(ActiveQuest quest, Action<listItem_DailyGoal> onGo, Action<listItem_DailyGoal> onCollect)
+	public static listItem_DailyGoal Instantiate(ActiveQuest quest, Action<listItem_DailyGoal> onCollect)
 	{
 		listItem_DailyGoal listItem = Instantiate(Resources.Load<listItem_DailyGoal>(PREFAB_PATH));
-		listItem.m_GoButton.onClick.AddListener(() => onGo(listItem));
+		listItem.m_GoButton.onClick.AddListener(listItem.OnGoClicked);
 		listItem.m_CollectButton.onClick.AddListener(() => onCollect(listItem));
 		listItem.Setup(quest);
 		return listItem;
+	}
+
+	/// <summary>
+	/// The Go button's work, in the part that sends the player to the goal's menu.
+	/// </summary>
+	partial void GoToGoal(DB.QuestDB.QuestDaily questData);
+
+	private void OnGoClicked()
+	{
+		GoToGoal(m_Quest.GetQuestData());
 	}
 
 	public void Setup(ActiveQuest quest)

@@ -15,7 +15,6 @@ public class submenu_Achievements : MonoBehaviour
 	private GameObject m_NoAchievementsText;
 
 	private readonly List<listItem_DailyGoal> m_Items = new List<listItem_DailyGoal>();
-	private readonly DailyGoalGoButtonHandler m_GoButtonHandler = new DailyGoalGoButtonHandler();
 	private bool m_Collecting;
 
 	public void Setup(ActiveQuest[] achievements)
@@ -26,7 +25,7 @@ public class submenu_Achievements : MonoBehaviour
 		sorted.Sort(DailyQuestSorting.CompareByPriority);
 		foreach (ActiveQuest achievement in sorted)
 		{
-			listItem_DailyGoal item = listItem_DailyGoal.Instantiate(achievement, OnGoClicked, OnCollectClicked);
+			listItem_DailyGoal item = listItem_DailyGoal.Instantiate(achievement, OnCollectClicked);
 			m_List.AddItem(item.GetComponent<RectTransform>());
 			m_Items.Add(item);
 		}
@@ -56,11 +55,6 @@ public class submenu_Achievements : MonoBehaviour
 	public void Deactivate()
 	{
 		gameObject.SetActive(false);
-	}
-
-	private void OnGoClicked(listItem_DailyGoal item)
-	{
-		m_GoButtonHandler.OnGoButtonClicked(item.Quest.GetQuestData());
 	}
 
 	private void OnCollectClicked(listItem_DailyGoal item)

@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// The daily goals tab of the goals menu: the goals given, most urgent first (DailyQuestSorting),
-/// each with its Go button (DailyGoalGoButtonHandler) and, once complete, its Collect button, which
+/// each with its Go button and, once complete, its Collect button, which
 /// claims the goal's rewards (QuestManager.CollectQuest). When the player's goals change (a goal
 /// collected leaves them, the goals it counts go on), the goals shown follow.
 /// </summary>
@@ -16,7 +16,6 @@ public class submenu_DailyGoals : MonoBehaviour
 	private GameObject m_NoGoalsText;
 
 	private readonly List<listItem_DailyGoal> m_Items = new List<listItem_DailyGoal>();
-	private readonly DailyGoalGoButtonHandler m_GoButtonHandler = new DailyGoalGoButtonHandler();
 	private bool m_TutorialGoalIsCollected;
 	private bool m_Collecting;
 
@@ -36,7 +35,7 @@ public class submenu_DailyGoals : MonoBehaviour
 		sorted.Sort(DailyQuestSorting.CompareByPriority);
 		foreach (ActiveQuest quest in sorted)
 		{
-			listItem_DailyGoal item = listItem_DailyGoal.Instantiate(quest, OnGoClicked, OnCollectClicked);
+			listItem_DailyGoal item = listItem_DailyGoal.Instantiate(quest, OnCollectClicked);
 			m_List.AddItem(item.GetComponent<RectTransform>());
 			m_Items.Add(item);
 		}
@@ -69,11 +68,6 @@ public class submenu_DailyGoals : MonoBehaviour
 	public void Deactivate()
 	{
 		gameObject.SetActive(false);
-	}
-
-	private void OnGoClicked(listItem_DailyGoal item)
-	{
-		m_GoButtonHandler.OnGoButtonClicked(item.Quest.GetQuestData());
 	}
 
 	/// <summary>
