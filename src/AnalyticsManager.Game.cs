@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ServerObjects;
+using static DB.SideQuestDB;
 
 /// <summary>
 /// The analytics calls of the battles, side quests, hero experience and guild gifts (see
