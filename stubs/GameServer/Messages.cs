@@ -150,6 +150,7 @@ public partial class Messages
 			["keys"] = JObject.FromObject(user.keys),
 			["units"] = new JObject(user.units.Select(u => new JProperty(u.Key.ToString(), u.Value.DeepClone()))),
 		};
+		AddGuildToLogin(user, (JObject)answer["user"]);
 		answer.Merge(parts);
 		return answer;
 	}
