@@ -373,24 +373,30 @@ public partial class Messages
 		return answer;
 	}
 
-	// The login answer: the day's goals, and the day's reward when this is the day's first login.
+	// The login answer: the day's goals, and the day's reward when this is the day's first login
+	// (the user's items and currency in the answer then hold it).
 	private void Login_Quests(User user, JObject answer)
 	{
-		TakeDailyReward(user, answer);
-		DailyRewardState(user, answer);
-		if (!(answer["user"] is JObject))
+		JObject userJson = answer["user"] as JObject;
+		if (userJson == null)
 		{
-			answer["user"] = new JObject();
+			answer["user"] = userJson = new JObject();
 		}
-		answer["user"]["activeQuests"] = Goals(user);
+		if (TakeDailyReward(user, answer))
+		{
+			userJson["items"] = JObject.FromObject(user.items);
+			userJson["currency"] = JObject.FromObject(user.currency);
+		}
+		DailyRewardState(user, answer);
+		userJson["activeQuests"] = Goals(user);
 	}
 
 	// The next day of the calendar, once a UTC day: a new calendar starts after the last day (the
 	// first-time calendar for the first days, then the standard one).
-	private void TakeDailyReward(User user, JObject answer)
+	private bool TakeDailyReward(User user, JObject answer)
 	{
 		long today = Now() / DAY;
-		if (user.dailyRewardDay == today) return;
+		if (user.dailyRewardDay == today) return false;
 		if (user.dailyRewardID == 0 || user.dayClaimed >= CalendarDays(user.dailyRewardID).Count)
 		{
 			user.dailyRewardID = user.totalDays < FIRST_CALENDAR_DAYS ? FIRST_CALENDAR : STANDARD_CALENDAR;
@@ -398,11 +404,12 @@ public partial class Messages
 			user.calendarStart = today * DAY;
 		}
 		List<JObject> days = CalendarDays(user.dailyRewardID);
-		if (days.Count == 0) return;
+		if (days.Count == 0) return false;
 		user.dayClaimed++;
 		user.totalDays++;
 		user.dailyRewardDay = today;
 		GiveItem(user, (int)days[user.dayClaimed - 1]["itemID"], 1, answer);
+		return true;
 	}
 
 	// dailyRewardJson (ResetTimerManager.DailyRewardJsonObject), the calendar's days and length.

@@ -3,7 +3,8 @@
 // src/ServerManager.cs describes. Answered: newUser, login, villageGetTime, addKey, addKeys,
 // giveUserExp, addItem, changeAccountName, changeAvatar, changeUserNameWithCost; any other message
 // gets errorCode 1 ("unknown message"). A feature's messages go in a part of its own (Messages.<Feature>.cs)
-// as private JObject Msg_<message name>(User user, JObject data).
+// as private JObject Msg_<message name>(User user, JObject data), and what it adds to the login answer as
+// private void Login_<feature>(User user, JObject answer).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -127,13 +128,6 @@ public partial class Messages
 
 	private JObject LoginAnswer(User user)
 	{
-		// Each feature's part may add to the login answer (and to its "user"), as
-		// private void Login_<feature>(User user, JObject answer), before the user's state is written.
-		JObject parts = new JObject();
-		foreach (MethodInfo part in GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Where(m => m.Name.StartsWith("Login_")))
-		{
-			part.Invoke(this, new object[] { user, parts });
-		}
 		JObject answer = Ok();
 		answer["userID"] = user.id;
 		answer["password"] = user.password;
@@ -151,7 +145,11 @@ public partial class Messages
 			["units"] = new JObject(user.units.Select(u => new JProperty(u.Key.ToString(), u.Value.DeepClone()))),
 		};
 		AddGuildToLogin(user, (JObject)answer["user"]);
-		answer.Merge(parts);
+		// Each feature's part adds its session data to the answer as Login_<feature>(user, answer).
+		foreach (MethodInfo part in GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance).Where(m => m.Name.StartsWith("Login_")))
+		{
+			part.Invoke(this, new object[] { user, answer });
+		}
 		return answer;
 	}
 
