@@ -7,7 +7,7 @@ using UnityEngine;
 /// change: at the end of the frame, or at once when a clear asks for it. The alerts last until
 /// the game restarts.
 /// </summary>
-public class AlertManager : Singleton<AlertManager>
+public partial class AlertManager : Singleton<AlertManager>
 {
 	public enum AlertType
 	{

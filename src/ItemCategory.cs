@@ -1,5 +1,5 @@
 /// <summary>
-/// Values skip 1, 7, 20 and 21; stored ints must match these numbers, not positions.
+/// Values skip 1, 7 and 21; stored ints must match these numbers, not positions.
 /// </summary>
 public enum ItemCategory
 {
@@ -21,6 +21,7 @@ public enum ItemCategory
     PvPChest = 17,
     staminaItem = 18,
     Xp = 19,
+    Plans = 20,
     Dice = 22,
     KeyDust = 23,
     GuildGift = 24,

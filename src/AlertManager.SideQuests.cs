@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using ServerObjects;
+
+/// <summary>
+/// The side quests' alerts: a quest whose time is up and that waits to be collected has an action
+/// available, under the quest's ID.
+/// </summary>
+public partial class AlertManager
+{
+	/// <summary>
+	/// The side quest alerts made anew from the player's quests.
+	/// </summary>
+	public static void CleanUpdateSideQuestNotifications(List<UserSideQuest> sideQuests)
+	{
+		Get().ClearNotifications(AlertType.ActionAvailable, AlertCategory.SideQuest);
+		UpdateSideQuestNotifications(sideQuests);
+	}
+
+	public static void UpdateSideQuestNotifications(List<UserSideQuest> sideQuests)
+	{
+		if (sideQuests == null)
+		{
+			return;
+		}
+		long now = DBTimeHelper.GetCurrentDBTimestamp();
+		foreach (UserSideQuest sideQuest in sideQuests)
+		{
+			if (sideQuest == null)
+			{
+				continue;
+			}
+			if (sideQuest.collected == 0 && (sideQuest.complete == 1 || sideQuest.endTS <= now))
+			{
+				if (Get().Find(sideQuest.ID, AlertType.ActionAvailable, AlertCategory.SideQuest) == null)
+				{
+					Notify(sideQuest.ID, AlertType.ActionAvailable, AlertCategory.SideQuest);
+				}
+			}
+			else
+			{
+				Unnotify(sideQuest.ID, AlertType.ActionAvailable, AlertCategory.SideQuest);
+			}
+		}
+	}
+}
