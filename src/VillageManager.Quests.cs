@@ -1,14 +1,11 @@
 /// <summary>
-/// The village's goals: the goals button, which fetches the day's goals and opens the goals,
-/// achievements and daily rewards menu, and the daily rewards' hero window, which stands beside
-/// the daily rewards calendar. The goals menu holds the daily rewards calendar as its third tab, so
-/// it stands under the daily rewards' menu type, from its own prefab.
+/// The village's goals button, which fetches the day's goals and opens the goals, achievements and
+/// daily rewards menu. The goals menu holds the daily rewards calendar as its third tab, so it
+/// stands under the daily rewards' menu type, from its own prefab.
 /// </summary>
 public partial class VillageManager
 {
 	private static readonly string GOALS_MENU_PREFAB = "menu_DailyGoalsAndAchievements";
-
-	public DailyRewardsHeroWindow m_DailyRewardsHeroWindow;
 
 	public void ButtonGoals()
 	{

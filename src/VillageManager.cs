@@ -416,9 +416,13 @@ public partial class VillageManager : MonoBehaviour
 		OpenMenu(MenuType.Menu_HeroSummoner);
 	}
 
+	/// <summary>
+	/// The side quests' menu sets itself up when opened (VillageManager.SideQuests.cs).
+	/// </summary>
 	public void ButtonQuests()
 	{
-		OpenMenu(MenuType.Menu_SideQuests);
+		GameMenu menu = OpenMenu(MenuType.Menu_SideQuests);
+		SetUpSideQuestsMenu(menu);
 	}
 
 	/// <summary>
@@ -557,4 +561,6 @@ public partial class VillageManager : MonoBehaviour
 	partial void MenuOpened(GameMenu menu);
 
 	partial void SetUpDraftDungeonMenu(GameMenu menu);
+
+	partial void SetUpSideQuestsMenu(GameMenu menu);
 }
