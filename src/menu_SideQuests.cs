@@ -8,7 +8,7 @@ using TMPro;
 using DB;
 using UnityEngine.Events;
 
-public class menu_SideQuests : GameMenu ,  IGameMenu
+public partial class menu_SideQuests : GameMenu ,  IGameMenu
 {
 	public enum ScreenState
 	{

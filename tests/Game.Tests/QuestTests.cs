@@ -17,13 +17,15 @@ public class QuestTests : GameTest
 	{
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
 		Scenes.Register();
-		LoginTests.FetchEndpoints();
-		LoginTests.LoginScene();
-		Assert.True(LoginManager.loggedIn);
 	}
 
 	public override void Dispose()
 	{
+		if (ServerManager.Instance != null)
+		{
+			StartSceneManager.RestartGame();
+		}
+		SocialManager.Instance.userCheckinDone = false;
 		base.Dispose();
 		GameServer.Stop();
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", null);
@@ -39,16 +41,30 @@ public class QuestTests : GameTest
 		return answer;
 	}
 
-	/// <summary>
-	/// The village, where the day's first visit opens the daily rewards calendar (closed here unless
-	/// asked to stay).
-	/// </summary>
-	static VillageManager EnterVillage(bool keepCalendar = false)
+	// A new player logged in (the rules need no more).
+	static void Login()
 	{
-		SceneManager.LoadScene(VillageManager.VILLAGE_SCENE_BUNDLE);
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), 30));
+		LoginTests.FetchEndpoints();
+		LoginTests.LoginScene();
+		Assert.True(LoginManager.loggedIn);
+	}
+
+	/// <summary>
+	/// A new player's start (the dev start screen, without the intro) into the village, where the
+	/// day's first visit opens the daily rewards calendar (closed here unless asked to stay).
+	/// </summary>
+	static VillageManager StartToVillage(bool keepCalendar = false)
+	{
+		SceneManager.LoadScene(Program.FirstScene);
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DevStartManager>() != null, 10));
+		PlayerLoop.RunFrame();
+		DevStartManager dev = UnityEngine.Object.FindObjectOfType<DevStartManager>();
+		dev.newUserToggle.isOn = true;
+		dev.doIntroToggle.isOn = false;
+		dev.startGame();
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && !LoadingManager.Instance.IsLoading(), 1200), "no village");
 		VillageManager village = VillageManager.Instance;
-		Assert.True(PlayerLoop.RunUntil(() => village.GetMenu<menu_DailyRewards>(VillageManager.MenuType.Menu_DailyRewards) != null, 60), "no calendar");
+		Assert.True(PlayerLoop.RunUntil(() => village.GetMenu<menu_DailyRewards>(VillageManager.MenuType.Menu_DailyRewards) != null, 100), "no calendar");
 		PlayerLoop.RunFrames(10);
 		if (!keepCalendar)
 		{
@@ -114,7 +130,7 @@ public class QuestTests : GameTest
 	[Fact]
 	public void ASideQuestIsAcceptedHurriedCompletedAndCollected()
 	{
-		VillageManager village = EnterVillage();
+		VillageManager village = StartToVillage();
 		PlaySideQuest(village);
 
 		// The quest counts for the day's side quest goal.
@@ -124,7 +140,7 @@ public class QuestTests : GameTest
 	[Fact]
 	public void ADailyGoalProgressedByPlayingIsClaimed()
 	{
-		VillageManager village = EnterVillage();
+		VillageManager village = StartToVillage();
 		Assert.Equal(0f, Goal(SIDE_QUEST_GOAL).progress);
 		PlaySideQuest(village);
 		Assert.True(Goal(SIDE_QUEST_GOAL).IsComplete());
@@ -152,15 +168,22 @@ public class QuestTests : GameTest
 	[Fact]
 	public void TheDaysRewardIsTakenOnce()
 	{
-		// The day's first login took day 1 of the first-time calendar; the village shows it.
+		// The day's first login took day 1 of the first-time calendar (a coin), which the village
+		// shows: the first-time calendar's 7 days, day 1 today's, its stamp to come.
+		VillageManager village = StartToVillage(true);
 		ServerObj_Response calendar = menu_DailyRewards.GetDailyRewardsResponse();
-		Assert.NotNull(calendar);
-		Assert.True(calendar.totalDays == 1);
+		Assert.Equal(1, calendar.totalDays);
+		Assert.Equal(1, calendar.curAdded.Single().amount);
+		menu_DailyRewards menu = village.GetMenu<menu_DailyRewards>(VillageManager.MenuType.Menu_DailyRewards);
+		listItem_DailyRewards[] days = menu.GetComponentsInChildren<listItem_DailyRewards>();
+		Assert.Equal(7, days.Length);
+		Assert.Equal(new[] { true, false, false, false, false, false, false }, days.Select(day => day.IsToday).ToArray());
+		Assert.DoesNotContain(days, day => day.IsCollected);
 		long coins = CurrencyManager.getCurrency(CurrencyManager.SOFT_CURRENCY_TYPE);
 
-		VillageManager village = EnterVillage(true);
-		listItem_DailyRewards[] days = village.GetMenu<menu_DailyRewards>(VillageManager.MenuType.Menu_DailyRewards).GetComponentsInChildren<listItem_DailyRewards>();
-		Assert.Equal(7, days.Length);
+		// Closing it stamps the day and shows the day's reward.
+		Commands.Call("menu_DailyRewards.ButtonClose");
+		Assert.True(PlayerLoop.RunUntil(() => days[0].IsCollected, 100));
 
 		// Asking again the same day takes nothing more.
 		ServerManager.Instance.SendMSG_getDailyReward(true);
@@ -189,6 +212,7 @@ public class QuestTests : GameTest
 	[Fact]
 	public void ATeamMustMeetTheQuestsHeroesSlotAndLevel()
 	{
+		Login();
 		int[] team = BlitzHelper.currentUser.units.Keys.Take(3).ToArray();
 
 		// Quest 2 wants a Wyld hero; the new player has none.
@@ -215,6 +239,7 @@ public class QuestTests : GameTest
 	[Fact]
 	public void AnUnfinishedQuestCannotBeCompletedOrCollectedAndAWeakTeamFails()
 	{
+		Login();
 		UserSideQuest offered = Offered(3);
 		ServerObj_Response answer = Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(offered.ID, new[] { Unit(86) }, 100f, 0, done));
 		Assert.True(answer.success);
@@ -232,6 +257,7 @@ public class QuestTests : GameTest
 	[Fact]
 	public void AWeakTeamFailsAndGetsTheFailItem()
 	{
+		Login();
 		// Quest 1 hurried is cheap; a team below its power fails it.
 		UserSideQuest offered = Offered(1);
 		Assert.True(Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(offered.ID, new[] { Unit(86) }, 1f, 0, done)).success);
@@ -249,6 +275,7 @@ public class QuestTests : GameTest
 	[Fact]
 	public void QuestsToPickFromRefreshOnceAnInterval()
 	{
+		Login();
 		ServerObj_Response first = Wait(done => ServerManager.Instance.SendMSG_refreshQuestsToPickFrom(done));
 		Assert.True(first.success);
 		Assert.True(first.sideQuestLastRefresh > 0);
@@ -258,6 +285,7 @@ public class QuestTests : GameTest
 	[Fact]
 	public void AnUnfinishedGoalCannotBeClaimed()
 	{
+		Login();
 		ServerObj_Response goals = Wait(done => ServerManager.Instance.SendMSG_getDailyQuests(done));
 		ActiveQuest goal = goals.activeQuests.First(q => q.questID == SIDE_QUEST_GOAL);
 		Assert.Equal(Messages.QUEST_NOT_FINISHED, Wait(done => ServerManager.Instance.SendMSG_claimQuestReward(goal.ID, done)).errorCode);
@@ -271,6 +299,7 @@ public class QuestTests : GameTest
 	[Fact]
 	public void AResetTimerRunsOutBeforeTheActionAgain()
 	{
+		Login();
 		Assert.True(Wait(done => ServerManager.Instance.SendMSG_doResetableAction(ResetTimerManager.ResetType.freeSummon, done)).success);
 		Assert.Equal(Messages.QUEST_NOT_FINISHED, Wait(done => ServerManager.Instance.SendMSG_doResetableAction(ResetTimerManager.ResetType.freeSummon, done)).errorCode);
 	}
