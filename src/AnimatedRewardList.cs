@@ -30,7 +30,7 @@ public class AnimatedRewardList : MonoBehaviour {
     [NonSerialized]
     public listItem_GenericItem m_XPItemRef;
 
-    public void Initialize( ServerObjects.ServerObj_Response respObj, int playerXPTarget) {
+    public void Initialize( ServerObjects.ServerObj_Response respObj, int playerXPTarget = 0) {
         // Counts every reward including those over the cap, so the error log reports the real
         // total.
         int itemRewardCount = 0;

@@ -73,7 +73,7 @@ public class GSSkill : GSStaticData<GSSkill>
     /// Gives null for an unknown skillID, and a new list on every call otherwise. The overriden
     /// flag is not used here.
     /// </summary>
-    public static List<GSSkill> BySkillID(string skillID, bool overriden)
+    public static List<GSSkill> BySkillID(string skillID, bool overriden = false)
     {
         if (idsBySkillID == null)
             init();

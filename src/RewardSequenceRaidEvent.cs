@@ -1,3 +1,4 @@
+using System.Linq;
 using Spine;
 using Spine.Unity;
 using UnityEngine;

@@ -426,7 +426,7 @@ public class RewardSequenceScreen : GameMenu
 
         // This computes the target local Y, despite the x naming. It depends on the running count,
         // and on the total, to split cards into rows.
-        Vector3 newYPosition()
+        float newYPosition()
         {
             float x = 0;
 

@@ -127,7 +127,7 @@ public class TipArrowData
     /// <summary>
     /// Vector fields not passed here are left at their defaults; scale starts at (1,1).
     /// </summary>
-    public TipArrowData(Vector2 arrowAnchorMin, Vector2 arrowAnchorMax, Vector2 arrowAnchorPivot, Vector2 arrowAnchorPos, Vector2 arrowTextAnchoredPos, string arrowText)
+    public TipArrowData(Vector2 arrowAnchorMin, Vector2 arrowAnchorMax, Vector2 arrowAnchorPivot, Vector2 arrowAnchorPos, Vector2 arrowTextAnchoredPos, string arrowText = null)
     {
         this.arrowAnchorMin = arrowAnchorMin;
         this.arrowAnchorMax = arrowAnchorMax;

@@ -160,7 +160,7 @@ public class UITutorialStateManager : Singleton<UITutorialStateManager>
     /// <summary>
     /// Enabling also saves the type as seen for good; disabling does not clear that saved flag.
     /// </summary>
-    public void SetEnabled(UITutorialType uiType, bool enabled, bool trySetActive)
+    public void SetEnabled(UITutorialType uiType, bool enabled, bool trySetActive = true)
     {
         if (enabled)
         {
