@@ -12,7 +12,7 @@ public partial class AnalyticsManager
 	/// A battle started with these heroes: mode "pvp" or "tournament" against opponentID, or a side
 	/// quest's battle.
 	/// </summary>
-	public void DoBattleStart(ServerObj_Response response, SideQuest sideQuest, string mode, int opponentID, List<int> unitIDs, int battleID)
+	public void DoBattleStart(ServerObj_Response response, DB.SideQuestDB.SideQuest sideQuest, string mode, int opponentID, List<int> unitIDs, int battleID)
 	{
 		Add("battle_start", "mode", mode, "battle_id", response != null && response.battleID != 0 ? response.battleID : battleID, "pvp_id", response != null ? response.pvpID : 0,
 			"opponent_id", opponentID, "units", unitIDs == null ? string.Empty : string.Join(",", unitIDs), "side_quest", sideQuest != null);

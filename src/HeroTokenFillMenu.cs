@@ -25,6 +25,15 @@ public class HeroTokenFillMenu : MonoBehaviour {
         StartCoroutine (DoFill (enableAnimate));
     }
 
+    /// <summary>
+    /// Waits for the fill that Initialize started.
+    /// </summary>
+    public IEnumerator PlayAnim() {
+        while (fillVal < targetFillVal) {
+            yield return null;
+        }
+    }
+
     public IEnumerator DoFill(bool enableAnimate = true) {
         
         Character unit = BlitzHelper.currentUser.GetUnitByClassID(character.classID);

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Core;
 using DB;
+using static DB.SideQuestDB;
 
 public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
 {
