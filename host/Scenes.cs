@@ -2,7 +2,7 @@
 // Each issue that brings a scene's root class into the build registers that scene here. Roots are
 // named, not typeof'd, so that a scene whose root class does not compile yet is only left out (with
 // a line saying so). Also the prefab contents that the game's code shows but never asks a component
-// of (FillStartScenePrefabs), since the prefab files are not here.
+// of (FillStartScenePrefabs, FillBattleScenePrefabs), since the prefab files are not here.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -22,6 +22,10 @@ public static class Scenes
 		{ "LoginScene", new[] { "LoginManager" } },
 		// The village (the main menu): VillageManager, and the EventSystem the menus read.
 		{ "scene_village", new[] { "VillageManager", "UnityEngine.EventSystems.EventSystem" } },
+		// The battle (BattleManager.BATTLE_SCENE_BUNDLE): its loader (BattleLoader starts the
+		// BattleManager), the battle UI, the camera and its controller, the time scale the battle options
+		// set, the dialogue, and the EventSystem.
+		{ "scene_battle", new[] { "BattleLoader", "BattleManager", "BattleUIManager", "CameraMovementController", "UnityEngine.Camera", "Core.TimeScaleManager", "DialogueManager", "UnityEngine.EventSystems.EventSystem" } },
 		// The battle tester (DevStartManager.BattleTesterButton): its menu of teams, map and battle.
 		{ "BattleTester", new[] { "menu_BattleTester", "UnityEngine.EventSystems.EventSystem" } },
 		// The custom battle settings that the dev start's test battle (testBattlePressed) reaches through
@@ -68,7 +72,51 @@ public static class Scenes
 		{
 			FillStartScenePrefabs();
 		}
+		if (scene.name == "scene_battle")
+		{
+			FillBattleScenePrefabs();
+		}
 	}
+
+	// The battle UI's canvas (its scaler), its defeat screen and skill banner (hidden until shown) and
+	// overhead panels, one a fighter's slot on each side (BattleUIManager's player and opponent
+	// DMCharacterUIHandlers), each made ready as the UI's Awake readies its panels.
+	static void FillBattleScenePrefabs()
+	{
+		Type ui = GameType("BattleUIManager"), handler = GameType("DMCharacterUIHandler");
+		Component manager = ui == null ? null : (Component)UnityEngine.Object.FindObjectOfType(ui);
+		if (manager == null)
+		{
+			return;
+		}
+		if (manager.GetComponentInChildren<UnityEngine.UI.CanvasScaler>(true) == null)
+		{
+			Child(manager.gameObject, "Canvas").AddComponent<UnityEngine.UI.CanvasScaler>();
+		}
+		// The defeat screen shows only when a battle is lost, the skill banner while a skill is used.
+		((Component)ui.GetField("defeatSequence").GetValue(manager)).gameObject.SetActive(false);
+		((GameObject)ui.GetField("defeatCanvas").GetValue(manager)).SetActive(false);
+		((Component)ui.GetField("skillActivationPanel").GetValue(manager)).gameObject.SetActive(false);
+		foreach (string side in new[] { "playerCharacterUIHandlers", "opponentCharacterUIHandlers" })
+		{
+			FieldInfo field = ui.GetField(side);
+			if (((Array)field.GetValue(manager)).Length > 0)
+			{
+				continue;
+			}
+			Array panels = Array.CreateInstance(handler, BATTLE_SLOTS);
+			for (int i = 0; i < BATTLE_SLOTS; i++)
+			{
+				GameObject panel = Child(manager.gameObject, side + i);
+				panels.SetValue(panel.AddComponent(handler), i);
+				handler.GetMethod("Initialize").Invoke(panels.GetValue(i), null);
+			}
+			field.SetValue(manager, panels);
+		}
+	}
+
+	// The fighters a side may field (the battle tester's five slots).
+	const int BATTLE_SLOTS = 5;
 
 	// StartSceneManager instantiates introTutorialPrefab, whose IntroTutorialManager runs the intro;
 	// that manager's canvas holds the "Background" it finds by name and the story screen

@@ -260,7 +260,7 @@ public class BattleUIManager : MonoBehaviour
     public IEnumerator CombatInfoErrorAnimation()
     {
         SetCombatInfoErrorAlpha(1.0f);
-        ZoopAnimation.StartZoop(combatInfoError.gameObject);
+        ZoopAnimation.StartZoop(combatInfoError.gameObject, true);
 
         while (combatInfoError.GetComponent<ZoopAnimation>().IsZooping())
             yield return null;
@@ -416,7 +416,7 @@ public class BattleUIManager : MonoBehaviour
                     rewardSequencePVP.PlaySequence(resp, brawl, playerWin);
                 },
                 null,
-                ignoreCustomError: true
+                forced: false
                 );
             }
 
@@ -1194,14 +1194,14 @@ public class BattleUIManager : MonoBehaviour
         }
 
         //unload the battle first
-        AsyncOperation unloader = BattleManager.Instance().CleanUp(withFXFadeOut: true);
+        AsyncOperation unloader = BattleManager.Instance().CleanUp(fullCleanUp: false);
         // Waits for the battle to unload before the defeat panel and model appear.
         while (unloader.isDone == false)
         {
             yield return null;
         }
 
-        ZoopAnimation.StartZoop(battleLostPanel.gameObject);
+        ZoopAnimation.StartZoop(battleLostPanel.gameObject, true);
 
         MenuModelLoader.Load3DModel(1012, Camera.main.transform, new Vector3(0, -1.72f, 24.0f), Quaternion.Euler(new Vector3(0, 180, 0)), 1.0f, Camera.main, gameObject, (go) =>
         {
@@ -1305,9 +1305,9 @@ public class BattleUIManager : MonoBehaviour
     }
 
     public Image pauseBackground;
-    public void EnableBlackBackground(bool b)
+    public void EnableBlackBackground(bool enable)
     {
-        pauseBackground.enabled = b;
+        pauseBackground.enabled = enable;
     }
 
     private float m_DDTextUpdateTimer = -1;

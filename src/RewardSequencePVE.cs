@@ -799,7 +799,7 @@ public class RewardSequencePVE : MonoBehaviour
 				// 0.25.
 				if (LevelGained && XPRollOver == false)
 				{
-					ZoopAnimation.ForceZoop(m_PlayerProfileLevel.gameObject);
+					ZoopAnimation.ForceZoop(m_PlayerProfileLevel.gameObject, true);
 					XPRollOver = true;
 					LevelGained = false;
 					m_Timer = 0f;

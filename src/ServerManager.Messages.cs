@@ -308,7 +308,7 @@ public partial class ServerManager
 
 	// ---- battles ----
 
-	public void SendMSG_battleOver(bool win, FriendshipObj[] friendships, List<BattleCharacter> usedHeroes, List<BattleCharacter> defeatedEnemies, int wave, Action<ServerObj_Response> callback)
+	public void SendMSG_battleOver(bool win, FriendshipObj[] friendships, List<BattleCharacter> usedHeroes, List<BattleCharacter> defeatedEnemies, int wave, Action<ServerObj_Response> callback, int bossDamage = 0)
 	{
 		Send("battleOver", new
 		{
@@ -318,6 +318,7 @@ public partial class ServerManager
 			unitIDs = UnitIDs(usedHeroes),
 			defeatedClassIDs = ClassIDs(defeatedEnemies),
 			wave,
+			bossDamage,
 		}, callback);
 	}
 

@@ -210,6 +210,7 @@ namespace UnityEngine.SceneManagement
                 go.AddComponent(t);
                 roots.Add(go);
             }
+            SerializationStandIn.LinkSceneRoots(roots);
             Lifecycle.GoLive(roots);
 
             if (mode == LoadSceneMode.Single && activeSceneChanged != null) Raise(() => activeSceneChanged(old, scene));

@@ -3,6 +3,8 @@
 // GameObject/Component a new child placeholder GameObject named after the field, ScriptableObject
 // CreateInstance, other assets a blank one, arrays and lists empty). A placeholder GameObject adds the
 // component that GetComponent<T>()/GetComponentInChildren<T>() asks of it, since the prefab's contents are missing.
+// In a scene, the fields of a root's type or of a manager's (a class keeping a static instance of itself)
+// hold that one object (LinkSceneRoots).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -92,6 +94,62 @@ namespace UnityEngine
                 return o;
             }
             return null;
+        }
+
+        // A scene file references its own objects. In a scene being built, the fields of a one-a-scene
+        // type (a root's type, or a class keeping a static instance of itself: a manager) all hold the
+        // same object: the root, else the nearest to a root; the blank placeholders made for the other
+        // fields go. Runs before the scene's objects wake.
+        internal static void LinkSceneRoots(List<GameObject> roots)
+        {
+            List<KeyValuePair<Component, int>> found = new List<KeyValuePair<Component, int>>();
+            foreach (GameObject root in roots)
+                foreach (Component c in root.GetComponentsInChildren<Component>(true))
+                    if (!(c is Transform)) found.Add(new KeyValuePair<Component, int>(c, Depth(c.transform)));
+            found.Sort((a, b) => a.Value.CompareTo(b.Value));
+
+            Dictionary<Type, Component> chosen = new Dictionary<Type, Component>();
+            HashSet<GameObject> blanks = new HashSet<GameObject>();
+            foreach (KeyValuePair<Component, int> entry in found)
+            {
+                Component c = entry.Key;
+                Type t = c.GetType();
+                if (!(entry.Value == 0 || KeepsOwnInstance(t)) || Inside(c.transform, blanks)) continue;
+                if (!chosen.ContainsKey(t)) chosen[t] = c;
+                else if (c.gameObject.m_Placeholder) blanks.Add(c.gameObject);
+            }
+            foreach (KeyValuePair<Component, int> entry in found)
+            {
+                Component c = entry.Key;
+                if (Inside(c.transform, blanks)) continue;
+                foreach (FieldInfo f in SerializedFields(c.GetType()))
+                {
+                    Component target;
+                    if (chosen.TryGetValue(f.FieldType, out target) && target != c) f.SetValue(c, target);
+                }
+            }
+            foreach (GameObject blank in blanks) Object.DestroyImmediate(blank);
+        }
+
+        static bool KeepsOwnInstance(Type t)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (f.FieldType == t) return true;
+            return false;
+        }
+
+        static int Depth(Transform t)
+        {
+            int depth = 0;
+            for (Transform p = t.parent; p != null; p = p.parent) depth++;
+            return depth;
+        }
+
+        static bool Inside(Transform t, HashSet<GameObject> blanks)
+        {
+            for (Transform p = t; p != null; p = p.parent)
+                if (blanks.Contains(p.gameObject)) return true;
+            return false;
         }
 
         // A blank GameObject standing for missing prefab or scene content: a child of owner, or a

@@ -1,0 +1,347 @@
+// A story battle as a player plays it: from the village to the map, a mission, the hero picker and the
+// fight, the battle run by the real BattleManager on the player loop (auto battle), the battle-over
+// message and the rewards on the player, and back to the village; a lost battle; the Battle Tester.
+// Then the rules they rest on: the server's refusals, the copies the battle fights with, the map's
+// open locations and the hero picker's team.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DB;
+using ServerObjects;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class BattleFlowTests : GameTest
+{
+	public BattleFlowTests()
+	{
+		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+		Scenes.Register();
+	}
+
+	public override void Dispose()
+	{
+		if (ServerManager.Instance != null)
+		{
+			StartSceneManager.RestartGame();
+		}
+		SocialManager.Instance.userCheckinDone = false;
+		base.Dispose();
+		GameServer.Stop();
+		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", null);
+	}
+
+	static bool InVillage()
+	{
+		return VillageManager.Instance != null && VillageManager.Instance.IsReady() && !LoadingManager.Instance.IsLoading();
+	}
+
+	static bool InBattle()
+	{
+		return SceneManager.GetActiveScene().name == BattleManager.BATTLE_SCENE_BUNDLE && BattleManager.Instance() != null && BattleManager.Instance().loadingComplete;
+	}
+
+	// A new player past the intro, in the village; the battles start on auto.
+	static LocalUser EnterVillage()
+	{
+		SceneManager.LoadScene(Program.FirstScene);
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DevStartManager>() != null, 10));
+		PlayerLoop.RunFrame();
+		DevStartManager dev = UnityEngine.Object.FindObjectOfType<DevStartManager>();
+		dev.newUserToggle.isOn = true;
+		dev.doIntroToggle.isOn = false;
+		dev.startGame();
+		Assert.True(PlayerLoop.RunUntil(InVillage, 1200), "no village, in " + SceneManager.GetActiveScene().name);
+		PlayerPrefs.SetInt(menu_BattleOptions.GAME_AUTOBATTLE_KEY, 1);
+		return BlitzHelper.currentUser;
+	}
+
+	static ServerObj_Response Send(Action<Action<ServerObj_Response>> message)
+	{
+		ServerObj_Response answer = null;
+		message(response => answer = response);
+		Assert.True(PlayerLoop.RunUntil(() => answer != null, 100));
+		return answer;
+	}
+
+	// The map opened from the village, on the battle's mission, and the hero picker for it.
+	static subMenu_HeroPicker PickMission(int battleID)
+	{
+		VillageManager.Instance.ButtonMap();
+		PlayerLoop.RunFrames(5);
+		menu_Map map = VillageManager.TryGetMenu<menu_Map>();
+		Assert.NotNull(map);
+		Assert.True(map.TutorialSelectBattle(battleID), "no mission for battle " + battleID);
+		PlayerLoop.RunFrames(5);
+		Assert.Equal(battleID, map.GetMission().m_BattleID);
+		map.ButtonFight();
+		PlayerLoop.RunFrames(2);
+		Assert.True(map.heroPicker.gameObject.activeInHierarchy);
+		Assert.Equal(battleID, map.heroPicker.m_SelectedMission.m_BattleID);
+		return map.heroPicker;
+	}
+
+	// Fights with the picker's team, on auto, until the server has answered the battle's end.
+	static void Fight(subMenu_HeroPicker picker)
+	{
+		picker.ButtonFight();
+		Assert.True(PlayerLoop.RunUntil(InBattle, 600), "no battle, in " + SceneManager.GetActiveScene().name);
+		Assert.Equal(GameState.Battle, GameStateManager.GetGameState());
+		Assert.True(menu_BattleOptions.IsAutoBattleOn());
+		// A map with a rule shows it first; the player taps it away.
+		Tooltip rule = BattleUIManager.Instance().mapRulePanel;
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance().currentWave >= 0 || rule.IsOpen(), 600));
+		Assert.Equal(BattleInitData.map.HasRuleToShow(), rule.IsOpen());
+		rule.CloseTooltip();
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.IsBattleOver() && ServerAnswered(), 30000), "the battle did not end: wave " + BattleManager.Instance().currentWave);
+	}
+
+	static bool ServerAnswered()
+	{
+		return BattleUIManager.Instance().BattleOverResponseReceived || BattleUIManager.Instance().defeatSequence.gameObject.activeSelf;
+	}
+
+	[Fact]
+	public void AStoryBattleWonFromTheMapGivesItsRewardsAndGoesBackToTheVillage()
+	{
+		LocalUser user = EnterVillage();
+		BattleDB.BattleDBItem battle = BattleDB.GetBattleByID(101);
+		Assert.False(user.HasKey(battle.winKey));
+		long coins = user.currency[2];
+		Dictionary<int, int> exp = user.units.ToDictionary(u => u.Key, u => u.Value.GetExperience());
+		int firstWinItem = user.items.TryGetValue(battle.reward.firstWinItemID, out int n) ? n : 0;
+
+		subMenu_HeroPicker picker = PickMission(101);
+		int[] team = picker.GetSelectedUnits().Where(id => id != subMenu_HeroPicker.INVALID_ID).ToArray();
+		Assert.NotEmpty(team);
+		Fight(picker);
+
+		// Won, reported, and rewarded once: the win key, the first-win item, coins and unit experience.
+		Assert.True(BattleManager.DidPlayerWin());
+		Assert.True(BattleInitData.lastBattleWon);
+		Assert.True(user.HasKey(battle.winKey));
+		Assert.Equal(firstWinItem + 1, user.items[battle.reward.firstWinItemID]);
+		int coinsWon = BattleOverData.currencyGained.Where(c => c.currencyType == 2).Sum(c => c.amount);
+		Assert.InRange(coinsWon, battle.reward.minCurrency, battle.reward.maxCurrency);
+		Assert.Equal(coins + coinsWon, user.currency[2]);
+		foreach (int unitID in team)
+		{
+			int gained = user.units[unitID].GetExperience() - exp[unitID];
+			Assert.InRange(gained, battle.reward.minExp, battle.reward.maxExp);
+			Assert.Equal(gained, BattleOverData.unitExpGained[unitID]);
+		}
+		foreach (int unitID in exp.Keys.Except(team))
+		{
+			Assert.Equal(exp[unitID], user.units[unitID].GetExperience());
+		}
+		Assert.True(BattleUIManager.Instance().rewardSequencePVE.gameObject.activeSelf);
+
+		// The reward screen's village button: back home, the rewards still on the player.
+		UnityEngine.Object.FindObjectOfType<RewardSequencePVE>().ButtonVillage();
+		Assert.True(PlayerLoop.RunUntil(InVillage, 600), "no village, in " + SceneManager.GetActiveScene().name);
+		Assert.Equal(GameState.Village, GameStateManager.GetGameState());
+		Assert.Same(user, BlitzHelper.currentUser);
+		Assert.Equal(coins + coinsWon, user.currency[2]);
+		Assert.True(user.HasKey(battle.winKey));
+		Assert.True(BattleDB.BattleIsUnlocked(102));
+	}
+
+	[Fact]
+	public void AStoryBattleLostIsReportedWithoutRewardsAndTheDefeatScreenGoesBack()
+	{
+		LocalUser user = EnterVillage();
+		BattleDB.BattleDBItem battle = BattleDB.GetBattleByID(402);
+		// The way to the last battle, open; one hero alone against it.
+		ServerManager.Instance.SendMSG_addKey(battle.needKey, true);
+		Assert.True(PlayerLoop.RunUntil(() => user.HasKey(battle.needKey), 100));
+		int weakest = user.units.Values.OrderBy(u => u.displayPower).First().unitID;
+		for (int i = 0; i < subMenu_HeroPicker.MAX_UNITS; i++)
+		{
+			PlayerPrefs.SetInt(string.Format(subMenu_HeroPicker.REMEMBER_SELECTED_UNIT_KEY, i), i == 0 ? weakest : subMenu_HeroPicker.INVALID_ID);
+		}
+		long coins = user.currency[2];
+		int exp = user.units[weakest].GetExperience();
+
+		subMenu_HeroPicker picker = PickMission(402);
+		Assert.Equal(new[] { weakest }, picker.GetSelectedUnits().Where(id => id != subMenu_HeroPicker.INVALID_ID));
+		Fight(picker);
+
+		Assert.False(BattleManager.DidPlayerWin());
+		Assert.False(BattleInitData.lastBattleWon);
+		Assert.True(PlayerLoop.RunUntil(() => BattleUIManager.Instance().defeatSequence.gameObject.activeSelf, 300));
+		Assert.False(user.HasKey(battle.winKey));
+		Assert.Equal(coins, user.currency[2]);
+		Assert.Equal(exp, user.units[weakest].GetExperience());
+		// The battle was closed on the server: ending it again is refused.
+		Assert.Equal(Messages.BATTLE_NOT_STARTED, Send(done => ServerManager.Instance.SendMSG_battleOver(true, new FriendshipObj[0], null, null, 0, done)).errorCode);
+
+		UnityEngine.Object.FindObjectOfType<DefeatSequence>().ButtonMap();
+		Assert.True(PlayerLoop.RunUntil(InVillage, 600), "no village, in " + SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void TheBattleTesterFightsTheChosenTeamsAndGoesBackWithoutAReport()
+	{
+		LocalUser user = EnterVillage();
+		int keys = user.keys.Count;
+		List<BattleDB.BattleDBItem> battles = BattleDB.GetAllBattles().Values.ToList();
+		List<MapDB.MapItem> maps = MapDB.getAllMaps().Values.ToList();
+		PlayerPrefs.SetInt("BattleTesterBattleIndex", battles.FindIndex(b => b.ID == 101) + 1);
+		PlayerPrefs.SetInt("BattleTesterAreaIndex", maps.FindIndex(m => m.ID == 1));
+		PlayerPrefs.SetInt("BattleTesterFullAI", 1);
+		PlayerPrefs.SetString("BattleTesterSlotHero0", "tim");
+		PlayerPrefs.SetInt("BattleTesterSlotLevel0", 10);
+		PlayerPrefs.SetString("BattleTesterSlotHero1", "kai");
+		PlayerPrefs.SetInt("BattleTesterSlotLevel1", 10);
+
+		SceneManager.LoadScene("BattleTester");
+		PlayerLoop.RunFrames(2);
+		menu_BattleTester tester = UnityEngine.Object.FindObjectOfType<menu_BattleTester>();
+		tester.Setup();
+		Assert.Equal("tim", tester.playerTeam1.character.id);
+		Assert.Equal(10, tester.playerTeam1.character.level);
+		Assert.Null(tester.playerTeam3.character);
+
+		tester.FightPressed();
+		Assert.True(PlayerLoop.RunUntil(InBattle, 600), "no battle, in " + SceneManager.GetActiveScene().name);
+		Assert.True(BattleInitData.isBattleTest);
+		Assert.Equal(101, BattleInitData.GetBattleID());
+		Assert.Equal(new[] { "tim", "kai" }, BattleInitData.heroes.Select(h => h.id));
+		Assert.True(PlayerLoop.RunUntil(BattleManager.IsBattleOver, 30000), "the battle did not end");
+		Assert.True(PlayerLoop.RunUntil(InVillage, 600), "no village, in " + SceneManager.GetActiveScene().name);
+		Assert.Equal(keys, user.keys.Count);
+	}
+
+	[Fact]
+	public void TheBattleOptionsSetTheSpeedAndFleeingGoesBackWithoutAReport()
+	{
+		LocalUser user = EnterVillage();
+		subMenu_HeroPicker picker = PickMission(101);
+		picker.ButtonFight();
+		Assert.True(PlayerLoop.RunUntil(InBattle, 600), "no battle, in " + SceneManager.GetActiveScene().name);
+		Assert.True(PlayerPrefs.HasKey(BattleStart.AUTHENTICATION_SAVED_KEY));
+
+		// The speed button steps through x1, x2, x4: the time scale the battle runs at.
+		Commands.Click("m_GameSpeedButton");
+		Assert.Equal(2f, Core.TimeScaleManager.GetBaseTimeScale());
+		Commands.Click("m_GameSpeedButton");
+		Assert.Equal(4f, Time.timeScale);
+		menu_BattleOptions.ToggleAutoBattle(false);
+		Assert.False(menu_BattleOptions.IsAutoBattleOn());
+		Assert.Equal(0, PlayerPrefs.GetInt(menu_BattleOptions.GAME_AUTOBATTLE_KEY));
+
+		menu_BattleOptions.Get().FleeNoQuestionsAsked();
+		Assert.True(PlayerLoop.RunUntil(InVillage, 600), "no village, in " + SceneManager.GetActiveScene().name);
+		Assert.False(PlayerPrefs.HasKey(BattleStart.AUTHENTICATION_SAVED_KEY));
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(user.HasKey(BattleDB.GetBattleByID(101).winKey));
+	}
+
+	// ---- the rules ----
+
+	[Fact]
+	public void TheServerRefusesALockedBattleABattleWithoutStaminaAndAnEndWithoutAStart()
+	{
+		LocalUser user = EnterVillage();
+		List<int> team = user.units.Keys.Take(1).ToList();
+		BattleDB.BattleDBItem locked = BattleDB.GetBattleByID(402);
+		Assert.False(user.HasKey(locked.needKey));
+		Assert.Equal(Messages.BATTLE_LOCKED, Send(done => ServerManager.Instance.SendMSG_battleStart(locked.ID, team, done)).errorCode);
+		Assert.Equal(Messages.UNKNOWN_ID, Send(done => ServerManager.Instance.SendMSG_battleStart(99999, team, done)).errorCode);
+		Assert.Equal(Messages.BAD_REQUEST, Send(done => ServerManager.Instance.SendMSG_battleStart(101, new List<int> { -5 }, done)).errorCode);
+		BattleInitData.SetBattleID(101);
+		Assert.Equal(Messages.BATTLE_NOT_STARTED, Send(done => ServerManager.Instance.SendMSG_battleOver(true, new FriendshipObj[0], null, null, 0, done)).errorCode);
+
+		// Each start spends the battle's stamina, which the player's stamina then shows, until what is
+		// left is short of it.
+		int cost = BattleDB.GetBattleStaminaCost(101);
+		float stamina = Singleton<StaminaManager>.Instance.GetStaminaMax() - cost;
+		bool started = false;
+		BattleStart.BattleStartAuthentication(101, team, () => started = true);
+		Assert.True(PlayerLoop.RunUntil(() => started, 100));
+		Assert.Equal(stamina, Singleton<StaminaManager>.Instance.GetStamina());
+		ServerObj_Response answer;
+		while ((answer = Send(done => ServerManager.Instance.SendMSG_battleStart(101, team, done))).success)
+		{
+			stamina -= cost;
+			Assert.Equal(stamina, answer.stamina);
+		}
+		Assert.Equal(Messages.NOT_ENOUGH_STAMINA, answer.errorCode);
+		Assert.True(stamina < cost);
+	}
+
+	[Fact]
+	public void TheBattleFightsWithCopiesOfTheTeamAndTheEnemiesOfItsWaves()
+	{
+		LocalUser user = EnterVillage();
+		List<Character> team = user.units.Values.Take(2).ToList();
+		ServerManager.Instance.SendMSG_addKey(BattleDB.GetBattleByID(107).needKey, true);
+		Assert.True(PlayerLoop.RunUntil(() => BattleDB.BattleIsUnlocked(107), 100));
+		bool entered = false;
+		UnityEngine.Events.UnityAction<Scene, LoadSceneMode> onLoaded = (scene, mode) => entered |= scene.name == BattleManager.BATTLE_SCENE_BUNDLE;
+		SceneManager.sceneLoaded += onLoaded;
+		try
+		{
+			BattleStart.StartBattle(107, team, GameMode.Story, null);
+			Assert.True(PlayerLoop.RunUntil(() => entered, 300));
+		}
+		finally
+		{
+			SceneManager.sceneLoaded -= onLoaded;
+		}
+		Assert.Equal(107, BattleInitData.GetBattleID());
+		Assert.Equal(1, BattleInitData.map.ID);
+		Assert.Equal(GameMode.Story, BattleInitData.gameMode);
+		Assert.Equal(team.Select(c => c.unitID), BattleInitData.heroes.Select(c => c.unitID));
+		Assert.All(BattleInitData.heroes, copy => Assert.DoesNotContain(copy, team));
+		Assert.Equal(new[] { 2, 2 }, BattleInitData.enemies.Select(wave => wave.Length));
+		Assert.Equal(BattleInitChar.BossType.Boss, BattleInitData.boss.bossType);
+		Assert.Equal("goblin_king", BattleInitData.boss.id);
+		Assert.Equal(107, PlayerPrefs.GetInt(BattleStart.AUTHENTICATION_SAVED_KEY));
+	}
+
+	[Fact]
+	public void TheMapOpensItsOpenLocationsAndThePickerTakesTheTeamByTaps()
+	{
+		LocalUser user = EnterVillage();
+		int weakest = user.units.Values.OrderBy(u => u.displayPower).First().unitID;
+		int strongest = user.units.Values.OrderBy(u => u.displayPower).Last().unitID;
+		for (int i = 0; i < subMenu_HeroPicker.MAX_UNITS; i++)
+		{
+			PlayerPrefs.SetInt(string.Format(subMenu_HeroPicker.REMEMBER_SELECTED_UNIT_KEY, i), i == 0 ? weakest : subMenu_HeroPicker.INVALID_ID);
+		}
+		VillageManager.Instance.ButtonMap();
+		PlayerLoop.RunFrames(5);
+		menu_Map map = VillageManager.TryGetMenu<menu_Map>();
+		Assert.True(map.m_CarouselReady);
+
+		// Only the first location is open: the second opens with the first's last mission won.
+		Assert.Equal(1, map.GetLocation().m_ZoneID);
+		map.SetLocation(1);
+		Assert.Equal(1, map.GetLocation().m_ZoneID);
+		Assert.False(map.TutorialSelectBattle(203));
+		Assert.True(map.TutorialSelectBattle(101));
+
+		// The team last fought with; a tap on a slot's hero takes it out, a tap on a listed hero puts
+		// it in the first free slot.
+		map.ButtonFight();
+		subMenu_HeroPicker picker = map.heroPicker;
+		int none = subMenu_HeroPicker.INVALID_ID;
+		Assert.Equal(new[] { weakest, none, none, none }, picker.GetSelectedUnits());
+		picker.GetComponent<MapHeroWindows>().m_FirstWindow.m_Button.onClick.Invoke();
+		Assert.Equal(new[] { none, none, none, none }, picker.GetSelectedUnits());
+		Assert.False(picker.m_ButtonFight.interactable);
+		MapHeroPanel listed = picker.m_ScrollBox.scrollRect.content.GetComponentsInChildren<MapHeroPanel>().Single(panel => panel.GetUnitID() == strongest);
+		listed.m_Button.onClick.Invoke();
+		Assert.Equal(new[] { strongest, none, none, none }, picker.GetSelectedUnits());
+		Assert.True(picker.m_ButtonFight.interactable);
+		PlayerLoop.RunFrame();
+		Assert.Equal(user.units.Count - 1, picker.m_ScrollBox.scrollRect.content.GetComponentsInChildren<MapHeroPanel>().Length);
+		Assert.DoesNotContain(picker.m_ScrollBox.scrollRect.content.GetComponentsInChildren<MapHeroPanel>(), panel => panel.GetUnitID() == strongest);
+
+		picker.ButtonBack();
+		Assert.False(picker.gameObject.activeSelf);
+	}
+}
