@@ -7,7 +7,7 @@ using UnityEngine;
 /// change: at the end of the frame, or at once when a clear asks for it. The alerts last until
 /// the game restarts.
 /// </summary>
-public class AlertManager : Singleton<AlertManager>
+public partial class AlertManager : Singleton<AlertManager>
 {
 	public enum AlertType
 	{
@@ -93,6 +93,17 @@ public class AlertManager : Singleton<AlertManager>
 		AlertManager manager = Get();
 		manager.m_ChangedCategories.Add(AlertCategory.Hero);
 		manager.m_ChangedCategories.Add(AlertCategory.Pet);
+	}
+
+	/// <summary>
+	/// The events' badges are drawn again (a summon may have moved an event's progress).
+	/// </summary>
+	public static void UpdateEventNotifications()
+	{
+		AlertManager manager = Get();
+		manager.m_ChangedCategories.Add(AlertCategory.ProgressionEvent);
+		manager.m_ChangedCategories.Add(AlertCategory.RaidEvent);
+		manager.m_ChangedCategories.Add(AlertCategory.TournamentEvent);
 	}
 
 	public void ClearNotification(int associatedID, AlertType type, AlertCategory category, bool pushUpdate = false)
