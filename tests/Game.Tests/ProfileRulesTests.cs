@@ -1,6 +1,7 @@
 // The rules the profile's jobs rest on: names (bad words, generated names, the paid rename),
 // avatars, other players' profiles, the notifications' gap and quiet hours, the story popup, the
 // audio settings, the language components, the rating prompt's limit and the attribution events.
+using ca.emeraldcitygames.localnotifications;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,7 @@
 // The profile's jobs, each from the village of a logged-in player, as the README's host lines run
 // them: a name refused for a bad word then accepted, the avatar changed, the language switched,
 // the notifications queued outside the quiet hours, and a restart clearing the user.
+using ca.emeraldcitygames.localnotifications;
 using System;
 using System.Collections.Generic;
 using I2.Loc;

@@ -79,7 +79,7 @@ public class QuestTests : GameTest
 		return BlitzHelper.currentUser.items.Values.Sum();
 	}
 
-	static ActiveQuest Goal(int questID)
+	static LocalUser.ActiveQuest Goal(int questID)
 	{
 		return BlitzHelper.currentUser.activeQuests.FirstOrDefault(q => q.questID == questID);
 	}
@@ -287,7 +287,7 @@ public class QuestTests : GameTest
 	{
 		Login();
 		ServerObj_Response goals = Wait(done => ServerManager.Instance.SendMSG_getDailyQuests(done));
-		ActiveQuest goal = goals.activeQuests.First(q => q.questID == SIDE_QUEST_GOAL);
+		LocalUser.ActiveQuest goal = goals.activeQuests.First(q => q.questID == SIDE_QUEST_GOAL);
 		Assert.Equal(Messages.QUEST_NOT_FINISHED, Wait(done => ServerManager.Instance.SendMSG_claimQuestReward(goal.ID, done)).errorCode);
 
 		ServerManager.Instance.SendMSG_setDailyGoalProgress(new[] { new ServerManager.GoalProgressObj(goal.ID, 1f) }, null);

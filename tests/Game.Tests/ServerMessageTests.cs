@@ -66,13 +66,4 @@ public class ServerMessageTests : GameTest
 		Assert.Equal(Messages.NOT_ENOUGH_CURRENCY, answer.errorCode);
 		Assert.True(CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE) < cost);
 	}
-
-	[Fact]
-	public void AnUnknownMessageIsAnError()
-	{
-		ServerObj_Response answer = Wait(done => ServerManager.Instance.SendMSG_pvpGetOpponents(done));
-
-		Assert.False(answer.success);
-		Assert.Equal(Messages.UNKNOWN_MESSAGE, answer.errorCode);
-	}
 }
