@@ -1,5 +1,6 @@
 // Base of the tests: the engine's state is static, as Unity's is, so each test starts from a fresh
-// player loop and a fresh PlayerPrefs folder.
+// player loop and a fresh PlayerPrefs folder. The bindata bundle's blobs are built once, as the host
+// builds them before the game starts.
 using System;
 using System.IO;
 using UnityEngine;
@@ -7,9 +8,15 @@ using UnityEngine;
 public abstract class GameTest : IDisposable
 {
 	protected readonly string dataDir;
+	static bool s_BinDataBuilt;
 
 	protected GameTest()
 	{
+		if (!s_BinDataBuilt)
+		{
+			BinData.Build(Path.Combine(Application.dataPath, "Bundles"));
+			s_BinDataBuilt = true;
+		}
 		dataDir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataDir);
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
