@@ -12,7 +12,7 @@ public class CharSetup
 	public BattleCharacter CreateBattleCharacter(Character character, bool isHeroTeam, int teamIndex)
 	{
 		GameObject model = null;
-		if (!Str.IsEmpty(character.resourceName) && DMBundleUtil.IsInitialized())
+		if (!Str.IsEmpty(character.resourceName) && CharABM.Exists() && DMBundleUtil.IsInitialized())
 		{
 			model = DMBundleUtil.LoadAsset<GameObject>(character.resourceName);
 		}

@@ -15,6 +15,7 @@ public class DraftDungeonTests : GameTest
 {
 	public DraftDungeonTests()
 	{
+		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
 		Scenes.Register();
 	}
