@@ -16,8 +16,11 @@ public partial class VillageManager : MonoBehaviour
 {
 	public enum MenuType
 	{
-		Menu_None = 0,
-		None = Menu_None,
+		// None (GuildEventObject's "no popup") is the same value as Menu_None. Enum.ToString picks one
+		// of two names of a value by a binary search over the values in this order; declared this way
+		// round it gives "Menu_None", the name DMDebugFPSCounter's transcript shows.
+		None = 0,
+		Menu_None = None,
 		Menu_Map,
 		Menu_HeroCollection,
 		Menu_HeroGrid,

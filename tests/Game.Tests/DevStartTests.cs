@@ -14,6 +14,8 @@ public class DevStartTests : GameTest
 {
 	public DevStartTests()
 	{
+		// The host builds the bundle's blobs at start (the login reads AccountLevelDB's).
+		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
 		Scenes.Register();
 	}

@@ -14,15 +14,14 @@ public class DevToolsTests : GameTest
 		D.dcm = null;
 		D.uiLogginOn = true;
 		D.battleLoggingOn = true;
+		VillageStart.Leave();
 		base.Dispose();
 	}
 
+	// Logged in, as the game always enters the village.
 	static VillageManager EnterVillage()
 	{
-		Scenes.Register();
-		SceneManager.LoadScene(VillageManager.VILLAGE_SCENE_BUNDLE);
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), 10));
-		return VillageManager.Instance;
+		return VillageStart.Enter();
 	}
 
 	static menu_DevDebugLogs OpenDebugLogs(VillageManager village)

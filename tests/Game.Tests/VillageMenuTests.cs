@@ -6,6 +6,12 @@ using Xunit;
 
 public class VillageMenuTests : GameTest
 {
+	public override void Dispose()
+	{
+		VillageStart.Leave();
+		base.Dispose();
+	}
+
 	/// <summary>A menu that shows the stamina and coins readouts, as the team and quest menus do.</summary>
 	public class StaminaMenu : GameMenu, IGameMenu
 	{
@@ -31,12 +37,10 @@ public class VillageMenuTests : GameTest
 		}
 	}
 
+	// Logged in, as the game always enters the village.
 	static VillageManager EnterVillage()
 	{
-		Scenes.Register();
-		SceneManager.LoadScene(VillageManager.VILLAGE_SCENE_BUNDLE);
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), 10));
-		return VillageManager.Instance;
+		return VillageStart.Enter();
 	}
 
 	[Fact]
