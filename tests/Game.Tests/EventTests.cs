@@ -16,6 +16,7 @@ public class EventTests : GameTest
 		BinData.Build(Path.Combine(Application.dataPath, "Bundles"));
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
 		Scenes.Register();
+		LoadStartBundles();
 		LoginTests.FetchEndpoints();
 		LoginTests.LoginScene();
 		Assert.True(LoginManager.loggedIn);
@@ -24,11 +25,32 @@ public class EventTests : GameTest
 	public override void Dispose()
 	{
 		base.Dispose();
+		Core.ABMs.Reset();
 		GameServer.Stop();
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", null);
 		LoginManager.Reset();
 		Settings.serverAddress = string.Empty;
 		DBTimeHelper.SetLoginTime(0);
+		// A conditional tutorial started in the village ends with the session: its statics too.
+		IntroTutorialManager.isTutorial = false;
+		IntroTutorialManager.isConditionalTutorial = false;
+		IntroTutorialManager.pendingConditionalCheck = false;
+	}
+
+	// The bundles the start's first downloads load (StartSceneManager.DoInitialDownloads): the data
+	// tables (bindata) the DB classes read, and the menus.
+	static void LoadStartBundles()
+	{
+		Core.ABMs.Reset();
+		string address = new Uri(Path.Combine(Application.dataPath, "Bundles") + "/").AbsoluteUri;
+		Core.ABM menus = MenusABM.Create(address);
+		EnvABM.Create(address);
+		CharABM.Create(address);
+		Assert.True(PlayerLoop.RunUntil(Core.ABMs.Initialized, 100));
+		Core.BundleListHandle loader = menus.LoadBundleList(new System.Collections.Generic.List<string> { "languagesource", "bindata", DMBundleUtil.ABM_MENUS_BUNDLE }, true);
+		Assert.True(PlayerLoop.RunUntil(loader.IsDone, 100));
+		DMBundleUtil.Initialize();
+		Assert.True(PlayerLoop.RunUntil(DMBundleUtil.IsInitialized, 100));
 	}
 
 	// A message sent as the game sends it, and its answer once it came.
@@ -82,7 +104,8 @@ public class EventTests : GameTest
 		ExpEvent xp = ExpEvent.currentEvent;
 		DBTimeHelper.SetLoginTime(DBTimeHelper.ConvertToTimestamp(xp.schedule.end) + 2);
 		PlayerLoop.RunFrames(45);
-		Assert.Equal(new[] { "Badge_inv1", "Badge_ch1" }, Badges(village));
+		// The freed slot goes to the new player's first daily goal (shown until the data's level).
+		Assert.Equal(new[] { "Badge_inv1", "Badge_ch1", "Badge_Quest_" + BlitzHelper.currentUser.activeQuests[0].ID }, Badges(village));
 		Assert.Null(ExpEvent.currentEvent);
 	}
 
