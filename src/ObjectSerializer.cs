@@ -42,6 +42,9 @@ public class ObjectSerializer<T> : SingletonWithoutMonoBehaviour<ObjectSerialize
 	public T GetSerializedObjectFromTextAsset (TextAsset file)
 	{
 		if (file != null) {
+			// The bindata bundle of this build holds its tables as JSON text.
+			if (file.bytes.Length > 0 && (file.bytes[0] == (byte)'{' || file.bytes[0] == (byte)'['))
+				return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(file.text);
 			Stream stream = new MemoryStream (file.bytes);
 			T deserializedObj = (T)iformatter.Deserialize (stream);
 			Debug.Log(typeof(T).ToString());
