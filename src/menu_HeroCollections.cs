@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -180,12 +181,7 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 				m_SkillsMenu.Setup(m_Character);
 				break;
 			case MenuState.PETS:
-				if (m_PetsMenu == null)
-				{
-					m_PetsMenu = Instantiate(Resources.Load<submenu_Pets>(PETS_PREFAB_PATH), transform, false);
-				}
-				m_PetsMenu.gameObject.SetActive(true);
-				m_PetsMenu.Setup(m_Character);
+				StartCoroutine(ShowPets());
 				break;
 			case MenuState.EXP:
 				ButtonTemp_Exp();
@@ -312,6 +308,40 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 	}
 
 	// ---- pets ----
+
+	/// <summary>
+	/// The pets panel shows once the models of the player's pets are loaded (its pet info shows them).
+	/// </summary>
+	private IEnumerator ShowPets()
+	{
+		List<string> models = BlitzHelper.currentUser.pets.Values.Select(pet => pet.prefab).Distinct().Where(DMBundleUtil.AssetExists).ToList();
+		foreach (string model in models.Where(model => !DMBundleUtil.IsAssetsBundleLoaded(model)))
+		{
+			DMBundleUtil.LoadBundleForAsset(model);
+		}
+		while (!models.All(DMBundleUtil.IsAssetsBundleLoaded))
+		{
+			yield return null;
+		}
+		if (m_State != MenuState.PETS)
+		{
+			yield break;
+		}
+		if (m_PetsMenu == null)
+		{
+			m_PetsMenu = Instantiate(Resources.Load<submenu_Pets>(PETS_PREFAB_PATH), transform, false);
+		}
+		m_PetsMenu.gameObject.SetActive(true);
+		m_PetsMenu.Setup(m_Character);
+	}
+
+	/// <summary>
+	/// The pets panel, once shown.
+	/// </summary>
+	public submenu_Pets GetPetsMenu()
+	{
+		return m_PetsMenu;
+	}
 
 	public void OpenPetPreviews()
 	{

@@ -19,25 +19,46 @@ public class HeroesTests : GameTest
 
 	readonly VillageManager village;
 
+	// A new player past the intro, in the village, as the start path brings him there.
 	public HeroesTests()
 	{
+		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
 		Scenes.Register();
-		LoginTests.FetchEndpoints();
-		LoginTests.LoginScene();
-		Assert.True(LoginManager.loggedIn);
-		SceneManager.LoadScene(VillageManager.VILLAGE_SCENE_BUNDLE);
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), 10));
+		SceneManager.LoadScene(Program.FirstScene);
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DevStartManager>() != null, 10));
+		PlayerLoop.RunFrame();
+		DevStartManager dev = UnityEngine.Object.FindObjectOfType<DevStartManager>();
+		dev.newUserToggle.isOn = true;
+		dev.doIntroToggle.isOn = false;
+		dev.startGame();
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && !LoadingManager.Instance.IsLoading(), 1200), "no village");
 		village = VillageManager.Instance;
+		CloseMenus();
+	}
+
+	// The menus the village opens by itself (its menu queue) closed, until it stays at home.
+	static void CloseMenus()
+	{
+		int home = 0;
+		Assert.True(PlayerLoop.RunUntil(() =>
+		{
+			VillageManager.Instance.CloseAllMenus();
+			home = VillageManager.Instance.AtVillageHome() ? home + 1 : 0;
+			return home > 10;
+		}, 300), "the village does not stay at home");
 	}
 
 	public override void Dispose()
 	{
+		if (ServerManager.Instance != null)
+		{
+			StartSceneManager.RestartGame();
+		}
+		SocialManager.Instance.userCheckinDone = false;
 		base.Dispose();
 		GameServer.Stop();
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", null);
-		LoginManager.Reset();
-		Settings.serverAddress = string.Empty;
 	}
 
 	static LocalUser User
@@ -103,6 +124,9 @@ public class HeroesTests : GameTest
 		Commands.Click("StoreItem_" + box.StoreItem);
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_GachaBox>() != null && VillageManager.TryGetMenu<menu_GachaBox>().gameObject.activeInHierarchy, 100));
 
+		// The box shows its prizes once its draws left have come.
+		int prizes = GSGachaList.ByGachaBoxID(box.id).Count;
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectsOfType<listItem_GachaBoxReward>().Length == prizes, 100), "no prizes shown");
 		int pulls = GSGachaList.ByGachaBoxID(box.id).Sum(entry => entry.Quantity);
 		GSStoreItems bought = null;
 		ShopPurchaseManager.Purchase purchased = item => bought = item;
@@ -126,18 +150,19 @@ public class HeroesTests : GameTest
 	[Fact]
 	public void AnUnpaidAppStorePurchaseChangesNothingWhileACoinPurchaseSpendsCoins()
 	{
-		IAPPurchaser store = new GameObject("IAPPurchaser").AddComponent<IAPPurchaser>();
-		Assert.True(PlayerLoop.RunUntil(() => store.IsInitialized(), 10));
+		// The start path started the app store.
+		Assert.NotNull(IAPPurchaser.Instance);
+		Assert.True(PlayerLoop.RunUntil(() => IAPPurchaser.Instance.IsInitialized(), 10));
 		menu_Shop shop = Open<menu_Shop>("m_ButtonStore");
 
 		// The billing stand-in answers unpaid: the purchase fails and the player keeps what he had.
 		long crowns = CurrencyManager.getCurrency(CROWNS), coins = CurrencyManager.getCurrency(COINS);
 		int items = User.items.Values.Sum();
 		shop.SetMenuState(menu_Shop.StoreCategory.currencies);
-		Commands.Click("StoreItem_1");
+		Commands.Click("StoreItem_2");
 		Commands.Click("m_ButtonBuy");
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_ShopBuyFailed>() != null, 100), "no failure shown");
-		Assert.Contains("iap_pack1", BillingStandIn.PurchasesStarted);
+		Assert.Contains("iap_pack2", BillingStandIn.PurchasesStarted);
 		Assert.Equal(crowns, CurrencyManager.getCurrency(CROWNS));
 		Assert.Equal(coins, CurrencyManager.getCurrency(COINS));
 		Assert.Equal(items, User.items.Values.Sum());
@@ -208,7 +233,7 @@ public class HeroesTests : GameTest
 		PlayerLoop.RunFrames(10);
 		menu_HeroCollections hero = VillageManager.TryGetMenu<menu_HeroCollections>();
 		hero.SetMenuState((int)menu_HeroCollections.MenuState.PETS);
-		PlayerLoop.RunFrames(5);
+		Assert.True(PlayerLoop.RunUntil(() => hero.GetPetsMenu() != null && hero.GetPetsMenu().gameObject.activeInHierarchy, 100), "no pets panel");
 
 		// The first equip is free; the pet becomes the hero's active one.
 		long coins = CurrencyManager.getCurrency(COINS);
