@@ -112,6 +112,7 @@ public static class GameServer
 		}
 		catch (HttpListenerException) { }
 		catch (ObjectDisposedException) { }
+		catch (InvalidOperationException) { }
 	}
 
 	// gameServer and analyticsServer point here; the asset bundles and the JSON are the repository's
