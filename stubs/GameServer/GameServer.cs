@@ -63,7 +63,12 @@ public static class GameServer
 			catch (HttpListenerException) { return; }
 			catch (ObjectDisposedException) { return; }
 			catch (InvalidOperationException) { return; }
-			ThreadPool.QueueUserWorkItem(_ => Answer(context));
+			ThreadPool.QueueUserWorkItem(_ =>
+			{
+				// A request that fails is answered by nobody; it must not end the process that hosts the stand-in.
+				try { Answer(context); }
+				catch (Exception e) { Console.WriteLine("GameServer: " + e.Message); }
+			});
 		}
 	}
 
