@@ -122,6 +122,7 @@ public class menu_Map : GameMenu, IGameMenu
 			frame.SetParent(box, false);
 			template.m_HeroPieceImage.transform.SetParent(frame, false);
 		}
+		m_MissionPicker.m_SelectedMission.gameObject.SetActive(false);
 		Destroy(m_MissionPicker.m_SelectedMission.gameObject);
 
 		m_ButtonFight.onClick.AddListener(ButtonFight);
