@@ -52,6 +52,15 @@ namespace DB
         public const int CURRENCY_CRAFTING_REQUIREMENT_TYPE = 3;
 
         /// <summary>
+        /// The currency kinds a craft cost names (CraftCost.type), numbered as CurrencyManager numbers them.
+        /// </summary>
+        public static class CurrencyType
+        {
+            public const int CROWNS = CurrencyManager.HARD_CURRENCY_TYPE;
+            public const int COINS = CurrencyManager.SOFT_CURRENCY_TYPE;
+        }
+
+        /// <summary>
         /// structure to co-ordinate costs from all different locations in staticdata, extendable for future a
         /// new types
         /// </summary>

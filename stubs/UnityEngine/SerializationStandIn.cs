@@ -1,8 +1,11 @@
 // Stand-in for Unity's serialized scene and prefab data, which are not here: when a component is added,
 // each field Unity would serialize that is null gets a blank value (string "", [Serializable] class new,
 // GameObject/Component a new child placeholder GameObject named after the field, ScriptableObject
-// CreateInstance, other assets a blank one, arrays and lists empty). A placeholder GameObject adds the
+// CreateInstance, other assets a blank one, arrays and lists empty; a sized array of a serialized class
+// gets blank elements). A placeholder GameObject adds the
 // component that GetComponent<T>()/GetComponentInChildren<T>() asks of it, since the prefab's contents are missing.
+// In a scene, the fields of a root's type or of a manager's (a class keeping a static instance of itself)
+// hold that one object (LinkSceneRoots).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -41,9 +44,20 @@ namespace UnityEngine
         {
             foreach (FieldInfo f in SerializedFields(target.GetType()))
             {
-                if (f.FieldType.IsValueType || f.GetValue(target) != null) continue;
-                object blank = Blank(f.FieldType, f.Name, owner, depth);
-                if (blank != null) f.SetValue(target, blank);
+                if (f.FieldType.IsValueType) continue;
+                object value = f.GetValue(target);
+                if (value == null)
+                {
+                    object blank = Blank(f.FieldType, f.Name, owner, depth);
+                    if (blank != null) f.SetValue(target, blank);
+                }
+                else if (value is Array array && IsSerializableClass(f.FieldType.GetElementType()))
+                {
+                    // Unity leaves no element of a serialized class null: an array the code sized
+                    // gets blank elements.
+                    for (int i = 0; i < array.Length; i++)
+                        if (array.GetValue(i) == null) array.SetValue(Blank(f.FieldType.GetElementType(), f.Name, owner, depth), i);
+                }
             }
         }
 
@@ -94,15 +108,76 @@ namespace UnityEngine
             return null;
         }
 
-        // A blank GameObject standing for missing prefab or scene content: a child of owner, or a
-        // template outside the scene when there is no owner.
+        // A scene file references its own objects. In a scene being built, the fields of a one-a-scene
+        // type (a root's type, or a class keeping a static instance of itself: a manager) all hold the
+        // same object: the root, else the nearest to a root; the blank placeholders made for the other
+        // fields go. Runs before the scene's objects wake.
+        internal static void LinkSceneRoots(List<GameObject> roots)
+        {
+            List<KeyValuePair<Component, int>> found = new List<KeyValuePair<Component, int>>();
+            foreach (GameObject root in roots)
+                foreach (Component c in root.GetComponentsInChildren<Component>(true))
+                    if (!(c is Transform)) found.Add(new KeyValuePair<Component, int>(c, Depth(c.transform)));
+            found.Sort((a, b) => a.Value.CompareTo(b.Value));
+
+            Dictionary<Type, Component> chosen = new Dictionary<Type, Component>();
+            HashSet<GameObject> blanks = new HashSet<GameObject>();
+            foreach (KeyValuePair<Component, int> entry in found)
+            {
+                Component c = entry.Key;
+                Type t = c.GetType();
+                if (!(entry.Value == 0 || KeepsOwnInstance(t)) || Inside(c.transform, blanks)) continue;
+                if (!chosen.ContainsKey(t)) chosen[t] = c;
+                else if (c.gameObject.m_Placeholder) blanks.Add(c.gameObject);
+            }
+            foreach (KeyValuePair<Component, int> entry in found)
+            {
+                Component c = entry.Key;
+                if (Inside(c.transform, blanks)) continue;
+                foreach (FieldInfo f in SerializedFields(c.GetType()))
+                {
+                    Component target;
+                    if (chosen.TryGetValue(f.FieldType, out target) && target != c) f.SetValue(c, target);
+                }
+            }
+            foreach (GameObject blank in blanks) Object.DestroyImmediate(blank);
+        }
+
+        static bool KeepsOwnInstance(Type t)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (f.FieldType == t) return true;
+            return false;
+        }
+
+        static int Depth(Transform t)
+        {
+            int depth = 0;
+            for (Transform p = t.parent; p != null; p = p.parent) depth++;
+            return depth;
+        }
+
+        static bool Inside(Transform t, HashSet<GameObject> blanks)
+        {
+            for (Transform p = t; p != null; p = p.parent)
+                if (blanks.Contains(p.gameObject)) return true;
+            return false;
+        }
+
+        // A blank GameObject standing for missing prefab or scene content: a child of owner (with a
+        // RectTransform under a RectTransform), or a template outside the scene when there is no owner.
         internal static GameObject NewPlaceholder(string name, Transform owner, int depth)
         {
             GameObject go = new GameObject(name);
             go.m_Placeholder = true;
             go.m_PlaceholderDepth = depth;
             if (owner == null) go.m_IsAsset = true;
-            else go.transform.SetParent(owner, false);
+            else
+            {
+                // Under a UI object (RectTransform) the prefab's children are UI objects too.
+                if (owner is RectTransform) go.ReplaceTransformWithRect();
+                go.transform.SetParent(owner, false);
+            }
             return go;
         }
 
