@@ -142,6 +142,7 @@ public partial class ServerManager
 			user.SetGuildGifts(response.gGifts);
 		}
 		ApplyPvp(response, source);
+		ApplyQuests(response, source);
 	}
 
 	private static Character ToCharacter(unitDataObj data)

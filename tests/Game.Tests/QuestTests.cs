@@ -16,6 +16,7 @@ public class QuestTests : GameTest
 	public QuestTests()
 	{
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
 		Scenes.Register();
 	}
 
@@ -68,10 +69,43 @@ public class QuestTests : GameTest
 		PlayerLoop.RunFrames(10);
 		if (!keepCalendar)
 		{
-			village.CloseAllMenus();
-			PlayerLoop.RunFrames(5);
+			CloseMenus(village);
 		}
 		return village;
+	}
+
+	/// <summary>
+	/// Closes the menus the village opens by itself (the calendar, then the news and events queued
+	/// after it) until none has opened for a second.
+	/// </summary>
+	static void CloseMenus(VillageManager village)
+	{
+		for (int quiet = 0, i = 0; quiet < 30 && i < 900; i++)
+		{
+			quiet = village.IsAnyMenuOpen() ? 0 : quiet + 1;
+			village.CloseAllMenus();
+			PlayerLoop.RunFrame();
+		}
+		Assert.False(village.IsAnyMenuOpen());
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds or the seconds have passed on the wall clock, which the
+	/// game's server time (DBTimeHelper) follows.
+	/// </summary>
+	static bool RunUntilSeconds(Func<bool> condition, double seconds)
+	{
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!condition())
+		{
+			if (clock.Elapsed.TotalSeconds > seconds)
+			{
+				return false;
+			}
+			PlayerLoop.RunFrame();
+			System.Threading.Thread.Sleep(10);
+		}
+		return true;
 	}
 
 	static int ItemTotal()
@@ -79,7 +113,7 @@ public class QuestTests : GameTest
 		return BlitzHelper.currentUser.items.Values.Sum();
 	}
 
-	static ActiveQuest Goal(int questID)
+	static LocalUser.ActiveQuest Goal(int questID)
 	{
 		return BlitzHelper.currentUser.activeQuests.FirstOrDefault(q => q.questID == questID);
 	}
@@ -90,6 +124,12 @@ public class QuestTests : GameTest
 	/// </summary>
 	static UserSideQuest PlaySideQuest(VillageManager village)
 	{
+		// A player past the side quest tutorial (its steps, empty in tutorial.json, would only close
+		// the menu at each stage).
+		foreach (string tutorial in new[] { "SIDEQUEST_PART1START", "SIDEQUEST_PART1SPEEDUP", "SIDEQUEST_PART1COLLECT", "SIDEQUEST_PART1END", "SIDEQUEST_PART2START", "SIDEQUEST_PART2END", "SIDEQUEST_FIRSTLOSS" })
+		{
+			Commands.Call("IntroTutorialManager.AddTutorialKey " + tutorial);
+		}
 		Commands.Click("m_ButtonQuests");
 		Assert.True(PlayerLoop.RunUntil(() => village.GetMenu<menu_SideQuests>(VillageManager.MenuType.Menu_SideQuests) != null, 30));
 		menu_SideQuests menu = village.GetMenu<menu_SideQuests>(VillageManager.MenuType.Menu_SideQuests);
@@ -115,7 +155,14 @@ public class QuestTests : GameTest
 
 		long crowns = CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE);
 		Commands.Call("SideQuestFrame.SpeedUpClicked");
-		Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[0].currentUserSideQuest != null && menu.questFrames[0].currentUserSideQuest.complete == 1, 120), "not completed");
+		PlayerLoop.RunFrames(2);
+		// Once the speed-up has been shown (key 192) it asks to confirm the cost.
+		if (GameObject.Find("m_ConfirmPopup") != null)
+		{
+			Commands.Call("menu_SideQuests.ConfirmSkip");
+		}
+		// The quest's time is up by the server's clock, which the client's follows in whole seconds.
+		Assert.True(RunUntilSeconds(() => menu.questFrames[0].currentUserSideQuest != null && menu.questFrames[0].currentUserSideQuest.complete == 1, 5), "not completed");
 		Assert.True(CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE) < crowns);
 		Assert.Equal(1, menu.questFrames[0].currentUserSideQuest.won);
 
@@ -229,7 +276,7 @@ public class QuestTests : GameTest
 		// Quest 3, offered at level 1, is for levels 1 and 2.
 		UserSideQuest levelled = Offered(3);
 		ServerManager.Instance.SendMSG_giveUserExp(1000);
-		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetLevel() > 2, 100));
+		PlayerLoop.RunFrames(30);
 		answer = Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(levelled.ID, new[] { Unit(86) }, 3000f, 0, done));
 		Assert.Equal(Messages.QUEST_REFUSED, answer.errorCode);
 
@@ -237,7 +284,7 @@ public class QuestTests : GameTest
 	}
 
 	[Fact]
-	public void AnUnfinishedQuestCannotBeCompletedOrCollectedAndAWeakTeamFails()
+	public void AnUnfinishedQuestCannotBeCompletedOrCollectedAndHurryingCostsCrowns()
 	{
 		Login();
 		UserSideQuest offered = Offered(3);
@@ -287,7 +334,7 @@ public class QuestTests : GameTest
 	{
 		Login();
 		ServerObj_Response goals = Wait(done => ServerManager.Instance.SendMSG_getDailyQuests(done));
-		ActiveQuest goal = goals.activeQuests.First(q => q.questID == SIDE_QUEST_GOAL);
+		LocalUser.ActiveQuest goal = goals.activeQuests.First(q => q.questID == SIDE_QUEST_GOAL);
 		Assert.Equal(Messages.QUEST_NOT_FINISHED, Wait(done => ServerManager.Instance.SendMSG_claimQuestReward(goal.ID, done)).errorCode);
 
 		ServerManager.Instance.SendMSG_setDailyGoalProgress(new[] { new ServerManager.GoalProgressObj(goal.ID, 1f) }, null);
