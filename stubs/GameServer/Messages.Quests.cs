@@ -148,7 +148,9 @@ public partial class Messages
 		long held = user.currency.TryGetValue(CROWNS, out long c) ? c : 0;
 		if (held < crowns) return Error(NOT_ENOUGH_CURRENCY, "not enough crowns: " + crowns + " needed, " + held + " held");
 		user.currency[CROWNS] = held - crowns;
-		quest.endTS = Now();
+		// Ended a second ago: the game's clock follows the server's in whole seconds from the login,
+		// so it may run up to a second behind.
+		quest.endTS = Now() - 1;
 		JObject answer = Ok();
 		answer["cur"] = JObject.FromObject(user.currency);
 		answer["curAdded"] = new JArray(new JObject { ["amount"] = -crowns, ["currencyType"] = CROWNS });
