@@ -210,6 +210,27 @@ public class QuestTests : GameTest
 		Assert.DoesNotContain(goals.GetComponentsInChildren<listItem_DailyGoal>(), item => item.Quest.questID == SIDE_QUEST_GOAL);
 		// Claiming a goal counts for the goal of collecting others.
 		Assert.True(Goal(OTHER_GOALS_GOAL).progress > 0f);
+
+		// The achievements' tab lists the achievements under way.
+		Commands.Click("m_AchievementsTabButton");
+		PlayerLoop.RunFrames(5);
+		submenu_Achievements achievements = UnityEngine.Object.FindObjectOfType<submenu_Achievements>();
+		Assert.Equal(new[] { 9, 10 }, achievements.GetComponentsInChildren<listItem_DailyGoal>().Select(item => item.Quest.questID).OrderBy(id => id).ToArray());
+	}
+
+	[Fact]
+	public void AGoalsGoButtonOpensWhereItIsPlayed()
+	{
+		VillageManager village = StartToVillage();
+		Commands.Call("VillageManager.ButtonGoals");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_DailyGoalsAndAchievements>() != null, 60));
+		PlayerLoop.RunFrames(10);
+		listItem_DailyGoal sideQuestGoal = UnityEngine.Object.FindObjectOfType<submenu_DailyGoals>().GetComponentsInChildren<listItem_DailyGoal>()
+			.Single(item => item.Quest.questID == SIDE_QUEST_GOAL);
+
+		sideQuestGoal.GetComponentsInChildren<UnityEngine.UI.Button>().Single(button => button.name == "m_GoButton").onClick.Invoke();
+		PlayerLoop.RunFrames(10);
+		Assert.True(village.IsMenuOpen(VillageManager.MenuType.Menu_SideQuests));
 	}
 
 	[Fact]
