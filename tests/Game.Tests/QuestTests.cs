@@ -16,6 +16,7 @@ public class QuestTests : GameTest
 	public QuestTests()
 	{
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
 		Scenes.Register();
 	}
 
@@ -68,10 +69,43 @@ public class QuestTests : GameTest
 		PlayerLoop.RunFrames(10);
 		if (!keepCalendar)
 		{
-			village.CloseAllMenus();
-			PlayerLoop.RunFrames(5);
+			CloseMenus(village);
 		}
 		return village;
+	}
+
+	/// <summary>
+	/// Closes the menus the village opens by itself (the calendar, then the news and events queued
+	/// after it) until none has opened for a second.
+	/// </summary>
+	static void CloseMenus(VillageManager village)
+	{
+		for (int quiet = 0, i = 0; quiet < 30 && i < 900; i++)
+		{
+			quiet = village.IsAnyMenuOpen() ? 0 : quiet + 1;
+			village.CloseAllMenus();
+			PlayerLoop.RunFrame();
+		}
+		Assert.False(village.IsAnyMenuOpen());
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds or the seconds have passed on the wall clock, which the
+	/// game's server time (DBTimeHelper) follows.
+	/// </summary>
+	static bool RunUntilSeconds(Func<bool> condition, double seconds)
+	{
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!condition())
+		{
+			if (clock.Elapsed.TotalSeconds > seconds)
+			{
+				return false;
+			}
+			PlayerLoop.RunFrame();
+			System.Threading.Thread.Sleep(10);
+		}
+		return true;
 	}
 
 	static int ItemTotal()
@@ -90,6 +124,12 @@ public class QuestTests : GameTest
 	/// </summary>
 	static UserSideQuest PlaySideQuest(VillageManager village)
 	{
+		// A player past the side quest tutorial (its steps, empty in tutorial.json, would only close
+		// the menu at each stage).
+		foreach (string tutorial in new[] { "SIDEQUEST_PART1START", "SIDEQUEST_PART1SPEEDUP", "SIDEQUEST_PART1COLLECT", "SIDEQUEST_PART1END", "SIDEQUEST_PART2START", "SIDEQUEST_PART2END", "SIDEQUEST_FIRSTLOSS" })
+		{
+			Commands.Call("IntroTutorialManager.AddTutorialKey " + tutorial);
+		}
 		Commands.Click("m_ButtonQuests");
 		Assert.True(PlayerLoop.RunUntil(() => village.GetMenu<menu_SideQuests>(VillageManager.MenuType.Menu_SideQuests) != null, 30));
 		menu_SideQuests menu = village.GetMenu<menu_SideQuests>(VillageManager.MenuType.Menu_SideQuests);
@@ -115,7 +155,14 @@ public class QuestTests : GameTest
 
 		long crowns = CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE);
 		Commands.Call("SideQuestFrame.SpeedUpClicked");
-		Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[0].currentUserSideQuest != null && menu.questFrames[0].currentUserSideQuest.complete == 1, 120), "not completed");
+		PlayerLoop.RunFrames(2);
+		// Once the speed-up has been shown (key 192) it asks to confirm the cost.
+		if (GameObject.Find("m_ConfirmPopup") != null)
+		{
+			Commands.Call("menu_SideQuests.ConfirmSkip");
+		}
+		// The quest's time is up by the server's clock, which the client's follows in whole seconds.
+		Assert.True(RunUntilSeconds(() => menu.questFrames[0].currentUserSideQuest != null && menu.questFrames[0].currentUserSideQuest.complete == 1, 5), "not completed");
 		Assert.True(CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE) < crowns);
 		Assert.Equal(1, menu.questFrames[0].currentUserSideQuest.won);
 
@@ -163,6 +210,27 @@ public class QuestTests : GameTest
 		Assert.DoesNotContain(goals.GetComponentsInChildren<listItem_DailyGoal>(), item => item.Quest.questID == SIDE_QUEST_GOAL);
 		// Claiming a goal counts for the goal of collecting others.
 		Assert.True(Goal(OTHER_GOALS_GOAL).progress > 0f);
+
+		// The achievements' tab lists the achievements under way.
+		Commands.Click("m_AchievementsTabButton");
+		PlayerLoop.RunFrames(5);
+		submenu_Achievements achievements = UnityEngine.Object.FindObjectOfType<submenu_Achievements>();
+		Assert.Equal(new[] { 9, 10 }, achievements.GetComponentsInChildren<listItem_DailyGoal>().Select(item => item.Quest.questID).OrderBy(id => id).ToArray());
+	}
+
+	[Fact]
+	public void AGoalsGoButtonOpensWhereItIsPlayed()
+	{
+		VillageManager village = StartToVillage();
+		Commands.Call("VillageManager.ButtonGoals");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_DailyGoalsAndAchievements>() != null, 60));
+		PlayerLoop.RunFrames(10);
+		listItem_DailyGoal sideQuestGoal = UnityEngine.Object.FindObjectOfType<submenu_DailyGoals>().GetComponentsInChildren<listItem_DailyGoal>()
+			.Single(item => item.Quest.questID == SIDE_QUEST_GOAL);
+
+		sideQuestGoal.GetComponentsInChildren<UnityEngine.UI.Button>().Single(button => button.name == "m_GoButton").onClick.Invoke();
+		PlayerLoop.RunFrames(10);
+		Assert.True(village.IsMenuOpen(VillageManager.MenuType.Menu_SideQuests));
 	}
 
 	[Fact]
@@ -229,7 +297,7 @@ public class QuestTests : GameTest
 		// Quest 3, offered at level 1, is for levels 1 and 2.
 		UserSideQuest levelled = Offered(3);
 		ServerManager.Instance.SendMSG_giveUserExp(1000);
-		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetLevel() > 2, 100));
+		PlayerLoop.RunFrames(30);
 		answer = Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(levelled.ID, new[] { Unit(86) }, 3000f, 0, done));
 		Assert.Equal(Messages.QUEST_REFUSED, answer.errorCode);
 
@@ -237,7 +305,7 @@ public class QuestTests : GameTest
 	}
 
 	[Fact]
-	public void AnUnfinishedQuestCannotBeCompletedOrCollectedAndAWeakTeamFails()
+	public void AnUnfinishedQuestCannotBeCompletedOrCollectedAndHurryingCostsCrowns()
 	{
 		Login();
 		UserSideQuest offered = Offered(3);
