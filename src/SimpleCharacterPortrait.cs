@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// A hero's card: portrait, rarity and affinity, with a label (an owned hero's level, or the text
 /// given); empty, it shows the empty slot and the plus sign. Lists, team pickers and tooltips use it.
 /// </summary>
-public class SimpleCharacterPortrait : MonoBehaviour
+public partial class SimpleCharacterPortrait : MonoBehaviour
 {
 	private static readonly string EMPTY_SLOT_SPRITE = "PvP_Empty_Slot";
 

@@ -28,6 +28,16 @@ namespace UnityEngine
             Dictionary<object, Object> map = new Dictionary<object, Object>(ReferenceEqualityComparer.Instance);
             GameObject root = CloneTree(source, null, map);
             root.name = source.name + "(Clone)";
+            // A placeholder instantiated is a prefab's instance: what is asked of it fills as a prefab's
+            // content does, from its root.
+            if (source.m_PlaceholderDepth > 0)
+            {
+                foreach (Object o in map.Values)
+                {
+                    GameObject go = o as GameObject;
+                    if ((object)go != null) go.m_PlaceholderDepth = Math.Max(0, go.m_PlaceholderDepth - source.m_PlaceholderDepth);
+                }
+            }
             foreach (KeyValuePair<object, Object> pair in new List<KeyValuePair<object, Object>>(map))
             {
                 Component from = pair.Key as Component;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DarkTonic.MasterAudio;
+using ca.emeraldcitygames.localnotifications;
 using I2.Loc;
 using ServerObjects;
 using UnityEngine;
@@ -22,8 +23,9 @@ public class ProfileRulesTests : GameTest
 
 	public override void Dispose()
 	{
-		base.Dispose();
 		ProfileTests.LeaveVillage();
+		base.Dispose();
+		ProfileTests.StopServer();
 	}
 
 	static string Shown(string objectName)
@@ -282,9 +284,11 @@ public class ProfileRulesTests : GameTest
 		Assert.True(Singleton<AudioManager>.Instance.IsSFXEnabled());
 		Commands.Click("m_SFXToggle");
 		Assert.False(Singleton<AudioManager>.Instance.IsSFXEnabled());
-		Commands.Click("m_HighQualityToggle");
+		// The stand-in's device is no high-quality one: the start set the low quality.
 		Assert.Equal(0, QualitySettings.GetQualityLevel());
-		Assert.Equal(GSProperties.ByIdAsInt("low quality target framerate"), Application.targetFrameRate);
+		Commands.Click("m_HighQualityToggle");
+		Assert.Equal(1, QualitySettings.GetQualityLevel());
+		Assert.Equal(GSProperties.ByIdAsInt("high quality target framerate"), Application.targetFrameRate);
 	}
 
 	[Fact]

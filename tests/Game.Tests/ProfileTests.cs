@@ -3,6 +3,8 @@
 // the notifications queued outside the quiet hours, and a restart clearing the user.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using ca.emeraldcitygames.localnotifications;
 using I2.Loc;
 using ServerObjects;
 using UnityEngine;
@@ -19,35 +21,48 @@ public class ProfileTests : GameTest
 
 	public override void Dispose()
 	{
-		base.Dispose();
 		LeaveVillage();
+		base.Dispose();
+		StopServer();
 	}
 
 	/// <summary>
-	/// A new player logged in to the server stand-in, with the game's language source, in the village.
+	/// A new player's start (the dev start screen, without the intro) into the village, the day's
+	/// rewards calendar closed.
 	/// </summary>
 	internal static void EnterVillage()
 	{
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+		BinData.Build(Path.Combine(Application.dataPath, "Bundles"));
 		Scenes.Register();
-		LoginTests.FetchEndpoints();
-		LoginTests.LoginScene();
-		Assert.True(LoginManager.loggedIn);
-		// What the start registers from the languagesource bundle.
-		GameObject source = new GameObject("LanguageSourceMain");
-		UnityEngine.Object.DontDestroyOnLoad(source);
-		source.AddComponent<LanguageSource>();
-		SceneManager.LoadScene(VillageManager.VILLAGE_SCENE_BUNDLE);
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), 10));
+		SceneManager.LoadScene(Program.FirstScene);
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DevStartManager>() != null, 10));
+		PlayerLoop.RunFrame();
+		DevStartManager dev = UnityEngine.Object.FindObjectOfType<DevStartManager>();
+		dev.newUserToggle.isOn = true;
+		dev.doIntroToggle.isOn = false;
+		dev.startGame();
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && !LoadingManager.Instance.IsLoading(), 1200), "no village");
+		PlayerLoop.RunFrames(30);
+		VillageManager.Instance.CloseAllMenus();
+		PlayerLoop.RunFrames(5);
 	}
 
 	internal static void LeaveVillage()
+	{
+		if (ServerManager.Instance != null)
+		{
+			StartSceneManager.RestartGame();
+		}
+		SocialManager.Instance.userCheckinDone = false;
+	}
+
+	internal static void StopServer()
 	{
 		GameServer.Stop();
 		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", null);
 		LoginManager.Reset();
 		Settings.serverAddress = string.Empty;
-		Settings.language = "EN";
 	}
 
 	/// <summary>
@@ -91,7 +106,8 @@ public class ProfileTests : GameTest
 		Commands.Type("txtInputName", "Brightblade");
 		menu.InputDone();
 		Assert.True(menu.buttSave.interactable);
-		Commands.Click("buttSave");
+		// The save button, as the scene wires it.
+		Commands.Call("menu_AccountName.ButtonSave");
 		Assert.True(PlayerLoop.RunUntil(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_AccountName), 100));
 
 		Assert.Equal("Brightblade", BlitzHelper.currentUser.GetUsername());
