@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DarkTonic.MasterAudio;
-using ca.emeraldcitygames.localnotifications;
 using I2.Loc;
 using ServerObjects;
 using UnityEngine;

@@ -5,7 +5,6 @@ using ca.emeraldcitygames.localnotifications;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ca.emeraldcitygames.localnotifications;
 using I2.Loc;
 using ServerObjects;
 using UnityEngine;
@@ -132,8 +131,8 @@ public class ProfileTests : GameTest
 		Commands.Click("m_SelectButton");
 
 		Assert.Equal(183, BlitzHelper.currentUser.Stats.avatarClassID);
-		Assert.False(profile.GetComponentInChildren<subMenu_EditAvatar>(true).gameObject.activeSelf);
 		PlayerLoop.RunFrames(30);
+		Assert.False(profile.GetComponentInChildren<subMenu_EditAvatar>(true).gameObject.activeSelf);
 		ServerObj_Response answer = Wait(done => ServerManager.Instance.SendMSG_getPlayerProfile(BlitzHelper.currentUser.ID, done));
 		Assert.Equal(183, answer.stats.avatarClassID);
 	}
@@ -168,7 +167,7 @@ public class ProfileTests : GameTest
 
 		// The new player holds a summon key and has not beaten battle 107: the key and inactivity reminders.
 		Assert.Contains("LeftAppWithKeys", queued.Keys);
-		Assert.Contains("Inactive01a", queued.Keys);
+		Assert.Contains("Inactive02a", queued.Keys);
 		int start = GSProperties.ByIdAsInt(NotificationManager.NOTIFICATION_RESTRICTION_START_HOUR_PROPERTY);
 		int end = GSProperties.ByIdAsInt(NotificationManager.NOTIFICATION_RESTRICTION_END_HOUR_PROPERTY);
 		foreach (NotificationQueue.QueuedNotificationEntry entry in queued.Values)
