@@ -2,7 +2,8 @@
 // Each issue that brings a scene's root class into the build registers that scene here. Roots are
 // named, not typeof'd, so that a scene whose root class does not compile yet is only left out (with
 // a line saying so). Also the prefab contents that the game's code shows but never asks a component
-// of (FillStartScenePrefabs, FillBattleScenePrefabs), since the prefab files are not here.
+// of (FillStartScenePrefabs, FillBattleScenePrefabs, FillVillageScenePrefabs), since the prefab files are
+// not here.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -20,8 +21,9 @@ public static class Scenes
 		{ "StartScene", new[] { "StartSceneManager", "IAPPurchaser", "UnityEngine.Camera", "UnityEngine.EventSystems.EventSystem" } },
 		{ "SocialAccountCheck", new[] { "SocialAccountCheck" } },
 		{ "LoginScene", new[] { "LoginManager" } },
-		// The village (the main menu): VillageManager, and the EventSystem the menus read.
-		{ "scene_village", new[] { "VillageManager", "UnityEngine.EventSystems.EventSystem" } },
+		// The village (the main menu): VillageManager, the tooltip its menus open (Tooltip.Get), and the
+		// EventSystem the menus read.
+		{ "scene_village", new[] { "VillageManager", "Tooltip", "UnityEngine.EventSystems.EventSystem" } },
 		// The battle (BattleManager.BATTLE_SCENE_BUNDLE): its loader (BattleLoader starts the
 		// BattleManager), the battle UI, the camera and its controller, the time scale the battle options
 		// set, the dialogue, and the EventSystem.
@@ -75,6 +77,21 @@ public static class Scenes
 		if (scene.name == "scene_battle")
 		{
 			FillBattleScenePrefabs();
+		}
+		if (scene.name == "scene_village")
+		{
+			FillVillageScenePrefabs();
+		}
+	}
+
+	// The village's tooltip (Tooltip.Get) is a UI object.
+	static void FillVillageScenePrefabs()
+	{
+		Type tooltip = GameType("Tooltip");
+		Component root = tooltip == null ? null : (Component)UnityEngine.Object.FindObjectOfType(tooltip);
+		if (root != null && !(root.transform is RectTransform))
+		{
+			root.gameObject.AddComponent<RectTransform>();
 		}
 	}
 

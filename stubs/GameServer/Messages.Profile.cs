@@ -1,6 +1,7 @@
 // Part of the game server stand-in: the player profile's messages. getPlayerProfile answers any
 // player's profile (ServerObjects.PlayerProfile reads found, stats, heroes, favouriteHeroes) from that
-// user's state; changeAccountName and changeUserNameWithCost rename the user (names must match the
+// user's state: his heroes, name, level and avatar, his guild (Messages.Guild.cs), his arena trophies
+// and league (Messages.Pvp.cs), online while he was active in the last ten minutes; changeAccountName and changeUserNameWithCost rename the user (names must match the
 // GSProperties "name validation regex", as the client checks; the second costs "rename player cost
 // crowns"); changeAvatar makes one of the user's hero classes the avatar.
 using System.Linq;
@@ -9,9 +10,14 @@ using Newtonsoft.Json.Linq;
 
 public partial class Messages
 {
+	private const long ONLINE_SECS = 600;
+
 	private JObject Msg_getPlayerProfile(User user, JObject data)
 	{
 		int playerID = (int)data["playerID"];
+		// The arena's and the guilds' computer-run players are made at their parts' first use.
+		PvpWorld();
+		_ = Guilds;
 		JObject answer = Ok();
 		User player;
 		if (!m_Users.TryGetValue(playerID, out player))
@@ -31,13 +37,20 @@ public partial class Messages
 		answer["heroes"] = heroes;
 		// The strongest hero: the highest rank, then the most exp.
 		JObject strongest = player.units.Values.OrderByDescending(u => (int)u["rank"]).ThenByDescending(u => (long)u["exp"]).FirstOrDefault();
+		GuildState guild = GuildOf(player);
 		answer["stats"] = new JObject
 		{
 			["name"] = player.username,
 			["level"] = player.level,
 			["avatarClassID"] = player.avatarClassID,
-			// The one asking is online; the stand-in keeps no sessions of the others.
-			["isOnline"] = player == user,
+			["isOnline"] = player == user || Now() - player.lastActive < ONLINE_SECS,
+			["guildId"] = guild == null ? 0 : guild.id,
+			["guildName"] = guild == null ? "" : guild.name,
+			["guildFlag"] = guild == null ? 0 : guild.flag,
+			["guildTotalDonations"] = guild == null ? 0 : guild.members[player.id].points,
+			["trophies"] = player.pvpTrophies,
+			["highestTrophies"] = player.pvpTrophies,
+			["pvpTier"] = PvpTier(player.pvpTrophies),
 			["strongestHeroUnitID"] = strongest == null ? 0 : (int)strongest["unitID"],
 			["strongestHeroClassID"] = strongest == null ? 0 : (int)strongest["classID"],
 			["strongestHeroName"] = strongest == null ? "" : (string)heroes[strongest["unitID"].ToString()]["name"],

@@ -71,6 +71,13 @@ namespace UnityEngine
                 if (t.IsAbstract) return null;
                 if (t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t))
                 {
+                    // A manager's (a class keeping a static instance of itself) field holds the live one
+                    // when there is one, as in its scene (LinkSceneRoots): a blank would take its place.
+                    if (t != typeof(GameObject) && KeepsOwnInstance(t))
+                    {
+                        Object live = Object.FindObjectOfType(t);
+                        if (live != null) return live;
+                    }
                     if (depth >= MaxDepth) return null;
                     GameObject go = NewPlaceholder(name, owner, depth + 1);
                     if (t == typeof(GameObject)) return go;
@@ -143,11 +150,17 @@ namespace UnityEngine
             foreach (GameObject blank in blanks) Object.DestroyImmediate(blank);
         }
 
+        static readonly Dictionary<Type, bool> s_KeepsOwnInstance = new Dictionary<Type, bool>();
+
         static bool KeepsOwnInstance(Type t)
         {
+            bool keeps;
+            if (s_KeepsOwnInstance.TryGetValue(t, out keeps)) return keeps;
+            keeps = false;
             foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                if (f.FieldType == t) return true;
-            return false;
+                if (f.FieldType == t) keeps = true;
+            s_KeepsOwnInstance[t] = keeps;
+            return keeps;
         }
 
         static int Depth(Transform t)

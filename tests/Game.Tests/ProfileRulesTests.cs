@@ -1,12 +1,12 @@
 // The rules the profile's jobs rest on: names (bad words, generated names, the paid rename),
 // avatars, other players' profiles, the notifications' gap and quiet hours, the story popup, the
 // audio settings, the language components, the rating prompt's limit and the attribution events.
-using ca.emeraldcitygames.localnotifications;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DarkTonic.MasterAudio;
+using ca.emeraldcitygames.localnotifications;
 using I2.Loc;
 using ServerObjects;
 using UnityEngine;
@@ -116,6 +116,45 @@ public class ProfileRulesTests : GameTest
 		Commands.Click("m_SeeAllHeroesButton");
 		PlayerLoop.RunFrames(10);
 		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<listItem_PlayerProfileCharacter>().Length);
+	}
+
+	[Fact]
+	public void AGuildMembersProfileShowsHisGuildAndLeadsToIt()
+	{
+		// A computer-run player in a guild (the server stand-in's world).
+		ServerObj_Response member = null;
+		int id = 0;
+		for (int i = 1; i < 100 && member == null; i++)
+		{
+			ServerObj_Response answer = ProfileTests.Wait(done => ServerManager.Instance.SendMSG_getPlayerProfile(i, done));
+			if (answer.found && !string.IsNullOrEmpty(answer.stats.guildName))
+			{
+				member = answer;
+				id = i;
+			}
+		}
+		Assert.NotNull(member);
+
+		VillageManager.Instance.OpenPlayerProfile(id);
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_PlayerProfile>() != null, 100));
+		PlayerLoop.RunFrames(10);
+		Assert.Equal(member.stats.guildName, Shown("m_PlayerGuildNameText"));
+		Assert.NotNull(GameObject.Find("m_OfflineText"));
+
+		Commands.Click("m_ViewGuildButton");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_GuildMembers>() != null, 100));
+		Assert.False(VillageManager.TryGetMenu<menu_PlayerProfile>().gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheLeagueAndAwardsButtonsExplainWhatIsMissing()
+	{
+		ProfileTests.OpenOwnProfile();
+
+		Commands.Click("m_LifetimeAwardsButton");
+		Assert.Equal(GSTooltip.ByID("NoLifetimeAwards").localizedHeaderText, Tooltip.Get().m_FullHeaderText.text);
+		Commands.Click("m_LeagueTooltipButton");
+		Assert.Equal(GSTooltip.ByID("League01").localizedHeaderText, Tooltip.Get().m_FullHeaderText.text);
 	}
 
 	[Fact]

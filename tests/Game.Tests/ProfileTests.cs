@@ -1,10 +1,10 @@
 // The profile's jobs, each from the village of a logged-in player, as the README's host lines run
 // them: a name refused for a bad word then accepted, the avatar changed, the language switched,
 // the notifications queued outside the quiet hours, and a restart clearing the user.
-using ca.emeraldcitygames.localnotifications;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ca.emeraldcitygames.localnotifications;
 using I2.Loc;
 using ServerObjects;
 using UnityEngine;
