@@ -11,6 +11,23 @@ public partial class Messages
 	{
 		// GSAchievement id -> what the player has counted of it.
 		public Dictionary<string, int> achievementCounts = new Dictionary<string, int>();
+		// Rich notifications scheduled (PushNotificationManager): type -> when it is due. The real
+		// server pushes them to the player's device; the stand-in only keeps them.
+		public Dictionary<string, long> notifications = new Dictionary<string, long>();
+	}
+
+	// data: notificationType, periodSeconds, message, image.
+	private JObject Msg_scheduleRichIOSNotification(User user, JObject data)
+	{
+		user.notifications[(string)data["notificationType"]] = Now() + (int)data["periodSeconds"];
+		return Ok();
+	}
+
+	// data: notificationID (its type).
+	private JObject Msg_cancelRichIOSNotification(User user, JObject data)
+	{
+		user.notifications.Remove((string)data["notificationID"]);
+		return Ok();
 	}
 
 	private JObject Msg_getAchievementProgress(User user, JObject data)

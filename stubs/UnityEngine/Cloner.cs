@@ -26,7 +26,7 @@ namespace UnityEngine
             if (source == null) return CloneAsset(original);
 
             Dictionary<object, Object> map = new Dictionary<object, Object>(ReferenceEqualityComparer.Instance);
-            GameObject root = CloneTree(source, null, map);
+            GameObject root = CloneTree(source, null, map, parent is RectTransform);
             root.name = source.name + "(Clone)";
             // A placeholder instantiated is a prefab's instance: what is asked of it fills as a prefab's
             // content does, from its root.
@@ -66,8 +66,9 @@ namespace UnityEngine
             return map[original];
         }
 
-        // The clone of one GameObject and its children, built as a template (no messages).
-        static GameObject CloneTree(GameObject src, Transform parent, Dictionary<object, Object> map)
+        // The clone of one GameObject and its children, built as a template (no messages). Instantiated
+        // under a UI object (ui), the placeholders of missing prefab content are UI objects too.
+        static GameObject CloneTree(GameObject src, Transform parent, Dictionary<object, Object> map, bool ui)
         {
             GameObject dst = new GameObject(src.name);
             dst.m_IsAsset = true;
@@ -85,7 +86,7 @@ namespace UnityEngine
             map[src] = dst;
 
             Transform st = src.transform;
-            Transform dt = st is RectTransform ? dst.ReplaceTransformWithRect() : dst.transform;
+            Transform dt = st is RectTransform || (ui && src.m_Placeholder) ? dst.ReplaceTransformWithRect() : dst.transform;
             dt.m_LocalPosition = st.m_LocalPosition;
             dt.m_LocalRotation = st.m_LocalRotation;
             dt.m_LocalScale = st.m_LocalScale;
@@ -108,7 +109,7 @@ namespace UnityEngine
                 if (copy != null) map[c] = copy;
             }
             foreach (Transform child in st.m_Children.ToArray())
-                CloneTree(child.gameObject, dt, map);
+                CloneTree(child.gameObject, dt, map, ui);
             return dst;
         }
 

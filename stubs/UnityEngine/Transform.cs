@@ -137,7 +137,8 @@ namespace UnityEngine
         public void SetSiblingIndex(int index)
         {
             List<Transform> siblings = Siblings();
-            if (siblings == null) return;
+            // Already there: nothing moves (a long list set in order stays linear).
+            if (siblings == null || (index >= 0 && index < siblings.Count && (object)siblings[index] == this)) return;
             siblings.Remove(this);
             siblings.Insert(Math.Max(0, Math.Min(index, siblings.Count)), this);
         }

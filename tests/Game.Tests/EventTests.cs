@@ -109,7 +109,7 @@ public class EventTests : GameTest
 		Assert.Null(ExpEvent.currentEvent);
 	}
 
-	[Fact(Skip = "fails on a fresh clone when run after other tests (state carried between tests): to be fixed, issue 12")]
+	[Fact]
 	public void AProgressionRewardIsRefusedBeforeItsGoalAndCollectedOnce()
 	{
 		ReachLevel(3);

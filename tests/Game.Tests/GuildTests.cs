@@ -147,7 +147,7 @@ public class GuildTests : GameTest
 		NoExceptions();
 	}
 
-	[Fact(Skip = "menu_GuildMembers throws when its member list opens: a member row gets a placeholder Tooltip (SerializationStandIn fills TooltipButton.m_UseSpecificTooltip, which a prefab leaves null for Tooltip.Get(), and at MaxDepth 3 leaves that Tooltip's m_MainPanel null), so Tooltip.Awake/CloseTooltip throw NullReferenceException (issue 10)")]
+	[Fact]
 	public void APlayerFindsAnOpenGuildAndJoinsIt()
 	{
 		Run("call VillageManager.ButtonGuilds", "click m_SearchTab");
@@ -182,7 +182,7 @@ public class GuildTests : GameTest
 		NoExceptions();
 	}
 
-	[Fact(Skip = "menu_GuildMembers throws when its member list opens: a member row gets a placeholder Tooltip (SerializationStandIn fills TooltipButton.m_UseSpecificTooltip, which a prefab leaves null for Tooltip.Get(), and at MaxDepth 3 leaves that Tooltip's m_MainPanel null), so Tooltip.Awake/CloseTooltip throw NullReferenceException (issue 10)")]
+	[Fact]
 	public void AnOfficerPromotesOneMemberAndKicksAnother()
 	{
 		CreateGuild("Rankers");
@@ -265,7 +265,7 @@ public class GuildTests : GameTest
 		NoExceptions();
 	}
 
-	[Fact(Skip = "menu_GuildMembers throws when its member list opens: a member row gets a placeholder Tooltip (SerializationStandIn fills TooltipButton.m_UseSpecificTooltip, which a prefab leaves null for Tooltip.Get(), and at MaxDepth 3 leaves that Tooltip's m_MainPanel null), so Tooltip.Awake/CloseTooltip throw NullReferenceException (issue 10)")]
+	[Fact]
 	public void AnOfficerUnlocksATitan()
 	{
 		CreateGuild("Titans");
@@ -287,7 +287,7 @@ public class GuildTests : GameTest
 		NoExceptions();
 	}
 
-	[Fact(Skip = "menu_GuildMembers throws when its member list opens: a member row gets a placeholder Tooltip (SerializationStandIn fills TooltipButton.m_UseSpecificTooltip, which a prefab leaves null for Tooltip.Get(), and at MaxDepth 3 leaves that Tooltip's m_MainPanel null), so Tooltip.Awake/CloseTooltip throw NullReferenceException (issue 10)")]
+	[Fact]
 	public void AMemberLeavesTheGuild()
 	{
 		CreateGuild("Leavers");
@@ -320,7 +320,7 @@ public class GuildTests : GameTest
 		NoExceptions();
 	}
 
-	[Fact(Skip = "menu_GuildMembers throws when its member list opens: a member row gets a placeholder Tooltip (SerializationStandIn fills TooltipButton.m_UseSpecificTooltip, which a prefab leaves null for Tooltip.Get(), and at MaxDepth 3 leaves that Tooltip's m_MainPanel null), so Tooltip.Awake/CloseTooltip throw NullReferenceException (issue 10)")]
+	[Fact]
 	public void AGoblinMayNotKickAndTheServerRefusesHim()
 	{
 		Run("call VillageManager.ButtonGuilds", "click m_SearchTab");
@@ -354,7 +354,7 @@ public class GuildTests : GameTest
 		NoExceptions();
 	}
 
-	[Fact(Skip = "menu_GuildMembers throws when its member list opens: a member row gets a placeholder Tooltip (SerializationStandIn fills TooltipButton.m_UseSpecificTooltip, which a prefab leaves null for Tooltip.Get(), and at MaxDepth 3 leaves that Tooltip's m_MainPanel null), so Tooltip.Awake/CloseTooltip throw NullReferenceException (issue 10)")]
+	[Fact]
 	public void APrivateGuildTakesAJoinRequestNotAJoin()
 	{
 		Run("call VillageManager.ButtonGuilds", "click m_SearchTab");

@@ -1,5 +1,6 @@
 // The village's menu framework: menus opened from the village stand on its menu stack, the top of
 // the stack sets the top bar, and the village's buttons and top bar come back when the last closes.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -103,5 +104,31 @@ public class VillageMenuTests : GameTest
 		village.CloseAllMenus();
 		PlayerLoop.RunFrames(2);
 		Assert.True(village.AtVillageHome());
+	}
+
+	[Fact]
+	public void TheMenuQueueHoldsItsMenusWhileOneIsOpenThenOpensOneAFrameByPriority()
+	{
+		VillageManager village = EnterVillage();
+		FullScreenMenu open = village.OpenMenu<FullScreenMenu>(VillageManager.MenuType.Menu_HeroInfo);
+		PlayerLoop.RunFrames(2);
+
+		List<string> opened = new List<string>();
+		VillageManager.MenuQueue.AddFunction(VillageManager.MenuType.Menu_Shop, () => opened.Add("shop"), 20);
+		VillageManager.MenuQueue.Add<StaminaMenu>(VillageManager.MenuType.Menu_SideQuests, m => opened.Add("side quests"), 30);
+		VillageManager.MenuQueue.AddFunction(VillageManager.MenuType.Menu_Pvp, () => opened.Add("pvp"), 10);
+		// One entry a type: a second shop is dropped.
+		VillageManager.MenuQueue.AddFunction(VillageManager.MenuType.Menu_Shop, () => opened.Add("second shop"), 1);
+		PlayerLoop.RunFrames(5);
+		Assert.Empty(opened);
+
+		open.CloseMenu();
+		Assert.True(PlayerLoop.RunUntil(() => opened.Count > 0, 30));
+		Assert.Equal(new[] { "pvp" }, opened);
+		PlayerLoop.RunFrame();
+		Assert.Equal(new[] { "pvp", "shop" }, opened);
+		PlayerLoop.RunFrames(5);
+		Assert.Equal(new[] { "pvp", "shop", "side quests" }, opened);
+		Assert.True(village.IsMenuOpen(VillageManager.MenuType.Menu_SideQuests));
 	}
 }
