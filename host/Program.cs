@@ -19,8 +19,14 @@ public static class Program
 
 		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
 		// The game server stand-in on a free loopback port, unless the endpoints URL names a server.
+		// Its users live as long as this run, so the device's saved data (PlayerPrefs) starts empty too,
+		// unless GAME_DATA_DIR names a folder.
 		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_ENDPOINTS_URL")))
+		{
 			Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
+			if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_DATA_DIR")))
+				Environment.SetEnvironmentVariable("GAME_DATA_DIR", System.IO.Directory.CreateTempSubdirectory("game-data-").FullName);
+		}
 
 		Scenes.Register();
 		SceneManager.LoadScene(FirstScene);
@@ -37,12 +43,13 @@ public static class Program
 		int frames = 0;
 		while (!Application.isQuitting && frames < frameLimit)
 		{
+			// A frame first: the scene loaded starts before the first tap.
+			PlayerLoop.RunFrame();
+			frames++;
 			if (lines.TryTake(out string line, lines.IsCompleted ? 0 : 33))
 			{
 				if (!Commands.Run(line.Trim())) break;
 			}
-			PlayerLoop.RunFrame();
-			frames++;
 		}
 		Console.WriteLine($"host: stopped after {frames} frames");
 		GameServer.Stop();

@@ -95,8 +95,8 @@ public static class Scenes
 		}
 	}
 
-	// The battle UI's canvas (its scaler), its defeat screen and skill banner (hidden until shown) and
-	// overhead panels, one a fighter's slot on each side (BattleUIManager's player and opponent
+	// The battle UI's canvas (its scaler), its defeat screen and skill banner (hidden until shown), no
+	// last target, and overhead panels, one a fighter's slot on each side (BattleUIManager's player and opponent
 	// DMCharacterUIHandlers), each made ready as the UI's Awake readies its panels.
 	static void FillBattleScenePrefabs()
 	{
@@ -114,6 +114,8 @@ public static class Scenes
 		((Component)ui.GetField("defeatSequence").GetValue(manager)).gameObject.SetActive(false);
 		((GameObject)ui.GetField("defeatCanvas").GetValue(manager)).SetActive(false);
 		((Component)ui.GetField("skillActivationPanel").GetValue(manager)).gameObject.SetActive(false);
+		// No enemy has been targeted before the first turn: the scene leaves that field empty.
+		ui.GetField("lastEnemyTarget").SetValue(manager, null);
 		foreach (string side in new[] { "playerCharacterUIHandlers", "opponentCharacterUIHandlers" })
 		{
 			FieldInfo field = ui.GetField(side);

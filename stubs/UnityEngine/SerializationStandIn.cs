@@ -14,7 +14,7 @@ namespace UnityEngine
 {
     internal static class SerializationStandIn
     {
-        const int MaxDepth = 3;
+        const int MaxDepth = 4;
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         static readonly Dictionary<Type, List<FieldInfo>> s_Fields = new Dictionary<Type, List<FieldInfo>>();
