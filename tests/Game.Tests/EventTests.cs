@@ -31,10 +31,6 @@ public class EventTests : GameTest
 		LoginManager.Reset();
 		Settings.serverAddress = string.Empty;
 		DBTimeHelper.SetLoginTime(0);
-		// A conditional tutorial started in the village ends with the session: its statics too.
-		IntroTutorialManager.isTutorial = false;
-		IntroTutorialManager.isConditionalTutorial = false;
-		IntroTutorialManager.pendingConditionalCheck = false;
 	}
 
 	// The bundles the start's first downloads load (StartSceneManager.DoInitialDownloads): the data

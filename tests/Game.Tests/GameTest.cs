@@ -21,6 +21,10 @@ public abstract class GameTest : IDisposable
 		Directory.CreateDirectory(dataDir);
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
 		PlayerLoop.Reset();
+		// A tutorial a test left running (its statics) would hold the next test's village.
+		IntroTutorialManager.isTutorial = false;
+		IntroTutorialManager.isConditionalTutorial = false;
+		IntroTutorialManager.pendingConditionalCheck = false;
 	}
 
 	public virtual void Dispose()
