@@ -95,9 +95,10 @@ public static class Scenes
 		}
 	}
 
-	// The battle UI's canvas (its scaler), its defeat screen and skill banner (hidden until shown), no
-	// last target, and overhead panels, one a fighter's slot on each side (BattleUIManager's player and opponent
-	// DMCharacterUIHandlers), each made ready as the UI's Awake readies its panels.
+	// The battle UI's canvas (its scaler), its defeat screen and skill banner (hidden until shown), its
+	// PvP and raid end screens apart, no last target, and overhead panels, one a fighter's slot on each
+	// side (BattleUIManager's player and opponent DMCharacterUIHandlers), each made ready as the UI's
+	// Awake readies its panels.
 	static void FillBattleScenePrefabs()
 	{
 		Type ui = GameType("BattleUIManager"), handler = GameType("DMCharacterUIHandler");
@@ -114,6 +115,11 @@ public static class Scenes
 		((Component)ui.GetField("defeatSequence").GetValue(manager)).gameObject.SetActive(false);
 		((GameObject)ui.GetField("defeatCanvas").GetValue(manager)).SetActive(false);
 		((Component)ui.GetField("skillActivationPanel").GetValue(manager)).gameObject.SetActive(false);
+		// The PvP and raid end screens stand apart from the battle UI, which hides itself as they open.
+		foreach (string screen in new[] { "rewardSequencePVP", "rewardSequenceRaidEvent" })
+		{
+			((Component)ui.GetField(screen).GetValue(manager)).transform.SetParent(null, false);
+		}
 		// No enemy has been targeted before the first turn: the scene leaves that field empty.
 		ui.GetField("lastEnemyTarget").SetValue(manager, null);
 		foreach (string side in new[] { "playerCharacterUIHandlers", "opponentCharacterUIHandlers" })
