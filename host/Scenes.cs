@@ -96,9 +96,9 @@ public static class Scenes
 	}
 
 	// The battle UI's canvas (its scaler), its defeat screen and skill banner (hidden until shown), its
-	// PvP and raid end screens apart, no last target, and overhead panels, one a fighter's slot on each
-	// side (BattleUIManager's player and opponent DMCharacterUIHandlers), each made ready as the UI's
-	// Awake readies its panels.
+	// PvP and raid end screens apart, the draft menu's team slots, no last target, and overhead panels,
+	// one a fighter's slot on each side (BattleUIManager's player and opponent DMCharacterUIHandlers),
+	// each made ready as the UI's Awake readies its panels.
 	static void FillBattleScenePrefabs()
 	{
 		Type ui = GameType("BattleUIManager"), handler = GameType("DMCharacterUIHandler");
@@ -120,6 +120,11 @@ public static class Scenes
 		{
 			((Component)ui.GetField(screen).GetValue(manager)).transform.SetParent(null, false);
 		}
+		// The draft dungeon's draft menu shows the team's slots, one portrait a hero the team may hold,
+		// and the enemies' affinities, one icon each (gaea, mirror, elemental, wyld, dark).
+		Component draft = (Component)ui.GetField("draftDungeonMenu").GetValue(manager);
+		FillArray(draft, "m_ActiveCharacterPortraits", GameType("SimpleCharacterPortrait"), (int)GameType("subMenu_HeroPicker").GetField("MAX_UNITS").GetValue(null));
+		FillArray(draft, "m_OpponentProperties", typeof(UnityEngine.UI.Image), 5);
 		// No enemy has been targeted before the first turn: the scene leaves that field empty.
 		ui.GetField("lastEnemyTarget").SetValue(manager, null);
 		foreach (string side in new[] { "playerCharacterUIHandlers", "opponentCharacterUIHandlers" })
@@ -165,6 +170,22 @@ public static class Scenes
 		{
 			start.GetField("introTutorialPrefab").SetValue(owner, manager.gameObject);
 		}
+	}
+
+	// A serialized array of owner's that the prefab fills: size parts, each a child holding the element.
+	static void FillArray(Component owner, string name, Type element, int size)
+	{
+		FieldInfo field = owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+		if (((Array)field.GetValue(owner)).Length > 0)
+		{
+			return;
+		}
+		Array parts = Array.CreateInstance(element, size);
+		for (int i = 0; i < size; i++)
+		{
+			parts.SetValue(Child(owner.gameObject, name + i).AddComponent(element), i);
+		}
+		field.SetValue(owner, parts);
 	}
 
 	static GameObject Child(GameObject parent, string name)
