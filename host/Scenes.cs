@@ -84,7 +84,7 @@ public static class Scenes
 		}
 	}
 
-	// The village's tooltip (Tooltip.Get) is a UI object.
+	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own.
 	static void FillVillageScenePrefabs()
 	{
 		Type tooltip = GameType("Tooltip");
@@ -92,6 +92,10 @@ public static class Scenes
 		if (root != null && !(root.transform is RectTransform))
 		{
 			root.gameObject.AddComponent<RectTransform>();
+		}
+		if (root != null && root.GetComponent<Canvas>() == null)
+		{
+			root.gameObject.AddComponent<Canvas>();
 		}
 	}
 
