@@ -36,7 +36,7 @@ public static class Scenes
 		{ "CustomSettings", new[] { "menu_BattleTester", "UnityEngine.EventSystems.EventSystem" } },
 		// The testers, the editor's test scenes, each under its class's name; what their inspector would
 		// set (characters, environments, text types) is what their fields hold blank.
-		{ "ActionTestManager", new[] { "ActionTestManager", "UnityEngine.EventSystems.EventSystem" } },
+		{ "ActionTestManager", new[] { "ActionTestManager", "UnityEngine.Camera", "UnityEngine.EventSystems.EventSystem" } },
 		{ "BattleTextTester", new[] { "BattleTextTester", "UnityEngine.EventSystems.EventSystem" } },
 		{ "CameraRailTester", new[] { "CameraRailTester" } },
 		{ "AudioTestManager", new[] { "AudioTestManager" } },
@@ -77,6 +77,11 @@ public static class Scenes
 		if (scene.name == "scene_battle")
 		{
 			FillBattleScenePrefabs();
+		}
+		// The action tester's volume is its camera's audio source.
+		if (scene.name == "ActionTestManager" && Camera.main.GetComponent<AudioSource>() == null)
+		{
+			Camera.main.gameObject.AddComponent<AudioSource>();
 		}
 		if (scene.name == "scene_village")
 		{
