@@ -130,6 +130,26 @@ public class DraftDungeonTests : GameTest
 	// ---- the run ----
 
 	[Fact]
+	public void TheBattlesDraftMenuOffersTwoHeroesAndTheFirstPickedJoinsTheRun()
+	{
+		StartToVillage();
+		DraftDungeonManager dungeon = OpenWeek();
+		VillageManager.Instance.m_ButtonDraftDungeon.onClick.Invoke();
+		PlayerLoop.RunFrames(10);
+		VillageManager.TryGetMenu<menu_DraftDungeon>().ButtonPreBattle();
+
+		// In the battle, before the heroes are set up, the draft menu offers two of them.
+		Func<menu_DraftDungeonBattleSelect> draft = () => UnityEngine.Object.FindObjectOfType<menu_DraftDungeonBattleSelect>();
+		Assert.True(PlayerLoop.RunUntil(() => draft() != null, 600), "no draft menu");
+		Assert.Empty(dungeon.GetUsedCharacters());
+		draft().ButtonHero1();
+		draft().SelectAnimationFinishedEvent();
+		PlayerLoop.RunFrames(10);
+		Assert.Single(dungeon.GetUsedCharacters(), unit => !unit.discarded);
+		Assert.Single(dungeon.GetUsedCharacters(), unit => unit.discarded);
+	}
+
+	[Fact]
 	public void AFloorOfTheDraftDungeonFromTheVillage()
 	{
 		StartToVillage();

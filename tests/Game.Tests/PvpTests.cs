@@ -133,7 +133,7 @@ public class PvpTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 600), "no battle");
 		BattleManager.Instance().EndBattle(true);
 		Assert.True(PlayerLoop.RunUntil(reported, 1200), "the match's end was not reported");
-		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectsOfType<RewardSequencePVP2>().Any(screen => screen.gameObject.activeSelf), 300), "no end screen");
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectsOfType<RewardSequencePVP2>().Any(screen => screen.gameObject.activeInHierarchy), 300), "no end screen");
 	}
 
 	// The server's clock past the end of the arena's season (and of its weeks), and the game's with it.
@@ -225,6 +225,9 @@ public class PvpTests : GameTest
 		Assert.Equal("tour1", tournament.id);
 		Assert.Equal(0, TournamentEvent.currentState.matchesPlayed);
 		Assert.Equal(tournament.stamina_max, BlitzHelper.currentUser.items[tournament.stamina_item_id]);
+		// Its menu opens and stays shown while the player is unranked (only the ranks' panels hide).
+		menu_EventTournament.OpenMenu(tournament);
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_EventTournament>() != null && VillageManager.TryGetMenu<menu_EventTournament>().gameObject.activeInHierarchy, 100), "no tournament menu");
 
 		ServerObj_Response opponent = Answer(cb => ServerManager.Instance.SendMSG_tournamentGetOpponent(cb));
 		Character strongest = BlitzHelper.currentUser.units.Values.OrderByDescending(unit => unit.displayPower).First();
