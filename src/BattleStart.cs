@@ -52,6 +52,7 @@ public static class BattleStart
 		BattleInitData.battleHasBeenBeatenBefore = BattleDB.BattleIsBeaten(battleID);
 		BattleInitData.isRaidEvent = gameMode == GameMode.RaidEvent;
 		BattleInitData.eventID = eventID;
+		BattleInitData.raidEvent = BattleInitData.isRaidEvent ? GSSchedule.GetSchedulableByItem<RaidEvent>(eventID) : null;
 
 		BattleStartAuthentication(battleID, BattleInitData.heroes.Select(hero => hero.unitID).ToList(), () => Singleton<PreBattleClearManager>.Instance.EnterBattle());
 	}

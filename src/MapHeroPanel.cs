@@ -64,6 +64,8 @@ public class MapHeroPanel : MonoBehaviour, ScrollBox2ListItem<MapHeroPanelData>,
 	/// </summary>
 	public void Setup(MapHeroPanelData data)
 	{
+		// A list item's tap is named after its hero ("Hero_<class ID>"), as the hero grid's cards are.
+		m_Button.name = "Hero_" + data.Character.classID;
 		if (data.SetupType == MapHeroPanelData.SetupFunction.Advanced)
 		{
 			AdvancedSetUp(data.Index, data.Character, data.OnSelect, data.OnDragStart, data.OnHold);

@@ -13,7 +13,7 @@ using ServerObjects;
 /// heroes and the raid's enemies are shown beside them, and the fight starts from FightButton. Slot
 /// choices persist across sessions in PlayerPrefs.
 /// </summary>
-public class Menu_EventRaidHeroPicker : GameMenu, IGameMenu
+public partial class Menu_EventRaidHeroPicker : GameMenu, IGameMenu
 {
     [SerializeField]
 	private ScrollBox2 m_ScrollBox;

@@ -36,13 +36,20 @@ public partial class Messages
 
 	private JObject m_Battles;
 
+	// A running raid's battle (GSRaidEventPhase) is open to a guild's members whatever their map's keys.
+	private bool RaidBattleOpen(User user, int battleID)
+	{
+		return GuildOf(user) != null && RunningRaids().Any(raid => m_Data.Table("GSRaidEventPhase").OfType<JObject>()
+			.Any(phase => (string)phase["eventID"] == raid && (int)phase["battleID"] == battleID));
+	}
+
 	private JObject Msg_battleStart(User user, JObject data)
 	{
 		int battleID = (int)data["battleID"];
 		JObject battle = Battle(battleID);
 		if (battle == null) return Error(UNKNOWN_ID, "no battle " + battleID);
 		int needKey = (int?)battle["needKey"] ?? 0;
-		if (needKey != 0 && !user.keys.ContainsKey(needKey)) return Error(BATTLE_LOCKED, "battle " + battleID + " needs key " + needKey);
+		if (needKey != 0 && !user.keys.ContainsKey(needKey) && !RaidBattleOpen(user, battleID)) return Error(BATTLE_LOCKED, "battle " + battleID + " needs key " + needKey);
 		int[] unitIDs = data["unitIDs"] is JArray units ? units.Select(u => (int)u).ToArray() : new int[0];
 		if (unitIDs.Length == 0 || unitIDs.Any(id => !user.units.ContainsKey(id))) return Error(BAD_REQUEST, "battle " + battleID + ": units not the user's");
 

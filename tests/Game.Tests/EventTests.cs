@@ -141,6 +141,35 @@ public class EventTests : GameTest
 	}
 
 	[Fact]
+	public void AGuildMemberPicksTwoHeroesAndFightsTheRaidsBattle()
+	{
+		ReachLevel(3);
+		VillageManager village = EnterVillage();
+		Commands.Call("VillageManager.ButtonGuilds");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_GuildHub>() != null, 100));
+		Commands.Type("m_NameInput", "Raiders");
+		Commands.Click("m_CreateButton");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.guildId > 0, 100), "no guild");
+		village.CloseAllMenus();
+		PlayerLoop.RunFrames(10);
+
+		// The raid's action opens its hero picker; two heroes tapped in, the fight starts the phase's battle.
+		Commands.Click("Badge_raid1");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_EventRaid>() != null, 100));
+		Commands.Click("m_ActionButton");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<Menu_EventRaidHeroPicker>() != null, 100), "no hero picker");
+		foreach (Character hero in BlitzHelper.currentUser.units.Values.Take(2))
+		{
+			Commands.Click("Hero_" + hero.classID);
+		}
+		Commands.Call("Menu_EventRaidHeroPicker.FightButton");
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 300), "no raid battle");
+		Assert.True(BattleInitData.isRaidEvent);
+		Assert.Equal(RaidEvent.currentEvent.id, BattleInitData.raidEvent.id);
+		Assert.Equal(RaidEvent.currentEvent.GetCurrentPhase().BattleID, BattleInitData.GetBattleID());
+	}
+
+	[Fact]
 	public void ARaidBoostIsUsedAndARaidBattleReported()
 	{
 		ReachLevel(3);
