@@ -63,6 +63,8 @@ public static class Commands
 		foreach (MonoBehaviour h in handlers)
 		{
 			PointerEventData tap = new PointerEventData(EventSystem.current);
+			// A tap presses, then releases.
+			if (h is IPointerDownHandler down) down.OnPointerDown(tap);
 			if (h is IPointerUpHandler up) up.OnPointerUp(tap);
 			if (h is IPointerClickHandler click) click.OnPointerClick(tap);
 		}
