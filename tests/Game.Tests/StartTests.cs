@@ -84,6 +84,24 @@ public class StartTests : GameTest
 		Assert.Contains(AnalyticsManager.Instance.events, e => e.EventName == "endpoints");
 		// The loading screen showed its progress once the language had loaded.
 		Assert.EndsWith("%", LoadingManager.Instance.bigLoadingText.text);
+
+		// Its prompts: the first tap attacks (the first wave's grub falls), then the special skill on
+		// the second wave; attacks until it is won, and the intro goes on to the village.
+		Func<bool> playersTurn = () => GameObject.Find("mSkillButtons0") != null && BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && !IntroTutorialManager.blockCharacterSelection;
+		foreach (string skill in new[] { "mSkillButtons0", "mSkillButtons1" })
+		{
+			Assert.True(PlayerLoop.RunUntil(playersTurn, 600), "no turn for " + skill);
+			Commands.Click(skill);
+			PlayerLoop.RunFrame();
+		}
+		Assert.True(PlayerLoop.RunUntil(() =>
+		{
+			if (playersTurn())
+			{
+				Commands.Click("mSkillButtons0");
+			}
+			return VillageManager.Instance != null && VillageManager.Instance.IsReady();
+		}, 3000), "the intro does not reach the village");
 	}
 
 	[Fact]
