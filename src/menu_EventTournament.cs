@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// Tournament screen: shows ranks, trophies, tickets and the win-streak multiplier, and handles
 /// fight and leaderboard entry.
 /// </summary>
-public partial class menu_EventTournament : EventMenu<TournamentEvent>
+public class menu_EventTournament : EventMenu<TournamentEvent>
 {
     [SerializeField]
     private GameObject m_PlayerRankPanel;
