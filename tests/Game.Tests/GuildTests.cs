@@ -18,28 +18,12 @@ public class GuildTests : GameTest
 
 	// A new player's start (the dev start screen, without the intro) into the village, as the game
 	// makes it: the start path creates the bundles, the language and the databases the guild's
-	// screens and the quests it counts for read; the menus the first visit queues are closed.
+	// screens and the quests it counts for read; the menus the first visit queues are closed
+	// (VillageStart).
 	public GuildTests()
 	{
-		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
-		Scenes.Register();
-		SceneManager.LoadScene(Program.FirstScene);
-		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DevStartManager>() != null, 10));
-		PlayerLoop.RunFrame();
-		DevStartManager dev = UnityEngine.Object.FindObjectOfType<DevStartManager>();
-		dev.newUserToggle.isOn = true;
-		dev.doIntroToggle.isOn = false;
-		dev.startGame();
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && !LoadingManager.Instance.IsLoading(), 1200), "no village");
+		VillageStart.Enter();
 		Assert.True(LoginManager.loggedIn);
-		// The first visit's queue (daily rewards, the events) opens its menus one after another.
-		PlayerLoop.RunUntil(() => VillageManager.Instance.IsAnyMenuOpen(), 300);
-		for (int i = 0; i < 10 && VillageManager.Instance.IsAnyMenuOpen(); i++)
-		{
-			VillageManager.Instance.CloseAllMenus();
-			PlayerLoop.RunUntil(() => VillageManager.Instance.IsAnyMenuOpen(), 60);
-		}
-		Assert.False(VillageManager.Instance.IsAnyMenuOpen(), "the first visit's menus stay open");
 		Application.logMessageReceived += OnLog;
 	}
 

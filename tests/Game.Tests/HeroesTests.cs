@@ -22,31 +22,7 @@ public class HeroesTests : GameTest
 	// A new player past the intro, in the village, as the start path brings him there.
 	public HeroesTests()
 	{
-		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
-		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
-		Scenes.Register();
-		SceneManager.LoadScene(Program.FirstScene);
-		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DevStartManager>() != null, 10));
-		PlayerLoop.RunFrame();
-		DevStartManager dev = UnityEngine.Object.FindObjectOfType<DevStartManager>();
-		dev.newUserToggle.isOn = true;
-		dev.doIntroToggle.isOn = false;
-		dev.startGame();
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && !LoadingManager.Instance.IsLoading(), 1200), "no village");
-		village = VillageManager.Instance;
-		CloseMenus();
-	}
-
-	// The menus the village opens by itself (its menu queue) closed, until it stays at home.
-	static void CloseMenus()
-	{
-		int home = 0;
-		Assert.True(PlayerLoop.RunUntil(() =>
-		{
-			VillageManager.Instance.CloseAllMenus();
-			home = VillageManager.Instance.AtVillageHome() ? home + 1 : 0;
-			return home > 10;
-		}, 300), "the village does not stay at home");
+		village = VillageStart.Enter();
 	}
 
 	public override void Dispose()

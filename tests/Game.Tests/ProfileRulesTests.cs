@@ -18,12 +18,12 @@ public class ProfileRulesTests : GameTest
 {
 	public ProfileRulesTests()
 	{
-		ProfileTests.EnterVillage();
+		VillageStart.Enter();
 	}
 
 	public override void Dispose()
 	{
-		ProfileTests.LeaveVillage();
+		VillageStart.Leave();
 		base.Dispose();
 		ProfileTests.StopServer();
 	}

@@ -3,7 +3,6 @@
 // the notifications queued outside the quiet hours, and a restart clearing the user.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using ca.emeraldcitygames.localnotifications;
 using I2.Loc;
 using ServerObjects;
@@ -16,51 +15,19 @@ public class ProfileTests : GameTest
 {
 	public ProfileTests()
 	{
-		EnterVillage();
+		VillageStart.Enter();
 	}
 
 	public override void Dispose()
 	{
-		LeaveVillage();
+		VillageStart.Leave();
 		base.Dispose();
 		StopServer();
 	}
 
-	/// <summary>
-	/// A new player's start (the dev start screen, without the intro) into the village, the day's
-	/// rewards calendar closed.
-	/// </summary>
-	internal static void EnterVillage()
-	{
-		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");
-		BinData.Build(Path.Combine(Application.dataPath, "Bundles"));
-		Scenes.Register();
-		SceneManager.LoadScene(Program.FirstScene);
-		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DevStartManager>() != null, 10));
-		PlayerLoop.RunFrame();
-		DevStartManager dev = UnityEngine.Object.FindObjectOfType<DevStartManager>();
-		dev.newUserToggle.isOn = true;
-		dev.doIntroToggle.isOn = false;
-		dev.startGame();
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady() && !LoadingManager.Instance.IsLoading(), 1200), "no village");
-		PlayerLoop.RunFrames(30);
-		VillageManager.Instance.CloseAllMenus();
-		PlayerLoop.RunFrames(5);
-	}
-
-	internal static void LeaveVillage()
-	{
-		if (ServerManager.Instance != null)
-		{
-			StartSceneManager.RestartGame();
-		}
-		SocialManager.Instance.userCheckinDone = false;
-	}
-
+	// The server's login state as a new process has it, once the village is left (VillageStart.Leave).
 	internal static void StopServer()
 	{
-		GameServer.Stop();
-		Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", null);
 		LoginManager.Reset();
 		Settings.serverAddress = string.Empty;
 	}
