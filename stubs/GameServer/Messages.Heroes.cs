@@ -3,7 +3,8 @@
 // computed from the request, the user and the game's data:
 //   villageSummon        spends the summon key (GSSummonKey.itemID) and draws a hero of the key's
 //                        summon group (GSSummonGroup), a rarity drawn by the key's chances: a hero
-//                        the user lacks joins whole, an owned one or a pieces row gives its tokens
+//                        the user lacks joins whole (as the summoner reads it), an owned one gives
+//                        its tokens (the row's pieces, else by rarity)
 //   storeNonIAPPurchase  a store item (GSStoreItems) bought with currency or items: its crafting's
 //                        requirements or its multipurpose item's consume rows; gives what they make
 //   storeIAPPurchase     a paid store item: the GSIAP row's item
@@ -99,7 +100,7 @@ public partial class Messages
 			int classID = (int)hero["classID"];
 			int? piecesMin = (int?)row["heroPiecesMin"];
 			bool owned = user.units.Values.Any(u => (int)u["classID"] == classID);
-			if (piecesMin == null && !owned)
+			if (!owned)
 			{
 				AddUnit(changes, classID);
 			}

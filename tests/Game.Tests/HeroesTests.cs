@@ -269,6 +269,22 @@ public class HeroesTests : GameTest
 	}
 
 	[Fact]
+	public void AGoldenKeyDrawOfAHeroThePlayerLacksShowsHimJoined()
+	{
+		// The golden key's group gives pieces of its heroes: Kai, whom a new player has, and Mira, drawn here, who joins whole.
+		Give(GOLDEN_KEY, 1);
+		int heroes = User.units.Count;
+		Open<menu_HeroSummoner>("m_ButtonSummon");
+		Commands.Click("SummonKey_" + GOLDEN_KEY);
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>() != null, 300), "no result shown");
+
+		Character hero = UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>().GetUnit();
+		Assert.Equal(heroes + 1, User.units.Count);
+		Assert.Same(hero, User.GetUnitByClassID(hero.classID));
+		Assert.Contains(GSSummonGroup.data.Values, row => row.summonGroupID == GSSummonKey.ByItemID(GOLDEN_KEY).summonGroupID && row.characterID == GSCharacter.ByClassID(hero.classID).id && row.heroPiecesMin != null);
+	}
+
+	[Fact]
 	public void APurchaseShortOfCurrencyIsRefusedAndSpendsNothing()
 	{
 		// Silver keys cost crowns: buy until the crowns run short.
