@@ -333,7 +333,8 @@ public partial class Messages
 
 	// Draws from a box: the price (the tier's, else the box's Cost in its currency or CostItem, else
 	// its store item's crafting), then one draw a time among the entries left, weighted by what is
-	// left of each.
+	// left of each. A draw gives its entry's item multiplier times, as its tile shows (Quantity is
+	// the entry's number of draws).
 	private JObject BuyFromBox(User user, JObject box, int draws, JObject tier)
 	{
 		Dictionary<string, int> left = GachaLeft(user, box);
@@ -355,7 +356,7 @@ public partial class Messages
 			string entryID = RollLeft(left);
 			left[entryID]--;
 			JObject entry = m_Data.Row("GSGachaList", entryID);
-			GiveItem(changes, (int)entry["ItemID"], (int)entry["Quantity"] * Math.Max(1, (int?)entry["multiplier"] ?? 1));
+			GiveItem(changes, (int)entry["ItemID"], Math.Max(1, (int?)entry["multiplier"] ?? 1));
 			lastDraw = new JObject { ["gachaItemsLeft"] = left.Values.Sum(), ["gachaBoxID"] = box["id"], ["gachaItemListID"] = entryID };
 		}
 		JObject answer = ChangesAnswer(changes);

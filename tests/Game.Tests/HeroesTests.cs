@@ -285,6 +285,25 @@ public class HeroesTests : GameTest
 	}
 
 	[Fact]
+	public void AGachaDrawGivesItsItemAsItsTileShows()
+	{
+		// A draw gives its entry's item multiplier times, whatever its number of draws (Quantity).
+		// Its one draw of coins gives coins, not items: the next draw then.
+		GSGachaBox box = GSGachaBox.data["box3"];
+		ServerObj_Response answer;
+		GSGachaList entry;
+		do
+		{
+			answer = Wait(done => ServerManager.Instance.SendMSG_BuyGacha(box.id, done));
+			Assert.True(answer.success);
+			entry = GSGachaList.ByGachaBoxID(box.id).Single(e => e.id == answer.gacha.gachaItemListID);
+		}
+		while (DB.ItemDB.GetItem(entry.ItemID).category == (int)ItemCategory.GiveCurrency);
+		Assert.NotEqual(entry.multiplier, entry.Quantity);
+		Assert.Equal(entry.multiplier, answer.itemsAdded.Where(i => i.itemID == entry.ItemID).Sum(i => i.quantity));
+	}
+
+	[Fact]
 	public void APurchaseShortOfCurrencyIsRefusedAndSpendsNothing()
 	{
 		// Silver keys cost crowns: buy until the crowns run short.
