@@ -306,10 +306,12 @@ public partial class Messages
 		return floorIndex * DungeonBattlesPerFloor() + battleIndex;
 	}
 
-	// The stand-in keeps no pvp trophies, so every user is in the lowest tier the rewards name.
+	// The tier (league) of the user's pvp trophies, within the tiers the rewards name.
 	private int DungeonTier(User user)
 	{
-		return m_Data.Table("GSDraftDungeonReward").OfType<JObject>().Select(r => (int)r["pvpTier"]).DefaultIfEmpty(1).Min();
+		PvpWorld();
+		List<int> tiers = m_Data.Table("GSDraftDungeonReward").OfType<JObject>().Select(r => (int)r["pvpTier"]).DefaultIfEmpty(1).ToList();
+		return Math.Max(tiers.Min(), Math.Min(tiers.Max(), PvpTier(user.pvpTrophies)));
 	}
 
 	private long DungeonSetting(string name)
@@ -381,7 +383,7 @@ public partial class Messages
 				["level"] = other.level,
 				["deepestFloorIndex"] = other.dungeon.deepestFloorIndex,
 				["deepestBattleIndex"] = other.dungeon.deepestBattleIndex,
-				["guildname"] = "",
+				["guildname"] = GuildOf(other)?.name ?? "",
 			});
 		}
 		JObject settings = m_Data.ServerFile("draftdungeon.json") as JObject ?? new JObject();
