@@ -1,6 +1,7 @@
 // Stand-in for Unity's coroutines and yield instructions: YieldInstruction, WaitForSeconds (scaled time),
 // WaitForSecondsRealtime (unscaled time), WaitForEndOfFrame, CustomYieldInstruction, WaitUntil, WaitWhile,
 // Coroutine; CoroutineRunner steps them on the player loop (nested IEnumerator, Coroutine, AsyncOperation).
+// A coroutine that throws is logged and ends there; one yielding on it does not resume, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -88,6 +89,7 @@ namespace UnityEngine
         internal string m_MethodName;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal bool m_Done;
+        internal bool m_Threw;
         internal Wait m_Wait;
         internal int m_WaitFrame;
         internal bool m_YieldedAtEndOfFrame;
@@ -133,6 +135,7 @@ namespace UnityEngine
                 catch (Exception e)
                 {
                     Debug.LogException(e, co.m_Owner);
+                    co.m_Threw = true;
                     Finish(co);
                     return;
                 }
@@ -174,7 +177,7 @@ namespace UnityEngine
                 case Coroutine.Wait.Seconds:
                     return !endOfFrame && laterFrame && Time.s_Time + 1e-6 >= co.m_ResumeTime;
                 case Coroutine.Wait.Coroutine:
-                    return !endOfFrame && laterFrame && ((Coroutine)co.m_WaitOn).m_Done;
+                    return !endOfFrame && laterFrame && ((Coroutine)co.m_WaitOn).m_Done && !((Coroutine)co.m_WaitOn).m_Threw;
                 case Coroutine.Wait.Async:
                     return !endOfFrame && laterFrame && ((AsyncOperation)co.m_WaitOn).isDone;
                 default:
