@@ -297,10 +297,11 @@ public class RewardSequenceScreen : GameMenu
 
         EnableCardGFX(true);
 
-        // This indexes the rarity tables by rarityId, so rarityId must be a key that exists. This
-        // method resets it to -1 at the end, so a setter must assign a real rarity before every
-        // call.
-        cardAnim.initialSkinName = raritySkinNames[rewardCardItem.rarityId];
+        // The setters assign the card's rarity before every call (this method resets it to -1 at the
+        // end); a rarity with no skin of its own keeps the skin the setter chose.
+        string raritySkin;
+        if (raritySkinNames.TryGetValue(rewardCardItem.rarityId, out raritySkin))
+            cardAnim.initialSkinName = raritySkin;
         cardAnim.AnimationState.SetAnimation(0, "Card_Intro", false);
         cardAnim.AnimationState.AddAnimation(0, "Card_Idle", true, 0.0f);
 
@@ -309,15 +310,15 @@ public class RewardSequenceScreen : GameMenu
         switch (currentAspect)
         {
             case Aspect.asp169:
-                // The scale tables only have keys 5 to 13, so a rarityId outside that range throws
-                // here. The 5:4 and leftover aspects use the same 4:3 table in the default branch.
-                rewardCardItem.transform.localScale = Vector3.one * rewardCardScales169[rewardCardItem.rarityId];
+                // The scale tables only have keys 5 to 13; any other rarityId keeps scale 1 (CardScale).
+                // The 5:4 and leftover aspects use the same 4:3 table in the default branch.
+                rewardCardItem.transform.localScale = Vector3.one * CardScale(rewardCardScales169);
                 break;
             case Aspect.asp1610:
-                rewardCardItem.transform.localScale = Vector3.one * rewardCardScales1610[rewardCardItem.rarityId];
+                rewardCardItem.transform.localScale = Vector3.one * CardScale(rewardCardScales1610);
                 break;
             case Aspect.asp43:
-                rewardCardItem.transform.localScale = Vector3.one * rewardCardScales43[rewardCardItem.rarityId];
+                rewardCardItem.transform.localScale = Vector3.one * CardScale(rewardCardScales43);
                 break;
             default:
                 // Fallback for aspect ratios below 1.6 that are not 4:3, where the card scale is
@@ -325,7 +326,7 @@ public class RewardSequenceScreen : GameMenu
                 // (1.25 - 1.25) * 0.6 = 0, so the card stays at scale 1. Lerp clamps, so narrower
                 // screens also give 0.
                 System.Single aspNum = (((Screen.width * 1f) / (Screen.height * 1f)) - 1.25f) * 0.6f;
-                rewardCardItem.transform.localScale = Vector3.one * Mathf.Lerp(1, rewardCardScales43[rewardCardItem.rarityId], aspNum);
+                rewardCardItem.transform.localScale = Vector3.one * Mathf.Lerp(1, CardScale(rewardCardScales43), aspNum);
                 break;
         }
 
@@ -391,6 +392,12 @@ public class RewardSequenceScreen : GameMenu
 
         // This marks the shared card as having no rarity until the next reward sets one.
         rewardCardItem.rarityId = -1;
+    }
+
+    float CardScale(Dictionary<int, float> scales)
+    {
+        float scale;
+        return scales.TryGetValue(rewardCardItem.rarityId, out scale) ? scale : 1;
     }
 
     IEnumerator DoFinalSequence()
@@ -881,6 +888,7 @@ public class RewardSequenceScreen : GameMenu
     {
         item.currentItem.gameObject.SetActive(true);
         cardAnim.initialSkinName = "default";
+        item.rarityId = itemData.rarity;
         item.zoopText.text = "x" + qty;
         item.cardGlowColor = ColorConstants.RarityColor(itemData.rarity);
         item.glowImage.enabled = true;
@@ -901,6 +909,7 @@ public class RewardSequenceScreen : GameMenu
         item.currentItem.gameObject.SetActive(true);
         // The rarity must be a key in raritySkinNames, which holds 1 to 6, or this throws.
         cardAnim.initialSkinName = raritySkinNames[c.rarity];
+        item.rarityId = c.rarity;
         item.glowImage.color = c.rarityColor;
         item.glowImage.enabled = true;
 
@@ -933,6 +942,7 @@ public class RewardSequenceScreen : GameMenu
         item.HeroGO.SetActive(true);
 
         cardAnim.initialSkinName = raritySkinNames[c.rarity];
+        item.rarityId = c.rarity;
         item.glowImage.color = c.rarityColor;
         item.glowImage.enabled = true;
 
@@ -960,6 +970,7 @@ public class RewardSequenceScreen : GameMenu
     void SetCurrencyData(RewardCardItem item, currAddedObj currencies)
     {
         cardAnim.initialSkinName = "default";
+        item.rarityId = 0;
         item.currentItem.gameObject.SetActive(true);
         item.zoopText.text = "x" + currencies.amount.ToString();
         item.glowImage.enabled = false;
@@ -993,6 +1004,7 @@ public class RewardSequenceScreen : GameMenu
     {
         item.currentItem.gameObject.SetActive(true);
         cardAnim.initialSkinName = "default";
+        item.rarityId = 0;
         item.zoopText.text = ScriptLocalization.TXT_SCRIPTS_Rewards_Unlock;
         item.cardGlowColor = petAdded.rarityColor;
         item.currentItem.SetSprite(petAdded.image);

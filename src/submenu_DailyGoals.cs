@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// The daily goals tab of the goals menu: the goals given, most urgent first (DailyQuestSorting),
 /// each with its Go button and, once complete, its Collect button, which
-/// claims the goal's rewards (QuestManager.CollectQuest). When the player's goals change (a goal
+/// claims the goal's rewards (QuestManager.CollectQuest) and shows them (RewardSequenceScreen). When the player's goals change (a goal
 /// collected leaves them, the goals it counts go on), the goals shown follow.
 /// </summary>
 public class submenu_DailyGoals : MonoBehaviour
@@ -88,6 +88,10 @@ public class submenu_DailyGoals : MonoBehaviour
 			if (response.success && quest.questID == GSProperties.ByIdAsInt("tutorial goal id"))
 			{
 				m_TutorialGoalIsCollected = true;
+			}
+			if (response.success)
+			{
+				VillageManager.Instance.OpenMenu<RewardSequenceScreen>(VillageManager.MenuType.Menu_RewardSequence, menu => menu.Setup(response, RewardSequenceScreen.Skintype.Treasure));
 			}
 		});
 	}

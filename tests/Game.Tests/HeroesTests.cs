@@ -121,6 +121,13 @@ public class HeroesTests : GameTest
 		Assert.Equal(crowns - box.Cost, CurrencyManager.getCurrency(CROWNS));
 		ServerObj_Response left = Wait(done => ServerManager.Instance.SendMSG_getUserGachaItems(box.id, done));
 		Assert.Equal(pulls - 1, left.gachaItems.Values.Sum(entry => entry.quantity));
+
+		// The draw's cards show, the screen closes, and its close callback lets a second draw through.
+		RewardSequenceScreen screen = VillageManager.TryGetMenu<RewardSequenceScreen>();
+		Assert.True(PlayerLoop.RunUntil(() => screen.CardRenderer.enabled, 100), "no card shown");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<RewardSequenceScreen>() == null, 600), "the reward screen stays");
+		VillageManager.TryGetMenu<menu_GachaBox>().ButtonPurchase();
+		Assert.True(PlayerLoop.RunUntil(() => CurrencyManager.getCurrency(CROWNS) == crowns - 2 * box.Cost, 100), "no second draw");
 	}
 
 	[Fact]
@@ -176,6 +183,17 @@ public class HeroesTests : GameTest
 		Character tim = User.GetUnitByClassID(TIM);
 		Assert.Equal(100, tim.GetExperience());
 		Assert.True(tim.level > 1);
+
+		// Closing the items shows the level-up, which plays through to its Okay.
+		int exceptions = 0;
+		void Count(string condition, string stackTrace, LogType type) => exceptions += type == LogType.Exception ? 1 : 0;
+		Application.logMessageReceived += Count;
+		UnityEngine.Object.FindObjectOfType<menu_ExpItems>().CloseMenu();
+		PlayerLoop.RunFrames(200);
+		UnityEngine.Object.FindObjectOfType<submenu_LevelUp>().ButtonOkay();
+		PlayerLoop.RunFrames(150);
+		Application.logMessageReceived -= Count;
+		Assert.Equal(0, exceptions);
 	}
 
 	[Fact]
