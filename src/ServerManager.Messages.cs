@@ -141,6 +141,7 @@ public partial class ServerManager
 		{
 			user.SetGuildGifts(response.gGifts);
 		}
+		ApplyQuickLootStamina(response);
 		ApplyPvp(response, source);
 		ApplyQuests(response, source);
 	}
@@ -182,7 +183,16 @@ public partial class ServerManager
 		{
 			menu_DailyRewards.SetDailyRewardsResponse(response);
 		}
+		ApplyQuickLootStamina(response);
 		QuestManager.Instance.Init();
+	}
+
+	private static void ApplyQuickLootStamina(ServerObj_Response response)
+	{
+		if (response.quickLootStamina >= 0f)
+		{
+			Singleton<QuickLootStaminaManager>.Instance.SetQuickLootStamina(response.quickLootStamina, response.quickLootStaminaTimestamp);
+		}
 	}
 
 	private static int[] UnitIDs(IEnumerable<BattleCharacter> characters)

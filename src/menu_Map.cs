@@ -9,7 +9,8 @@ using UnityEngine.UI;
 /// The world map: one location a battle zone (BattleDB), each with its missions (the zone's battles)
 /// at each difficulty. The carousel turns to a location, the mission picker lists its missions at the
 /// chosen difficulty, and the fight button takes the chosen mission to the hero picker, which starts
-/// the battle. A location is open once one of its easy missions is; the map opens on the location,
+/// the battle; a beaten mission's quick button opens its quick loot (SubMenu_QuickLoot), which takes its
+/// rewards for quick loot stamina. A location is open once one of its easy missions is; the map opens on the location,
 /// difficulty and mission last fought (or the ones another menu set in the preferences), else on the
 /// furthest open location.
 /// </summary>
@@ -126,6 +127,8 @@ public class menu_Map : GameMenu, IGameMenu
 		Destroy(m_MissionPicker.m_SelectedMission.gameObject);
 
 		m_ButtonFight.onClick.AddListener(ButtonFight);
+		m_QuickButton.GetComponent<Button>().onClick.AddListener(ButtonQuick);
+		m_QuickLoot.GetComponent<SubMenu_QuickLoot>().m_ButtonStart.onClick.AddListener(ButtonQuickLootStart);
 		m_ButtonNextLocation.onClick.AddListener(() => SetLocation(m_LocationIndex + 1));
 		m_ButtonPreviousLocation.onClick.AddListener(() => SetLocation(m_LocationIndex - 1));
 		m_ButtonEasy.onClick.AddListener(() => SetDifficulty(0));
@@ -256,6 +259,46 @@ public class menu_Map : GameMenu, IGameMenu
 		heroPicker.SetUpMission(mission);
 	}
 
+	/// <summary>
+	/// Shows the chosen mission's quick loot: the stamina held and its cost.
+	/// </summary>
+	public void ButtonQuick()
+	{
+		if (CanQuickLoot())
+		{
+			m_QuickLoot.GetComponent<SubMenu_QuickLoot>().Show(BattleDB.GetQuickLootCost(GetMission().m_BattleID));
+		}
+	}
+
+	/// <summary>
+	/// Quick loots the chosen mission: the server spends its cost and gives its rewards, which show;
+	/// the day's goals count it.
+	/// </summary>
+	public void ButtonQuickLootStart()
+	{
+		if (!CanQuickLoot())
+		{
+			return;
+		}
+		int battleID = GetMission().m_BattleID;
+		m_QuickLoot.SetActive(false);
+		ServerManager.Instance.SendMSG_quickLoot(battleID, response =>
+		{
+			if (!response.success)
+			{
+				return;
+			}
+			QuestManager.Instance.OnBattleQuickLooted(battleID);
+			VillageManager.Instance.OpenMenu<RewardSequenceScreen>(VillageManager.MenuType.Menu_RewardSequence, menu => menu.Setup(response, RewardSequenceScreen.Skintype.Treasure));
+		});
+	}
+
+	private bool CanQuickLoot()
+	{
+		MapLocation.Mission mission = GetMission();
+		return mission != null && BattleDB.GetBattleByID(mission.m_BattleID).needKeyQuickLoot != 0 && BattleDB.BattleQuickLootUnlocked(mission.m_BattleID);
+	}
+
 	protected override void Update()
 	{
 		base.Update();
@@ -270,6 +313,8 @@ public class menu_Map : GameMenu, IGameMenu
 	{
 		m_MissionIndex = -1;
 		m_ButtonFight.interactable = false;
+		m_QuickButton.SetActive(false);
+		m_QuickLoot.SetActive(false);
 		if (GetLocation() != null)
 		{
 			m_MissionPicker.SetUp(GetLocation(), s_SelectedDifficulty, MissionSelected);
@@ -284,6 +329,8 @@ public class menu_Map : GameMenu, IGameMenu
 	{
 		m_MissionIndex = index;
 		m_ButtonFight.interactable = GetMission() != null && BattleDB.BattleIsUnlocked(GetMission().m_BattleID);
+		m_QuickButton.SetActive(CanQuickLoot());
+		m_QuickLoot.SetActive(false);
 	}
 
 	private bool IsLocationOpen(int index)

@@ -8,7 +8,7 @@
 //                (minCurrency..maxCurrency of currencyType), user exp, unit exp to each unit sent
 //                (minExp..maxExp each), the hero piece roll (heroPieceCraftingID, heroPieceDropPct) and
 //                the loot rolls (craftingID2, craftingID3); the first win also its win key and first-win
-//                item. A loss grants nothing (the stamina stays spent).
+//                item (not a quick loot's, Messages.QuickLoot.cs). A loss grants nothing (the stamina stays spent).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -85,7 +85,7 @@ public partial class Messages
 		JArray keysAdded = new JArray();
 		Dictionary<int, int> items = new Dictionary<int, int>();
 		int winKey = (int?)battle["winKey"] ?? 0;
-		if (winKey != 0 && !user.keys.ContainsKey(winKey))
+		if (winKey != 0 && !user.keys.ContainsKey(winKey) && !((bool?)data["quickLoot"] ?? false))
 		{
 			user.keys[winKey] = 1;
 			keysAdded.Add(new JObject { ["keyID"] = winKey, ["quantity"] = 1 });
@@ -152,26 +152,34 @@ public partial class Messages
 		return level == null ? 0f : (float?)level["maxStamPVE"] ?? 0f;
 	}
 
-	// What the user holds now: what was held at pveStaminaTime plus a point a regen period since, up to
-	// the maximum.
 	private float Stamina(User user)
 	{
-		float max = StaminaMax(user);
-		if (user.pveStamina < 0f || user.pveStamina >= max) return user.pveStamina < 0f ? max : user.pveStamina;
-		int regen = m_Data.PropertyInt(STAMINA_REGEN_PROPERTY);
-		long filled = regen > 0 ? (Now() - user.pveStaminaTime) / regen : long.MaxValue;
-		return (float)Math.Min(max, user.pveStamina + filled);
+		return Points(user.pveStamina, user.pveStaminaTime, StaminaMax(user), STAMINA_REGEN_PROPERTY);
+	}
+
+	private void SpendStamina(User user, int cost)
+	{
+		SpendPoints(ref user.pveStamina, ref user.pveStaminaTime, StaminaMax(user), STAMINA_REGEN_PROPERTY, cost);
+	}
+
+	// What the user holds now of a stamina: what was held at its time (below 0: full) plus a point a
+	// regen period since, up to the maximum.
+	private float Points(float held, long time, float max, string regenProperty)
+	{
+		if (held < 0f || held >= max) return held < 0f ? max : held;
+		int regen = m_Data.PropertyInt(regenProperty);
+		long filled = regen > 0 ? (Now() - time) / regen : long.MaxValue;
+		return (float)Math.Min(max, held + filled);
 	}
 
 	// The points filled so far are kept; the time of the point filling now goes on.
-	private void SpendStamina(User user, int cost)
+	private void SpendPoints(ref float held, ref long time, float max, string regenProperty, int cost)
 	{
-		float max = StaminaMax(user);
-		float now = Stamina(user);
-		int regen = m_Data.PropertyInt(STAMINA_REGEN_PROPERTY);
-		if (user.pveStamina < 0f || user.pveStamina >= max || now >= max || regen <= 0) user.pveStaminaTime = Now();
-		else user.pveStaminaTime += (long)(now - user.pveStamina) * regen;
-		user.pveStamina = now - cost;
+		float now = Points(held, time, max, regenProperty);
+		int regen = m_Data.PropertyInt(regenProperty);
+		if (held < 0f || held >= max || now >= max || regen <= 0) time = Now();
+		else time += (long)(now - held) * regen;
+		held = now - cost;
 	}
 
 	private int Roll(int min, int max)

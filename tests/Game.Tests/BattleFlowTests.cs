@@ -149,6 +149,35 @@ public class BattleFlowTests : GameTest
 	}
 
 	[Fact]
+	public void ABeatenBattleQuickLootedFromTheMapSpendsItsCostGivesItsRewardsAndCountsForItsGoal()
+	{
+		const int QUICK_LOOT_GOAL = 11;     // QuestDB_DailyQuests: quick loot 2 battles
+		LocalUser user = EnterVillage();
+		BattleDB.BattleDBItem battle = BattleDB.GetBattleByID(101);
+		VillageManager.Instance.ButtonMap();
+		PlayerLoop.RunFrames(5);
+		menu_Map map = VillageManager.TryGetMenu<menu_Map>();
+		Assert.True(map.TutorialSelectBattle(battle.ID));
+		Assert.False(map.m_QuickButton.activeSelf);
+
+		// Beaten (its win key held): its quick button shows the panel, whose start takes the rewards.
+		ServerManager.Instance.SendMSG_addKey(battle.winKey, true);
+		Assert.True(PlayerLoop.RunUntil(() => user.HasKey(battle.winKey), 100));
+		map.TutorialSelectBattle(battle.ID);
+		QuickLootStaminaManager stamina = Singleton<QuickLootStaminaManager>.Instance;
+		float held = stamina.GetQuickLootStamina();
+		long coins = user.currency[2];
+		Commands.Click("m_QuickButton");
+		Assert.True(map.m_QuickLoot.activeSelf);
+		Commands.Click("m_ButtonStart");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<RewardSequenceScreen>() != null, 100), "no rewards shown");
+		Assert.Equal(held - battle.quickLootCost, stamina.GetQuickLootStamina());
+		Assert.InRange(user.currency[2] - coins, battle.reward.minCurrency, battle.reward.maxCurrency);
+		Assert.False(user.items.ContainsKey(battle.reward.firstWinItemID));
+		Assert.Equal(0.5f, user.activeQuests.Single(q => q.questID == QUICK_LOOT_GOAL).progress);
+	}
+
+	[Fact]
 	public void AStoryBattleLostIsReportedWithoutRewardsAndTheDefeatScreenGoesBack()
 	{
 		LocalUser user = EnterVillage();
