@@ -79,6 +79,10 @@ public static class BattleStart
 		Prepare(heroes, new List<Character[]> { enemies.Where(enemy => enemy != null).ToArray() }, GameMode.Tournament, mapID);
 		BattleInitData.isTournament = true;
 		BattleInitData.pvpOpponentData = opponent;
+		// The tournament's trophies and rank before the match, for the end screen's change.
+		TournamentEventData state = TournamentEvent.currentState;
+		BattleInitData.playerTrophies = state != null ? state.personalTrophies : 0;
+		BattleInitData.playerBrawlRank = state != null ? state.personalRank : 0;
 		BattleInitData.levelName = opponent != null ? opponent.username : string.Empty;
 		Singleton<PreBattleClearManager>.Instance.EnterBattle();
 	}

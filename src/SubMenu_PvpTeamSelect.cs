@@ -735,7 +735,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       }
       ServerObjects.pvpOppData pvpOppData = this.m_CachedOppData[0];
       Singleton<AnalyticsManager>.Instance.DoBattleStart(respObj, (SideQuest) null, "pvp", pvpOppData.userID, unitIDs, 0);
-      BattleStart.StartMultBattle(characters, this.m_EnemyUnits, respObj.stealTokenCounts, respObj.pvpID, pvpOppData);
+      BattleStart.StartMultBattle(characters, this.m_EnemyUnits, respObj.stealTokenCounts, respObj.pvpID, pvpOppData, PvpDB.s_PlacementMatchkeys.Any(key => !BlitzHelper.currentUser.keys.ContainsKey(key)));
     }
   }
 

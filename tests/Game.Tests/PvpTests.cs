@@ -170,6 +170,30 @@ public class PvpTests : GameTest
 	}
 
 	[Fact]
+	public void AfterThreePlacementsAMatchIsAgainstTheRealOpponent()
+	{
+		// Each placement match is faked (PvpDB's team, one opponent, no refresh) and its win adds the next key.
+		foreach (int key in DB.PvpDB.s_PlacementMatchkeys)
+		{
+			OpenArena();
+			SubMenu_PvpTeamSelect placement = Fight();
+			Assert.Single(BattleInitData.potentialOpponentsData);
+			Assert.False(placement.m_NewEnemyButtonFrame.activeSelf);
+			WinMatch(placement, () => BlitzHelper.currentUser.keys.ContainsKey(key));
+			Assert.True(BattleInitData.pvpFaked);
+			BackToVillage();
+		}
+
+		OpenArena();
+		SubMenu_PvpTeamSelect teamSelect = Fight();
+		Assert.Equal(3, BattleInitData.potentialOpponentsData.Count);
+		Assert.True(teamSelect.m_NewEnemyButtonFrame.activeSelf);
+		teamSelect.StartBattle();
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 600), "no battle");
+		Assert.False(BattleInitData.pvpFaked);
+	}
+
+	[Fact]
 	public void TheOpponentsAreRefreshedForCoins()
 	{
 		OpenArena();
@@ -229,17 +253,39 @@ public class PvpTests : GameTest
 		menu_EventTournament.OpenMenu(tournament);
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_EventTournament>() != null && VillageManager.TryGetMenu<menu_EventTournament>().gameObject.activeInHierarchy, 100), "no tournament menu");
 
-		ServerObj_Response opponent = Answer(cb => ServerManager.Instance.SendMSG_tournamentGetOpponent(cb));
-		Character strongest = BlitzHelper.currentUser.units.Values.OrderByDescending(unit => unit.displayPower).First();
-		PlayerPrefs.SetInt(string.Format(SubMenu_PvpTeamSelect.REMEMBER_TOURNAMENT_UNIT_KEY, 0), strongest.unitID);
-		menu_PvpVersusMenu versus = VillageManager.Instance.OpenMenu<menu_PvpVersusMenu>(VillageManager.MenuType.Menu_PvpVersusMenu, menu => menu.Setup(opponent, tournament, true));
-		PlayerLoop.RunFrames(2);
-
-		WinMatch(versus.m_TeamSelect, () => TournamentEvent.currentState.matchesPlayed == 1);
+		WinTournamentMatch(tournament, 1);
 		Assert.Equal(tournament.stamina_max - 1, BlitzHelper.currentUser.items[tournament.stamina_item_id]);
 		Assert.Equal(1, TournamentEvent.currentState.winStreak);
 		Assert.True(TournamentEvent.currentState.personalTrophies >= tournament.tokensPerWin);
 		Assert.Equal(1, TournamentEvent.currentState.personalRank);
+	}
+
+	// The tournament's opponent and team select (the strongest hero), as its menu's fight gets them, the match won.
+	static void WinTournamentMatch(TournamentEvent tournament, int played)
+	{
+		Character strongest = BlitzHelper.currentUser.units.Values.OrderByDescending(unit => unit.displayPower).First();
+		PlayerPrefs.SetInt(string.Format(SubMenu_PvpTeamSelect.REMEMBER_TOURNAMENT_UNIT_KEY, 0), strongest.unitID);
+		ServerObj_Response opponent = Answer(cb => ServerManager.Instance.SendMSG_tournamentGetOpponent(cb));
+		menu_PvpVersusMenu versus = VillageManager.Instance.OpenMenu<menu_PvpVersusMenu>(VillageManager.MenuType.Menu_PvpVersusMenu, menu => menu.Setup(opponent, tournament, true));
+		PlayerLoop.RunFrames(2);
+		WinMatch(versus.m_TeamSelect, () => TournamentEvent.currentState.matchesPlayed == played);
+	}
+
+	[Fact]
+	public void ATournamentMatchsEndScreenShowsTheChangeOfTrophies()
+	{
+		Answer(cb => ServerManager.Instance.SendMSG_GetTournamentEventInfo(cb));
+		TournamentEvent tournament = TournamentEvent.currentEvent;
+		WinTournamentMatch(tournament, 1);
+		BackToVillage();
+		int before = TournamentEvent.currentState.personalTrophies;
+
+		WinTournamentMatch(tournament, 2);
+		RewardSequencePVP2 screen = UnityEngine.Object.FindObjectsOfType<RewardSequencePVP2>().First(s => s.gameObject.activeInHierarchy);
+		// What its animation's event writes.
+		screen.UpdateValuesEvent();
+		Assert.Equal(TournamentEvent.currentState.personalTrophies.ToString(), screen.m_PlayerTrophyText.text);
+		Assert.Equal("+" + (TournamentEvent.currentState.personalTrophies - before), screen.m_PlayerTrophyChangeText.text);
 	}
 
 	[Fact]
