@@ -323,7 +323,8 @@ public class menu_PvpLeaderboard : GameMenu, IGameMenu
     public void Button_World()
     {
         Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.GENERIC);
-        SetState(WORLD);
+        // The world tab reads the brawl's season, which an event board may not have fetched yet.
+        Singleton<BrawlManager>.Instance.GetBrawl(brawl => SetState(WORLD));
     }
 
     public void Button_Guild()

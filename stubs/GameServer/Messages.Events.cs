@@ -12,9 +12,9 @@
 //                item spent, the level raised by the item's val0 up to the last tier) and the
 //                damage a raid battle reports (TeamShareRaid: one raid ticket spent), which is the
 //                linked progression event's progress and the linked leaderboard's points.
-//   leaderboard  points: the linked progression event's personal progress; a guild's, its members'
-//                sum; ranks among all players and guilds; a rank's reward is collected once, after
-//                the main phase.
+//   leaderboard  points: the linked tournament's trophies, else the linked progression event's
+//                personal progress; a guild's, its members' sum; ranks among all players and
+//                guilds; a rank's reward is collected once, after the main phase.
 //   news         the running GSNews rows as the news feed; NewsRead marks them read. Their images
 //                are served at GET /news/<name>.png (NewsImage).
 using System;
@@ -233,9 +233,12 @@ public partial class Messages
 
 	// ---- leaderboards ----
 
-	// A leaderboard event's points: the personal progress of the progression event linked to it.
+	// A leaderboard event's points: the trophies of the tournament linked to it, else the personal
+	// progress of the progression event linked to it.
 	private int LeaderboardPoints(User user, string leaderboardID)
 	{
+		string tournament = Linked(ScheduleOf("LeaderboardEvent", leaderboardID), "TournamentEvent");
+		if (tournament != null) return PvpTournamentOf(user, tournament).trophies;
 		string progression = Linked(ScheduleOf("LeaderboardEvent", leaderboardID), "ProgressionEvent");
 		return progression == null ? 0 : PersonalProgress(user, progression);
 	}
