@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// League chest preview that groups the possible rewards by category and rarity and labels each
 /// group low chance, high chance or guaranteed.
 /// </summary>
-public class submenu_GauntletInfo : SubMenu, IGameMenu
+public partial class submenu_GauntletInfo : SubMenu, IGameMenu
 {
     private static readonly string LOW_HIGH_CHANCE_CUTOFF_PROPERTY = "pvp chest preview low threshold";
 
