@@ -637,6 +637,8 @@ public partial class Messages
 		User user = m_Users[userID];
 		GuildMemberState member = guild.members[userID];
 		long now = Now();
+		string phase;
+		JObject tournament = PvpTournament(out phase);
 		return new JObject
 		{
 			["userID"] = userID,
@@ -651,8 +653,8 @@ public partial class Messages
 			["avatarClassID"] = user.avatarClassID,
 			["guildPointsDonated"] = member.points,
 			["lifetimePointsDonated"] = member.points,
-			["trophies"] = 0,
-			["eventScore"] = 0,
+			["trophies"] = user.pvpTrophies,
+			["eventScore"] = tournament == null ? 0 : PvpTournamentOf(user, (string)tournament["id"]).trophies,
 		};
 	}
 

@@ -23,8 +23,8 @@
 // (stamina_item_id, topped up to stamina_max each day) a match; a match against the offered opponent
 // gives tokensPerWin (times the win streak's GSProperties multiplier) or tokensPerLoss, plus
 // tokensPerKill a kill, as tournament trophies; after the event the personal reward of the rank
-// (GSTournamentEventReward, from minimum_fights matches) is collected once. The stand-in keeps no
-// guild standings. errorCode 30-36 below.
+// (GSTournamentEventReward, from minimum_fights matches) is collected once, and so is the guild reward
+// of his guild's rank (a guild's trophies: its members' sum). errorCode 30-36 below.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -84,7 +84,8 @@ public partial class Messages
 		public int winStreak;
 		public int opponent;
 		public bool inMatch;
-		public bool collected;
+		// The rewards collected: "personal", "guild".
+		public HashSet<string> collected = new HashSet<string>();
 		public long ticketDay = -1;
 	}
 
@@ -129,7 +130,6 @@ public partial class Messages
 	{
 		PvpWorld();
 		JObject answer = PvpAnswer(user);
-		JArray added = new JArray();
 		if (user.pvpEndedBrawl != null)
 		{
 			JObject brawl = (JObject)user.pvpEndedBrawl["endedBrawl"];
@@ -143,7 +143,7 @@ public partial class Messages
 				{
 					foreach (JObject reward in (band["rewards"] as JArray ?? new JArray()).OfType<JObject>())
 					{
-						PvpGive(user, (int)reward["itemID"], (int)reward["quantity"], added);
+						PvpGive(user, (int)reward["itemID"], (int)reward["quantity"], answer);
 					}
 				}
 			}
@@ -155,7 +155,6 @@ public partial class Messages
 			JObject row = m_PvpSeasonBoards[ended].First(u => (int)u["userID"] == user.id);
 			answer["season"] = PvpSeasonJson(user, ended, PvpRanking((int)row["trophies"], (int)row["rank"], true));
 		}
-		answer["itemsAdded"] = added;
 		return answer;
 	}
 
@@ -243,7 +242,6 @@ public partial class Messages
 		}
 
 		JObject answer = PvpAnswer(user);
-		JArray added = new JArray();
 		int before = PvpDayKills(user);
 		user.pvpDayKills = before + kills;
 		user.pvpKillsDay = PvpDay();
@@ -252,7 +250,7 @@ public partial class Messages
 		{
 			int needed = (int)thresholds[i]["wins"];
 			JObject chest = m_Data.Table("GSPVPKillsReward").OfType<JObject>().FirstOrDefault(r => (int)r["league"] == tier && (int)r["chestNum"] == i + 1);
-			if (before < needed && needed <= user.pvpDayKills && chest != null && PvpGive(user, (int)chest["itemID"], 1, added))
+			if (before < needed && needed <= user.pvpDayKills && chest != null && PvpGive(user, (int)chest["itemID"], 1, answer))
 			{
 				answer["chestItemAdded"] = new JObject { ["itemID"] = (int)chest["itemID"], ["quantity"] = 1 };
 			}
@@ -262,10 +260,9 @@ public partial class Messages
 			JToken endItems = JToken.Parse(m_Data.Row("GSProperties", "pvp battle end items")?["value"]?.ToString() ?? "[]");
 			if (endItems is JArray list && list.Count > 0)
 			{
-				PvpGive(user, (int)list[0], 1, added);
+				PvpGive(user, (int)list[0], 1, answer);
 			}
 		}
-		answer["itemsAdded"] = added;
 		answer["pvpDayKills"] = user.pvpDayKills;
 		answer["pvpChestResetTS"] = (PvpDay() + 1) * 86400L;
 		return answer;
@@ -310,9 +307,7 @@ public partial class Messages
 		if (itemID == 0) return Error(PVP_NOTHING_TO_CLAIM, "no reward of season " + season);
 		if (!user.pvpSeasonsClaimed.Add(season)) return Error(PVP_ALREADY_CLAIMED, "the reward of season " + season + " was claimed");
 		JObject answer = PvpAnswer(user);
-		JArray added = new JArray();
-		PvpGive(user, itemID, 1, added);
-		answer["itemsAdded"] = added;
+		PvpGive(user, itemID, 1, answer);
 		JObject row = m_PvpSeasonBoards[season].First(u => (int)u["userID"] == user.id);
 		answer["season"] = PvpSeasonJson(user, season, PvpRanking((int)row["trophies"], rank, true));
 		return answer;
@@ -327,7 +322,6 @@ public partial class Messages
 		JObject answer = Ok();
 		if (tournament == null) return answer;
 		PvpTournamentState state = PvpTournamentOf(user, (string)tournament["id"]);
-		JArray added = new JArray();
 		long day = Now() / 86400;
 		if (phase == "main" && state.ticketDay != day)
 		{
@@ -335,11 +329,10 @@ public partial class Messages
 			int held = user.items.TryGetValue(ticket, out int n) ? n : 0;
 			if (held < (int)tournament["stamina_max"])
 			{
-				PvpGive(user, ticket, (int)tournament["stamina_max"] - held, added);
+				PvpGive(user, ticket, (int)tournament["stamina_max"] - held, answer);
 			}
 			state.ticketDay = day;
 		}
-		answer["itemsAdded"] = added;
 		answer["tournamentEvent"] = PvpTournamentData(user, tournament, phase);
 		return answer;
 	}
@@ -397,36 +390,41 @@ public partial class Messages
 		bool win = (bool)data["win"];
 		int kills = (int?)data["kills"] ?? 0;
 		int gain = win ? (int)Math.Round((int)tournament["tokensPerWin"] * PvpStreakMultiplier(state.winStreak + 1)) : (int)tournament["tokensPerLoss"];
-		state.trophies += gain + kills * (int)tournament["tokensPerKill"];
+		int earned = gain + kills * (int)tournament["tokensPerKill"];
+		state.trophies += earned;
 		state.matches++;
 		state.winStreak = win ? state.winStreak + 1 : 0;
 		state.inMatch = false;
 		JObject answer = Ok();
 		answer["tournamentEvent"] = PvpTournamentData(user, tournament, phase);
+		answer["tournamentEvent"]["guildTrophiesChange"] = GuildOf(user) == null ? 0 : earned;
 		return answer;
 	}
 
 	private JObject Msg_TournamentCollectPersonalReward(User user, JObject data)
 	{
-		string phase;
-		JObject tournament = PvpTournament(out phase);
-		if (phase != "post") return Error(TOURNAMENT_NOT_RUNNING, "no tournament over");
-		PvpTournamentState state = PvpTournamentOf(user, (string)tournament["id"]);
-		JObject reward = PvpTournamentReward(user, tournament);
-		if (reward == null) return Error(PVP_NOTHING_TO_CLAIM, "no personal reward in " + tournament["id"]);
-		if (state.collected) return Error(PVP_ALREADY_CLAIMED, "the personal reward of " + tournament["id"] + " was collected");
-		state.collected = true;
-		JObject answer = Ok();
-		JArray added = new JArray();
-		PvpGive(user, (int)reward["itemID"], 1, added);
-		answer["itemsAdded"] = added;
-		answer["tournamentEvent"] = PvpTournamentData(user, tournament, phase);
-		return answer;
+		return PvpTournamentCollect(user, "personal");
 	}
 
 	private JObject Msg_TournamentCollectGuildReward(User user, JObject data)
 	{
-		return Error(PVP_NOTHING_TO_CLAIM, "the stand-in keeps no guild standings in a tournament");
+		return PvpTournamentCollect(user, "guild");
+	}
+
+	// The ended tournament's reward of the type ("personal", "guild"), once.
+	private JObject PvpTournamentCollect(User user, string type)
+	{
+		string phase;
+		JObject tournament = PvpTournament(out phase);
+		if (phase != "post") return Error(TOURNAMENT_NOT_RUNNING, "no tournament over");
+		PvpTournamentState state = PvpTournamentOf(user, (string)tournament["id"]);
+		JObject reward = PvpTournamentReward(user, tournament, type);
+		if (reward == null) return Error(PVP_NOTHING_TO_CLAIM, "no " + type + " reward in " + tournament["id"]);
+		if (!state.collected.Add(type)) return Error(PVP_ALREADY_CLAIMED, "the " + type + " reward of " + tournament["id"] + " was collected");
+		JObject answer = Ok();
+		PvpGive(user, (int)reward["itemID"], 1, answer);
+		answer["tournamentEvent"] = PvpTournamentData(user, tournament, phase);
+		return answer;
 	}
 
 	// ---- the arena's world ----
@@ -569,12 +567,11 @@ public partial class Messages
 		return value == null || value.Type == JTokenType.Null ? 0 : (double)value;
 	}
 
-	// Added to the user's items when GSItem has it.
-	private bool PvpGive(User user, int itemID, int quantity, JArray added)
+	// Given as GiveItem gives it (a currency item's currency, a craft item's roll), when GSItem has it.
+	private bool PvpGive(User user, int itemID, int quantity, JObject answer)
 	{
 		if (m_Data.Item(itemID) == null) return false;
-		user.items[itemID] = (user.items.TryGetValue(itemID, out int n) ? n : 0) + quantity;
-		added.Add(new JObject { ["itemID"] = itemID, ["quantity"] = quantity });
+		GiveItem(user, itemID, quantity, answer);
 		return true;
 	}
 
@@ -622,9 +619,10 @@ public partial class Messages
 	// BrawlUser.
 	private JObject PvpBrawlUser(User user, int rank)
 	{
+		GuildState guild = GuildOf(user);
 		return new JObject
 		{
-			["userID"] = user.id, ["username"] = user.username, ["guildname"] = "", ["guildFlag"] = -1,
+			["userID"] = user.id, ["username"] = user.username, ["guildname"] = guild?.name ?? "", ["guildFlag"] = guild?.flag ?? -1,
 			["exp"] = user.exp, ["trophies"] = user.pvpTrophies, ["rank"] = rank, ["avatarId"] = user.avatarClassID,
 		};
 	}
@@ -705,11 +703,12 @@ public partial class Messages
 				["exp"] = exp, ["unitKeys"] = unit.Value["unitKeys"]?.DeepClone() ?? new JObject(), ["name"] = "",
 			};
 		}
+		GuildState guild = GuildOf(player);
 		return new JObject
 		{
 			["userID"] = player.id, ["level"] = player.level, ["username"] = player.username, ["avatarClassID"] = player.avatarClassID,
 			["numTrophies"] = trophies, ["keys"] = new JArray(), ["items"] = new JArray(), ["units"] = units,
-			["pvpDefenders"] = new JArray(player.pvpDefenders), ["guildID"] = 0, ["guildName"] = "", ["guildFlag"] = -1,
+			["pvpDefenders"] = new JArray(player.pvpDefenders), ["guildID"] = player.guildID, ["guildName"] = guild?.name ?? "", ["guildFlag"] = guild?.flag ?? -1,
 		};
 	}
 
@@ -771,14 +770,28 @@ public partial class Messages
 		return multiplier;
 	}
 
-	// GSTournamentEventReward's personal row for his rank, once he played minimum_fights matches.
-	private JObject PvpTournamentReward(User user, JObject tournament)
+	// GSTournamentEventReward's row of the type ("personal", "guild") for his rank or his guild's, once he
+	// played minimum_fights matches.
+	private JObject PvpTournamentReward(User user, JObject tournament, string type)
 	{
 		string id = (string)tournament["id"];
-		int rank = PvpTournamentRanking(id).IndexOf(user) + 1;
+		int rank = type == "guild" ? PvpTournamentGuildRank(GuildOf(user), id) : PvpTournamentRanking(id).IndexOf(user) + 1;
 		if (rank == 0 || PvpTournamentOf(user, id).matches < ((int?)tournament["minimum_fights"] ?? 0)) return null;
 		return m_Data.Table("GSTournamentEventReward").OfType<JObject>().FirstOrDefault(r =>
-			(string)r["tournamentEventID"] == id && (string)r["type"] == "personal" && (int)r["startRank"] <= rank && rank <= (int)r["endRank"]);
+			(string)r["tournamentEventID"] == id && (string)r["type"] == type && (int)r["startRank"] <= rank && rank <= (int)r["endRank"]);
+	}
+
+	// A guild's tournament trophies: its members' sum.
+	private int PvpGuildTrophies(GuildState guild, string id)
+	{
+		return guild == null ? 0 : m_Users.Values.Where(u => u.guildID == guild.id).Sum(u => PvpTournamentOf(u, id).trophies);
+	}
+
+	// The guild's place among the guilds with tournament trophies (0: none).
+	private int PvpTournamentGuildRank(GuildState guild, string id)
+	{
+		return guild == null ? 0 : Guilds.Values.Where(g => PvpGuildTrophies(g, id) > 0)
+			.OrderByDescending(g => PvpGuildTrophies(g, id)).ThenBy(g => g.id).ToList().IndexOf(guild) + 1;
 	}
 
 	// TournamentEventData.
@@ -791,21 +804,23 @@ public partial class Messages
 		User opponent;
 		m_Users.TryGetValue(state.opponent, out opponent);
 		int opponentRank = opponent == null ? 0 : ranking.IndexOf(opponent) + 1;
+		GuildState guild = GuildOf(user), opponentGuild = GuildOf(opponent);
+		int guildRank = PvpTournamentGuildRank(guild, id), opponentGuildRank = PvpTournamentGuildRank(opponentGuild, id);
 		return new JObject
 		{
 			["tournamentEventID"] = id,
 			["personalTrophies"] = state.trophies,
 			["personalRank"] = rank,
 			["personalIndex"] = Math.Max(0, rank - 1),
-			["guildTrophies"] = 0, ["guildTrophiesChange"] = 0, ["guildRank"] = 0, ["guildIndex"] = 0,
+			["guildTrophies"] = PvpGuildTrophies(guild, id), ["guildTrophiesChange"] = 0, ["guildRank"] = guildRank, ["guildIndex"] = Math.Max(0, guildRank - 1),
 			["opponentTrophies"] = opponent == null ? 0 : PvpTournamentOf(opponent, id).trophies,
 			["opponentRank"] = opponentRank,
 			["opponentIndex"] = Math.Max(0, opponentRank - 1),
-			["opponentGuildTrophies"] = 0, ["opponentGuildIndex"] = 0, ["opponentGuildRank"] = 0,
+			["opponentGuildTrophies"] = PvpGuildTrophies(opponentGuild, id), ["opponentGuildIndex"] = Math.Max(0, opponentGuildRank - 1), ["opponentGuildRank"] = opponentGuildRank,
 			["winStreak"] = state.winStreak,
 			["matchesPlayed"] = state.matches,
-			["personalRewardAvailable"] = phase == "post" && !state.collected && PvpTournamentReward(user, tournament) != null,
-			["guildRewardAvailable"] = false,
+			["personalRewardAvailable"] = phase == "post" && !state.collected.Contains("personal") && PvpTournamentReward(user, tournament, "personal") != null,
+			["guildRewardAvailable"] = phase == "post" && !state.collected.Contains("guild") && PvpTournamentReward(user, tournament, "guild") != null,
 		};
 	}
 }
