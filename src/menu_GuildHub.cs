@@ -140,6 +140,11 @@ public class menu_GuildHub : GameMenu, IGameMenu
 			PopupManager.Instance().NewOkayPopup(ScriptLocalization.TXT_SCRIPTS_GuildHub_GuildCreateErrorTooLongTitle, ScriptLocalization.TXT_SCRIPTS_GuildHub_GuildCreateErrorTooLongMessage);
 			return;
 		}
+		if (BadwordsFilter.ContainsBadWords(name))
+		{
+			PopupManager.Instance().NewOkayPopup(ScriptLocalization.TXT_SCRIPTS_GuildHub_InvalidGuildNameTitle, ScriptLocalization.TXT_SCRIPTS_GuildHub_InvalidGuildNameMessage);
+			return;
+		}
 
 		m_CreateButton.interactable = false;
 		ServerManager.Instance.SendMSG_GuildCreate(name, m_DescriptionInput.text, m_PrivateToggle.isOn ? 1 : 0, CurrentLanguage(), 1, 1, m_Titans[m_TitanIndex], resp =>
