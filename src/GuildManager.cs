@@ -66,6 +66,12 @@ public class GuildManager : Singleton<GuildManager>
 		m_Chests.Add(chest);
 	}
 
+	public void SetChests(GuildUnopenedChest[] chests)
+	{
+		m_Chests.Clear();
+		m_Chests.AddRange(chests);
+	}
+
 	/// <summary>
 	/// The chest opened last (NextChest) is done with.
 	/// </summary>
@@ -116,8 +122,7 @@ public class GuildManager : Singleton<GuildManager>
 				}
 				if (resp.unopenedChests != null)
 				{
-					m_Chests.Clear();
-					m_Chests.AddRange(resp.unopenedChests);
+					SetChests(resp.unopenedChests);
 				}
 				m_LeadershipTransferAvailable = resp.leadershipTransferAvailable;
 				TakeFeed(resp);

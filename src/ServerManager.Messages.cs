@@ -141,6 +141,11 @@ public partial class ServerManager
 		{
 			user.SetGuildGifts(response.gGifts);
 		}
+		if (response.unopenedChests != null && source == "DonateTokens")
+		{
+			// The chests before the one that the donation's data tells of (DonationsPopup adds that one).
+			GuildManager.Instance.SetChests(response.unopenedChests);
+		}
 		ApplyPvp(response, source);
 		ApplyQuests(response, source);
 	}

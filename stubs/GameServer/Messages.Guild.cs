@@ -358,9 +358,14 @@ public partial class Messages
 			["titan"] = TitanInfo(guild, titan),
 			["chestAdded"] = chests.Count > 0,
 			["chestTitanID"] = titan.id,
-			["chestTitanExp"] = chests.Count > 0 ? chests[0] : 0,
+			["chestTitanExp"] = chests.Count > 0 ? chests[chests.Count - 1] : 0,
 			["donationBonus"] = DonationBonus(guild),
 		};
+		if (chests.Count > 1)
+		{
+			// donationData tells of the last chest; the list holds the player's chests before it.
+			answer["unopenedChests"] = new JArray(user.guildChests.Take(user.guildChests.Count - 1).Select(c => c.DeepClone()));
+		}
 		answer["removedItems"] = new JArray(new JObject { ["itemID"] = tokenItemID, ["quantity"] = amount });
 		answer["cur"] = JObject.FromObject(user.currency);
 		answer["curAdded"] = new JArray(new JObject { ["amount"] = coins, ["currencyType"] = COINS });

@@ -250,6 +250,23 @@ public class GuildTests : GameTest
 	}
 
 	[Fact]
+	public void ADonationPastTwoChestStepsBringsBothChests()
+	{
+		CreateGuild("Gifters");
+		// Ten of the rarity-2 hero's tokens in one batch: 200 points, two steps of 100.
+		Run("call menu_Guild.DonateTokenClick", "call DonationsPopup.MoveDonator 86");
+		for (int i = 0; i < 10; i++)
+		{
+			Run("call DonationsPopup.Donate");
+		}
+		Run("call DonationsPopup.CloseDonate");
+		Until(() => GuildManager.Instance.ChestCount > 0, "no chest");
+		Assert.Equal(2, GuildManager.Instance.ChestCount);
+		Assert.Equal(100, GuildManager.Instance.NextChest.titanExp);
+		NoExceptions();
+	}
+
+	[Fact]
 	public void AnOfficerUnlocksATitan()
 	{
 		CreateGuild("Titans");
@@ -288,6 +305,20 @@ public class GuildTests : GameTest
 	}
 
 	// ---- the refusals ----
+
+	[Fact]
+	public void AGuildNameWithABadWordIsRefused()
+	{
+		Run("call VillageManager.ButtonGuilds");
+		Open<menu_GuildHub>();
+		Run("type m_NameInput Shitkicker", "click m_CreateButton");
+		GenericPopup popup = UnityEngine.Object.FindObjectOfType<GenericPopup>();
+		Assert.NotNull(popup);
+		Assert.Equal("Name not allowed", popup.m_TitleText.text);
+		PlayerLoop.RunFrames(30);
+		Assert.Equal(0, Me.guildId);
+		NoExceptions();
+	}
 
 	[Fact]
 	public void TheServerSaysAPlayerIsInNoGuildAndTheHubOpensToCreateOne()
