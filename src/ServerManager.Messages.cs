@@ -142,6 +142,11 @@ public partial class ServerManager
 			user.SetGuildGifts(response.gGifts);
 		}
 		ApplyQuickLootStamina(response);
+		if (response.unopenedChests != null && source == "DonateTokens")
+		{
+			// The chests before the one that the donation's data tells of (DonationsPopup adds that one).
+			GuildManager.Instance.SetChests(response.unopenedChests);
+		}
 		ApplyPvp(response, source);
 		ApplyQuests(response, source);
 	}

@@ -358,9 +358,14 @@ public partial class Messages
 			["titan"] = TitanInfo(guild, titan),
 			["chestAdded"] = chests.Count > 0,
 			["chestTitanID"] = titan.id,
-			["chestTitanExp"] = chests.Count > 0 ? chests[0] : 0,
+			["chestTitanExp"] = chests.Count > 0 ? chests[chests.Count - 1] : 0,
 			["donationBonus"] = DonationBonus(guild),
 		};
+		if (chests.Count > 1)
+		{
+			// donationData tells of the last chest; the list holds the player's chests before it.
+			answer["unopenedChests"] = new JArray(user.guildChests.Take(user.guildChests.Count - 1).Select(c => c.DeepClone()));
+		}
 		answer["removedItems"] = new JArray(new JObject { ["itemID"] = tokenItemID, ["quantity"] = amount });
 		answer["cur"] = JObject.FromObject(user.currency);
 		answer["curAdded"] = new JArray(new JObject { ["amount"] = coins, ["currencyType"] = COINS });
@@ -637,6 +642,8 @@ public partial class Messages
 		User user = m_Users[userID];
 		GuildMemberState member = guild.members[userID];
 		long now = Now();
+		string phase;
+		JObject tournament = PvpTournament(out phase);
 		return new JObject
 		{
 			["userID"] = userID,
@@ -651,8 +658,8 @@ public partial class Messages
 			["avatarClassID"] = user.avatarClassID,
 			["guildPointsDonated"] = member.points,
 			["lifetimePointsDonated"] = member.points,
-			["trophies"] = 0,
-			["eventScore"] = 0,
+			["trophies"] = user.pvpTrophies,
+			["eventScore"] = tournament == null ? 0 : PvpTournamentOf(user, (string)tournament["id"]).trophies,
 		};
 	}
 
