@@ -76,6 +76,7 @@ public class BattleRulesTests : GameTest
 		{
 			Row("strike", "hit"),
 			Row("mend", "mend", SkillTargetType.Allies, 2),
+			new GSSkill { id = "mend4", skillID = "mend4", effect1 = "mend", fraction1 = 1f, numTargets = 4, targetType = SkillTargetType.Allies, cooldown = 2, aiUsable = true },
 			Row("rage", "rage", SkillTargetType.Allies, 2),
 			Row("haste", "haste", SkillTargetType.Allies, 2),
 			Row("sunder", "sunder", SkillTargetType.Enemies, 2),
@@ -267,6 +268,18 @@ public class BattleRulesTests : GameTest
 		Assert.Equal(full - 100f + 2 * tick, knight.character.hp);
 		PassTurn(knight);
 		Assert.Equal(full - 100f + 2 * tick, knight.character.hp);
+	}
+
+	[Fact]
+	public void AFourTargetSpecialHealsByTheMultiRandomShare()
+	{
+		BattleCharacter priest = Unit("priest", true);
+		BattleCharacter knight = Unit("knight", true, 1);
+		float full = knight.character.hp;
+		knight.character.hp = full - 300f;
+
+		Use(priest, knight, SkillOf(priest, "mend4"));
+		Assert.Equal(full - 300f + 150f * Cooldown(2) * 0.6f, knight.character.hp, 3);   // 225, at "multi-random 4 multiplier"
 	}
 
 	[Fact]
