@@ -120,6 +120,11 @@ public static class Scenes
 		{
 			Child(manager.gameObject, "Canvas").AddComponent<UnityEngine.UI.CanvasScaler>();
 		}
+		// A story popup fades the battle UI by its CanvasGroup.
+		if (manager.GetComponent<CanvasGroup>() == null)
+		{
+			manager.gameObject.AddComponent<CanvasGroup>();
+		}
 		// The defeat screen shows only when a battle is lost, the skill banner while a skill is used.
 		((Component)ui.GetField("defeatSequence").GetValue(manager)).gameObject.SetActive(false);
 		((GameObject)ui.GetField("defeatCanvas").GetValue(manager)).SetActive(false);

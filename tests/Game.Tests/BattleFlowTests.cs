@@ -95,7 +95,20 @@ public class BattleFlowTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance().currentWave >= 0 || rule.IsOpen(), 600));
 		Assert.Equal(BattleInitData.map.HasRuleToShow(), rule.IsOpen());
 		rule.CloseTooltip();
-		Assert.True(PlayerLoop.RunUntil(() => BattleManager.IsBattleOver() && ServerAnswered(), 30000), "the battle did not end: wave " + BattleManager.Instance().currentWave);
+		// A story shown on the way is tapped through.
+		Assert.True(PlayerLoop.RunUntil(() =>
+		{
+			if (Story().gameObject.activeSelf)
+			{
+				Commands.Click("m_ContinueScreenwideButton");
+			}
+			return BattleManager.IsBattleOver() && ServerAnswered();
+		}, 30000), "the battle did not end: wave " + BattleManager.Instance().currentWave);
+	}
+
+	static StoryPopup Story()
+	{
+		return PopupManager.Instance().GetComponentInChildren<StoryPopup>(true);
 	}
 
 	static bool ServerAnswered()
@@ -146,6 +159,28 @@ public class BattleFlowTests : GameTest
 		Assert.Equal(coins + coinsWon, user.currency[2]);
 		Assert.True(user.HasKey(battle.winKey));
 		Assert.True(BattleDB.BattleIsUnlocked(102));
+	}
+
+	[Fact]
+	public void AStoryPopupShowsInItsBattleAndClosesWithoutSpendingTheWinKey()
+	{
+		LocalUser user = EnterVillage();
+		DB.StoryDB.BattleStory story = StoryDB.GetStoryEntry(101, 0, 0);
+		PickMission(101).ButtonFight();
+		Assert.True(PlayerLoop.RunUntil(() => Story().gameObject.activeSelf, 900), "no story");
+		Assert.Equal(0, BattleManager.Instance().currentWave);
+		Assert.Equal(0f, BattleUIManager.Instance().GetComponent<CanvasGroup>().alpha);
+
+		// One tap an entry; the story's own key hides it from then on, the battle's win key is not given.
+		for (int i = 0; i < story.storyEntry.Length; i++)
+		{
+			Commands.Click("m_ContinueScreenwideButton");
+		}
+		Assert.False(Story().gameObject.activeSelf);
+		Assert.Equal(1f, BattleUIManager.Instance().GetComponent<CanvasGroup>().alpha);
+		Assert.True(PlayerLoop.RunUntil(() => user.HasKey(story.hideKey), 100));
+		Assert.False(user.HasKey(BattleDB.GetBattleByID(101).winKey));
+		Assert.False(StoryDB.BattleWaveHasPreCutscene(101, 0, 0));
 	}
 
 	[Fact]

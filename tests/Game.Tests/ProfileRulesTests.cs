@@ -271,7 +271,7 @@ public class ProfileRulesTests : GameTest
 	[Fact]
 	public void AStoryPopupStepsThroughItsEntriesAndSendsItsHideKey()
 	{
-		DB.StoryDB.BattleStory story = DB.StoryDB.GetStoryEntry(101, 1, 0);
+		DB.StoryDB.BattleStory story = DB.StoryDB.GetStoryEntry(101, 0, 0);
 		bool completed = false;
 
 		PopupManager.Instance().NewStoryPopup(story, () => completed = true);
