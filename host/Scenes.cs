@@ -125,6 +125,19 @@ public static class Scenes
 		{
 			manager.gameObject.AddComponent<CanvasGroup>();
 		}
+		// The dialogue's speech bubbles stand on its canvas, seen by the battle's camera.
+		Type talk = GameType("DialogueManager");
+		Component dialogue = (Component)UnityEngine.Object.FindObjectOfType(talk);
+		if (dialogue != null && dialogue.GetComponent<Canvas>() == null)
+		{
+			Canvas canvas = dialogue.gameObject.AddComponent<Canvas>();
+			canvas.worldCamera = Camera.main;
+			foreach (string bubble in new[] { "m_CommentDialoguePanel", "m_ResponseDialoguePanel" })
+			{
+				object panel = talk.GetField(bubble, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialogue);
+				panel.GetType().GetField("m_Canvas", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, canvas);
+			}
+		}
 		// The defeat screen shows only when a battle is lost, the skill banner while a skill is used.
 		((Component)ui.GetField("defeatSequence").GetValue(manager)).gameObject.SetActive(false);
 		((GameObject)ui.GetField("defeatCanvas").GetValue(manager)).SetActive(false);

@@ -207,7 +207,13 @@ public class CharManager
 	/// </summary>
 	public float moveHeroesToNextGroup(RailManager map, int wave)
 	{
-		return map != null ? map.MoveHeroesToWave(wave) : 0f;
+		float duration = map != null ? map.MoveHeroesToWave(wave) : 0f;
+		// The walk is the window for the heroes' remarks on the way.
+		if (DialogueManager.Get() != null)
+		{
+			DialogueManager.Get().TransitionStarting(duration);
+		}
+		return duration;
 	}
 
 	/// <summary>

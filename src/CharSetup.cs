@@ -40,6 +40,8 @@ public class CharSetup
 		{
 			body.AddComponent<DeathEffects2>();
 		}
+		// The body's collider (the prefab's), which taps and speech bubbles measure.
+		AddIfMissing<CapsuleCollider>(unit);
 		AddIfMissing<BattleChar>(unit);
 		AddIfMissing<ActionStateHandler>(unit);
 

@@ -75,6 +75,11 @@ public class CharTurnManager : MonoBehaviour
 		activeCharacter = null;
 		currentRound = 1;
 		m_SortedForRound = currentRound;
+		// The wave's fight begins, the walk over: a battle cry may ring out.
+		if (DialogueManager.Get() != null)
+		{
+			DialogueManager.Get().BattleStarting();
+		}
 	}
 
 	/// <summary>

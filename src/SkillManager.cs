@@ -90,6 +90,11 @@ public class SkillManager
 		{
 			yield break;
 		}
+		if (DialogueManager.Get() != null)
+		{
+			DialogueManager.Get().ActionStarting();
+		}
+		float targetHP = target.character.hp;
 
 		EffectProcessor casterProcessor = new EffectProcessor(skill.SpawnCasterEffects(attacker, target), false);
 		List<EffectProcessor> processors = new List<EffectProcessor>(targets.Count);
@@ -114,6 +119,7 @@ public class SkillManager
 		{
 			processors[i].processEverything(attacker, targets[i], true);
 		}
+		ActionFinished(attacker, target, target.character.hp < targetHP);
 
 		// The targets answer the attack: counters strike back, procs on hit fire.
 		foreach (BattleCharacter hitTarget in targets.Distinct())
@@ -123,6 +129,31 @@ public class SkillManager
 				continue;
 			}
 			yield return hitTarget.Attacked(attacker, skill);
+		}
+	}
+
+	/// <summary>
+	/// The fighters remark on the action: a target that lost health is wounded, an enemy taunted, an
+	/// ally thanks the giver.
+	/// </summary>
+	private static void ActionFinished(BattleCharacter attacker, BattleCharacter target, bool wounded)
+	{
+		DialogueManager dialogue = DialogueManager.Get();
+		if (dialogue == null)
+		{
+			return;
+		}
+		if (wounded)
+		{
+			dialogue.CharacterWounded(target);
+		}
+		if (target.isHeroTeam == attacker.isHeroTeam)
+		{
+			dialogue.DefensiveActionFinished(attacker, target);
+		}
+		else
+		{
+			dialogue.OffensiveActionFinished(attacker, target);
 		}
 	}
 

@@ -96,19 +96,22 @@ public class BattleFlowTests : GameTest
 		Assert.Equal(BattleInitData.map.HasRuleToShow(), rule.IsOpen());
 		rule.CloseTooltip();
 		// A story shown on the way is tapped through.
-		Assert.True(PlayerLoop.RunUntil(() =>
-		{
-			if (Story().gameObject.activeSelf)
-			{
-				Commands.Click("m_ContinueScreenwideButton");
-			}
-			return BattleManager.IsBattleOver() && ServerAnswered();
-		}, 30000), "the battle did not end: wave " + BattleManager.Instance().currentWave);
+		Assert.True(PlayerLoop.RunUntil(() => TapStory() && BattleManager.IsBattleOver() && ServerAnswered(), 30000), "the battle did not end: wave " + BattleManager.Instance().currentWave);
 	}
 
 	static StoryPopup Story()
 	{
 		return PopupManager.Instance().GetComponentInChildren<StoryPopup>(true);
+	}
+
+	// Taps the story popup on, if one is shown; true, for the conditions it joins.
+	static bool TapStory()
+	{
+		if (Story().gameObject.activeSelf)
+		{
+			Commands.Click("m_ContinueScreenwideButton");
+		}
+		return true;
 	}
 
 	static bool ServerAnswered()
@@ -181,6 +184,23 @@ public class BattleFlowTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => user.HasKey(story.hideKey), 100));
 		Assert.False(user.HasKey(BattleDB.GetBattleByID(101).winKey));
 		Assert.False(StoryDB.BattleWaveHasPreCutscene(101, 0, 0));
+	}
+
+	[Fact]
+	public void ABattleCryRingsOutAsTheFightBegins()
+	{
+		EnterVillage();
+		// Every roll speaks.
+		GSStaticData<GSProperties>.ByID("global dialogue chance").value = 1f;
+		GSStaticData<GSProperties>.ByID("battlecry dialogue chance").value = 1f;
+		PickMission(101).ButtonFight();
+		DialoguePanel comment = null;
+		Assert.True(PlayerLoop.RunUntil(() => TapStory() && (comment = UnityEngine.Object.FindObjectsOfType<DialoguePanel>().FirstOrDefault(panel => panel.IsActive())) != null, 1500), "no remark");
+		Assert.Equal(0, BattleManager.Instance().currentWave);
+		Assert.Equal(1, BattleManager.Instance().characterTurnManager.currentRound);
+		// Grub's or Tim's battle cry (GSDialogue 1, 2).
+		Assert.Contains(comment.transform.Find("m_Text").GetComponent<UnityEngine.UI.Text>().text, new[] { "Grub smash!", "For the village!" });
+		GSStaticDataManager.Reset();
 	}
 
 	[Fact]
