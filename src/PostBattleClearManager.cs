@@ -5,11 +5,14 @@ using UnityEngine;
 /// Takes the player (back) to the village: the loading screen comes up, and behind it the village
 /// scene loads from its bundle (VillageManager.VILLAGE_SCENE_BUNDLE in the menus ABM; the scene
 /// bears the bundle's name), in place of the battle or the start scene. IsDone once the scene has
-/// loaded; the loading screen goes down when the village is ready.
+/// loaded; the loading screen goes down when the village is ready. Back from a story battle left
+/// by another way than the village button (BattleInitData.returnToVillageHome), the map opens at
+/// the battle's location, or at a battle's hero picker (the end screen's Next and Replay).
 /// </summary>
 public class PostBattleClearManager : Singleton<PostBattleClearManager>
 {
 	private bool m_Done = true;
+	private int m_PickerBattleID;
 
 	public bool IsDone()
 	{
@@ -18,6 +21,15 @@ public class PostBattleClearManager : Singleton<PostBattleClearManager>
 
 	public void EnterVillage()
 	{
+		EnterVillage(0);
+	}
+
+	/// <summary>
+	/// Into the village, then to pickerBattleID's hero picker on the map.
+	/// </summary>
+	public void EnterVillage(int pickerBattleID)
+	{
+		m_PickerBattleID = pickerBattleID;
 		m_Done = false;
 		LoadingManager.Instance.ShowBigLoad(null, -1f, () => StartCoroutine(LoadVillage()), GameState.Village);
 	}
@@ -32,6 +44,21 @@ public class PostBattleClearManager : Singleton<PostBattleClearManager>
 			yield return null;
 		}
 		LoadingManager.Instance.HideBigLoad();
+		if (BattleInitData.returnToVillageHome || BattleInitData.GetBattleID() <= 0 || BattleInitData.gameMode != GameMode.Story || BattleInitData.isBattleTest)
+		{
+			yield break;
+		}
+		BattleInitData.returnToVillageHome = true;
+		VillageManager.Instance.ButtonMap();
+		menu_Map map;
+		while ((map = VillageManager.TryGetMenu<menu_Map>()) == null || !map.m_CarouselReady)
+		{
+			yield return null;
+		}
+		if (map.TutorialSelectBattle(m_PickerBattleID > 0 ? m_PickerBattleID : BattleInitData.GetBattleID()) && m_PickerBattleID > 0)
+		{
+			map.ButtonFight();
+		}
 	}
 
 	public override void Reset()

@@ -526,6 +526,18 @@ public class RewardSequencePVE : MonoBehaviour
 		Singleton<PostBattleClearManager>.Instance.EnterVillage();
 	}
 
+	public void ButtonReplay()
+	{
+		Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.GENERIC);
+		Singleton<PostBattleClearManager>.Instance.EnterVillage(BattleInitData.GetBattleID());
+	}
+
+	public void ButtonNext()
+	{
+		Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.GENERIC);
+		Singleton<PostBattleClearManager>.Instance.EnterVillage(nextBattle != null ? nextBattle.ID : 0);
+	}
+
 	IEnumerator AnimPlayerFriendship()
 	{	//Not used anymore, no more player friendship award
 		yield return null;

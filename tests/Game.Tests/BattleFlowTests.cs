@@ -232,8 +232,23 @@ public class BattleFlowTests : GameTest
 		// The battle was closed on the server: ending it again is refused.
 		Assert.Equal(Messages.BATTLE_NOT_STARTED, Send(done => ServerManager.Instance.SendMSG_battleOver(true, new FriendshipObj[0], null, null, 0, done)).errorCode);
 
+		// The map button: the map, at the battle's location.
 		UnityEngine.Object.FindObjectOfType<DefeatSequence>().ButtonMap();
-		Assert.True(PlayerLoop.RunUntil(InVillage, 600), "no village, in " + SceneManager.GetActiveScene().name);
+		Assert.True(PlayerLoop.RunUntil(() => InVillage() && VillageManager.TryGetMenu<menu_Map>() != null, 600), "no map, in " + SceneManager.GetActiveScene().name);
+		PlayerLoop.RunFrames(5);
+		Assert.Equal(battle.zoneID, VillageManager.TryGetMenu<menu_Map>().GetLocation().m_ZoneID);
+	}
+
+	[Fact]
+	public void ReplayOnTheEndScreenOpensTheBattlesHeroPicker()
+	{
+		EnterVillage();
+		Fight(PickMission(101));
+		Assert.True(BattleManager.DidPlayerWin());
+
+		UnityEngine.Object.FindObjectOfType<RewardSequencePVE>().ButtonReplay();
+		Assert.True(PlayerLoop.RunUntil(() => InVillage() && VillageManager.TryGetMenu<menu_Map>() != null && VillageManager.TryGetMenu<menu_Map>().heroPicker.gameObject.activeInHierarchy, 600), "no hero picker");
+		Assert.Equal(101, VillageManager.TryGetMenu<menu_Map>().heroPicker.m_SelectedMission.m_BattleID);
 	}
 
 	[Fact]
