@@ -53,6 +53,12 @@ public static class BattleStart
 		BattleInitData.isRaidEvent = gameMode == GameMode.RaidEvent;
 		BattleInitData.eventID = eventID;
 		BattleInitData.raidEvent = BattleInitData.isRaidEvent ? GSSchedule.GetSchedulableByItem<RaidEvent>(eventID) : null;
+		// An event's battle opens with the event's story, unless its hide key says it was seen (in the event's menu).
+		ISchedulable scheduled = eventID == null ? null : GSSchedule.GetSchedulableByItem<ISchedulable>(eventID);
+		if (scheduled != null && scheduled.schedule.StoryId != -1)
+		{
+			BattleInitData.eventStories[0] = new InvasionStoryPoint { startId = scheduled.schedule.StoryId, endId = -1 };
+		}
 
 		BattleStartAuthentication(battleID, BattleInitData.heroes.Select(hero => hero.unitID).ToList(), () => Singleton<PreBattleClearManager>.Instance.EnterBattle());
 	}
