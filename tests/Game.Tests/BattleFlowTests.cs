@@ -95,7 +95,23 @@ public class BattleFlowTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance().currentWave >= 0 || rule.IsOpen(), 600));
 		Assert.Equal(BattleInitData.map.HasRuleToShow(), rule.IsOpen());
 		rule.CloseTooltip();
-		Assert.True(PlayerLoop.RunUntil(() => BattleManager.IsBattleOver() && ServerAnswered(), 30000), "the battle did not end: wave " + BattleManager.Instance().currentWave);
+		// A story shown on the way is tapped through.
+		Assert.True(PlayerLoop.RunUntil(() => TapStory() && BattleManager.IsBattleOver() && ServerAnswered(), 30000), "the battle did not end: wave " + BattleManager.Instance().currentWave);
+	}
+
+	static StoryPopup Story()
+	{
+		return PopupManager.Instance().GetComponentInChildren<StoryPopup>(true);
+	}
+
+	// Taps the story popup on, if one is shown; true, for the conditions it joins.
+	static bool TapStory()
+	{
+		if (Story().gameObject.activeSelf)
+		{
+			Commands.Click("m_ContinueScreenwideButton");
+		}
+		return true;
 	}
 
 	static bool ServerAnswered()
@@ -178,6 +194,45 @@ public class BattleFlowTests : GameTest
 	}
 
 	[Fact]
+	public void AStoryPopupShowsInItsBattleAndClosesWithoutSpendingTheWinKey()
+	{
+		LocalUser user = EnterVillage();
+		DB.StoryDB.BattleStory story = StoryDB.GetStoryEntry(101, 0, 0);
+		PickMission(101).ButtonFight();
+		Assert.True(PlayerLoop.RunUntil(() => Story().gameObject.activeSelf, 900), "no story");
+		Assert.Equal(0, BattleManager.Instance().currentWave);
+		Assert.Equal(0f, BattleUIManager.Instance().GetComponent<CanvasGroup>().alpha);
+
+		// One tap an entry; the story's own key hides it from then on, the battle's win key is not given.
+		for (int i = 0; i < story.storyEntry.Length; i++)
+		{
+			Commands.Click("m_ContinueScreenwideButton");
+		}
+		Assert.False(Story().gameObject.activeSelf);
+		Assert.Equal(1f, BattleUIManager.Instance().GetComponent<CanvasGroup>().alpha);
+		Assert.True(PlayerLoop.RunUntil(() => user.HasKey(story.hideKey), 100));
+		Assert.False(user.HasKey(BattleDB.GetBattleByID(101).winKey));
+		Assert.False(StoryDB.BattleWaveHasPreCutscene(101, 0, 0));
+	}
+
+	[Fact]
+	public void ABattleCryRingsOutAsTheFightBegins()
+	{
+		EnterVillage();
+		// Every roll speaks.
+		GSStaticData<GSProperties>.ByID("global dialogue chance").value = 1f;
+		GSStaticData<GSProperties>.ByID("battlecry dialogue chance").value = 1f;
+		PickMission(101).ButtonFight();
+		DialoguePanel comment = null;
+		Assert.True(PlayerLoop.RunUntil(() => TapStory() && (comment = UnityEngine.Object.FindObjectsOfType<DialoguePanel>().FirstOrDefault(panel => panel.IsActive())) != null, 1500), "no remark");
+		Assert.Equal(0, BattleManager.Instance().currentWave);
+		Assert.Equal(1, BattleManager.Instance().characterTurnManager.currentRound);
+		// Grub's or Tim's battle cry (GSDialogue 1, 2).
+		Assert.Contains(comment.transform.Find("m_Text").GetComponent<UnityEngine.UI.Text>().text, new[] { "Grub smash!", "For the village!" });
+		GSStaticDataManager.Reset();
+	}
+
+	[Fact]
 	public void AStoryBattleLostIsReportedWithoutRewardsAndTheDefeatScreenGoesBack()
 	{
 		LocalUser user = EnterVillage();
@@ -206,8 +261,23 @@ public class BattleFlowTests : GameTest
 		// The battle was closed on the server: ending it again is refused.
 		Assert.Equal(Messages.BATTLE_NOT_STARTED, Send(done => ServerManager.Instance.SendMSG_battleOver(true, new FriendshipObj[0], null, null, 0, done)).errorCode);
 
+		// The map button: the map, at the battle's location.
 		UnityEngine.Object.FindObjectOfType<DefeatSequence>().ButtonMap();
-		Assert.True(PlayerLoop.RunUntil(InVillage, 600), "no village, in " + SceneManager.GetActiveScene().name);
+		Assert.True(PlayerLoop.RunUntil(() => InVillage() && VillageManager.TryGetMenu<menu_Map>() != null, 600), "no map, in " + SceneManager.GetActiveScene().name);
+		PlayerLoop.RunFrames(5);
+		Assert.Equal(battle.zoneID, VillageManager.TryGetMenu<menu_Map>().GetLocation().m_ZoneID);
+	}
+
+	[Fact]
+	public void ReplayOnTheEndScreenOpensTheBattlesHeroPicker()
+	{
+		EnterVillage();
+		Fight(PickMission(101));
+		Assert.True(BattleManager.DidPlayerWin());
+
+		UnityEngine.Object.FindObjectOfType<RewardSequencePVE>().ButtonReplay();
+		Assert.True(PlayerLoop.RunUntil(() => InVillage() && VillageManager.TryGetMenu<menu_Map>() != null && VillageManager.TryGetMenu<menu_Map>().heroPicker.gameObject.activeInHierarchy, 600), "no hero picker");
+		Assert.Equal(101, VillageManager.TryGetMenu<menu_Map>().heroPicker.m_SelectedMission.m_BattleID);
 	}
 
 	[Fact]
