@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 public partial class VillageManager
@@ -16,5 +17,22 @@ public partial class VillageManager
 		{
 			m_assetHandler.m_VillageCamera.enabled = true;
 		}
+	}
+
+	/// <summary>
+	/// The village model from the environments' bundles, made by the asset handler, in the village's
+	/// light; a village entered before the bundles are known has none.
+	/// </summary>
+	private IEnumerator LoadVillageModel()
+	{
+		string asset = VillageModelAssetHandler.villageModelAssetName;
+		if (!DMBundleUtil.IsInitialized() || !DMBundleUtil.AssetExists(asset))
+		{
+			yield break;
+		}
+		Core.BundleAssetHandle<GameObject> model = DMBundleUtil.LoadAssetAsync<GameObject>(asset);
+		yield return model;
+		m_assetHandler.InstantiateAssets(model.asset);
+		m_assetHandler.SetSceneLightMapsToVillage();
 	}
 }

@@ -458,6 +458,7 @@ public partial class VillageManager : MonoBehaviour
 	{
 		SetGuildCamera(false);
 		UpdateBars();
+		StartCoroutine(LoadVillageModel());
 		foreach (KeyValuePair<MenuType, string> prefab in MENU_PREFABS)
 		{
 			Type menuClass = Type.GetType(prefab.Value);
