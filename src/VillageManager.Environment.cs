@@ -21,7 +21,7 @@ public partial class VillageManager
 
 	/// <summary>
 	/// The village model from the environments' bundles, made by the asset handler, in the village's
-	/// light; a village entered before the bundles are known has none.
+	/// light, the player's heroes idling in it; a village entered before the bundles are known has none.
 	/// </summary>
 	private IEnumerator LoadVillageModel()
 	{
@@ -34,5 +34,6 @@ public partial class VillageManager
 		yield return model;
 		m_assetHandler.InstantiateAssets(model.asset);
 		m_assetHandler.SetSceneLightMapsToVillage();
+		m_assetHandler.m_EnvironmentManager.SpawnIdleCharacters();
 	}
 }
