@@ -89,9 +89,32 @@ public static class Scenes
 		}
 	}
 
-	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own.
+	// The village buttons' badges (NotificationHandler), each for the alerts of the menu it opens: the
+	// heroes' (a new hero, a new pet) and the side quests' (a quest to collect).
+	static readonly string[][] s_VillageBadges = { new[] { "m_ButtonHeroes", "Hero", "Pet" }, new[] { "m_ButtonQuests", "SideQuest" } };
+
+	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own; its buttons' badges.
 	static void FillVillageScenePrefabs()
 	{
+		Type village = GameType("VillageManager"), badge = GameType("NotificationHandler"), category = GameType("AlertManager+AlertCategory");
+		Component manager = (Component)UnityEngine.Object.FindObjectOfType(village);
+		foreach (string[] button in s_VillageBadges)
+		{
+			Component handler = ((Component)village.GetField(button[0]).GetValue(manager)).gameObject.AddComponent(badge);
+			Array categories = Array.CreateInstance(category, button.Length - 1);
+			for (int i = 1; i < button.Length; i++)
+			{
+				categories.SetValue(Enum.Parse(category, button[i]), i - 1);
+			}
+			badge.GetField("m_AssociatedCategories", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(handler, categories);
+			// No badges of its own: it shows AlertManager's, with their counts.
+			foreach (string own in new[] { "m_CustomNewNotification", "m_CustomActionAvailableNotification" })
+			{
+				FieldInfo field = badge.GetField(own, BindingFlags.Instance | BindingFlags.NonPublic);
+				UnityEngine.Object.Destroy((GameObject)field.GetValue(handler));
+				field.SetValue(handler, null);
+			}
+		}
 		Type tooltip = GameType("Tooltip");
 		Component root = tooltip == null ? null : (Component)UnityEngine.Object.FindObjectOfType(tooltip);
 		if (root != null && !(root.transform is RectTransform))

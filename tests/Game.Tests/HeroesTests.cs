@@ -7,6 +7,7 @@ using ServerObjects;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class HeroesTests : GameTest
@@ -76,6 +77,9 @@ public class HeroesTests : GameTest
 	{
 		Give(EVENT_KEY, 1);
 		int heroes = User.units.Count;
+		// The heroes button's badge counts the new heroes.
+		Text badge = village.m_ButtonHeroes.transform.Find(AlertManager.Get().m_NewNotificationPrefab.name + "(Clone)").GetComponentInChildren<Text>(true);
+		int newHeroes = int.Parse(badge.text);
 		menu_HeroSummoner summoner = Open<menu_HeroSummoner>("m_ButtonSummon");
 
 		// The event key's group is one hero the new player lacks: the key goes in, the hero comes out.
@@ -87,6 +91,8 @@ public class HeroesTests : GameTest
 		// The sequence ends on the result.
 		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>() != null, 200));
 		Assert.Equal(GRUB, UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>().GetUnit().classID);
+		Assert.Equal((newHeroes + 1).ToString(), badge.text);
+		Assert.True(badge.gameObject.activeSelf);
 	}
 
 	[Fact]
