@@ -471,6 +471,11 @@ public partial class VillageManager : MonoBehaviour
 				}
 			}
 		}
+		// The tracker row is made ready by a tutorial's end, or here when none runs.
+		if (!IntroTutorialManager.isTutorial && !IntroTutorialManager.isConditionalTutorial)
+		{
+			m_TrackingBadgeList.SetReadyToTrack();
+		}
 		m_IsReady = true;
 	}
 
