@@ -162,7 +162,8 @@ public class NewsManager : Singleton<NewsManager>
 			Debug.LogWarning("[NewsManager] url prefix for news images is null or empty. Check static data." );
 		}
 
-		string fullUrl = string.Format("{0}{1}", prefix, path);
+		// A prefix relative to the game server is taken from its address in the endpoints.
+		string fullUrl = new System.Uri(new System.Uri(Settings.serverAddress), prefix + path).AbsoluteUri;
 
 		WWW webImg = new WWW(fullUrl);
 		s_Sprites.Add(path, null);

@@ -471,6 +471,7 @@ public partial class VillageManager : MonoBehaviour
 				}
 			}
 		}
+		NewsManager.CheckForNews();
 		// The tracker row is made ready by a tutorial's end, or here when none runs.
 		if (!IntroTutorialManager.isTutorial && !IntroTutorialManager.isConditionalTutorial)
 		{

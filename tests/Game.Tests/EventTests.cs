@@ -211,12 +211,9 @@ public class EventTests : GameTest
 	[Fact]
 	public void TheNewsIsFetchedWithItsImagesAndMarkedRead()
 	{
+		// At the level that opens it, the news reaches the player as he enters the village.
 		ReachLevel(2);
-		// The news images' address: the running stand-in's (the data names its default address).
-		GSStaticData<GSProperties>.RuntimeFill(GSStaticData<GSProperties>.data.Values.Select(p => p.id == "news url prefix"
-			? new GSProperties { id = p.id, value = GameServer.BaseUrl + "news/" } : p).ToDictionary(p => p.id));
-
-		NewsManager.CheckForNews();
+		EnterVillage();
 		Assert.True(PlayerLoop.RunUntil(() => NewsManager.GetNews() != null && NewsManager.GetNews().Count > 0 && NewsManager.AllSpritesLoaded(), 100));
 		ServerObjects.News news = NewsManager.GetNewsByID("news1");
 		Assert.False(news.isRead);

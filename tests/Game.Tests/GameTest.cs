@@ -25,6 +25,8 @@ public abstract class GameTest : IDisposable
 		IntroTutorialManager.isTutorial = false;
 		IntroTutorialManager.isConditionalTutorial = false;
 		IntroTutorialManager.pendingConditionalCheck = false;
+		// The news is fetched once a run (NewsManager's statics): each test's village fetches its own.
+		typeof(NewsManager).GetField("s_DoOnce", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 	}
 
 	public virtual void Dispose()
