@@ -93,9 +93,12 @@ public static class Scenes
 	// heroes' (a new hero, a new pet) and the side quests' (a quest to collect).
 	static readonly string[][] s_VillageBadges = { new[] { "m_ButtonHeroes", "Hero", "Pet" }, new[] { "m_ButtonQuests", "SideQuest" } };
 
-	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own; its buttons' badges.
+	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own; its buttons' badges; the
+	// PvP token's mesh that the arena's kills bar hides as its coin flies off.
 	static void FillVillageScenePrefabs()
 	{
+		Component pvp = (Component)Resources.Load("UI/Menus/menu_Pvp", GameType("menu_Pvp"));
+		Child(((Component)pvp.GetType().GetField("m_KillsFill").GetValue(pvp)).gameObject, "token_pvp_mainmesh");
 		Type village = GameType("VillageManager"), badge = GameType("NotificationHandler"), category = GameType("AlertManager+AlertCategory");
 		Component manager = (Component)UnityEngine.Object.FindObjectOfType(village);
 		foreach (string[] button in s_VillageBadges)
