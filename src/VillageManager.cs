@@ -451,8 +451,8 @@ public partial class VillageManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows the village home, then lets each menu's prefab react to the player entering the
-	/// village (some queue themselves to open).
+	/// Shows the village home and starts loading the village model, then lets each menu's prefab
+	/// react to the player entering the village (some queue themselves to open); fetches the news.
 	/// </summary>
 	private void Start()
 	{
