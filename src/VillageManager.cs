@@ -451,13 +451,14 @@ public partial class VillageManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows the village home, then lets each menu's prefab react to the player entering the
-	/// village (some queue themselves to open).
+	/// Shows the village home and starts loading the village model, then lets each menu's prefab
+	/// react to the player entering the village (some queue themselves to open); fetches the news.
 	/// </summary>
 	private void Start()
 	{
 		SetGuildCamera(false);
 		UpdateBars();
+		StartCoroutine(LoadVillageModel());
 		foreach (KeyValuePair<MenuType, string> prefab in MENU_PREFABS)
 		{
 			Type menuClass = Type.GetType(prefab.Value);
@@ -469,6 +470,12 @@ public partial class VillageManager : MonoBehaviour
 					menu.OnEnterVillage();
 				}
 			}
+		}
+		NewsManager.CheckForNews();
+		// The tracker row is made ready by a tutorial's end, or here when none runs.
+		if (!IntroTutorialManager.isTutorial && !IntroTutorialManager.isConditionalTutorial)
+		{
+			m_TrackingBadgeList.SetReadyToTrack();
 		}
 		m_IsReady = true;
 	}
