@@ -42,6 +42,18 @@ public static class Scenes
 		{ "AudioTestManager", new[] { "AudioTestManager" } },
 	};
 
+	// What the scene files wire: lines of a prefab file (PrefabContent), each after the name of the root
+	// object it applies to.
+	static readonly Dictionary<string, string[]> s_Content = new Dictionary<string, string[]>
+	{
+		{ "scene_village", new[]
+		{
+			"VillageManager wire m_ButtonMap Button.onClick VillageManager.ButtonMap",
+			"VillageManager wire m_ButtonGuilds Button.onClick VillageManager.ButtonGuilds",
+			"VillageManager wire m_ButtonGoals Button.onClick VillageManager.ButtonGoals",
+		} },
+	};
+
 	public static void Register()
 	{
 		foreach (KeyValuePair<string, string[]> scene in s_Roots)
@@ -70,6 +82,14 @@ public static class Scenes
 
 	static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
+		if (s_Content.TryGetValue(scene.name, out string[] content))
+		{
+			foreach (string line in content)
+			{
+				string[] rootLine = line.Split(' ', 2);
+				PrefabContent.Apply(GameObject.Find(rootLine[0]), rootLine[1]);
+			}
+		}
 		if (scene.name == "StartScene")
 		{
 			FillStartScenePrefabs();

@@ -50,6 +50,12 @@ public partial class menu_PvpVersusMenu
 
 	private GameObject Child(string name)
 	{
+		// A slot the prefab file wires is there already.
+		Transform wired = m_TeamSelect.transform.Find(name);
+		if (wired != null)
+		{
+			return wired.gameObject;
+		}
 		GameObject child = new GameObject(name);
 		child.AddComponent<RectTransform>();
 		child.transform.SetParent(m_TeamSelect.transform, false);

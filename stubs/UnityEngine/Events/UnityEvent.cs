@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEvent and UnityEvent<T0..T2> (UnityEngine.Events): real listener lists;
-// AddListener/RemoveListener edit the list and Invoke calls each listener in the order added.
+// AddListener/RemoveListener edit the list and Invoke calls the persistent listeners, then each
+// listener in the order added.
 using System;
 
 namespace UnityEngine.Events
@@ -12,6 +13,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent();
             foreach (Delegate d in GetCalls()) ((UnityAction)d)();
         }
     }
@@ -24,6 +26,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             foreach (Delegate d in GetCalls()) ((UnityAction<T0>)d)(arg0);
         }
     }
@@ -36,6 +39,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistent(arg0, arg1);
             foreach (Delegate d in GetCalls()) ((UnityAction<T0, T1>)d)(arg0, arg1);
         }
     }
@@ -48,6 +52,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {
+            InvokePersistent(arg0, arg1, arg2);
             foreach (Delegate d in GetCalls()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
         }
     }
