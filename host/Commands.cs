@@ -28,6 +28,9 @@ public static class Commands
 					Type(nameText[0], nameText.Length > 1 ? nameText[1] : "");
 					break;
 				case "call": Call(rest); break;
+				case "tap": Input.Tap(); break;
+				case "pause": case "resume": Pause(parts[0] == "pause"); break;
+				case "keyboard": if (!TouchScreenKeyboard.Submit(rest)) Console.WriteLine("host: no keyboard open"); break;
 				case "pick":
 					string[] nameOption = rest.Split(' ', 2);
 					Pick(nameOption[0], nameOption.Length > 1 ? nameOption[1] : "");
@@ -48,12 +51,13 @@ public static class Commands
 		if (go == null) { Console.WriteLine("host: no active object " + name); return; }
 		// GetComponents: a blank placeholder object would add the component GetComponent asks for.
 		Toggle toggle = go.GetComponents<Toggle>().FirstOrDefault();
-		if (toggle != null) { toggle.isOn = !toggle.isOn; return; }
 		Button button = go.GetComponents<Button>().FirstOrDefault();
-		if (button == null && Tap(go)) return;
-		if (button == null) { Console.WriteLine("host: " + name + " has no Button"); return; }
-		if (!button.interactable) { Console.WriteLine("host: " + name + " is not interactable"); return; }
-		button.onClick.Invoke();
+		if (toggle == null && button == null && Tap(go)) return;
+		Selectable control = (Selectable)toggle ?? button;
+		if (control == null) { Console.WriteLine("host: " + name + " has no Button"); return; }
+		if (!control.enabled || !control.interactable) { Console.WriteLine("host: " + name + " is not interactable"); return; }
+		if (toggle != null) toggle.isOn = !toggle.isOn;
+		else button.onClick.Invoke();
 	}
 
 	// An object that takes the pointer itself (a list row): the tap's up and click; false if none does.
@@ -69,6 +73,16 @@ public static class Commands
 			if (h is IPointerClickHandler click) click.OnPointerClick(tap);
 		}
 		return handlers.Length > 0;
+	}
+
+	// The app goes to the background (paused) or comes back: each active object hears it.
+	static void Pause(bool paused)
+	{
+		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Select(b => b.gameObject).Distinct().ToArray())
+		{
+			go.SendMessage("OnApplicationFocus", !paused, SendMessageOptions.DontRequireReceiver);
+			go.SendMessage("OnApplicationPause", paused, SendMessageOptions.DontRequireReceiver);
+		}
 	}
 
 	public static void Type(string name, string text)
@@ -92,7 +106,8 @@ public static class Commands
 		dropdown.value = index;
 	}
 
-	/// <summary>call Type.Method [args]: a public method, static or on the first active component of that type.</summary>
+	/// <summary>call Type.Method [args]: a public method, static or on the first active component of that type; its
+	/// last argument takes the rest of the line.</summary>
 	public static object Call(string rest)
 	{
 		string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -100,9 +115,12 @@ public static class Commands
 		string typeName = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
 		string[] args = words.Skip(1).ToArray();
 		System.Type type = FindType(typeName) ?? throw new ArgumentException("no type " + typeName);
-		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)
-			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length)
+		MethodInfo[] methods = type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance).Where(m => m.Name == methodName).ToArray();
+		MethodInfo method = methods.FirstOrDefault(m => m.GetParameters().Length == args.Length)
+			?? methods.Where(m => m.GetParameters().Length > 0 && m.GetParameters().Length < args.Length).OrderByDescending(m => m.GetParameters().Length).FirstOrDefault()
 			?? throw new ArgumentException("no method " + methodName + " with " + args.Length + " arguments");
+		int count = method.GetParameters().Length;
+		if (count < args.Length) args = args.Take(count - 1).Append(string.Join(" ", args.Skip(count - 1))).ToArray();
 		object target = null;
 		if (!method.IsStatic)
 		{

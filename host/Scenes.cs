@@ -52,6 +52,43 @@ public static class Scenes
 			"VillageManager wire m_ButtonGuilds Button.onClick VillageManager.ButtonGuilds",
 			"VillageManager wire m_ButtonGoals Button.onClick VillageManager.ButtonGoals",
 		} },
+		{ "scene_battle", new[]
+		{
+			"BattleUIManager wire rewardSequencePVE/m_VillageButton Button.onClick RewardSequencePVE.ButtonVillage",
+			"BattleUIManager wire rewardSequencePVE/m_WorldMapButon Button.onClick RewardSequencePVE.ButtonMap",
+			"BattleUIManager wire rewardSequencePVE/SkipButton Button.onClick RewardSequencePVE.ButtonSkipRewardSequence",
+			"BattleUIManager wire defeatSequence/m_WorldMapButton Button.onClick DefeatSequence.ButtonMap",
+			"BattleUIManager wire draftDungeonPostBattle/m_NextButton Button.onClick menu_DraftDungeonPostBattle.ButtonNext",
+			"BattleUIManager wire draftDungeonPostBattle/m_VillageButton Button.onClick menu_DraftDungeonPostBattle.ButtonVillage",
+			"BattleUIManager wire draftDungeonPostRun/m_VillageButton Button.onClick menu_DraftDungeonPostRun.ButtonVillage",
+			"BattleUIManager wire draftDungeonMenu/m_CharacterPortraitOne Button.onClick menu_DraftDungeonBattleSelect.ButtonHero1",
+			"BattleUIManager wire draftDungeonMenu/m_CharacterPortraitTwo Button.onClick menu_DraftDungeonBattleSelect.ButtonHero2",
+			// The pick's animation plays when shown; a second on, it tells the menu and hides.
+			"BattleUIManager inactive draftDungeonMenu/m_SelectedAnimationSequence",
+			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_PlayOnEnable true",
+			"BattleUIManager wire draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence menu_DraftDungeonBattleSelect.SelectAnimationFinishedEvent",
+			"BattleUIManager wire draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence draftDungeonMenu/m_SelectedAnimationSequence/GameObject.SetActive false",
+			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence.0.m_Timing 1",
+			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence.1.m_Timing 1",
+			"BattleUIManager wire rewardSequencePVP/m_OkayButton Button.onClick RewardSequencePVP2.ButtonOkay",
+			// The end screen's sequences: the spawn writes the new values, the despawn leaves.
+			"BattleUIManager wire rewardSequencePVP/m_VictorySpawnSequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictoryDespawnSequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictorySpawn1Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictoryDespawn1Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictorySpawn2Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictoryDespawn2Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictorySpawn3Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictoryDespawn3Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatSpawnSequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatDespawnSequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatSpawn1Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatDespawn1Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatSpawn2Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatDespawn2Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatSpawn3Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatDespawn3Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+		} },
 	};
 
 	public static void Register()

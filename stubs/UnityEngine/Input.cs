@@ -1,18 +1,24 @@
-// Stand-in for Unity's Input and KeyCode: there is no pointer or keyboard; taps reach the game through the host's
-// `click`/`call` lines instead, so every button and key reads as up and the pointer sits at (0, 0).
+// Stand-in for Unity's Input and KeyCode: there is no pointer or keyboard; taps on controls reach the game through the
+// host's `click` lines instead, so every key reads as up and the pointer sits at (0, 0). A tap anywhere (Tap, the host's
+// `tap`) holds the mouse button and a touch down in the next frame and lifts them in the one after.
 namespace UnityEngine
 {
     public static class Input
     {
+        internal static int s_TapFrame = -2;
+
+        /// <summary>Stand-in only: a tap anywhere on the screen, from the next frame.</summary>
+        public static void Tap() { s_TapFrame = Time.frameCount + 1; }
+
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition => Vector3.zero;
-        public static int touchCount => 0;
+        public static int touchCount => GetMouseButton(0) || GetMouseButtonUp(0) ? 1 : 0;
         public static bool anyKey => false;
         public static bool anyKeyDown => false;
 
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButton(int button) => GetMouseButtonDown(button);
+        public static bool GetMouseButtonDown(int button) => button == 0 && Time.frameCount == s_TapFrame;
+        public static bool GetMouseButtonUp(int button) => button == 0 && Time.frameCount == s_TapFrame + 1;
 
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;

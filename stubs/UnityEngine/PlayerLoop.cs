@@ -92,6 +92,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.ResetState();
             Resources.ClearCache();
             Time.Reset();
+            Input.s_TapFrame = -2;
             Application.ResetState();
             PlayerPrefs.Reload();
             Action handlers = OnReset;

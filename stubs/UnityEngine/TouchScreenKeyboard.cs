@@ -1,5 +1,6 @@
 // Stand-in for Unity's TouchScreenKeyboard: Open gives a keyboard object that holds its text and stays open (not done)
-// until closed; no on-screen keyboard is ever shown, so visible is false and area is empty.
+// until the player's text is typed into it (Submit, the host's `keyboard` line); no on-screen keyboard is ever shown, so
+// visible is false and area is empty.
 namespace UnityEngine
 {
     public enum TouchScreenKeyboardType
@@ -26,6 +27,7 @@ namespace UnityEngine
             this.type = type;
             active = true;
             status = Status.Visible;
+            s_Open = this;
         }
 
         public static bool isSupported => false;
@@ -40,6 +42,18 @@ namespace UnityEngine
         public bool done => status != Status.Visible;
         public bool wasCanceled => status == Status.Canceled;
         public int characterLimit { get; set; }
+
+        static TouchScreenKeyboard s_Open;
+
+        /// <summary>Stand-in only: the player types text into the keyboard opened last and taps done; false if none is open.</summary>
+        public static bool Submit(string text)
+        {
+            if (s_Open == null || s_Open.done) return false;
+            s_Open.text = text;
+            s_Open.status = Status.Done;
+            s_Open.active = false;
+            return true;
+        }
 
         public static TouchScreenKeyboard Open(string text) => Open(text, TouchScreenKeyboardType.Default);
 

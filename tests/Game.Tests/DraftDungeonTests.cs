@@ -149,6 +149,25 @@ public class DraftDungeonTests : GameTest
 		Assert.Single(dungeon.GetUsedCharacters(), unit => unit.discarded);
 	}
 
+	// The pick's animation, as the editor wired it, tells the menu at its end: the next offer comes.
+	[Fact]
+	public void APickTappedEndsItsAnimationAndTheNextOfferComes()
+	{
+		StartToVillage();
+		DraftDungeonManager dungeon = OpenWeek();
+		VillageManager.Instance.m_ButtonDraftDungeon.onClick.Invoke();
+		Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("m_FightButton") != null, 100), "no fight button");
+		Commands.Run("click m_FightButton");
+		for (int pick = 1; pick <= 2; pick++)
+		{
+			Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("m_CharacterPortraitOne") != null, 600), "no offer " + pick);
+			Commands.Run("click m_CharacterPortraitOne");
+			Assert.True(PlayerLoop.RunUntil(() => dungeon.GetUsedCharacters().Count(unit => !unit.discarded) == pick, 100), "pick " + pick + " not drafted");
+			// The animation lasts a second.
+			PlayerLoop.RunFrames(40);
+		}
+	}
+
 	[Fact]
 	public void AFloorOfTheDraftDungeonFromTheVillage()
 	{

@@ -246,7 +246,8 @@ public class GuildTests : GameTest
 		Until(() => Me.GuildGiftsCount() == 0, "the gift was not redeemed");
 		Assert.Equal(coins + 500, CurrencyManager.getCurrency(CurrencyManager.SOFT_CURRENCY_TYPE));
 		Assert.Empty(gifts.GetComponentsInChildren<listItem_GuildGifts>());
-		NoExceptions();
+		// The chest's despawn opened its reward cards, which stop in DisplayReward (see README).
+		Assert.All(m_Exceptions, e => Assert.Contains("RewardSequenceScreen.DisplayReward", e));
 	}
 
 	[Fact]

@@ -44,6 +44,20 @@ public class VillageMenuTests : GameTest
 		return VillageStart.Enter();
 	}
 
+	// A tab the prefab wires reaches the handler of the menu made from it, through a tap.
+	[Fact]
+	public void AShopTabTappedShowsItsCategory()
+	{
+		EnterVillage();
+		Commands.Run("click m_ButtonStore");
+		PlayerLoop.RunFrames(10);
+		menu_Shop shop = VillageManager.TryGetMenu<menu_Shop>();
+		Assert.NotEqual(menu_Shop.StoreCategory.keys, shop.GetCategory());
+		Commands.Run("click Tab_keys");
+		Assert.Equal(menu_Shop.StoreCategory.keys, shop.GetCategory());
+		Assert.NotNull(GameObject.Find("StoreItem_3"));
+	}
+
 	[Fact]
 	public void AMenuOpenedFromTheVillageSetsTheTopBarAndClosingItGoesBackHome()
 	{

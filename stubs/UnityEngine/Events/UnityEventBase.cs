@@ -105,7 +105,7 @@ namespace UnityEngine.Events
             return true;
         }
 
-        static object Parse(string text, Type type)
+        internal static object Parse(string text, Type type)
         {
             if (type == typeof(string)) return text;
             if (type.IsEnum) return Enum.Parse(type, text, true);
