@@ -4,7 +4,7 @@ using UnityEngine;
 /// What menu_SideQuests' prefab holds that the game's code does not make (the prefab files are not
 /// here), made when the menu is made: the quest frame and quest list item prefabs, templates under
 /// an inactive holder, each with its six hero panels (slotHero, slotData); the team select's six
-/// team slots (m_PlayerUnits) and the hero panel its list is made of.
+/// team slots (m_PlayerUnits) and the hero panel its list is made of; the frame's buttons wired.
 /// </summary>
 public partial class menu_SideQuests
 {
@@ -20,6 +20,8 @@ public partial class menu_SideQuests
 		SideQuestFrame frame = new GameObject("SideQuestFrame").AddComponent<SideQuestFrame>();
 		frame.transform.SetParent(templates.transform, false);
 		frame.slotHero = HeroPanels(frame.transform);
+		PrefabContent.Apply(frame.gameObject, "wire pickQuestButton Button.onClick SideQuestFrame.PickQuestClicked\n"
+			+ "wire speedUpButton Button.onClick SideQuestFrame.SpeedUpClicked\nwire openChestButton Button.onClick SideQuestFrame.OpenChestClicked");
 		questFramePrefab = frame.gameObject;
 
 		SideQuestListItem listItem = new GameObject("SideQuestListItem").AddComponent<SideQuestListItem>();
