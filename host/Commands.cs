@@ -47,7 +47,7 @@ public static class Commands
 
 	public static void Click(string name)
 	{
-		GameObject go = GameObject.Find(name);
+		GameObject go = Find(name);
 		if (go == null) { Console.WriteLine("host: no active object " + name); return; }
 		// GetComponents: a blank placeholder object would add the component GetComponent asks for.
 		Toggle toggle = go.GetComponents<Toggle>().FirstOrDefault();
@@ -58,6 +58,15 @@ public static class Commands
 		if (!control.enabled || !control.interactable) { Console.WriteLine("host: " + name + " is not interactable"); return; }
 		if (toggle != null) toggle.isOn = !toggle.isOn;
 		else button.onClick.Invoke();
+	}
+
+	// The active object of that name, or of that path from the root or from any active object.
+	static GameObject Find(string name)
+	{
+		int slash = name.IndexOf('/');
+		return GameObject.Find(name) ?? (slash < 0 ? null : UnityEngine.Object.FindObjectsOfType<Transform>()
+			.Where(t => t.name == name.Substring(0, slash)).Select(t => t.Find(name.Substring(slash + 1)))
+			.FirstOrDefault(t => t != null && t.gameObject.activeInHierarchy)?.gameObject);
 	}
 
 	// An object that takes the pointer itself (a list row): the tap's up and click; false if none does.
@@ -87,7 +96,7 @@ public static class Commands
 
 	public static void Type(string name, string text)
 	{
-		GameObject go = GameObject.Find(name);
+		GameObject go = Find(name);
 		InputField field = go != null ? go.GetComponent<InputField>() : null;
 		if (field == null) { Console.WriteLine("host: no InputField " + name); return; }
 		field.text = text;
@@ -97,7 +106,7 @@ public static class Commands
 	/// <summary>pick: chooses the Dropdown's option of that text, or else the first whose text holds it.</summary>
 	public static void Pick(string name, string option)
 	{
-		GameObject go = GameObject.Find(name);
+		GameObject go = Find(name);
 		Dropdown dropdown = go != null ? go.GetComponents<Dropdown>().FirstOrDefault() : null;
 		if (dropdown == null) { Console.WriteLine("host: no Dropdown " + name); return; }
 		int index = dropdown.options.FindIndex(o => o.text == option);

@@ -46,6 +46,14 @@ public static class Scenes
 	// object it applies to.
 	static readonly Dictionary<string, string[]> s_Content = new Dictionary<string, string[]>
 	{
+		{ "real_start_scene", new[]
+		{
+			"DevStartManager wire startGameButton Button.onClick DevStartManager.startGame",
+			"DevStartManager wire testBattleButton Button.onClick DevStartManager.testBattlePressed",
+			"DevStartManager wire battleTesterButton Button.onClick DevStartManager.BattleTesterButton",
+			"DevStartManager wire frameRateCounterButton Button.onClick DevStartManager.ButtonFrameRateCounter",
+			"DevStartManager wire nukeCacheButton Button.onClick DevStartManager.NukeCache",
+		} },
 		{ "scene_village", new[]
 		{
 			"VillageManager wire m_ButtonMap Button.onClick VillageManager.ButtonMap",
