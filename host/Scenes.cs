@@ -79,6 +79,10 @@ public static class Scenes
 			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence.0.m_Timing 1",
 			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence.1.m_Timing 1",
 			"BattleUIManager wire rewardSequencePVP/m_OkayButton Button.onClick RewardSequencePVP2.ButtonOkay",
+			// The raid's end screen: its banner shows the buttons.
+			"BattleUIManager wire rewardSequenceRaidEvent/m_BannerAnimationSequence UIAnimationSequence.m_EventSequence RewardSequenceRaidEvent.ButtonsEvent",
+			"BattleUIManager wire rewardSequenceRaidEvent/m_OkayButton Button.onClick RewardSequenceRaidEvent.ButtonOkay",
+			"BattleUIManager wire rewardSequenceRaidEvent/m_SharedButton Button.onClick RewardSequenceRaidEvent.ButtonShare",
 			// The end screen's sequences: the spawn writes the new values, the despawn leaves.
 			"BattleUIManager wire rewardSequencePVP/m_VictorySpawnSequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
 			"BattleUIManager wire rewardSequencePVP/m_VictoryDespawnSequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
