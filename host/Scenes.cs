@@ -42,6 +42,69 @@ public static class Scenes
 		{ "AudioTestManager", new[] { "AudioTestManager" } },
 	};
 
+	// What the scene files wire: lines of a prefab file (PrefabContent), each after the name of the root
+	// object it applies to.
+	static readonly Dictionary<string, string[]> s_Content = new Dictionary<string, string[]>
+	{
+		{ "real_start_scene", new[]
+		{
+			"DevStartManager wire startGameButton Button.onClick DevStartManager.startGame",
+			"DevStartManager wire testBattleButton Button.onClick DevStartManager.testBattlePressed",
+			"DevStartManager wire battleTesterButton Button.onClick DevStartManager.BattleTesterButton",
+			"DevStartManager wire frameRateCounterButton Button.onClick DevStartManager.ButtonFrameRateCounter",
+			"DevStartManager wire nukeCacheButton Button.onClick DevStartManager.NukeCache",
+		} },
+		{ "scene_village", new[]
+		{
+			"VillageManager wire m_ButtonMap Button.onClick VillageManager.ButtonMap",
+			"VillageManager wire m_ButtonGuilds Button.onClick VillageManager.ButtonGuilds",
+			"VillageManager wire m_ButtonGoals Button.onClick VillageManager.ButtonGoals",
+		} },
+		{ "scene_battle", new[]
+		{
+			"BattleUIManager wire rewardSequencePVE/m_VillageButton Button.onClick RewardSequencePVE.ButtonVillage",
+			"BattleUIManager wire rewardSequencePVE/m_WorldMapButon Button.onClick RewardSequencePVE.ButtonMap",
+			"BattleUIManager wire rewardSequencePVE/m_ReplayButton Button.onClick RewardSequencePVE.ButtonReplay",
+			"BattleUIManager wire rewardSequencePVE/m_NextButton Button.onClick RewardSequencePVE.ButtonNext",
+			"BattleUIManager wire rewardSequencePVE/SkipButton Button.onClick RewardSequencePVE.ButtonSkipRewardSequence",
+			"BattleUIManager wire defeatSequence/m_WorldMapButton Button.onClick DefeatSequence.ButtonMap",
+			"BattleUIManager wire draftDungeonPostBattle/m_NextButton Button.onClick menu_DraftDungeonPostBattle.ButtonNext",
+			"BattleUIManager wire draftDungeonPostBattle/m_VillageButton Button.onClick menu_DraftDungeonPostBattle.ButtonVillage",
+			"BattleUIManager wire draftDungeonPostRun/m_VillageButton Button.onClick menu_DraftDungeonPostRun.ButtonVillage",
+			"BattleUIManager wire draftDungeonMenu/m_CharacterPortraitOne Button.onClick menu_DraftDungeonBattleSelect.ButtonHero1",
+			"BattleUIManager wire draftDungeonMenu/m_CharacterPortraitTwo Button.onClick menu_DraftDungeonBattleSelect.ButtonHero2",
+			// The pick's animation plays when shown; a second on, it tells the menu and hides.
+			"BattleUIManager inactive draftDungeonMenu/m_SelectedAnimationSequence",
+			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_PlayOnEnable true",
+			"BattleUIManager wire draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence menu_DraftDungeonBattleSelect.SelectAnimationFinishedEvent",
+			"BattleUIManager wire draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence draftDungeonMenu/m_SelectedAnimationSequence/GameObject.SetActive false",
+			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence.0.m_Timing 1",
+			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence.1.m_Timing 1",
+			"BattleUIManager wire rewardSequencePVP/m_OkayButton Button.onClick RewardSequencePVP2.ButtonOkay",
+			// The raid's end screen: its banner shows the buttons.
+			"BattleUIManager wire rewardSequenceRaidEvent/m_BannerAnimationSequence UIAnimationSequence.m_EventSequence RewardSequenceRaidEvent.ButtonsEvent",
+			"BattleUIManager wire rewardSequenceRaidEvent/m_OkayButton Button.onClick RewardSequenceRaidEvent.ButtonOkay",
+			"BattleUIManager wire rewardSequenceRaidEvent/m_SharedButton Button.onClick RewardSequenceRaidEvent.ButtonShare",
+			// The end screen's sequences: the spawn writes the new values, the despawn leaves.
+			"BattleUIManager wire rewardSequencePVP/m_VictorySpawnSequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictoryDespawnSequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictorySpawn1Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictoryDespawn1Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictorySpawn2Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictoryDespawn2Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictorySpawn3Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_VictoryDespawn3Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatSpawnSequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatDespawnSequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatSpawn1Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatDespawn1Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatSpawn2Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatDespawn2Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatSpawn3Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.UpdateValuesEvent",
+			"BattleUIManager wire rewardSequencePVP/m_DefeatDespawn3Sequence UIAnimationSequence.m_EventSequence RewardSequencePVP2.SequenceEndEvent",
+		} },
+	};
+
 	public static void Register()
 	{
 		foreach (KeyValuePair<string, string[]> scene in s_Roots)
@@ -70,6 +133,14 @@ public static class Scenes
 
 	static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
+		if (s_Content.TryGetValue(scene.name, out string[] content))
+		{
+			foreach (string line in content)
+			{
+				string[] rootLine = line.Split(' ', 2);
+				PrefabContent.Apply(GameObject.Find(rootLine[0]), rootLine[1]);
+			}
+		}
 		if (scene.name == "StartScene")
 		{
 			FillStartScenePrefabs();
