@@ -190,10 +190,19 @@ public partial class LocalUser
 	}
 
 	/// <summary>
-	/// Takes the challenge progress of an answer's eventProgress, event by event.
+	/// Takes the challenge progress of an answer's eventProgress, event by event, and gives each
+	/// running invasion its progress.
 	/// </summary>
 	public void SetEventProgress(EventProgress eventProgress)
 	{
+		foreach (InvasionEventProgress progress in (eventProgress == null ? null : eventProgress.invasionEventProgress) ?? new List<InvasionEventProgress>())
+		{
+			InvasionEvent invasion = GSSchedule.GetSchedulableByItem<InvasionEvent>(progress.event_id);
+			if (invasion != null)
+			{
+				invasion.SetProgress(progress);
+			}
+		}
 		if (eventProgress == null || eventProgress.challengeEventProgress == null)
 		{
 			return;

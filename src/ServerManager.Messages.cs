@@ -328,6 +328,7 @@ public partial class ServerManager
 			defeatedClassIDs = ClassIDs(defeatedEnemies),
 			wave,
 			bossDamage,
+			eventID = BattleInitData.eventID,
 		}, callback);
 	}
 

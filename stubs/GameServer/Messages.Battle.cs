@@ -8,7 +8,10 @@
 //                (minCurrency..maxCurrency of currencyType), user exp, unit exp to each unit sent
 //                (minExp..maxExp each), the hero piece roll (heroPieceCraftingID, heroPieceDropPct) and
 //                the loot rolls (craftingID2, craftingID3); the first win also its win key and first-win
-//                item. A loss grants nothing (the stamina stays spent).
+//                item. A loss grants nothing (the stamina stays spent). The running events count a win
+//                (Messages.Events.cs): the XP event's multiplier, the invasion's, the challenge's (the
+//                battle's eventID) and the progression events' progress; a raid's battle (its eventID)
+//                pays its damage to the raid instead.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -79,7 +82,10 @@ public partial class Messages
 
 		JObject answer = Ok();
 		answer["battleID"] = battleID;
+		string eventID = (string)data["eventID"];
+		if (eventID != null && m_Data.Row("GSRaidEvent", eventID) != null) return RaidBattleOver(user, eventID, data, answer);
 		if (!((bool?)data["win"] ?? false)) return answer;
+		float xpMultiplier = BattleXpMultiplier(user);
 
 		JObject reward = battle["reward"] as JObject ?? new JObject();
 		JArray keysAdded = new JArray();
@@ -109,7 +115,7 @@ public partial class Messages
 		foreach (int unitID in unitIDs)
 		{
 			JObject unit = user.units[unitID];
-			unit["exp"] = (int)unit["exp"] + Roll((int?)reward["minExp"] ?? 0, (int?)reward["maxExp"] ?? 0);
+			unit["exp"] = (int)unit["exp"] + (int)(Roll((int?)reward["minExp"] ?? 0, (int?)reward["maxExp"] ?? 0) * xpMultiplier);
 			unitExp.Add(new JObject { ["unitID"] = unitID, ["exp"] = unit["exp"] });
 		}
 
@@ -119,6 +125,7 @@ public partial class Messages
 		}
 		RollLoot(items, (int?)reward["craftingID2"] ?? 0);
 		RollLoot(items, (int?)reward["craftingID3"] ?? 0);
+		List<string> tokenEvents = ProgressionTokens(user, battle, unitIDs, data["defeatedClassIDs"]?.ToObject<int[]>() ?? new int[0], items);
 		JArray itemsAdded = new JArray();
 		foreach (KeyValuePair<int, int> item in items)
 		{
@@ -132,6 +139,11 @@ public partial class Messages
 		answer["curAdded"] = curAdded;
 		answer["userExpAdded"] = new JArray(userExp);
 		answer["unitExp"] = unitExp;
+		answer["allProgressionEventProgress"] = new JObject(tokenEvents.Select(id => new JProperty(id, ProgressionProgress(user, id))));
+		if (xpMultiplier != 1f) answer["xpMultipliersApplied"] = new JObject(unitIDs.Select(id => new JProperty(id.ToString(), xpMultiplier)));
+		JObject eventProgress = new JObject { ["invasionEventProgress"] = InvasionProgress(user, battleID) };
+		ChallengeBattleWon(user, eventID, battleID, eventProgress);
+		answer["eventProgress"] = eventProgress;
 		return answer;
 	}
 

@@ -1,6 +1,7 @@
 // Part of the game server stand-in: the timed events. The schedule is the game's GSSchedule table
-// (src/Resources/json/GSSchedule.json, one event of each kind running), sent with the login answer
-// as eventData.schedule; each answer below is computed from the request, the user and the event
+// (src/Resources/json/GSSchedule.json, one event of each kind running), on the stand-in's clock
+// (Scheduled: a running event began an hour before the server, MoveEventClock moves them all on), sent
+// with the login answer as eventData.schedule; each answer below is computed from the request, the user and the event
 // tables (GSProgressionEvent/Goal, GSRaidEvent, GSRaidEventBoostTier, GSLeaderboardEvent(Reward),
 // GSChallengeEventBattle, GSPersonalEvent, GSNews, GSItem).
 //   progression  personal progress: an "item" event counts the user's items of its progressionId,
@@ -10,7 +11,7 @@
 //                shared one by a guild's member of a day or more); its reward item is added.
 //   raid         the user's team (UpdateRaidEventTeam), the boost (UseRaidEventBoostItem: one boost
 //                item spent, the level raised by the item's val0 up to the last tier) and the
-//                damage a raid battle reports (TeamShareRaid: one raid ticket spent), which is the
+//                boss damage of a raid battle's end (battleOver: one raid ticket spent), which is the
 //                linked progression event's progress and the linked leaderboard's points.
 //   leaderboard  points: the linked progression event's personal progress; a guild's, its members'
 //                sum; ranks among all players and guilds; a rank's reward is collected once, after
@@ -46,6 +47,7 @@ public partial class Messages
 		public Dictionary<string, HashSet<string>> challengeCompleted = new Dictionary<string, HashSet<string>>();
 		public Dictionary<string, HashSet<string>> challengeCollected = new Dictionary<string, HashSet<string>>();
 		public HashSet<string> newsRead = new HashSet<string>();
+		public HashSet<string> invasionPhasesDone = new HashSet<string>();
 	}
 
 	// ---- the login answer's session data ----
@@ -57,7 +59,7 @@ public partial class Messages
 		JObject schedule = new JObject();
 		foreach (JObject row in m_Data.Table("GSSchedule").OfType<JObject>())
 		{
-			schedule[(string)row["id"]] = row.DeepClone();
+			schedule[(string)row["id"]] = Scheduled(row);
 		}
 		answer["eventData"] = new JObject { ["schedule"] = schedule };
 		answer["raidEventData"] = new JObject(RunningRaids().Select(raid => new JProperty(raid, RaidEventData(user, raid, true, true))));
@@ -72,6 +74,38 @@ public partial class Messages
 	}
 
 	// ---- the schedule ----
+
+	// How far the events' calendar runs ahead of the clock, in seconds (moves the events into their next
+	// phase; the client reads the schedule at its next login); kept across server starts, as the arena's
+	// PvpClockOffset, so whoever moves it puts it back.
+	public static long EventClockOffset;
+
+	// The host's way to move it: call Messages.MoveEventClock <seconds>.
+	public static void MoveEventClock(long seconds)
+	{
+		EventClockOffset += seconds;
+	}
+
+	// How long an event running at the server's start lasts.
+	private const int EVENT_DAYS = 7;
+	private readonly long m_EventsStart = Now();
+
+	// A GSSchedule row on the stand-in's clock: one whose dates hold the server's start began an hour
+	// before it and runs EVENT_DAYS days, another keeps its dates; both move back by the event clock's offset.
+	private JObject Scheduled(JObject row)
+	{
+		JObject mine = (JObject)row.DeepClone();
+		DateTime started = DateTimeOffset.FromUnixTimeSeconds(m_EventsStart).UtcDateTime;
+		DateTime start = Date(row["start"]), end = Date(row["end"]);
+		if (start <= started && started < end)
+		{
+			start = started.AddHours(-1);
+			end = start.AddDays(EVENT_DAYS);
+		}
+		mine["start"] = start.AddSeconds(-EventClockOffset);
+		mine["end"] = end.AddSeconds(-EventClockOffset);
+		return mine;
+	}
 
 	private static DateTime Date(JToken value)
 	{
@@ -88,7 +122,7 @@ public partial class Messages
 	{
 		DateTime now = UtcNow();
 		DateTime start = Date(row["start"]), end = Date(row["end"]);
-		if (now < start.AddHours((double?)row["prePhaseHours"] ?? 0)) return null;
+		if (now < start.AddHours(-((double?)row["prePhaseHours"] ?? 0))) return null;
 		if (now < start) return "pre";
 		if (now < end) return "main";
 		if (now < end.AddHours((double?)row["postPhaseHours"] ?? 0)) return "post";
@@ -97,7 +131,7 @@ public partial class Messages
 
 	private IEnumerable<JObject> ScheduleRows(string eventType)
 	{
-		return m_Data.Table("GSSchedule").OfType<JObject>().Where(row => (string)row["event_type"] == eventType);
+		return m_Data.Table("GSSchedule").OfType<JObject>().Where(row => (string)row["event_type"] == eventType).Select(Scheduled);
 	}
 
 	private JObject ScheduleOf(string eventType, string itemID)
@@ -605,17 +639,133 @@ public partial class Messages
 		return answer;
 	}
 
-	// A raid battle's report: the damage dealt to the running raid's titan, with the team of
-	// teamUserName. It spends one ticket (the linked progression event's dailyActionItemID) and adds
-	// the damage to that event's progress (and so to the linked leaderboard's points).
+	// A raid battle's damage shared with the guild (the raid's end screen): the raid's data; the battle's
+	// end (battleOver) spent its ticket and counted its damage.
 	private JObject Msg_TeamShareRaid(User user, JObject data)
 	{
 		string raidID = ScheduleRows("RaidEvent").Where(row => Phase(row) == "main").Select(row => (string)row["scheduleItemID"]).FirstOrDefault();
-		if (raidID == null) return Error(EVENT_NOT_RUNNING, "no raid is running");
-		int damage = (int)data["damage"];
-		if (damage < 0) return Error(BAD_REQUEST, "negative damage");
+		return raidID == null ? Error(EVENT_NOT_RUNNING, "no raid is running") : RaidAnswer(user, raidID, false, false);
+	}
+
+	// ---- a battle's events (battleOver) ----
+
+	// The running XP event's BattleXP: its main phase, a period of its GSExpEventPeriod running (seconds
+	// from its start) and the user's level in the schedule row's range; 1 without one.
+	private float BattleXpMultiplier(User user)
+	{
+		foreach (JObject row in ScheduleRows("ExpEvent").Where(r => Phase(r) == "main"))
+		{
+			JObject xp = m_Data.Row("GSExpEvent", (string)row["scheduleItemID"]);
+			double since = (UtcNow() - Date(row["start"])).TotalSeconds;
+			if (xp != null && user.level >= (int)row["minPlayerLevel"] && user.level <= (int)row["maxPlayerLevel"] && m_Data.Table("GSExpEventPeriod").OfType<JObject>()
+				.Any(p => (string)p["periodID"] == (string)xp["periodID"] && (double)p["timeOn"] < since && since < (double)p["timeOff"]))
+				return (float)xp["BattleXP"];
+		}
+		return 1f;
+	}
+
+	// The running invasions' progress after a battle won: the phase running (GSInvasionEventPhase, hours
+	// from the schedule's start) is completed by its battle, once; another battle of
+	// its zone tells the player he is close, or at another difficulty which way to go; the phase's note
+	// comes with its note_chance.
+	private JArray InvasionProgress(User user, int battleID)
+	{
+		JArray list = new JArray();
+		foreach (JObject row in ScheduleRows("InvasionEvent").Where(r => Phase(r) == "main"))
+		{
+			string id = (string)row["scheduleItemID"];
+			double hours = (UtcNow() - Date(row["start"])).TotalHours;
+			JObject phase = m_Data.Table("GSInvasionEventPhase").OfType<JObject>().FirstOrDefault(p =>
+				(string)p["invasion_event_id"] == id && (double)p["start_hour"] <= hours && hours <= (double)p["end_hour"]);
+			JObject target = phase == null ? null : Battle((int)phase["battle_id"]);
+			if (target == null) continue;
+			JObject fought = Battle(battleID);
+			bool done = user.invasionPhasesDone.Contains(id + "/" + phase["id"]);
+			bool found = battleID == (int)target["ID"] && !done;
+			bool zone = (int)fought["zoneID"] == (int)target["zoneID"] && battleID != (int)target["ID"];
+			if (found) user.invasionPhasesDone.Add(id + "/" + phase["id"]);
+			list.Add(new JObject
+			{
+				["event_id"] = id,
+				["last_completed_phase_id"] = done ? (string)phase["id"] : "",
+				["notes"] = new JArray(m_Random.NextDouble() < (double)phase["note_chance"] ? new[] { (string)phase["note_id"] } : new string[0]),
+				["difficulty"] = (int)target["difficulty"],
+								["same_zone"] = zone && (int)fought["difficulty"] == (int)target["difficulty"],
+				["to_easy"] = zone && (int)fought["difficulty"] > (int)target["difficulty"],
+				["to_hard"] = zone && (int)fought["difficulty"] < (int)target["difficulty"],
+				["phase_completed"] = found,
+			});
+		}
+		return list;
+	}
+
+	// The challenge's next checkpoint (GSChallengeEventBattle by battleIndex) won in its main phase is
+	// recorded; the answer's eventProgress holds the challenges' progress.
+	private void ChallengeBattleWon(User user, string eventID, int battleID, JObject eventProgress)
+	{
+		JObject row = ScheduleOf("ChallengeEvent", eventID);
+		if (row == null) return;
+		if (!user.challengeCompleted.TryGetValue(eventID, out HashSet<string> done)) user.challengeCompleted[eventID] = done = new HashSet<string>();
+		JObject next = m_Data.Table("GSChallengeEventBattle").OfType<JObject>().Where(b => (string)b["challengeEventID"] == eventID && !done.Contains((string)b["id"]))
+			.OrderBy(b => (int)b["battleIndex"]).FirstOrDefault();
+		if (Phase(row) == "main" && next != null && (int)next["battleID"] == battleID) done.Add((string)next["id"]);
+		eventProgress["challengeEventProgress"] = ChallengeProgressList(user);
+	}
+
+	// The running progression events' tokens (of their item kind) for a battle won: the battle's stamina
+	// cost, by the event's GSEventPointRules: a flat rule (HasHero, HasAffinity, HasRarity, HasRace) counts
+	// its value once when the team holds such a hero, a kill rule its value for each enemy killed of its
+	// kind (EnemiesKilled: each over its variable); the rule's operation applies it to the multiplier (1).
+	// Answers the events' ids.
+	private List<string> ProgressionTokens(User user, JObject battle, int[] unitIDs, int[] killed, Dictionary<int, int> items)
+	{
+		List<string> earning = new List<string>();
+		JObject[] team = unitIDs.Select(id => m_Data.Character((int)user.units[id]["classID"])).Where(c => c != null).ToArray();
+		JObject[] enemies = killed.Select(id => m_Data.Character(id)).Where(c => c != null).ToArray();
+		foreach (JObject row in ScheduleRows("ProgressionEvent").Where(r => Phase(r) == "main"))
+		{
+			JObject e = m_Data.Row("GSProgressionEvent", (string)row["scheduleItemID"]);
+			if (e == null || (string)e["progressionType"] != "item") continue;
+			double multiplier = 1;
+			foreach (JObject rule in m_Data.Table("GSEventPointRules").OfType<JObject>().Where(r => (string)r["event_id"] == (string)e["id"]))
+			{
+				int variable = (int?)rule["variable"] ?? 0;
+				string str = (string)rule["strVar"];
+				Func<JObject, bool> matches = (string)rule["rule"] switch
+				{
+					"HasHero" => c => (int)c["classID"] == variable,
+					"HasAffinity" or "AffinityKilled" => c => (string)c["affinity"] == str,
+					"HasRarity" or "RarityKilled" => c => (int)c["rarity"] == variable,
+					"HasRace" or "RaceKilled" => c => (string)c["race"] == str,
+					_ => null,
+				};
+				string ruleName = (string)rule["rule"];
+				double count = ruleName == "EnemiesKilled" ? Math.Max(0, enemies.Length - variable) : matches == null ? 0
+					: ruleName.StartsWith("Has") ? (team.Any(matches) ? 1 : 0) : enemies.Count(matches);
+				if (count == 0) continue;
+				double value = count * (double)rule["value"];
+				switch ((string)rule["operation"])
+				{
+					case "add": multiplier += value; break;
+					case "subtract": multiplier -= value; break;
+					case "divide": multiplier /= value; break;
+					default: multiplier *= value; break;
+				}
+			}
+			AddLoot(items, (int)e["progressionId"], (int)Math.Round(((int?)battle["staminaCost"] ?? 0) * multiplier));
+			earning.Add((string)e["id"]);
+		}
+		return earning;
+	}
+
+	// A raid battle's end (always a win): one raid ticket (the linked progression event's
+	// dailyActionItemID) spent, a daily action counted, the boss damage sent added to the event's
+	// progress (and the linked leaderboard's points); no story rewards.
+	private JObject RaidBattleOver(User user, string raidID, JObject data, JObject answer)
+	{
 		string progression = Linked(ScheduleOf("RaidEvent", raidID), "ProgressionEvent");
 		if (progression == null) return Error(UNKNOWN_ID, "raid " + raidID + " has no progression event");
+		int damage = Math.Max(0, (int?)data["bossDamage"] ?? 0);
 		int ticket = (int?)m_Data.Row("GSProgressionEvent", progression)["dailyActionItemID"] ?? 0;
 		JArray removed = new JArray();
 		if (ticket > 0)
@@ -624,8 +774,9 @@ public partial class Messages
 			user.items[ticket] = held - 1;
 			removed.Add(new JObject { ["itemID"] = ticket, ["quantity"] = 1 });
 		}
+		user.dailyActionsUsed[progression] = DailyActionsUsed(user, progression) + 1;
 		user.reportedProgress[progression] = (user.reportedProgress.TryGetValue(progression, out int p) ? p : 0) + damage;
-		JObject answer = RaidAnswer(user, raidID, false, false);
+		answer.Merge(RaidAnswer(user, raidID, false, false));
 		answer["removedItems"] = removed;
 		answer["progressionEventProgress"] = ProgressionProgress(user, progression);
 		return answer;

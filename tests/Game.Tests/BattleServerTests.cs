@@ -78,7 +78,9 @@ public class BattleServerTests
 		Assert.Equal(team, won["unitExp"].Select(u => (int)u["unitID"]));
 		foreach (JToken unit in won["unitExp"])
 		{
-			Assert.InRange((int)unit["exp"], (int)reward["minExp"], (int)reward["maxExp"]);
+			// The running XP event multiplies it (Messages.Events.cs).
+			double multiplier = (double?)won["xpMultipliersApplied"]?[unit["unitID"].ToString()] ?? 1;
+			Assert.InRange((int)unit["exp"], (int)((int)reward["minExp"] * multiplier), (int)((int)reward["maxExp"] * multiplier));
 		}
 
 		// Won again: coins and experience again, but no second win key or first-win item.

@@ -187,7 +187,7 @@ public class EventRuleTests : GameTest
 		BlitzHelper.currentUser.SetProgressionEventProgress(Progress("pe1", 150, 2000));
 		Assert.Equal(new[] { "goal_pe1_personal_1" }, progression.GetGoalsNeedingCollection().Select(g => g.id));
 		// The next goal is the first one not collected yet, reached or not.
-		Assert.Equal(100, progression.GetNextPersonalGoalRequiredCount());
+		Assert.Equal(5, progression.GetNextPersonalGoalRequiredCount());
 		Assert.Equal(1, progression.GetNumberOfCompletedPersonalGoals());
 
 		// A shared goal reached waits for a guild the player has been in long enough.

@@ -31,6 +31,7 @@ public class EventTests : GameTest
 		LoginManager.Reset();
 		Settings.serverAddress = string.Empty;
 		DBTimeHelper.SetLoginTime(0);
+		Messages.EventClockOffset = 0;
 	}
 
 	// The bundles the start's first downloads load (StartSceneManager.DoInitialDownloads): the data
@@ -76,6 +77,26 @@ public class EventTests : GameTest
 		return VillageManager.Instance;
 	}
 
+	// A battle of the tables fought as the game reports it: started with the player's heroes, then its
+	// end sent with the battle's event (BattleInitData.eventID).
+	static ServerObj_Response Fight(int battleID, string eventID = null, int bossDamage = 0)
+	{
+		Assert.True(Answer(cb => ServerManager.Instance.SendMSG_battleStart(battleID, BlitzHelper.currentUser.units.Keys.ToList(), cb)).success);
+		BattleInitData.SetBattleID(battleID);
+		BattleInitData.eventID = eventID;
+		ServerObj_Response over = Answer(cb => ServerManager.Instance.SendMSG_battleOver(true, new FriendshipObj[0], null, null, 1, cb, bossDamage));
+		Assert.True(over.success, over.error);
+		return over;
+	}
+
+	// An event's menu, opened by its tracker badge.
+	static T OpenMenu<T>(string badge) where T : GameMenu
+	{
+		Commands.Click(badge);
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<T>() != null, 100), "no " + typeof(T).Name);
+		return VillageManager.TryGetMenu<T>();
+	}
+
 	static string[] Badges(VillageManager village)
 	{
 		Transform row = village.m_TrackingBadgeList.transform.Find("m_TrackingBadgeParent");
@@ -106,14 +127,86 @@ public class EventTests : GameTest
 	}
 
 	[Fact]
+	public void TheXPEventMultipliesABattlesHeroExperience()
+	{
+		EnterVillage();
+		OpenMenu<Menu_EventXP>("Badge_xp1");
+		ExpEvent xp = ExpEvent.currentEvent;
+		Assert.NotNull(xp.CurrentlyRunningPeriod());
+
+		ServerObj_Response over = Fight(101);
+		Assert.Equal(BlitzHelper.currentUser.units.Keys.OrderBy(id => id), over.xpMultipliersApplied.Keys.OrderBy(id => id));
+		Assert.All(over.xpMultipliersApplied.Values, multiplier => Assert.Equal(xp.BattleXP, multiplier));
+		// Forest 1's 20 to 40 experience a hero, doubled.
+		Assert.All(over.unitExp, hero => Assert.InRange(hero.exp, 40, 80));
+	}
+
+	[Fact]
+	public void AnInvasionsPhaseIsHintedInItsZoneAndCompletedByItsBattle()
+	{
+		EnterVillage();
+		OpenMenu<menu_EventInvasion>("Badge_inv1");
+		InvasionEvent invasion = InvasionEvent.currentEvent;
+		GSInvasionEventPhase phase = GSInvasionEventPhase.GetCurrentPhase(invasion);
+		Assert.Equal(101, phase.battle_id);
+
+		// Forest 2 lies in the invader's zone: the close note, the phase still running.
+		ServerManager.Instance.SendMSG_addKey(1101, true);
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.keys.ContainsKey(1101), 100));
+		InvasionEventProgress close = Fight(102).eventProgress.invasionEventProgress.Single();
+		Assert.True(close.same_zone);
+		Assert.False(invasion.IsCurrentPhaseComplete(phase));
+
+		Assert.True(Fight(101).eventProgress.invasionEventProgress.Single().phase_completed);
+		Assert.True(invasion.IsCurrentPhaseComplete(phase));
+		Assert.True(Fight(101).eventProgress.invasionEventProgress.Single().phase_previously_completed);
+	}
+
+	[Fact]
+	public void AChallengesCheckpointIsWonByItsBattleThenCollected()
+	{
+		EnterVillage();
+		OpenMenu<menu_EventChallenge>("Badge_ch1");
+		ChallengeEvent challenge = ChallengeEvent.currentEvents.Single();
+		GSChallengeEventBattle first = challenge.GetBattles()[0];
+
+		// Its second checkpoint's battle fought first counts for nothing; the first's is recorded.
+		ServerManager.Instance.SendMSG_addKey(1101, true);
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.keys.ContainsKey(1101), 100));
+		Fight(challenge.GetBattles()[1].battleID, challenge.id);
+		Assert.False(BlitzHelper.currentUser.GetChallengeEventProgress(challenge.id).IsCompleted(first.id));
+		Fight(first.battleID, challenge.id);
+		Assert.True(BlitzHelper.currentUser.GetChallengeEventProgress(challenge.id).IsCompleted(first.id));
+
+		ServerObj_Response collected = Answer(cb => ServerManager.Instance.SendMSG_eventCollectChallengeEventBattleRewards(first.id, cb));
+		Assert.True(collected.success, collected.error);
+		Assert.True(BlitzHelper.currentUser.GetChallengeEventProgress(challenge.id).IsCollected(first.id));
+	}
+
+	[Fact]
+	public void AWonBattleEarnsTheProgressionEventsTokensByItsRules()
+	{
+		ReachLevel(3);
+		EnterVillage();
+		OpenMenu<menu_EventProgression>("Badge_pe1");
+		ProgressionEvent progression = ProgressionEvent.currentEvent;
+
+		// Forest 1's 5 stamina, times 1.5 for Nat (183) in the team; its two grubs are not over the kill rule's 2.
+		Fight(101);
+		Assert.Equal(8, BlitzHelper.currentUser.items[progression.progressionId]);
+		Assert.Equal(8, progression.personalProgress);
+		GSProgressionEventGoal goal = progression.GetGoalsNeedingCollection().Single();
+		Assert.True(Answer(cb => ServerManager.Instance.SendMSG_eventCollectProgressionReward(progression.id, goal.id, cb)).success);
+	}
+
+	[Fact]
 	public void AProgressionRewardIsRefusedBeforeItsGoalAndCollectedOnce()
 	{
 		ReachLevel(3);
 		VillageManager village = EnterVillage();
 		Assert.Equal(new[] { "Badge_news1", "Badge_pe1", "Badge_raid1" }, Badges(village));
 
-		Commands.Click("Badge_pe1");
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_EventProgression>() != null, 100));
+		OpenMenu<menu_EventProgression>("Badge_pe1");
 		ProgressionEvent progression = ProgressionEvent.currentEvent;
 		Assert.Equal("pe1", progression.id);
 		GSProgressionEventGoal goal = progression.GetNextPersonalGoalByProgress(progression.personalProgress);
@@ -154,8 +247,7 @@ public class EventTests : GameTest
 		PlayerLoop.RunFrames(10);
 
 		// The raid's action opens its hero picker; two heroes tapped in, the fight starts the phase's battle.
-		Commands.Click("Badge_raid1");
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_EventRaid>() != null, 100));
+		OpenMenu<menu_EventRaid>("Badge_raid1");
 		Commands.Click("m_ActionButton");
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<Menu_EventRaidHeroPicker>() != null, 100), "no hero picker");
 		foreach (Character hero in BlitzHelper.currentUser.units.Values.Take(2))
@@ -174,8 +266,7 @@ public class EventTests : GameTest
 	{
 		ReachLevel(3);
 		VillageManager village = EnterVillage();
-		Commands.Click("Badge_raid1");
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_EventRaid>() != null, 100));
+		OpenMenu<menu_EventRaid>("Badge_raid1");
 		RaidEvent raid = RaidEvent.currentEvent;
 		RaidEventManager raids = Singleton<RaidEventManager>.Instance;
 		Assert.Equal(0, raids.GetCachedBoost(raid.id).GetCurrentLevel());
@@ -198,14 +289,24 @@ public class EventTests : GameTest
 		Assert.Equal(Messages.NOT_ENOUGH_ITEMS, Answer(cb => ServerManager.Instance.SendMSG_UseRaidEventBoostItem(raid.id, 28001, cb)).errorCode);
 		Assert.Equal(potions, raids.GetCachedBoost(raid.id).GetCurrentLevel());
 
-		// The battle's damage reported: the raid's progress and the player's rank follow, a ticket is spent.
+		// The raid battle's end: its boss damage is the raid's progress and the player's rank, a ticket is
+		// spent, and no story reward comes.
 		int tickets = BlitzHelper.currentUser.items[raid.DailyActionItemID];
-		ServerObj_Response report = Answer(cb => ServerManager.Instance.SendMsg_TeamShareRaid(1200, BlitzHelper.currentUser.GetUsername(), new BattleCharacter[0], cb));
-		Assert.True(report.success, report.error);
+		ServerObj_Response report = Fight(raid.GetCurrentPhase().BattleID, raid.id, 1200);
+		Assert.Null(report.itemsAdded);
 		Assert.Equal(1200, raid.GetCurrentProgress());
 		Assert.Equal(tickets - 1, raid.DailyActionsRemaining);
 		Assert.Equal(1, raids.GetCachedEventData(raid.id).PersonalRank);
 		Assert.Equal("raid1_0", raid.GetCurrentPhase().id);
+
+		// The events' clock a week on, the next login: the raid's leaderboard is over and pays its first rank.
+		Messages.MoveEventClock(7 * 86400);
+		LoginManager.Reset();
+		LoginTests.LoginScene();
+		Assert.Equal(ScheduleState.PostPhase, GSSchedule.GetSchedulableByItem<LeaderboardEvent>("lb_raid1").schedule.state);
+		ServerObj_Response reward = Answer(cb => ServerManager.Instance.SendMSG_CollectPersonalLeaderboardReward("lb_raid1", cb));
+		Assert.True(reward.success, reward.error);
+		Assert.Equal(1, BlitzHelper.currentUser.items[2002]);
 	}
 
 	[Fact]
