@@ -188,7 +188,7 @@ public class EventTests : GameTest
 	{
 		ReachLevel(3);
 		EnterVillage();
-		OpenMenu<menu_EventProgression>("Badge_pe1");
+		menu_EventProgression menu = OpenMenu<menu_EventProgression>("Badge_pe1");
 		ProgressionEvent progression = ProgressionEvent.currentEvent;
 
 		// Forest 1's 5 stamina, times 1.5 for Nat (183) in the team; its two grubs are not over the kill rule's 2.
@@ -196,6 +196,12 @@ public class EventTests : GameTest
 		Assert.Equal(8, BlitzHelper.currentUser.items[progression.progressionId]);
 		Assert.Equal(8, progression.personalProgress);
 		GSProgressionEventGoal goal = progression.GetGoalsNeedingCollection().Single();
+		// The menu opened again shows the reached goal's tooltip, placed in the menu's canvas.
+		menu.CloseMenu();
+		PlayerLoop.RunFrames(30);
+		menu = OpenMenu<menu_EventProgression>("Badge_pe1");
+		PlayerLoop.RunFrames(5);
+		Assert.True(menu.GetComponentInChildren<EventProgressionTootip>(true).gameObject.activeSelf);
 		Assert.True(Answer(cb => ServerManager.Instance.SendMSG_eventCollectProgressionReward(progression.id, goal.id, cb)).success);
 	}
 
@@ -238,6 +244,14 @@ public class EventTests : GameTest
 	{
 		ReachLevel(3);
 		VillageManager village = EnterVillage();
+		// Without a guild the raid's menu shows its guild panel (its rage meter, under the main phase's
+		// panel, stays hidden).
+		menu_EventRaid menu = OpenMenu<menu_EventRaid>("Badge_raid1");
+		PlayerLoop.RunFrames(400);
+		Assert.True(menu.transform.Find("m_NoGuildPhase").gameObject.activeSelf);
+		Assert.False(menu.GetComponentInChildren<EventRaidRageBoostMeter>(true).gameObject.activeInHierarchy);
+		menu.CloseMenu();
+		PlayerLoop.RunFrames(30);
 		Commands.Call("VillageManager.ButtonGuilds");
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_GuildHub>() != null, 100));
 		Commands.Type("m_NameInput", "Raiders");
@@ -246,8 +260,11 @@ public class EventTests : GameTest
 		village.CloseAllMenus();
 		PlayerLoop.RunFrames(10);
 
-		// The raid's action opens its hero picker; two heroes tapped in, the fight starts the phase's battle.
-		OpenMenu<menu_EventRaid>("Badge_raid1");
+		// In the guild its main phase shows; the action opens its hero picker; two heroes tapped in, the
+		// fight starts the phase's battle.
+		menu = OpenMenu<menu_EventRaid>("Badge_raid1");
+		Assert.False(menu.transform.Find("m_NoGuildPhase").gameObject.activeSelf);
+		Assert.True(menu.transform.Find("m_MainPhase").gameObject.activeSelf);
 		Commands.Click("m_ActionButton");
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<Menu_EventRaidHeroPicker>() != null, 100), "no hero picker");
 		foreach (Character hero in BlitzHelper.currentUser.units.Values.Take(2))
