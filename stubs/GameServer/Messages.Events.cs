@@ -353,10 +353,14 @@ public partial class Messages
 		};
 	}
 
+	// The ranking of a leaderboard event, or of the one linked to the event asked for (an event's menu
+	// asks by its own id).
 	private JObject Msg_GetLeaderboardRanking(User user, JObject data)
 	{
 		string id = (string)data["scheduleItemID"];
-		if (m_Data.Row("GSLeaderboardEvent", id) == null) return Error(UNKNOWN_ID, "no leaderboard event " + id);
+		JObject row = m_Data.Table("GSSchedule").OfType<JObject>().FirstOrDefault(r => (string)r["scheduleItemID"] == id);
+		if (m_Data.Row("GSLeaderboardEvent", id) == null) id = Linked(row, "LeaderboardEvent");
+		if (id == null) return Error(UNKNOWN_ID, "no leaderboard event " + data["scheduleItemID"]);
 		JObject answer = Ok();
 		answer["userRanking"] = Ranking(user, id);
 		answer["guildRanking"] = GuildRanking(user, id);

@@ -150,11 +150,10 @@ public class EventTests : GameTest
 		GSInvasionEventPhase phase = GSInvasionEventPhase.GetCurrentPhase(invasion);
 		Assert.Equal(101, phase.battle_id);
 
-		// Forest 2 lies in the invader's zone: the close note, the phase still running.
+		// Forest 2 lies in the invader's zone: the close note, the phase still running; Forest 1 is its battle.
 		ServerManager.Instance.SendMSG_addKey(1101, true);
 		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.keys.ContainsKey(1101), 100));
-		InvasionEventProgress close = Fight(102).eventProgress.invasionEventProgress.Single();
-		Assert.True(close.same_zone);
+		Assert.True(Fight(102).eventProgress.invasionEventProgress.Single().same_zone);
 		Assert.False(invasion.IsCurrentPhaseComplete(phase));
 
 		Assert.True(Fight(101).eventProgress.invasionEventProgress.Single().phase_completed);
@@ -321,9 +320,13 @@ public class EventTests : GameTest
 		LoginManager.Reset();
 		LoginTests.LoginScene();
 		Assert.Equal(ScheduleState.PostPhase, GSSchedule.GetSchedulableByItem<LeaderboardEvent>("lb_raid1").schedule.state);
-		ServerObj_Response reward = Answer(cb => ServerManager.Instance.SendMSG_CollectPersonalLeaderboardReward("lb_raid1", cb));
-		Assert.True(reward.success, reward.error);
-		Assert.Equal(1, BlitzHelper.currentUser.items[2002]);
+		EnterVillage();
+		menu_EventRaid ended = OpenMenu<menu_EventRaid>("Badge_raid1");
+		Assert.False(ended.GetComponentInChildren<EventRaidRageBoostMeter>(true).gameObject.activeInHierarchy);
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<Menu_LeaderboardEventRewards>() != null, 100), "no leaderboard rewards");
+		Commands.Click("m_CollectRewardsButton");
+		Commands.Call("Menu_LeaderboardEventRewards.OnChestDespawned");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.items.ContainsKey(2002), 100), "no reward");
 	}
 
 	[Fact]
