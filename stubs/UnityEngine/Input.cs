@@ -1,5 +1,6 @@
 // Stand-in for Unity's Input and KeyCode: there is no pointer or keyboard; taps reach the game through the host's
-// `click`/`call` lines instead, so every button and key reads as up and the pointer sits at (0, 0).
+// `click`/`call` lines instead, so every button and key reads as up and the pointer sits at (0, 0), but for a tap
+// on the screen (`call UnityEngine.Input.Tap`), which reads as the left button pressed in the next frame.
 namespace UnityEngine
 {
     public static class Input
@@ -11,7 +12,15 @@ namespace UnityEngine
         public static bool anyKeyDown => false;
 
         public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonDown(int button) => button == 0 && Time.frameCount == s_TapFrame;
+
+        static int s_TapFrame = -1;
+
+        public static void Tap()
+        {
+            s_TapFrame = Time.frameCount + 1;
+        }
+
         public static bool GetMouseButtonUp(int button) => false;
 
         public static bool GetKey(KeyCode key) => false;

@@ -201,7 +201,10 @@ public class EventTests : GameTest
 		menu = OpenMenu<menu_EventProgression>("Badge_pe1");
 		PlayerLoop.RunFrames(5);
 		Assert.True(menu.GetComponentInChildren<EventProgressionTootip>(true).gameObject.activeSelf);
-		Assert.True(Answer(cb => ServerManager.Instance.SendMSG_eventCollectProgressionReward(progression.id, goal.id, cb)).success);
+		// A tap on the screen claims it.
+		Input.Tap();
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.items.ContainsKey(goal.rewardItemID), 100), "not claimed");
+		Assert.True(progression.GetProgress().IsGoalCollected(goal.id));
 	}
 
 	[Fact]
