@@ -165,7 +165,7 @@ public class EventTests : GameTest
 	public void AChallengesCheckpointIsWonByItsBattleThenCollected()
 	{
 		EnterVillage();
-		OpenMenu<menu_EventChallenge>("Badge_ch1");
+		menu_EventChallenge menu = OpenMenu<menu_EventChallenge>("Badge_ch1");
 		ChallengeEvent challenge = ChallengeEvent.currentEvents.Single();
 		GSChallengeEventBattle first = challenge.GetBattles()[0];
 
@@ -177,9 +177,13 @@ public class EventTests : GameTest
 		Fight(first.battleID, challenge.id);
 		Assert.True(BlitzHelper.currentUser.GetChallengeEventProgress(challenge.id).IsCompleted(first.id));
 
-		ServerObj_Response collected = Answer(cb => ServerManager.Instance.SendMSG_eventCollectChallengeEventBattleRewards(first.id, cb));
-		Assert.True(collected.success, collected.error);
-		Assert.True(BlitzHelper.currentUser.GetChallengeEventProgress(challenge.id).IsCollected(first.id));
+		// The menu opened again shows it ready to collect; a tap on its tooltip collects it.
+		menu.CloseMenu();
+		PlayerLoop.RunFrames(30);
+		OpenMenu<menu_EventChallenge>("Badge_ch1");
+		PlayerLoop.RunFrames(120);
+		Commands.Click("behindCollectDark");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetChallengeEventProgress(challenge.id).IsCollected(first.id), 100), "not collected");
 	}
 
 	[Fact]
