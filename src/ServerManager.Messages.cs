@@ -343,6 +343,7 @@ public partial class ServerManager
 			defeatedClassIDs = ClassIDs(defeatedEnemies),
 			wave,
 			bossDamage,
+			eventID = BattleInitData.eventID,
 		}, callback);
 	}
 
