@@ -345,6 +345,9 @@ public class StartSceneManager : MonoBehaviour
 
             GameObject playerOnTutorial = Instantiate(introTutorialPrefab) as GameObject;
             introTakeOver = true;
+            // The intro loads its scene while this start goes on (GDPR, notifications, the store):
+            // kept until its end.
+            DontDestroyOnLoad(gameObject);
 
             // Debug start flags. A new user who skips the intro gets the experience for level 5,
             // plus the win keys of every battle on map 2000.
@@ -477,6 +480,7 @@ public class StartSceneManager : MonoBehaviour
                 yield return null;
             }
         }
+        Destroy(gameObject);
     }
 
     /// <summary>
