@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 /// The login scene's root. It logs in the account whose user id and password DevStartManager keeps
 /// in BlitzPlayerPrefs ("userID", "userPass"), or, when none is kept, makes a new account and keeps
 /// its id and password there. Once logged in (BlitzHelper.currentUser filled, loggedIn set) it goes
-/// back to the start scene, whose logged-in path goes on to the game. A failed login stays here.
+/// back to the start scene, whose logged-in path goes on to the game. A failed login shows a popup.
 /// </summary>
 public class LoginManager : MonoBehaviour
 {
@@ -34,6 +34,12 @@ public class LoginManager : MonoBehaviour
 		if (loggedIn)
 		{
 			SceneManager.LoadScene("StartScene");
+		}
+		else
+		{
+			// Refused: the connection popup, whose okay starts again (RestartGame: the dev start screen).
+			LoadingManager.Instance.HideBigLoad();
+			PopupManager.Instance().NewOkayPopup(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_Issue, I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_CouldNotConnect, StartSceneManager.RestartGame);
 		}
 	}
 
