@@ -19,8 +19,8 @@ public static class Program
 
 		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
 		// The game server stand-in on a free loopback port, unless the endpoints URL names a server.
-		// Its users live as long as this run, so the device's saved data (PlayerPrefs) starts empty too,
-		// unless GAME_DATA_DIR names a folder.
+		// Unless GAME_DATA_DIR names a device folder, where it keeps its users too, they live as long as
+		// this run, so the device's saved data (PlayerPrefs) starts empty too.
 		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_ENDPOINTS_URL")))
 		{
 			Environment.SetEnvironmentVariable("GAME_ENDPOINTS_URL", GameServer.Start() + "endpoints");

@@ -1,5 +1,6 @@
 // Stand-in for the game's server: a plain HTTP server on 127.0.0.1 (HttpListener) that keeps its
-// users in memory and answers the game's ServerManager (src/ServerManager.cs holds the wire form):
+// users in memory (and in the device folder GAME_DATA_DIR when one is named) and answers the game's
+// ServerManager (src/ServerManager.cs holds the wire form):
 //   POST /           one message {"msg", "userID", "password", "data"}; the answer is the JSON of a
 //                    ServerObjects.ServerObj_Response ({"success": true, ...} or
 //                    {"success": false, "errorCode": n, "error": "..."}), see Messages.cs
@@ -37,7 +38,7 @@ public static class GameServer
 			probe.Stop();
 		}
 		BaseUrl = "http://127.0.0.1:" + port + "/";
-		s_Messages = new Messages(new GameData(FindRepositoryRoot()));
+		s_Messages = new Messages(new GameData(FindRepositoryRoot()), Environment.GetEnvironmentVariable("GAME_DATA_DIR"));
 		s_Listener = new HttpListener();
 		s_Listener.Prefixes.Add(BaseUrl);
 		s_Listener.Start();
@@ -96,6 +97,7 @@ public static class GameServer
 			string body;
 			using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
 			answer = s_Messages.Handle(body).ToString(Formatting.None);
+			s_Messages.Keep();
 		}
 		else
 		{

@@ -8,8 +8,10 @@
 // Messages.Profile.cs.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 public partial class Messages
@@ -46,9 +48,29 @@ public partial class Messages
 	private readonly GameData m_Data;
 	private int m_NextUserID = 1;
 
-	public Messages(GameData data)
+	// The players' file (not the computer-run ones') in the device folder (GAME_DATA_DIR) when one is
+	// named, so that they outlive the run; the guilds are not kept. Null: in memory only.
+	private readonly string m_UsersFile;
+
+	public Messages(GameData data, string dataDir = null)
 	{
 		m_Data = data;
+		if (string.IsNullOrEmpty(dataDir)) return;
+		m_UsersFile = Path.Combine(dataDir, "server-users.json");
+		if (!File.Exists(m_UsersFile)) return;
+		foreach (User user in JsonConvert.DeserializeObject<List<User>>(File.ReadAllText(m_UsersFile)))
+		{
+			user.guildID = 0;
+			m_Users[user.id] = user;
+			m_NextUserID = Math.Max(m_NextUserID, user.id + 1);
+		}
+	}
+
+	// Writes the players' file, after each message.
+	public void Keep()
+	{
+		if (m_UsersFile == null) return;
+		lock (m_Lock) File.WriteAllText(m_UsersFile, JsonConvert.SerializeObject(m_Users.Values.Where(u => !u.computerRun && !u.pvpComputerRun)));
 	}
 
 	public JObject Handle(string body)
