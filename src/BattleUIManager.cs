@@ -570,12 +570,12 @@ public class BattleUIManager : MonoBehaviour
     {
         BattleCleanUp();
 
+        BattleInitData.lastBattleWon = playerWin;
+
         if (IntroTutorialManager.isIntroBattle)
         {
             return;
         }
-
-        BattleInitData.lastBattleWon = playerWin;
 
         // The order matters. Draft dungeon is checked before raid, raid before tournament, and
         // tournament before plain PvP, so a battle with several flags set goes to the first match.
