@@ -204,12 +204,29 @@ public partial class ServerManager
 
 	public void SendMSG_addKey(int keyID, bool unique)
 	{
-		Send("addKey", new { keyID, unique }, null);
+		SendKeys("addKey", new { keyID, unique }, new[] { keyID });
 	}
 
 	public void SendMSG_addKeys(int[] keyIDs, bool unique)
 	{
-		Send("addKeys", new { keyIDs, unique }, null);
+		SendKeys("addKeys", new { keyIDs, unique }, keyIDs);
+	}
+
+	/// <summary>
+	/// A key sent is counted once, as the server counts it: its count when sent plus what the answer
+	/// added, whether or not the caller (the tutorials) counted it itself meanwhile.
+	/// </summary>
+	private void SendKeys(string msg, object data, int[] keyIDs)
+	{
+		Dictionary<int, int> keys = BlitzHelper.currentUser.keys;
+		Dictionary<int, int> before = keyIDs.Distinct().ToDictionary(k => k, k => keys.TryGetValue(k, out int n) ? n : 0);
+		Send(msg, data, response =>
+		{
+			foreach (IGrouping<int, keyObj> added in ((response.success ? response.keysAdded : null) ?? new keyObj[0]).GroupBy(k => k.keyID))
+			{
+				keys[added.Key] = before[added.Key] + added.Sum(k => k.quantity);
+			}
+		});
 	}
 
 	public void SendMSG_addItem(int itemID, int quantity = 1, bool unique = false, Action<ServerObj_Response> callback = null)
