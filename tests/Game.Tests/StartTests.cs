@@ -102,8 +102,13 @@ public class StartTests : GameTest
 			}
 			return VillageManager.Instance != null && VillageManager.Instance.IsReady();
 		}, 3000), "the intro does not reach the village");
+		// The player names himself (selectUserName); the intro ends.
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_AccountName>() != null, 900), "no name asked");
+		Commands.Type("txtInputName", "Brightblade");
+		Commands.Call("menu_AccountName.ButtonSave");
+		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 300), "the intro does not end");
+		Assert.Equal("Brightblade", BlitzHelper.currentUser.GetUsername());
 		// Won: no first-defeat tutorial (its key 168); each key counted once, as the server counts it.
-		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 900), "the intro does not end");
 		PlayerLoop.RunFrames(30);
 		Assert.False(BlitzHelper.currentUser.HasKey(168));
 		Assert.All(BlitzHelper.currentUser.keys.Values, n => Assert.Equal(1, n));
