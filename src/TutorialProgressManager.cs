@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Keeps the tutorial's progress: each intro step played is recorded (analytics), and the end of
 /// the tutorial gives the player the keys that mark it done: every intro checkpoint key, GSProperties
-/// "final tutorial checkpoint key" and IntroTutorialManager.KEY_TUTORIAL_END_1. The keys are sent
+/// "final tutorial checkpoint key" and IntroTutorialManager.KEY_TUTORIAL_END_1 (after the dev start without the intro,
+/// the conditional tutorials' keys too). The keys are sent
 /// to the server and held by the player at once, as IntroTutorialManager.GiveCheckpointKey does.
 /// </summary>
 public static class TutorialProgressManager
@@ -22,6 +23,14 @@ public static class TutorialProgressManager
 	public static void tutorialCompleted()
 	{
 		LocalUser user = BlitzHelper.currentUser;
+		// The dev start without the intro skips the conditional tutorials too: their keys.
+		if (PlayerPrefs.GetInt("devStart_doIntro", 1) == 0)
+		{
+			foreach (IntroTutorialManager.ConditionalTutType type in System.Enum.GetValues(typeof(IntroTutorialManager.ConditionalTutType)))
+			{
+				IntroTutorialManager.AddTutorialKey(type);
+			}
+		}
 		List<int> tutorialKeys = new List<int>(IntroTutorialManager.checkpointKeys.Values);
 		tutorialKeys.Add(GSProperties.ByIdAsInt(FINAL_CHECKPOINT_KEY_PROPERTY));
 		tutorialKeys.Add(IntroTutorialManager.KEY_TUTORIAL_END_1);

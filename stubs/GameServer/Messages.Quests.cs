@@ -26,6 +26,8 @@ public partial class Messages
 
 	private const int SIDE_QUESTS_TO_PICK = 3;
 	private const int GO_CHALLENGE = 2;      // SideQuestType.GoChallenge
+	private const int SIDEQUEST_PART1START_KEY = 191;   // IntroTutorialManager's side quest tutorial keys
+	private const int SIDEQUEST_PART1SPEEDUP_KEY = 192;
 	private const int FIRST_CALENDAR = 1;    // ItemDB_DailyRewards' first-time calendar
 	private const int STANDARD_CALENDAR = 2;
 	private const int FIRST_CALENDAR_DAYS = 7;
@@ -145,6 +147,8 @@ public partial class Messages
 		if (quest.complete == 1 || left <= 0) return Error(QUEST_REFUSED, "the quest's time is up");
 		double cost = PropertyFloat("side quest speed up scale") * Math.Pow(left, PropertyFloat("side quest speed up exponent"));
 		int crowns = (int)Math.Ceiling(Math.Max(1.0, cost));
+		// The side quest tutorial's speed-up (SideQuestFrame.tutorialFixedcost 0) is free: between its keys.
+		if (user.keys.ContainsKey(SIDEQUEST_PART1START_KEY) && !user.keys.ContainsKey(SIDEQUEST_PART1SPEEDUP_KEY)) crowns = 0;
 		long held = user.currency.TryGetValue(CROWNS, out long c) ? c : 0;
 		if (held < crowns) return Error(NOT_ENOUGH_CURRENCY, "not enough crowns: " + crowns + " needed, " + held + " held");
 		user.currency[CROWNS] = held - crowns;

@@ -58,6 +58,33 @@ public class StartTests : GameTest
 		dev.startGame();
 	}
 
+	// The intro by its prompts: the first tap attacks (the first wave's grub falls), then the special
+	// skill on the second wave; attacks until it is won, and the intro goes on to the village, where
+	// the player names himself (selectUserName) and the intro ends.
+	static void PlayIntro()
+	{
+		Func<bool> playersTurn = () => GameObject.Find("mSkillButtons0") != null && BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && !IntroTutorialManager.blockCharacterSelection;
+		foreach (string skill in new[] { "mSkillButtons0", "mSkillButtons1" })
+		{
+			Assert.True(PlayerLoop.RunUntil(playersTurn, 600), "no turn for " + skill);
+			Commands.Click(skill);
+			PlayerLoop.RunFrame();
+		}
+		Assert.True(PlayerLoop.RunUntil(() =>
+		{
+			if (playersTurn())
+			{
+				Commands.Click("mSkillButtons0");
+			}
+			return VillageManager.Instance != null && VillageManager.Instance.IsReady();
+		}, 3000), "the intro does not reach the village");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_AccountName>() != null, 900), "no name asked");
+		Commands.Type("txtInputName", "Brightblade");
+		Commands.Call("menu_AccountName.ButtonSave");
+		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 300), "the intro does not end");
+		Assert.Equal("Brightblade", BlitzHelper.currentUser.GetUsername());
+	}
+
 	[Fact]
 	public void ANewPlayerIsLoggedInAndGetsTheIntroBattle()
 	{
@@ -85,33 +112,45 @@ public class StartTests : GameTest
 		// The loading screen showed its progress once the language had loaded.
 		Assert.EndsWith("%", LoadingManager.Instance.bigLoadingText.text);
 
-		// Its prompts: the first tap attacks (the first wave's grub falls), then the special skill on
-		// the second wave; attacks until it is won, and the intro goes on to the village.
-		Func<bool> playersTurn = () => GameObject.Find("mSkillButtons0") != null && BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && !IntroTutorialManager.blockCharacterSelection;
-		foreach (string skill in new[] { "mSkillButtons0", "mSkillButtons1" })
-		{
-			Assert.True(PlayerLoop.RunUntil(playersTurn, 600), "no turn for " + skill);
-			Commands.Click(skill);
-			PlayerLoop.RunFrame();
-		}
-		Assert.True(PlayerLoop.RunUntil(() =>
-		{
-			if (playersTurn())
-			{
-				Commands.Click("mSkillButtons0");
-			}
-			return VillageManager.Instance != null && VillageManager.Instance.IsReady();
-		}, 3000), "the intro does not reach the village");
-		// The player names himself (selectUserName); the intro ends.
-		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_AccountName>() != null, 900), "no name asked");
-		Commands.Type("txtInputName", "Brightblade");
-		Commands.Call("menu_AccountName.ButtonSave");
-		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 300), "the intro does not end");
-		Assert.Equal("Brightblade", BlitzHelper.currentUser.GetUsername());
+		PlayIntro();
 		// Won: no first-defeat tutorial (its key 168); each key counted once, as the server counts it.
 		PlayerLoop.RunFrames(30);
 		Assert.False(BlitzHelper.currentUser.HasKey(168));
 		Assert.All(BlitzHelper.currentUser.keys.Values, n => Assert.Equal(1, n));
+	}
+
+	// The side quest tutorial, met at level 3 after the intro, by its prompts.
+	[Fact]
+	public void TheSideQuestTutorialRunsByItsPrompts()
+	{
+		DevStart(true, true);
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 1200), "no intro battle");
+		PlayIntro();
+		ServerManager.Instance.SendMSG_giveUserExp(250);
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetLevel() >= 3, 100));
+		Assert.True(IntroTutorialManager.ConditionalTutorialsCheck());
+		// The tutorials due before it (the rank-up's: no steps) pass first.
+		PlayerLoop.RunFrames(60);
+		long crowns = CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE);
+		foreach (string prompt in new[] { "click m_ButtonQuests", "call SideQuestFrame.PickQuestClicked", "click VillageManager/m_MenuParent/menu_SideQuests(Clone)/QuestListItemSpawn/SideQuestListItem(Clone)/button", "call submenu_sideQuestTeamSelect.ButtonAutoTeam",
+			"call submenu_sideQuestTeamSelect.FightButtonClicked", "click questListButton", "click progressButton", "call SideQuestFrame.SpeedUpClicked" })
+		{
+			Commands.Run(prompt);
+			PlayerLoop.RunFrames(30);
+		}
+		// Nat's tutorial quest, sped up for free; its time is up by the server's clock, which the
+		// client's follows in whole seconds.
+		menu_SideQuests menu = VillageManager.TryGetMenu<menu_SideQuests>();
+		Assert.Equal(5, menu.questFrames[0].currentUserSideQuest.sideQuestID);
+		Assert.True(PlayerLoop.RunUntil(() => { System.Threading.Thread.Sleep(5); return menu.questFrames[0].currentUserSideQuest.complete == 1; }, 600), "not completed");
+		Assert.Equal(crowns, CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE));
+		foreach (string prompt in new[] { "click openChestButton", "call SideQuestFrame.OpenChestClicked", "call RewardSequenceScreen.SkipButtonPressed", "click m_ContinueScreenwideButton" })
+		{
+			Commands.Run(prompt);
+			PlayerLoop.RunFrames(60);
+		}
+		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 300), "the tutorial does not end");
+		Assert.All(new[] { 191, 192, 193, 194 }, key => Assert.True(BlitzHelper.currentUser.HasKey(key), "no key " + key));
 	}
 
 	[Fact]

@@ -32,7 +32,7 @@ public static class VillageStart
 		{
 			VillageManager.Instance.CloseAllMenus();
 			home = VillageManager.Instance.AtVillageHome() ? home + 1 : 0;
-			return home > 10;
+			return home > 60;
 		}, 300), "the village does not stay at home");
 		return VillageManager.Instance;
 	}
