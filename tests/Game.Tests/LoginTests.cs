@@ -89,6 +89,12 @@ public class LoginTests : GameTest
 		ServerManager.Instance.Login(id, "0000", (success, code) => errorCode = success ? -100 : code);
 		PlayerLoop.RunUntil(() => errorCode != 0, 100);
 		Assert.Equal(Messages.LOGIN_FAILED, errorCode);
+
+		// The player sees the connection popup; its okay starts again, from the dev start screen.
+		GenericPopup popup = UnityEngine.Object.FindObjectOfType<GenericPopup>();
+		Assert.Equal(I2.Loc.ScriptLocalization.TXT_SCRIPTS_Connection_Issue, popup.m_TitleText.text);
+		Commands.Click("m_OkayButton");
+		Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == Program.FirstScene, 30));
 	}
 
 	[Fact]
