@@ -135,7 +135,11 @@ public class StartPartsTests : GameTest
 		JObject tutorial = (JObject)Json("Resources", "json", "tutorial.json");
 		JObject steps = (JObject)tutorial["steps"];
 		List<string> sequence = tutorial["introSequence"].ToObject<List<string>>();
-		Assert.All(sequence, id => Assert.True(steps.ContainsKey(id), id));
+		// Every sequence (the intro's and each tutorial's) names steps of the file.
+		foreach (JProperty named in tutorial.Properties().Where(p => p.Value is JArray))
+		{
+			Assert.All(named.Value, id => Assert.True(steps.ContainsKey((string)id), named.Name + ": " + id));
+		}
 		Assert.Contains((string)tutorial["firstBattleStep"], sequence);
 
 		// Replaying the intro stops at a checkpoint that waits for the village.
@@ -159,7 +163,9 @@ public class StartPartsTests : GameTest
 			{
 				Assert.NotNull(GSCharacter.ByID((string)step["tutorialCharacter"]["characterId"]));
 			}
-			foreach (JToken text in (JArray)step["texts"] ?? new JArray())
+			// The words a step shows: its texts, its speech, its arrow's.
+			IEnumerable<JToken> words = ((JArray)step["texts"] ?? new JArray()).Concat(((JArray)step["story"] ?? new JArray()).Select(e => e["txt"]));
+			foreach (JToken text in words.Concat(new[] { step["tipArrowData"]?["arrowText"] }).Where(t => t != null))
 			{
 				Assert.True(terms.ContainsKey((string)text), (string)text);
 			}
