@@ -60,7 +60,7 @@ public class StartTests : GameTest
 
 	// The intro by its prompts: the first tap attacks (the first wave's grub falls), then the special
 	// skill on the second wave; attacks until it is won, and the intro goes on to the village, where
-	// the player names himself (selectUserName) and the intro ends.
+	// the player names himself (selectUserName), summons, and the intro ends.
 	static void PlayIntro()
 	{
 		Func<bool> playersTurn = () => GameObject.Find("mSkillButtons0") != null && BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && !IntroTutorialManager.blockCharacterSelection;
@@ -81,6 +81,14 @@ public class StartTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_AccountName>() != null, 900), "no name asked");
 		Commands.Type("txtInputName", "Brightblade");
 		Commands.Call("menu_AccountName.ButtonSave");
+		// The village's first words, then a summon: the summoner, the key, the hero summoned.
+		foreach (string prompt in new[] { "click m_ContinueScreenwideButton", "click m_ButtonSummon", "click SummonKey_201" })
+		{
+			PlayerLoop.RunFrames(60);
+			Commands.Run(prompt);
+		}
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>() != null, 300), "no hero summoned");
+		Commands.Call("subMenu_SummonResult.ButtonOkay");
 		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 300), "the intro does not end");
 		Assert.Equal("Brightblade", BlitzHelper.currentUser.GetUsername());
 	}
