@@ -235,21 +235,10 @@ public class BattleFlowTests : GameTest
 	[Fact]
 	public void AfterThePlayedIntroAStoryBattleEndsOnItsRewardsAndTheVillageHasItsCamera()
 	{
-		SceneManager.LoadScene(Program.FirstScene);
-		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DevStartManager>() != null, 10));
-		PlayerLoop.RunFrame();
-		UnityEngine.Object.FindObjectOfType<DevStartManager>().newUserToggle.isOn = true;
-		UnityEngine.Object.FindObjectOfType<DevStartManager>().startGame();
-		// The intro's prompts: an attack, the special skill, then attacks until the village.
-		int taps = 0;
-		Assert.True(PlayerLoop.RunUntil(() =>
-		{
-			if (GameObject.Find("mSkillButtons0") != null && BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && !IntroTutorialManager.blockCharacterSelection)
-			{
-				Commands.Click("mSkillButtons" + (taps++ == 1 ? 1 : 0));
-			}
-			return InVillage() && !IntroTutorialManager.isTutorial && !IntroTutorialManager.pendingConditionalCheck && !IntroTutorialManager.isConditionalTutorial;
-		}, 5000), "the intro does not reach the village");
+		StartTests.DevStart(true, true);
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 1200), "no intro battle");
+		StartTests.PlayIntro();
+		Assert.True(PlayerLoop.RunUntil(() => InVillage() && !IntroTutorialManager.pendingConditionalCheck && !IntroTutorialManager.isConditionalTutorial, 600), "the intro does not reach the village");
 		// The village model is in place, its camera turned off by the intro, the player's heroes idling in it.
 		VillageModelAssetHandler village = VillageManager.Instance.m_assetHandler;
 		Assert.True(PlayerLoop.RunUntil(() => village.m_VillageCamera != null, 30));

@@ -44,7 +44,7 @@ public class StartTests : GameTest
 	}
 
 	// The dev start screen, its options set as a player sets them, then "start game".
-	static void DevStart(bool newUser, bool doIntro)
+	internal static void DevStart(bool newUser, bool doIntro)
 	{
 		if (ActiveScene != Program.FirstScene)
 		{
@@ -61,7 +61,7 @@ public class StartTests : GameTest
 	// The intro by its prompts: the first tap attacks (the first wave's grub falls), then the special
 	// skill on the second wave; attacks until it is won, and the intro goes on to the village, where
 	// the player names himself (selectUserName), summons, and the intro ends.
-	static void PlayIntro()
+	internal static void PlayIntro()
 	{
 		Func<bool> playersTurn = () => GameObject.Find("mSkillButtons0") != null && BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && !IntroTutorialManager.blockCharacterSelection;
 		foreach (string skill in new[] { "mSkillButtons0", "mSkillButtons1" })
@@ -152,11 +152,12 @@ public class StartTests : GameTest
 		Assert.Equal(5, menu.questFrames[0].currentUserSideQuest.sideQuestID);
 		Assert.True(PlayerLoop.RunUntil(() => { System.Threading.Thread.Sleep(5); return menu.questFrames[0].currentUserSideQuest.complete == 1; }, 600), "not completed");
 		Assert.Equal(crowns, CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE));
-		foreach (string prompt in new[] { "click openChestButton", "call SideQuestFrame.OpenChestClicked", "call RewardSequenceScreen.SkipButtonPressed", "click m_ContinueScreenwideButton" })
-		{
-			Commands.Run(prompt);
-			PlayerLoop.RunFrames(60);
-		}
+		// The chest's reward cards show, then close by themselves; the tutorial's last words.
+		Commands.Click("openChestButton");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<RewardSequenceScreen>() != null, 100), "no rewards");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<RewardSequenceScreen>() == null, 1500), "the rewards do not close");
+		PlayerLoop.RunFrames(60);
+		Commands.Click("m_ContinueScreenwideButton");
 		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 300), "the tutorial does not end");
 		Assert.All(new[] { 191, 192, 193, 194 }, key => Assert.True(BlitzHelper.currentUser.HasKey(key), "no key " + key));
 	}
