@@ -190,13 +190,14 @@ public class HeroesTests : GameTest
 		Assert.Equal(100, tim.GetExperience());
 		Assert.True(tim.level > 1);
 
-		// Closing the items shows the level-up, which plays through to its Okay.
+		// Closing the items (their close button) shows the level-up, which plays through to its Okay.
 		int exceptions = 0;
 		void Count(string condition, string stackTrace, LogType type) => exceptions += type == LogType.Exception ? 1 : 0;
 		Application.logMessageReceived += Count;
-		UnityEngine.Object.FindObjectOfType<menu_ExpItems>().CloseMenu();
+		Commands.Click("m_ExpItemsMenu/m_CloseButton");
 		PlayerLoop.RunFrames(200);
-		UnityEngine.Object.FindObjectOfType<submenu_LevelUp>().ButtonOkay();
+		Assert.True(UnityEngine.Object.FindObjectOfType<submenu_LevelUp>() != null, "no level-up shown");
+		Commands.Click("m_LevelUpMenu/m_ButtonOkay");
 		PlayerLoop.RunFrames(150);
 		Application.logMessageReceived -= Count;
 		Assert.Equal(0, exceptions);
