@@ -178,7 +178,7 @@ public class PvpTests : GameTest
 			OpenArena();
 			SubMenu_PvpTeamSelect placement = Fight();
 			Assert.Single(BattleInitData.potentialOpponentsData);
-			Assert.False(placement.m_NewEnemyButtonFrame.activeSelf);
+			Assert.False(placement.m_NewEnemyButton.gameObject.activeInHierarchy);
 			WinMatch(placement, () => BlitzHelper.currentUser.keys.ContainsKey(key));
 			Assert.True(BattleInitData.pvpFaked);
 			BackToVillage();
@@ -187,7 +187,7 @@ public class PvpTests : GameTest
 		OpenArena();
 		SubMenu_PvpTeamSelect teamSelect = Fight();
 		Assert.Equal(3, BattleInitData.potentialOpponentsData.Count);
-		Assert.True(teamSelect.m_NewEnemyButtonFrame.activeSelf);
+		Assert.True(teamSelect.m_NewEnemyButton.gameObject.activeInHierarchy);
 		teamSelect.StartBattle();
 		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 600), "no battle");
 		Assert.False(BattleInitData.pvpFaked);
