@@ -719,14 +719,14 @@ public partial class Messages
 
 	// ---- the tournament's state ----
 
-	// GSSchedule's TournamentEvent in its main phase, else one in its post phase (phase "main"/"post"),
+	// GSSchedule's TournamentEvent (on the events' clock, Scheduled) in its main phase, else one in its post phase (phase "main"/"post"),
 	// as its GSTournamentEvent row; null when none.
 	private JObject PvpTournament(out string phase)
 	{
 		phase = null;
 		JObject found = null;
 		DateTime now = DateTimeOffset.FromUnixTimeSeconds(Now()).UtcDateTime;
-		foreach (JObject row in m_Data.Table("GSSchedule").OfType<JObject>().Where(r => (string)r["event_type"] == "TournamentEvent"))
+		foreach (JObject row in m_Data.Table("GSSchedule").OfType<JObject>().Where(r => (string)r["event_type"] == "TournamentEvent").Select(Scheduled))
 		{
 			DateTime start = ((DateTime)row["start"]).ToUniversalTime(), end = ((DateTime)row["end"]).ToUniversalTime();
 			string rowPhase = start <= now && now < end ? "main" : end <= now && now < end.AddHours((double?)row["postPhaseHours"] ?? 0) ? "post" : null;
