@@ -89,9 +89,15 @@ public static class Scenes
 		}
 	}
 
-	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own.
+	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own. The profile menu's
+	// favourite heroes: four slots, as many as PlayerProfile.GetFavoriteHeroes gives.
 	static void FillVillageScenePrefabs()
 	{
+		Type profile = GameType("menu_PlayerProfile");
+		if (profile != null)
+		{
+			FillArray((Component)Resources.Load("UI/Menus/menu_PlayerProfile", profile), "m_FavoriteHeroes", GameType("listItem_FavoriteHero"), 4);
+		}
 		Type tooltip = GameType("Tooltip");
 		Component root = tooltip == null ? null : (Component)UnityEngine.Object.FindObjectOfType(tooltip);
 		if (root != null && !(root.transform is RectTransform))

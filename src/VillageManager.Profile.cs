@@ -5,8 +5,9 @@ using ServerObjects;
 /// <summary>
 /// The player profiles: any player's (from the guild chat, the guild members, the leaderboards) or
 /// the player's own (the village home's player panel, m_villageMain), built from the server's answer
-/// (ServerObjects.PlayerProfile) into menu_PlayerProfile. One profile shows at a time (a second one
-/// reuses the open menu). Renaming from the profile may lead to the shop's currencies.
+/// (ServerObjects.PlayerProfile) into menu_PlayerProfile. A profile opened over another (from its
+/// guild's members) is a menu of its own, under the next free type below PLAYER_PROFILE_MENU.
+/// Renaming from the profile may lead to the shop's currencies.
 /// </summary>
 public partial class VillageManager
 {
@@ -35,7 +36,12 @@ public partial class VillageManager
 				return;
 			}
 			PlayerProfile profile = new PlayerProfile(response, userID);
-			OpenMenu<menu_PlayerProfile>(PLAYER_PROFILE_MENU, menu => menu.Setup(profile), prefabName: PLAYER_PROFILE_PREFAB);
+			MenuType type = PLAYER_PROFILE_MENU;
+			while (IsMenuOpen(type))
+			{
+				type--;
+			}
+			OpenMenu<menu_PlayerProfile>(type, menu => menu.Setup(profile), prefabName: PLAYER_PROFILE_PREFAB);
 		});
 	}
 

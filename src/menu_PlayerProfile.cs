@@ -305,7 +305,7 @@ public class menu_PlayerProfile : GameMenu, IGameMenu {
 		if( this != null ) {
 			m_GuildMenuIsOpen = false;
 			this.gameObject.SetActive( true );
-			ZoopAnimation.StartZoop( this.gameObject );
+			ZoopAnimation.StartZoop( this.gameObject, true );
 		}
 	}
 

@@ -116,10 +116,13 @@ public class ProfileRulesTests : GameTest
 		Commands.Click("m_SeeAllHeroesButton");
 		PlayerLoop.RunFrames(10);
 		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<listItem_PlayerProfileCharacter>().Length);
+		// His strongest heroes in the favourite slots.
+		Assert.NotNull(GameObject.Find("m_FavoriteHeroes2"));
+		Assert.Null(GameObject.Find("m_FavoriteHeroes3"));
 	}
 
 	[Fact]
-	public void AGuildMembersProfileShowsHisGuildAndLeadsToIt()
+	public void AGuildMembersProfileShowsHisGuildAndLeadsToItAndBack()
 	{
 		// A computer-run player in a guild (the server stand-in's world).
 		ServerObj_Response member = null;
@@ -141,9 +144,22 @@ public class ProfileRulesTests : GameTest
 		Assert.Equal(member.stats.guildName, Shown("m_PlayerGuildNameText"));
 		Assert.NotNull(GameObject.Find("m_OfflineText"));
 
+		menu_PlayerProfile profile = VillageManager.TryGetMenu<menu_PlayerProfile>();
 		Commands.Click("m_ViewGuildButton");
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_GuildMembers>() != null, 100));
-		Assert.False(VillageManager.TryGetMenu<menu_PlayerProfile>().gameObject.activeSelf);
+		Assert.False(profile.gameObject.activeSelf);
+
+		// A member's profile over it (as the members list opens one) is a menu of its own.
+		VillageManager.Instance.OpenPlayerProfile(BlitzHelper.currentUser.ID);
+		menu_PlayerProfile own = null;
+		Assert.True(PlayerLoop.RunUntil(() => (own = UnityEngine.Object.FindObjectsOfType<menu_PlayerProfile>().FirstOrDefault(menu => menu != profile)) != null, 100));
+		Assert.Single(own.GetComponentsInChildren<PlayerAvatar>());
+		own.CloseMenu();
+		Commands.Call("menu_GuildMembers.CloseMenu");
+		PlayerLoop.RunFrames(30);
+		Assert.True(profile.gameObject.activeInHierarchy);
+		Assert.Single(profile.GetComponentsInChildren<PlayerAvatar>());
+		Assert.Equal(member.stats.guildName, Shown("m_PlayerGuildNameText"));
 	}
 
 	[Fact]
