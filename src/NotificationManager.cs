@@ -95,14 +95,11 @@ public class NotificationManager : Singleton<NotificationManager>
         {
             if (notificationData != null)
             {
-                // A negative result means a higher-priority reminder already sits within the gap,
-                // and the restriction check is skipped so the negative delay reaches the queue as
-                // is.
+                // The gap is checked at the time the reminder lands, after the quiet-hour shift; a
+                // negative result means a higher-priority reminder already sits within the gap, and
+                // reaches the queue as is.
+                delay = CheckRestrictedTime(delay);
                 delay = CheckNotificationGap(id, delay);
-                if (delay > 0)
-                {
-                    delay = CheckRestrictedTime(delay);
-                }
 
                 int badgeCount = 0;
                 switch (notificationData.type)
@@ -137,7 +134,7 @@ public class NotificationManager : Singleton<NotificationManager>
     {
         foreach (var item in m_NotificationQueue.QueuedNotifications())
         {
-            if (delay > item.Value.delay && delay < item.Value.delay + m_NotificationGap)
+            if (delay >= item.Value.delay && delay < item.Value.delay + m_NotificationGap)
             {
                 GSNotifications notificationData = GSStaticData<GSNotifications>.ByID(item.Key);
                 GSNotifications newNotificationData = GSStaticData<GSNotifications>.ByID(id);
@@ -306,8 +303,7 @@ public class NotificationManager : Singleton<NotificationManager>
     void LeaveAppWithSummonKeys()
     {
         GSNotifications leftAppWithKeysData = GSStaticData<GSNotifications>.ByID("LeftAppWithKeys");
-        // Cooldown ticks are read from the pref named after the enum, but the value stored below
-        // is a DateTime string under "LeftAppWithKeys", so the two never share data.
+        // The cooldown's start: the ticks of the last time queued, in the pref named after the enum.
         DateTime leftWithKeysCooldown = new DateTime(Convert.ToInt64(PlayerPrefs.GetString(NotificationType.LeaveAppWithKeys.ToString(), "0")));
 
         if (BlitzHelper.currentUser != null && BlitzHelper.currentUser.GetItemCategoryCount(4) > 0)
@@ -316,7 +312,7 @@ public class NotificationManager : Singleton<NotificationManager>
             if (leftWithKeysCooldown < DateTime.Now.AddSeconds(leftAppWithKeysData.cooldown * -1) || leftAppWithKeysData.cooldown < 0)
             {
                 QueueNotification(leftAppWithKeysData.id, leftAppWithKeysData.delaySeconds);
-                PlayerPrefs.SetString("LeftAppWithKeys", DateTime.Now.AddSeconds(leftAppWithKeysData.cooldown).ToString());
+                PlayerPrefs.SetString(NotificationType.LeaveAppWithKeys.ToString(), DateTime.Now.Ticks.ToString());
             }
         }
     }
@@ -440,7 +436,7 @@ public class NotificationManager : Singleton<NotificationManager>
                     if (secsTillNextSideQuest > 0)
                     {
                         QueueNotification(leftAppWithKeysData.id, secsTillNextSideQuest);
-                        PlayerPrefs.SetString("LeftAppWithKeys", DateTime.Now.AddSeconds(leftAppWithKeysData.cooldown).ToString());
+                        PlayerPrefs.SetString(NotificationType.LeaveAppWithKeys.ToString(), DateTime.Now.Ticks.ToString());
                     }
                 }
             }

@@ -137,12 +137,19 @@ public class ProfileTests : GameTest
 		Assert.Contains("Inactive02a", queued.Keys);
 		int start = GSProperties.ByIdAsInt(NotificationManager.NOTIFICATION_RESTRICTION_START_HOUR_PROPERTY);
 		int end = GSProperties.ByIdAsInt(NotificationManager.NOTIFICATION_RESTRICTION_END_HOUR_PROPERTY);
+		int gap = GSProperties.ByIdAsInt(NotificationManager.NOTIFICATION_MIN_TIME_BETWEEN_PROPERTY);
 		foreach (NotificationQueue.QueuedNotificationEntry entry in queued.Values)
 		{
 			DateTime at = now.AddSeconds(entry.delay);
 			Assert.True(at.Hour >= end && (at.Hour < start || (at.Hour == start && at.Minute == 0)), entry.id + " at " + at);
 			Assert.Equal(LocUtil.Localize(GSNotifications.ByID(entry.id).displayText), entry.message);
+			// No two reminders land within the gap of each other, once shifted out of the quiet hours.
+			Assert.DoesNotContain(queued.Values, other => other != entry && Math.Abs(other.delay - entry.delay) < gap);
 		}
+		// The key reminder waits out its cooldown before it is queued again.
+		manager.CancelNotification("LeftAppWithKeys");
+		manager.PrepNotifications();
+		Assert.DoesNotContain("LeftAppWithKeys", manager.QueuedNotifications().Keys);
 	}
 
 	[Fact]
