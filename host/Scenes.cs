@@ -87,6 +87,26 @@ public static class Scenes
 		{
 			FillVillageScenePrefabs();
 		}
+		if (scene.name == "BattleTester" || scene.name == "CustomSettings")
+		{
+			StartBattleTester();
+		}
+	}
+
+	// The battle tester's start, as its scene does it: its menu set up, the loading screen lifted.
+	// Before any login nothing that the menu reads is loaded (the bundles' data and texts): the tester
+	// then goes the dev start's test battle way, through the start scene, which loads them and comes
+	// back to the tester (CustomSettings).
+	static void StartBattleTester()
+	{
+		if (!MenusABM.Exists())
+		{
+			Settings.loadCustomSettingsScene = true;
+			SceneManager.LoadScene("StartScene");
+			return;
+		}
+		UnityEngine.Object.FindObjectOfType<menu_BattleTester>().Setup();
+		LoadingManager.Instance.HideBigLoad(false);
 	}
 
 	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own. The profile menu's

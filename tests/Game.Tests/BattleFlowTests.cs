@@ -199,7 +199,6 @@ public class BattleFlowTests : GameTest
 		SceneManager.LoadScene("BattleTester");
 		PlayerLoop.RunFrames(2);
 		menu_BattleTester tester = UnityEngine.Object.FindObjectOfType<menu_BattleTester>();
-		tester.Setup();
 		Assert.Equal("tim", tester.playerTeam1.character.id);
 		Assert.Equal(10, tester.playerTeam1.character.level);
 		Assert.Null(tester.playerTeam3.character);

@@ -156,15 +156,10 @@ public class DevStartTests : GameTest
 	[Fact]
 	public void TheBattleTesterFightsTheChosenHeroesAndComesBackWhenTheBattleIsOver()
 	{
-		StartToTheVillage(DevStartScreen());
+		// Before any login: the tester's data is loaded through the start, then its scene fills its lists.
 		DevStartScreen().BattleTesterButton();
-		Assert.True(PlayerLoop.RunUntil(() => ActiveScene == "BattleTester", 300), "no battle tester, in " + ActiveScene);
-
-		// What the scene does on its start: the loading screen goes, the tester fills its lists.
-		LoadingManager.Instance.HideBigLoad();
-		Assert.True(PlayerLoop.RunUntil(() => !LoadingManager.Instance.IsLoading(), 100));
+		Assert.True(PlayerLoop.RunUntil(() => ActiveScene == "CustomSettings" && !LoadingManager.Instance.IsLoading(), 1200), "no battle tester, in " + ActiveScene);
 		menu_BattleTester tester = UnityEngine.Object.FindObjectOfType<menu_BattleTester>();
-		tester.Setup();
 		Commands.Pick("menu_BattleTester/playerTeam1/dropdown", "(tim)");
 		Commands.Pick("menu_BattleTester/playerTeam2/dropdown", "(nat)");
 		Commands.Pick("menu_BattleTester/enemyTeam1/dropdown", "(goblin)");
@@ -201,6 +196,7 @@ public class DevStartTests : GameTest
 			BattleManager.onBattleOver -= onOver;
 		}
 		Assert.Equal(new[] { "nat", "tim" }, heroesUsed.OrderBy(id => id));
-		Assert.True(PlayerLoop.RunUntil(InVillage, 1200), "not back in the village, in " + ActiveScene);
+		// Back to the village, with no player logged in.
+		Assert.True(PlayerLoop.RunUntil(() => ActiveScene == "scene_village", 1200), "not back in the village, in " + ActiveScene);
 	}
 }
