@@ -37,6 +37,7 @@ public static class Scenes
 		// The testers, the editor's test scenes, each under its class's name; what their inspector would
 		// set (characters, environments, text types) is what their fields hold blank.
 		{ "ActionTestManager", new[] { "ActionTestManager", "UnityEngine.Camera", "UnityEngine.EventSystems.EventSystem" } },
+		// The battle text tester's scene also holds the battle's text manager (FillBattleTextTester).
 		{ "BattleTextTester", new[] { "BattleTextTester", "UnityEngine.EventSystems.EventSystem" } },
 		{ "CameraRailTester", new[] { "CameraRailTester" } },
 		{ "AudioTestManager", new[] { "AudioTestManager" } },
@@ -87,10 +88,31 @@ public static class Scenes
 		{
 			FillVillageScenePrefabs();
 		}
+		if (scene.name == "BattleTextTester")
+		{
+			FillBattleTextTester();
+		}
 		if (scene.name == "BattleTester" || scene.name == "CustomSettings")
 		{
 			StartBattleTester();
 		}
+	}
+
+	// The battle text tester: the battle's text manager on a canvas, with the text types the battle
+	// shows, and one button a type (its sample button asleep), each showing its type's name.
+	static void FillBattleTextTester()
+	{
+		string[] types = { "damage", "critical damage", "heal", "status", "evasion", "strong damage", "weak damage" };
+		GameObject canvas = new GameObject("BattleTextManager");
+		canvas.SetActive(false);
+		canvas.AddComponent<Canvas>();
+		BattleTextManager manager = canvas.AddComponent<BattleTextManager>();
+		typeof(BattleTextManager).GetField("m_BattleTextData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager,
+			Array.ConvertAll(types, type => new BattleTextManager.BattleTextData { m_TextType = type }));
+		canvas.SetActive(true);
+		BattleTextTester tester = UnityEngine.Object.FindObjectOfType<BattleTextTester>();
+		tester.m_SampleButton.gameObject.SetActive(false);
+		tester.m_Testers = Array.ConvertAll(types, type => new BattleTextTester.TextTypeTester { m_TextType = type, m_Text = "" });
 	}
 
 	// The battle tester's start, as its scene does it: its menu set up, the loading screen lifted.
