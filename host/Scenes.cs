@@ -39,7 +39,8 @@ public static class Scenes
 		{ "ActionTestManager", new[] { "ActionTestManager", "UnityEngine.Camera", "UnityEngine.EventSystems.EventSystem" } },
 		// The battle text tester's scene also holds the battle's text manager (FillBattleTextTester).
 		{ "BattleTextTester", new[] { "BattleTextTester", "UnityEngine.EventSystems.EventSystem" } },
-		{ "CameraRailTester", new[] { "CameraRailTester" } },
+		// The camera rail tester and the map whose rail it follows (FillCameraRailTester).
+		{ "CameraRailTester", new[] { "CameraRailTester", "RailManager" } },
 		{ "AudioTestManager", new[] { "AudioTestManager" } },
 	};
 
@@ -88,6 +89,10 @@ public static class Scenes
 		{
 			FillVillageScenePrefabs();
 		}
+		if (scene.name == "CameraRailTester")
+		{
+			FillCameraRailTester();
+		}
 		if (scene.name == "BattleTextTester")
 		{
 			FillBattleTextTester();
@@ -95,6 +100,24 @@ public static class Scenes
 		if (scene.name == "BattleTester" || scene.name == "CustomSettings")
 		{
 			StartBattleTester();
+		}
+	}
+
+	// The camera rail tester's map: a rail of two segments, each between two waypoints a wave's
+	// spacing apart along the map's forward.
+	static void FillCameraRailTester()
+	{
+		RailPath rail = UnityEngine.Object.FindObjectOfType<RailManager>().m_PlayerRail;
+		rail.m_Segments = new RailPath.Segment[2];
+		for (int i = 0; i < rail.m_Segments.Length; i++)
+		{
+			Waypoint[] ends = new Waypoint[2];
+			for (int end = 0; end < ends.Length; end++)
+			{
+				ends[end] = Child(rail.gameObject, "Waypoint" + i + end).AddComponent<Waypoint>();
+				ends[end].transform.position = Vector3.forward * RailManager.WAVE_SPACING * (i + end);
+			}
+			rail.m_Segments[i] = new RailPath.Segment { mWaypoints = ends, distance = RailManager.WAVE_SPACING };
 		}
 	}
 
