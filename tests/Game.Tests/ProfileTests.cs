@@ -119,6 +119,8 @@ public class ProfileTests : GameTest
 		Assert.Equal("French", LocalizationManager.CurrentLanguage);
 		Assert.Equal("FR", Settings.language);
 		Assert.Equal("Oui", text.text);
+		// A hero's name with no French text shows the source's first language's.
+		Assert.Equal("Tim", GSCharacter.ByID("tim").localizedName);
 	}
 
 	[Fact]

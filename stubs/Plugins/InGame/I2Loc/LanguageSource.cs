@@ -135,7 +135,8 @@ namespace I2.Loc
             return (paren > 0 ? language.Substring(0, paren) : language).Trim();
         }
 
-        // True when the term has a non-empty translation in the language.
+        // True when the term has a non-empty translation in the language, or else in the source's
+        // first language (as I2 does for a source set to fall back on a missing translation).
         public bool TryGetTranslation(string term, out string Translation, string language)
         {
             Translation = null;
@@ -144,6 +145,8 @@ namespace I2.Loc
             if (data == null || index < 0)
                 return false;
             Translation = data.GetTranslation(index);
+            if (string.IsNullOrEmpty(Translation))
+                Translation = data.GetTranslation(0);
             if (string.IsNullOrEmpty(Translation))
             {
                 Translation = null;
