@@ -6,6 +6,7 @@
 // not here.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -85,6 +86,10 @@ public static class Scenes
 		{
 			Camera.main.gameObject.AddComponent<AudioSource>();
 		}
+		if (scene.name == "ActionTestManager")
+		{
+			FillActionTester();
+		}
 		if (scene.name == "scene_village")
 		{
 			FillVillageScenePrefabs();
@@ -100,6 +105,54 @@ public static class Scenes
 		if (scene.name == "BattleTester" || scene.name == "CustomSettings")
 		{
 			StartBattleTester();
+		}
+	}
+
+	// The action tester: the heroes and enemies of GSCharacter (their models), each with its skills'
+	// actions (their controllers, named AC_<action>: one hit, no cutscene, where they stand, started when shown); four tester slots, two a side, each with
+	// its character list (first "No Character"), main, recipient and override toggles, kill button and
+	// overhead panel; three skill buttons.
+	static void FillActionTester()
+	{
+		ActionTestManager tester = UnityEngine.Object.FindObjectOfType<ActionTestManager>();
+		List<ActionTestManager.TestCharacter> characters = new List<ActionTestManager.TestCharacter>();
+		foreach (GSCharacter hero in GSStaticData<GSCharacter>.data.Values)
+		{
+			if (Core.Str.IsEmpty(hero.resourceName))
+			{
+				continue;
+			}
+			List<ActionController> actions = new List<ActionController>();
+			foreach (string skill in new[] { hero.skillID1, hero.skillID2, hero.skillID3 })
+			{
+				GSSkill row = Core.Str.IsEmpty(skill) ? null : GSStaticData<GSSkill>.ByID(skill);
+				if (row != null && !Core.Str.IsEmpty(row.controller))
+				{
+					ActionController action = Resources.Load<ActionController>(row.controller);
+					action.addons.getHitAddons = new[] { new ActionController.ActionSingleAddon() };
+					action.addons.cutScene = null;
+					action.autoStart = true;
+					action.name = "AC_" + skill.Replace("_", "");
+					actions.Add(action);
+				}
+			}
+			characters.Add(new ActionTestManager.TestCharacter { m_CharacterPrefab = Resources.Load<GameObject>(hero.resourceName), m_ActionPrefabs = actions.ToArray() });
+		}
+		tester.m_Characters = characters.ToArray();
+		foreach (string slots in new[] { "m_CharacterDropdowns", "m_MainTesterSelector", "m_RecipientTesterSelector", "m_OverrideTesterSelector", "m_DeathButtons", "m_OverheadPanels" })
+		{
+			Type element = typeof(ActionTestManager).GetField(slots).FieldType.GetElementType();
+			FillArray(tester, slots, element, 4);
+		}
+		FillArray(tester, "m_SkillButtons", typeof(UnityEngine.UI.Button), 3);
+		foreach (UnityEngine.UI.Dropdown list in tester.m_CharacterDropdowns)
+		{
+			list.gameObject.AddComponent<UnityEngine.UI.Image>();
+			list.options.Add(new UnityEngine.UI.Dropdown.OptionData("No Character"));
+		}
+		foreach (UnityEngine.UI.Button button in tester.m_SkillButtons.Concat(tester.m_DeathButtons))
+		{
+			Child(button.gameObject, "Text").AddComponent<UnityEngine.UI.Text>();
 		}
 	}
 
