@@ -7,7 +7,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -182,5 +184,32 @@ public class DataTests : GameTest
 		Assert.Equal(typeof(List<int>[]), BinData.TypeOf("List<int>[]"));
 		Assert.Equal(typeof(GSQuality), BinData.TypeOf("GSQuality"));
 		Assert.Null(BinData.TypeOf("List<NoSuchType>"));
+	}
+
+	// Every term that the code and the data read has its English text in the language source: the
+	// code's ScriptLocalization properties and term strings (outside comments), the terms the data rows name (and the
+	// leagues' lower-case names), the rarity banners and the heroes' races.
+	[Fact]
+	public void EveryTermTheCodeAndTheDataReadHasItsEnglishText()
+	{
+		Regex term = new Regex("\"((?:TXT|Data|Text|Tutorial)_[A-Z]\\w*[A-Za-z0-9])\"");
+		HashSet<string> read = new HashSet<string>();
+		foreach (string file in Directory.GetFiles(Application.dataPath, "*.cs", SearchOption.AllDirectories).Where(f => Path.GetFileName(f) != "ScriptLocalization.cs"))
+		{
+			string code = Regex.Replace(File.ReadAllText(file), "//.*", "");
+			read.UnionWith(Regex.Matches(code, @"ScriptLocalization\.(\w+)").Select(m => m.Groups[1].Value).Where(name => name != "Get"));
+			read.UnionWith(term.Matches(code).Select(m => m.Groups[1].Value));
+		}
+		foreach (string file in Directory.GetFiles(Path.Combine(Application.dataPath, "Resources", "json"), "*.json").Concat(Directory.GetFiles(BundlesFolder, "*.json", SearchOption.AllDirectories)).Where(f => !f.Contains("languagesource")))
+		{
+			read.UnionWith(term.Matches(File.ReadAllText(file)).Select(m => m.Groups[1].Value));
+		}
+		read.UnionWith(read.Where(name => name.StartsWith("Data_PvpDB_tier_")).Select(name => name + "_Lower").ToList());
+		read.UnionWith(GSCharacter.localizeRarityIDSuffix.Values.Select(suffix => "Data_ENUM_" + suffix));
+		read.UnionWith(GSStaticData<GSCharacter>.data.Values.Select(hero => "Data_GSCharacter_race_" + hero.race));
+
+		JObject terms = (JObject)JObject.Parse(File.ReadAllText(Path.Combine(BundlesFolder, "languagesource", "LanguageSourceMain.json")))["terms"];
+		List<string> missing = read.Where(name => string.IsNullOrEmpty((string)terms[name]?[0])).OrderBy(name => name).ToList();
+		Assert.True(missing.Count == 0, missing.Count + " terms have no English text:\n" + string.Join("\n", missing));
 	}
 }
