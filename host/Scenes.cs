@@ -109,9 +109,10 @@ public static class Scenes
 	}
 
 	// The action tester: the heroes and enemies of GSCharacter (their models), each with its skills'
-	// actions (their controllers, named AC_<action>: one hit, no cutscene, where they stand, started when shown); four tester slots, two a side, each with
-	// its character list (first "No Character"), main, recipient and override toggles, kill button and
-	// overhead panel; three skill buttons.
+	// actions (their controllers, named AC_<action>: one hit, no cutscene, where they stand, started
+	// when shown); four tester slots, two a side, each with its character list (first "No
+	// Character"), main, recipient and override toggles, kill button and overhead panel; three skill
+	// buttons.
 	static void FillActionTester()
 	{
 		ActionTestManager tester = UnityEngine.Object.FindObjectOfType<ActionTestManager>();

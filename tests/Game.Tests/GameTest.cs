@@ -25,6 +25,7 @@ public abstract class GameTest : IDisposable
 		IntroTutorialManager.isTutorial = false;
 		IntroTutorialManager.isConditionalTutorial = false;
 		IntroTutorialManager.pendingConditionalCheck = false;
+		IntroTutorialManager.isIntroBattle = false;
 	}
 
 	public virtual void Dispose()
