@@ -6,6 +6,7 @@
 // not here.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -37,8 +38,10 @@ public static class Scenes
 		// The testers, the editor's test scenes, each under its class's name; what their inspector would
 		// set (characters, environments, text types) is what their fields hold blank.
 		{ "ActionTestManager", new[] { "ActionTestManager", "UnityEngine.Camera", "UnityEngine.EventSystems.EventSystem" } },
+		// The battle text tester's scene also holds the battle's text manager (FillBattleTextTester).
 		{ "BattleTextTester", new[] { "BattleTextTester", "UnityEngine.EventSystems.EventSystem" } },
-		{ "CameraRailTester", new[] { "CameraRailTester" } },
+		// The camera rail tester and the map whose rail it follows (FillCameraRailTester).
+		{ "CameraRailTester", new[] { "CameraRailTester", "RailManager" } },
 		{ "AudioTestManager", new[] { "AudioTestManager" } },
 	};
 
@@ -154,10 +157,126 @@ public static class Scenes
 		{
 			Camera.main.gameObject.AddComponent<AudioSource>();
 		}
+		if (scene.name == "ActionTestManager")
+		{
+			FillActionTester();
+		}
 		if (scene.name == "scene_village")
 		{
 			FillVillageScenePrefabs();
 		}
+		if (scene.name == "CameraRailTester")
+		{
+			FillCameraRailTester();
+		}
+		if (scene.name == "BattleTextTester")
+		{
+			FillBattleTextTester();
+		}
+		if (scene.name == "BattleTester" || scene.name == "CustomSettings")
+		{
+			StartBattleTester();
+		}
+	}
+
+	// The action tester: the heroes and enemies of GSCharacter (their models), each with its skills'
+	// actions (their controllers, named AC_<action>: one hit, no cutscene, where they stand, started
+	// when shown); four tester slots, two a side, each with its character list (first "No
+	// Character"), main, recipient and override toggles, kill button and overhead panel; three skill
+	// buttons.
+	static void FillActionTester()
+	{
+		ActionTestManager tester = UnityEngine.Object.FindObjectOfType<ActionTestManager>();
+		List<ActionTestManager.TestCharacter> characters = new List<ActionTestManager.TestCharacter>();
+		foreach (GSCharacter hero in GSStaticData<GSCharacter>.data.Values)
+		{
+			if (Core.Str.IsEmpty(hero.resourceName))
+			{
+				continue;
+			}
+			List<ActionController> actions = new List<ActionController>();
+			foreach (string skill in new[] { hero.skillID1, hero.skillID2, hero.skillID3 })
+			{
+				GSSkill row = Core.Str.IsEmpty(skill) ? null : GSStaticData<GSSkill>.ByID(skill);
+				if (row != null && !Core.Str.IsEmpty(row.controller))
+				{
+					ActionController action = Resources.Load<ActionController>(row.controller);
+					action.addons.getHitAddons = new[] { new ActionController.ActionSingleAddon() };
+					action.addons.cutScene = null;
+					action.autoStart = true;
+					action.name = "AC_" + skill.Replace("_", "");
+					actions.Add(action);
+				}
+			}
+			characters.Add(new ActionTestManager.TestCharacter { m_CharacterPrefab = Resources.Load<GameObject>(hero.resourceName), m_ActionPrefabs = actions.ToArray() });
+		}
+		tester.m_Characters = characters.ToArray();
+		foreach (string slots in new[] { "m_CharacterDropdowns", "m_MainTesterSelector", "m_RecipientTesterSelector", "m_OverrideTesterSelector", "m_DeathButtons", "m_OverheadPanels" })
+		{
+			Type element = typeof(ActionTestManager).GetField(slots).FieldType.GetElementType();
+			FillArray(tester, slots, element, 4);
+		}
+		FillArray(tester, "m_SkillButtons", typeof(UnityEngine.UI.Button), 3);
+		foreach (UnityEngine.UI.Dropdown list in tester.m_CharacterDropdowns)
+		{
+			list.gameObject.AddComponent<UnityEngine.UI.Image>();
+			list.options.Add(new UnityEngine.UI.Dropdown.OptionData("No Character"));
+		}
+		foreach (UnityEngine.UI.Button button in tester.m_SkillButtons.Concat(tester.m_DeathButtons))
+		{
+			Child(button.gameObject, "Text").AddComponent<UnityEngine.UI.Text>();
+		}
+	}
+
+	// The camera rail tester's map: a rail of two segments, each between two waypoints a wave's
+	// spacing apart along the map's forward.
+	static void FillCameraRailTester()
+	{
+		RailPath rail = UnityEngine.Object.FindObjectOfType<RailManager>().m_PlayerRail;
+		rail.m_Segments = new RailPath.Segment[2];
+		for (int i = 0; i < rail.m_Segments.Length; i++)
+		{
+			Waypoint[] ends = new Waypoint[2];
+			for (int end = 0; end < ends.Length; end++)
+			{
+				ends[end] = Child(rail.gameObject, "Waypoint" + i + end).AddComponent<Waypoint>();
+				ends[end].transform.position = Vector3.forward * RailManager.WAVE_SPACING * (i + end);
+			}
+			rail.m_Segments[i] = new RailPath.Segment { mWaypoints = ends, distance = RailManager.WAVE_SPACING };
+		}
+	}
+
+	// The battle text tester: the battle's text manager on a canvas, with the text types the battle
+	// shows, and one button a type (its sample button asleep), each showing its type's name.
+	static void FillBattleTextTester()
+	{
+		string[] types = { "damage", "critical damage", "heal", "status", "evasion", "strong damage", "weak damage" };
+		GameObject canvas = new GameObject("BattleTextManager");
+		canvas.SetActive(false);
+		canvas.AddComponent<Canvas>();
+		BattleTextManager manager = canvas.AddComponent<BattleTextManager>();
+		typeof(BattleTextManager).GetField("m_BattleTextData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager,
+			Array.ConvertAll(types, type => new BattleTextManager.BattleTextData { m_TextType = type }));
+		canvas.SetActive(true);
+		BattleTextTester tester = UnityEngine.Object.FindObjectOfType<BattleTextTester>();
+		tester.m_SampleButton.gameObject.SetActive(false);
+		tester.m_Testers = Array.ConvertAll(types, type => new BattleTextTester.TextTypeTester { m_TextType = type, m_Text = "" });
+	}
+
+	// The battle tester's start, as its scene does it: its menu set up, the loading screen lifted.
+	// Before any login nothing that the menu reads is loaded (the bundles' data and texts): the tester
+	// then goes the dev start's test battle way, through the start scene, which loads them and comes
+	// back to the tester (CustomSettings).
+	static void StartBattleTester()
+	{
+		if (!MenusABM.Exists())
+		{
+			Settings.loadCustomSettingsScene = true;
+			SceneManager.LoadScene("StartScene");
+			return;
+		}
+		UnityEngine.Object.FindObjectOfType<menu_BattleTester>().Setup();
+		LoadingManager.Instance.HideBigLoad(false);
 	}
 
 	// The village buttons' badges (NotificationHandler), each for the alerts of the menu it opens: the
@@ -165,9 +284,15 @@ public static class Scenes
 	static readonly string[][] s_VillageBadges = { new[] { "m_ButtonHeroes", "Hero", "Pet" }, new[] { "m_ButtonQuests", "SideQuest" } };
 
 	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own; its buttons' badges; the
-	// PvP token's mesh that the arena's kills bar hides as its coin flies off.
+	// PvP token's mesh that the arena's kills bar hides as its coin flies off; the profile menu's favourite heroes:
+	// four slots, as many as PlayerProfile.GetFavoriteHeroes gives.
 	static void FillVillageScenePrefabs()
 	{
+		Type profile = GameType("menu_PlayerProfile");
+		if (profile != null)
+		{
+			FillArray((Component)Resources.Load("UI/Menus/menu_PlayerProfile", profile), "m_FavoriteHeroes", GameType("listItem_FavoriteHero"), 4);
+		}
 		Component pvp = (Component)Resources.Load("UI/Menus/menu_Pvp", GameType("menu_Pvp"));
 		Child(((Component)pvp.GetType().GetField("m_KillsFill").GetValue(pvp)).gameObject, "token_pvp_mainmesh");
 		Type village = GameType("VillageManager"), badge = GameType("NotificationHandler"), category = GameType("AlertManager+AlertCategory");

@@ -27,6 +27,7 @@ public abstract class GameTest : IDisposable
 		IntroTutorialManager.pendingConditionalCheck = false;
 		// The news is fetched once a run (NewsManager's statics): each test's village fetches its own.
 		typeof(NewsManager).GetField("s_DoOnce", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+		IntroTutorialManager.isIntroBattle = false;
 	}
 
 	public virtual void Dispose()
