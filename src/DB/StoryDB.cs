@@ -131,6 +131,10 @@ namespace DB
 
 		public static BattleStory ByID(int storyId)
 		{
+			if (s_BattleStorys == null)
+			{
+				Init();
+			}
 			if (s_BattleStorys != null)
 			{
 				// Keep up-to-date

@@ -187,6 +187,16 @@ public class EventTests : GameTest
 	}
 
 	[Fact]
+	public void AChallengesMenuTellsItsStoryFirst()
+	{
+		// The story table not loaded yet, as after a start whose intro manager skipped the once-off loads.
+		DB.StoryDB.Reset();
+		EnterVillage();
+		OpenMenu<menu_EventChallenge>("Badge_ch1");
+		Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("m_ContinueScreenwideButton") != null, 30), "no story");
+	}
+
+	[Fact]
 	public void AWonBattleEarnsTheProgressionEventsTokensByItsRules()
 	{
 		ReachLevel(3);
@@ -332,8 +342,9 @@ public class EventTests : GameTest
 		Assert.False(ended.GetComponentInChildren<EventRaidRageBoostMeter>(true).gameObject.activeInHierarchy);
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<Menu_LeaderboardEventRewards>() != null, 100), "no leaderboard rewards");
 		Commands.Click("m_CollectRewardsButton");
-		Commands.Call("Menu_LeaderboardEventRewards.OnChestDespawned");
 		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.items.ContainsKey(2002), 100), "no reward");
+		// The chest's despawn, once it ends, shows the reward's cards.
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<RewardSequenceScreen>() != null, 100), "no reward screen");
 	}
 
 	[Fact]
