@@ -56,9 +56,9 @@ public static class Scenes
 		} },
 		{ "scene_village", new[]
 		{
-			"VillageManager wire m_ButtonMap Button.onClick VillageManager.ButtonMap",
-			"VillageManager wire m_ButtonGuilds Button.onClick VillageManager.ButtonGuilds",
-			"VillageManager wire m_ButtonGoals Button.onClick VillageManager.ButtonGoals",
+			"VillageManager wire m_LeftBar/m_ButtonMap Button.onClick VillageManager.ButtonMap",
+			"VillageManager wire m_LeftBar/m_ButtonGuilds Button.onClick VillageManager.ButtonGuilds",
+			"VillageManager wire m_LeftBar/m_ButtonGoals Button.onClick VillageManager.ButtonGoals",
 		} },
 		{ "scene_battle", new[]
 		{

@@ -82,6 +82,7 @@ public class VillageMenuTests : GameTest
 		Assert.True(village.m_ReadoutCoins.activeSelf);
 		Assert.False(village.m_ReadoutDiamonds.activeSelf);
 		Assert.False(village.m_ButtonStore.gameObject.activeSelf);
+		Assert.Null(GameObject.Find("m_ButtonMap"));
 
 		// A second menu on top sets the bar; closing it gives the bar back to the one below.
 		FullScreenMenu top = village.OpenMenu<FullScreenMenu>(VillageManager.MenuType.Menu_HeroInfo);
@@ -101,6 +102,7 @@ public class VillageMenuTests : GameTest
 		Assert.True(village.AtVillageHome());
 		Assert.True(village.m_ReadoutDiamonds.activeSelf);
 		Assert.True(village.m_ButtonStore.gameObject.activeSelf);
+		Assert.NotNull(GameObject.Find("m_ButtonMap"));
 	}
 
 	[Fact]
