@@ -1,7 +1,8 @@
 // Stand-in only (no Unity counterpart with this shape): the player loop that the host and the tests drive.
-// One frame: Time advances; due async operations and scene loads complete; Start; Update; Invoke calls and
-// coroutines; OnFrame (other stand-ins' per-frame work); LateUpdate; WaitForEndOfFrame coroutines;
-// Destroy calls of the frame; a LoadScene asked for during the frame.
+// One frame: the Destroy calls made between frames (a tap's: done before rendering, as Unity does); Time
+// advances; due async operations and scene loads complete; Start; Update; Invoke calls and coroutines;
+// OnFrame (other stand-ins' per-frame work); LateUpdate; WaitForEndOfFrame coroutines; Destroy calls of
+// the frame; a LoadScene asked for during the frame.
 using System;
 
 namespace UnityEngine
@@ -26,6 +27,7 @@ namespace UnityEngine
             s_InFrame = true;
             try
             {
+                Lifecycle.ProcessDestroys();
                 Time.Advance();
                 AsyncOperation.ProcessDue();
                 SceneManagement.SceneManager.ProcessFrameStart();

@@ -304,6 +304,21 @@ public class GuildTests : GameTest
 		NoExceptions();
 	}
 
+	[Fact]
+	public void ALeaderLogsOutFromHisOwnProfileOverTheGuild()
+	{
+		CreateGuild("Loggers");
+		Run("click m_MembersButton");
+		Open<menu_GuildMembers>();
+		Run("click " + Me.GetUsername(), "click profileButton");
+		Open<menu_PlayerProfile>();
+		Run("click m_OptionsTabButton", "click m_LogoutButton");
+
+		// The guild menu, still open under the profile, is gone before its next frame reads the user.
+		Until(() => SceneManager.GetActiveScene().name == "real_start_scene", "not back at the dev start screen");
+		NoExceptions();
+	}
+
 	// ---- the refusals ----
 
 	[Fact]
