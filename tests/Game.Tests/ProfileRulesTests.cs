@@ -155,7 +155,7 @@ public class ProfileRulesTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => (own = UnityEngine.Object.FindObjectsOfType<menu_PlayerProfile>().FirstOrDefault(menu => menu != profile)) != null, 100));
 		Assert.Single(own.GetComponentsInChildren<PlayerAvatar>());
 		own.CloseMenu();
-		Commands.Call("menu_GuildMembers.CloseMenu");
+		Commands.Click("m_CloseButton");
 		PlayerLoop.RunFrames(30);
 		Assert.True(profile.gameObject.activeInHierarchy);
 		Assert.Single(profile.GetComponentsInChildren<PlayerAvatar>());
