@@ -213,7 +213,8 @@ public partial class VillageManager : MonoBehaviour
 
 	public T GetMenu<T>() where T : GameMenu
 	{
-		foreach (GameMenu menu in m_OpenMenus.Values)
+		// A menu's OnEnable runs within its Instantiate, before OpenMenu lists it: the stack it registers on holds it.
+		foreach (GameMenu menu in m_OpenMenus.Values.Concat(m_MenuStack))
 		{
 			if (menu is T)
 			{

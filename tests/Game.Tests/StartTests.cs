@@ -125,6 +125,12 @@ public class StartTests : GameTest
 		PlayerLoop.RunFrames(30);
 		Assert.False(BlitzHelper.currentUser.HasKey(168));
 		Assert.All(BlitzHelper.currentUser.keys.Values, n => Assert.Equal(1, n));
+		// The summoner opened again: its review, by its prompt.
+		Commands.Click("m_ButtonSummon");
+		PlayerLoop.RunFrames(60);
+		Assert.True(IntroTutorialManager.isTutorial, "no summoner review");
+		Commands.Click("m_ContinueScreenwideButton");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.HasKey(177), 300), "the summoner review does not end");
 	}
 
 	// The side quest tutorial, met at level 3 after the intro, by its prompts.
