@@ -473,6 +473,8 @@ public partial class VillageManager : MonoBehaviour
 			}
 		}
 		NewsManager.CheckForNews();
+		// A return to the village checks for the tutorials due (IntroTutorialManager.Update, once ready).
+		IntroTutorialManager.pendingConditionalCheck = true;
 		// The tracker row is made ready by a tutorial's end, or here when none runs.
 		if (!IntroTutorialManager.isTutorial && !IntroTutorialManager.isConditionalTutorial)
 		{

@@ -67,7 +67,7 @@ public class BattleFlowTests : GameTest
 	}
 
 	// The map opened from the village, on the battle's mission, and the hero picker for it.
-	static subMenu_HeroPicker PickMission(int battleID)
+	internal static subMenu_HeroPicker PickMission(int battleID)
 	{
 		VillageManager.Instance.ButtonMap();
 		PlayerLoop.RunFrames(5);
@@ -84,7 +84,7 @@ public class BattleFlowTests : GameTest
 	}
 
 	// Fights with the picker's team, on auto, until the server has answered the battle's end.
-	static void Fight(subMenu_HeroPicker picker)
+	internal static void Fight(subMenu_HeroPicker picker)
 	{
 		picker.ButtonFight();
 		Assert.True(PlayerLoop.RunUntil(InBattle, 600), "no battle, in " + SceneManager.GetActiveScene().name);

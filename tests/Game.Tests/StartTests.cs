@@ -133,6 +133,25 @@ public class StartTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.HasKey(177), 300), "the summoner review does not end");
 	}
 
+	// After the intro, a lost story battle: back in the village, the first-defeat tutorial.
+	[Fact]
+	public void AfterTheIntroALostBattleBringsTheFirstDefeatTutorial()
+	{
+		DevStart(true, true);
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 1200), "no intro battle");
+		PlayIntro();
+		ServerManager.Instance.SendMSG_addKey(BattleDB.GetBattleByID(402).needKey, true);
+		PlayerPrefs.SetInt(menu_BattleOptions.GAME_AUTOBATTLE_KEY, 1);
+		BattleFlowTests.Fight(BattleFlowTests.PickMission(402));
+		Assert.False(BattleInitData.lastBattleWon);
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DefeatSequence>() != null, 300));
+		UnityEngine.Object.FindObjectOfType<DefeatSequence>().ButtonMap();
+		Assert.True(PlayerLoop.RunUntil(() => IntroTutorialManager.isConditionalTutorial, 900), "no first-defeat tutorial");
+		PlayerLoop.RunFrames(30);
+		Commands.Click("m_ContinueScreenwideButton");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.HasKey(168), 300), "the first-defeat tutorial does not end");
+	}
+
 	// The side quest tutorial, met at level 3 after the intro, by its prompts.
 	[Fact]
 	public void TheSideQuestTutorialRunsByItsPrompts()
