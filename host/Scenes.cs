@@ -262,6 +262,8 @@ public static class Scenes
 			for (int i = 0; i < BATTLE_SLOTS; i++)
 			{
 				GameObject panel = Child(manager.gameObject, side + i);
+				// A UI object, as its indicators are (the intro's affinity hint stands over them).
+				panel.AddComponent<RectTransform>();
 				panels.SetValue(panel.AddComponent(handler), i);
 				handler.GetMethod("Initialize").Invoke(panels.GetValue(i), null);
 			}
@@ -285,6 +287,8 @@ public static class Scenes
 		Component manager = (Component)Resources.Load("Prefabs/IntroTutorial", intro);
 		GameObject canvas = (GameObject)intro.GetField("introTutorialCanvasPrefab").GetValue(manager);
 		Child(canvas, "Background");
+		// The overlay is a canvas too: the hints it places (the intro's affinity dialogs) are UI objects.
+		((GameObject)intro.GetField("overlayCanvasPrefab").GetValue(manager)).AddComponent<RectTransform>();
 		GameObject story = Child(canvas, "StoryScreen");
 		if (story.GetComponent(storyScreen) == null)
 		{

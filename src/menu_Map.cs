@@ -347,6 +347,11 @@ public class menu_Map : GameMenu, IGameMenu
 		List<MapLocation> locations = new List<MapLocation>();
 		foreach (BattleDB.BattleZone zone in BattleDB.GetAllBattleZones().Values)
 		{
+			// Zone 0 holds the intro's battles (map 2000), off the map: the story's zones count from 1.
+			if (zone.ID < 1)
+			{
+				continue;
+			}
 			MapLocation location = new MapLocation { m_Index = locations.Count, m_ZoneID = zone.ID, m_LocationName = zone.localizedName };
 			location.m_Difficulties = new MapLocation.Difficulty[BattleDB.DIFFICULTY_COUNT];
 			for (int difficulty = 0; difficulty < BattleDB.DIFFICULTY_COUNT; difficulty++)

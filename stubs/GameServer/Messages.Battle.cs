@@ -75,7 +75,8 @@ public partial class Messages
 		int battleID = (int)data["battleID"];
 		JObject battle = Battle(battleID);
 		if (battle == null) return Error(UNKNOWN_ID, "no battle " + battleID);
-		if (user.openBattleID != battleID) return Error(BATTLE_NOT_STARTED, "battle " + battleID + " was not started");
+		// The intro's scripted battles (the intro map, 2000) are started by the client's tutorial, not by battleStart.
+		if (user.openBattleID != battleID && ((int?)battle["mapID"] ?? 0) != 2000) return Error(BATTLE_NOT_STARTED, "battle " + battleID + " was not started");
 		int[] unitIDs = user.openBattleUnits;
 		user.openBattleID = 0;
 		user.openBattleUnits = new int[0];

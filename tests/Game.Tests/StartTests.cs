@@ -60,7 +60,8 @@ public class StartTests : GameTest
 
 	// The intro by its prompts: the first tap attacks (the first wave's grub falls), then the special
 	// skill on the second wave; attacks until it is won, and the intro goes on to the village, where
-	// the player names himself (selectUserName), summons, and the intro ends.
+	// the player names himself (selectUserName) and summons; then its chapters: the Skein's two scripted
+	// battles (map 2000) around the centaur's summon, and a first battle from the map; the intro ends.
 	internal static void PlayIntro()
 	{
 		Func<bool> playersTurn = () => GameObject.Find("mSkillButtons0") != null && BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && !IntroTutorialManager.blockCharacterSelection;
@@ -89,8 +90,68 @@ public class StartTests : GameTest
 		}
 		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>() != null, 300), "no hero summoned");
 		Commands.Call("subMenu_SummonResult.ButtonOkay");
-		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 300), "the intro does not end");
+		// The Skein's first battle (its affinity hints), the centaur's key summoned, the second (its heal).
+		PlayTutorialBattle(105);
+		Assert.True(PlayerLoop.RunUntil(Prompted, 300), "no centaur's words");
+		foreach (string prompt in new[] { "click m_ContinueScreenwideButton", "click m_ButtonSummon", "click SummonKey_213" })
+		{
+			Commands.Run(prompt);
+			PlayerLoop.RunFrames(60);
+		}
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetUnitByClassID(155) != null, 300), "no centaur summoned");
+		PlayTutorialBattle(106);
+		// The map: its first mission, fought by the player.
+		Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("m_ButtonMap") != null, 300), "no map's prompt");
+		foreach (string prompt in new[] { "click m_ButtonMap", "click m_MissionPanelPrefab(Clone)/m_SelectButton", "click m_ButtonFight", "click subMenu_HeroPicker(Clone)/m_ButtonFight" })
+		{
+			Commands.Run(prompt);
+			PlayerLoop.RunFrames(30);
+		}
+		PlayBattle(101);
+		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 600), "the intro does not end: " + IntroTutorialManager.Instance.debugMostRecentStep);
 		Assert.Equal("Brightblade", BlitzHelper.currentUser.GetUsername());
+	}
+
+	static bool Prompted()
+	{
+		return GameObject.Find("m_ContinueScreenwideButton") != null;
+	}
+
+	// A scripted battle of the intro, after its words.
+	static void PlayTutorialBattle(int battleID)
+	{
+		Assert.True(PlayerLoop.RunUntil(Prompted, 300), "no words before battle " + battleID);
+		PlayerLoop.RunFrames(30);
+		Commands.Click("m_ContinueScreenwideButton");
+		PlayBattle(battleID);
+	}
+
+	// The battle by taps: its words, the tutorial's hints, the heal while asked for, attacks; won, back to the village.
+	static void PlayBattle(int battleID)
+	{
+		Assert.True(PlayerLoop.RunUntil(() => BattleInitData.GetBattleID() == battleID && BattleManager.Instance() != null, 900), "no battle " + battleID);
+		Assert.True(PlayerLoop.RunUntil(() =>
+		{
+			if (Prompted())
+			{
+				if (Time.frameCount % 60 == 0)
+				{
+					Commands.Click("m_ContinueScreenwideButton");
+				}
+			}
+			else if (Time.frameCount % 60 == 0)
+			{
+				// A tap on the screen (then its release): the affinity hints, the heroes' words.
+				Commands.Run("tap");
+			}
+			else if (BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && (IntroTutorialManager.hideAutoSkillDescription || !IntroTutorialManager.blockCharacterSelection) && Time.frameCount % 30 == 15)
+			{
+				// The heal while the tutorial asks for it, else an attack (two taps: the skill, then its target).
+				Commands.Click(IntroTutorialManager.hideAutoSkillDescription ? "mSkillButtons1" : "mSkillButtons0");
+			}
+			return GameObject.Find("m_VillageButton") != null;
+		}, 20000), "battle " + battleID + " not won");
+		Commands.Click("m_VillageButton");
 	}
 
 	[Fact]
@@ -140,8 +201,15 @@ public class StartTests : GameTest
 		DevStart(true, true);
 		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 1200), "no intro battle");
 		PlayIntro();
+		// Past the quick loot tutorial that the map would show (the intro's map battle won): a dev tool.
+		Commands.Call("IntroTutorialManager.AddTutorialKey QUICK_LOOT");
 		ServerManager.Instance.SendMSG_addKey(BattleDB.GetBattleByID(402).needKey, true);
 		PlayerPrefs.SetInt(menu_BattleOptions.GAME_AUTOBATTLE_KEY, 1);
+		// One hero alone against it.
+		for (int i = 0; i < subMenu_HeroPicker.MAX_UNITS; i++)
+		{
+			PlayerPrefs.SetInt(string.Format(subMenu_HeroPicker.REMEMBER_SELECTED_UNIT_KEY, i), i == 0 ? BlitzHelper.currentUser.GetUnitByClassID(183).unitID : subMenu_HeroPicker.INVALID_ID);
+		}
 		BattleFlowTests.Fight(BattleFlowTests.PickMission(402));
 		Assert.False(BattleInitData.lastBattleWon);
 		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DefeatSequence>() != null, 300));
