@@ -108,6 +108,14 @@ public class StartTests : GameTest
 			PlayerLoop.RunFrames(30);
 		}
 		PlayBattle(101);
+		// The heroes: Tim's screen, the experience potion the Skein gave used on him.
+		Assert.True(PlayerLoop.RunUntil(() => IntroTutorialManager.Instance.debugMostRecentStep.StartsWith("heroes_open"), 600), "no heroes' prompt");
+		PlayerLoop.RunFrames(30);
+		foreach (string prompt in new[] { "click m_ButtonHeroes", "click m_ButtonExp", "click listItem_ExpCrystal(Clone)/m_Button" })
+		{
+			Commands.Run(prompt);
+			PlayerLoop.RunFrames(30);
+		}
 		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 600), "the intro does not end: " + IntroTutorialManager.Instance.debugMostRecentStep);
 		Assert.Equal("Brightblade", BlitzHelper.currentUser.GetUsername());
 	}
