@@ -116,7 +116,16 @@ public class StartTests : GameTest
 			Commands.Run(prompt);
 			PlayerLoop.RunFrames(30);
 		}
-		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 600), "the intro does not end: " + IntroTutorialManager.Instance.debugMostRecentStep);
+		// The day's goals: the first one reached, its reward collected.
+		Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("m_ButtonGoals") != null && IntroTutorialManager.Instance.debugMostRecentStep.StartsWith("goals_open"), 600), "no goals' prompt");
+		foreach (string prompt in new[] { "click m_ButtonGoals", "click m_CollectButton" })
+		{
+			PlayerLoop.RunFrames(30);
+			Commands.Run(prompt);
+		}
+		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 900), "the intro does not end: " + IntroTutorialManager.Instance.debugMostRecentStep);
+		// The reward's cards close by themselves: the village's home.
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance.AtVillageHome(), 1500), "the goal's reward does not close");
 		Assert.Equal("Brightblade", BlitzHelper.currentUser.GetUsername());
 	}
 
