@@ -123,6 +123,13 @@ public class StartTests : GameTest
 			PlayerLoop.RunFrames(30);
 			Commands.Run(prompt);
 		}
+		// The shop: a key bought with coins.
+		Assert.True(PlayerLoop.RunUntil(() => IntroTutorialManager.Instance.debugMostRecentStep.StartsWith("store_open") && VillageManager.Instance.AtVillageHome(), 1500), "no shop's prompt");
+		foreach (string prompt in new[] { "click m_ButtonStore", "click StoreItem_3", "click m_ButtonBuy" })
+		{
+			PlayerLoop.RunFrames(30);
+			Commands.Run(prompt);
+		}
 		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 900), "the intro does not end: " + IntroTutorialManager.Instance.debugMostRecentStep);
 		// The reward's cards close by themselves: the village's home.
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance.AtVillageHome(), 1500), "the goal's reward does not close");
