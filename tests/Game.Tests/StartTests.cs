@@ -60,7 +60,8 @@ public class StartTests : GameTest
 
 	// The intro by its prompts: the first tap attacks (the first wave's grub falls), then the special
 	// skill on the second wave; attacks until it is won, and the intro goes on to the village, where
-	// the player names himself (selectUserName), summons, and the intro ends.
+	// the player names himself (selectUserName) and summons; then its chapters: the Skein's two scripted
+	// battles (map 2000) around the centaur's summon, and a first battle from the map; the intro ends.
 	internal static void PlayIntro()
 	{
 		Func<bool> playersTurn = () => GameObject.Find("mSkillButtons0") != null && BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && !IntroTutorialManager.blockCharacterSelection;
@@ -89,8 +90,92 @@ public class StartTests : GameTest
 		}
 		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>() != null, 300), "no hero summoned");
 		Commands.Call("subMenu_SummonResult.ButtonOkay");
-		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 300), "the intro does not end");
+		// The Skein's first battle (its affinity hints), the centaur's key summoned, the second (its heal).
+		PlayTutorialBattle(105);
+		Assert.True(PlayerLoop.RunUntil(Prompted, 300), "no centaur's words");
+		foreach (string prompt in new[] { "click m_ContinueScreenwideButton", "click m_ButtonSummon", "click SummonKey_213" })
+		{
+			Commands.Run(prompt);
+			PlayerLoop.RunFrames(60);
+		}
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetUnitByClassID(155) != null, 300), "no centaur summoned");
+		PlayTutorialBattle(106);
+		// The map: its first mission, fought by the player.
+		Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("m_ButtonMap") != null, 300), "no map's prompt");
+		foreach (string prompt in new[] { "click m_ButtonMap", "click m_MissionPanelPrefab(Clone)/m_SelectButton", "click m_ButtonFight", "click subMenu_HeroPicker(Clone)/m_ButtonFight" })
+		{
+			Commands.Run(prompt);
+			PlayerLoop.RunFrames(30);
+		}
+		PlayBattle(101);
+		// The heroes: Tim's screen, the experience potion the Skein gave used on him.
+		Assert.True(PlayerLoop.RunUntil(() => IntroTutorialManager.Instance.debugMostRecentStep.StartsWith("heroes_open"), 600), "no heroes' prompt");
+		PlayerLoop.RunFrames(30);
+		foreach (string prompt in new[] { "click m_ButtonHeroes", "click m_ButtonExp", "click listItem_ExpCrystal(Clone)/m_Button" })
+		{
+			Commands.Run(prompt);
+			PlayerLoop.RunFrames(30);
+		}
+		// The day's goals: the first one reached, its reward collected.
+		Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("m_ButtonGoals") != null && IntroTutorialManager.Instance.debugMostRecentStep.StartsWith("goals_open"), 600), "no goals' prompt");
+		foreach (string prompt in new[] { "click m_ButtonGoals", "click m_CollectButton" })
+		{
+			PlayerLoop.RunFrames(30);
+			Commands.Run(prompt);
+		}
+		// The shop: a key bought with coins.
+		Assert.True(PlayerLoop.RunUntil(() => IntroTutorialManager.Instance.debugMostRecentStep.StartsWith("store_open") && VillageManager.Instance.AtVillageHome(), 1500), "no shop's prompt");
+		foreach (string prompt in new[] { "click m_ButtonStore", "click StoreItem_3", "click m_ButtonBuy" })
+		{
+			PlayerLoop.RunFrames(30);
+			Commands.Run(prompt);
+		}
+		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 900), "the intro does not end: " + IntroTutorialManager.Instance.debugMostRecentStep);
+		// The reward's cards close by themselves: the village's home.
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance.AtVillageHome(), 1500), "the goal's reward does not close");
 		Assert.Equal("Brightblade", BlitzHelper.currentUser.GetUsername());
+	}
+
+	static bool Prompted()
+	{
+		return GameObject.Find("m_ContinueScreenwideButton") != null;
+	}
+
+	// A scripted battle of the intro, after its words.
+	static void PlayTutorialBattle(int battleID)
+	{
+		Assert.True(PlayerLoop.RunUntil(Prompted, 300), "no words before battle " + battleID);
+		PlayerLoop.RunFrames(30);
+		Commands.Click("m_ContinueScreenwideButton");
+		PlayBattle(battleID);
+	}
+
+	// The battle by taps: its words, the tutorial's hints, the heal while asked for, attacks; won, back to the village.
+	static void PlayBattle(int battleID)
+	{
+		Assert.True(PlayerLoop.RunUntil(() => BattleInitData.GetBattleID() == battleID && BattleManager.Instance() != null, 900), "no battle " + battleID);
+		Assert.True(PlayerLoop.RunUntil(() =>
+		{
+			if (Prompted())
+			{
+				if (Time.frameCount % 60 == 0)
+				{
+					Commands.Click("m_ContinueScreenwideButton");
+				}
+			}
+			else if (Time.frameCount % 60 == 0)
+			{
+				// A tap on the screen (then its release): the affinity hints, the heroes' words.
+				Commands.Run("tap");
+			}
+			else if (BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && (IntroTutorialManager.hideAutoSkillDescription || !IntroTutorialManager.blockCharacterSelection) && Time.frameCount % 30 == 15)
+			{
+				// The heal while the tutorial asks for it, else an attack (two taps: the skill, then its target).
+				Commands.Click(IntroTutorialManager.hideAutoSkillDescription ? "mSkillButtons1" : "mSkillButtons0");
+			}
+			return GameObject.Find("m_VillageButton") != null;
+		}, 20000), "battle " + battleID + " not won");
+		Commands.Click("m_VillageButton");
 	}
 
 	[Fact]
@@ -125,6 +210,38 @@ public class StartTests : GameTest
 		PlayerLoop.RunFrames(30);
 		Assert.False(BlitzHelper.currentUser.HasKey(168));
 		Assert.All(BlitzHelper.currentUser.keys.Values, n => Assert.Equal(1, n));
+		// The summoner opened again: its review, by its prompt.
+		Commands.Click("m_ButtonSummon");
+		PlayerLoop.RunFrames(60);
+		Assert.True(IntroTutorialManager.isTutorial, "no summoner review");
+		Commands.Click("m_ContinueScreenwideButton");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.HasKey(177), 300), "the summoner review does not end");
+	}
+
+	// After the intro, a lost story battle: back in the village, the first-defeat tutorial.
+	[Fact]
+	public void AfterTheIntroALostBattleBringsTheFirstDefeatTutorial()
+	{
+		DevStart(true, true);
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 1200), "no intro battle");
+		PlayIntro();
+		// Past the quick loot tutorial that the map would show (the intro's map battle won): a dev tool.
+		Commands.Call("IntroTutorialManager.AddTutorialKey QUICK_LOOT");
+		ServerManager.Instance.SendMSG_addKey(BattleDB.GetBattleByID(402).needKey, true);
+		PlayerPrefs.SetInt(menu_BattleOptions.GAME_AUTOBATTLE_KEY, 1);
+		// One hero alone against it.
+		for (int i = 0; i < subMenu_HeroPicker.MAX_UNITS; i++)
+		{
+			PlayerPrefs.SetInt(string.Format(subMenu_HeroPicker.REMEMBER_SELECTED_UNIT_KEY, i), i == 0 ? BlitzHelper.currentUser.GetUnitByClassID(183).unitID : subMenu_HeroPicker.INVALID_ID);
+		}
+		BattleFlowTests.Fight(BattleFlowTests.PickMission(402));
+		Assert.False(BattleInitData.lastBattleWon);
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DefeatSequence>() != null, 300));
+		UnityEngine.Object.FindObjectOfType<DefeatSequence>().ButtonMap();
+		Assert.True(PlayerLoop.RunUntil(() => IntroTutorialManager.isConditionalTutorial, 900), "no first-defeat tutorial");
+		PlayerLoop.RunFrames(30);
+		Commands.Click("m_ContinueScreenwideButton");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.HasKey(168), 300), "the first-defeat tutorial does not end");
 	}
 
 	// The side quest tutorial, met at level 3 after the intro, by its prompts.
