@@ -149,6 +149,15 @@ public class menu_Map : GameMenu, IGameMenu
 		m_CarouselReady = true;
 	}
 
+	/// <summary>
+	/// Opening the map asks for the tutorials due (the quick loot lesson).
+	/// </summary>
+	public override void OpenMenu()
+	{
+		base.OpenMenu();
+		IntroTutorialManager.pendingConditionalCheck = true;
+	}
+
 	public void ChangeTopConfig()
 	{
 		VillageManager.Instance.SetTopVisible(true);
@@ -231,6 +240,8 @@ public class menu_Map : GameMenu, IGameMenu
 				int index = Array.FindIndex(location.m_Difficulties[difficulty].m_Missions, x => x.m_BattleID == battleID);
 				if (index >= 0 && IsLocationOpen(location.m_Index) && BattleDB.BattleIsUnlocked(battleID))
 				{
+					// The mission stays chosen: a just unlocked mission's effect, which chooses its own, is passed.
+					PlayerPrefs.SetInt(MapMissionPanel.RECENT_BATTLE_WIN_KEY, -1);
 					s_SelectedDifficulty = difficulty;
 					SetLocation(location.m_Index);
 					TutorialSetMission(index);

@@ -239,6 +239,7 @@ public class BattleFlowTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 1200), "no intro battle");
 		StartTests.PlayIntro();
 		Assert.True(PlayerLoop.RunUntil(() => InVillage() && !IntroTutorialManager.pendingConditionalCheck && !IntroTutorialManager.isConditionalTutorial, 600), "the intro does not reach the village");
+		StartTests.PlayQuickLootLesson();
 		// The village model is in place, its camera turned off by the intro, the player's heroes idling in it.
 		VillageModelAssetHandler village = VillageManager.Instance.m_assetHandler;
 		Assert.True(PlayerLoop.RunUntil(() => village.m_VillageCamera != null, 30));

@@ -218,6 +218,31 @@ public class StartTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.HasKey(177), 300), "the summoner review does not end");
 	}
 
+	// After the intro, the map opened: the quick loot lesson on Forest 1 (won in the intro), by its prompts.
+	[Fact]
+	public void AfterTheIntroTheMapBringsTheQuickLootTutorial()
+	{
+		DevStart(true, true);
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 1200), "no intro battle");
+		PlayIntro();
+		float stamina = Singleton<QuickLootStaminaManager>.Instance.GetQuickLootStamina();
+		PlayQuickLootLesson();
+		// Forest 1 quick looted (its cost spent), the lesson's key held.
+		Assert.Equal(stamina - BattleDB.GetQuickLootCost(101), Singleton<QuickLootStaminaManager>.Instance.GetQuickLootStamina(), 2);
+		Assert.True(BlitzHelper.currentUser.HasKey(200));
+	}
+
+	// The map opened after the intro: the quick loot lesson, by its prompts; its reward's cards close by themselves.
+	internal static void PlayQuickLootLesson()
+	{
+		foreach (string prompt in new[] { "click m_ButtonMap", "click m_QuickButton", "click m_ButtonStart" })
+		{
+			Commands.Run(prompt);
+			PlayerLoop.RunFrames(30);
+		}
+		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 1500), "the quick loot lesson does not end");
+	}
+
 	// After the intro, a lost story battle: back in the village, the first-defeat tutorial.
 	[Fact]
 	public void AfterTheIntroALostBattleBringsTheFirstDefeatTutorial()
@@ -225,8 +250,7 @@ public class StartTests : GameTest
 		DevStart(true, true);
 		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 1200), "no intro battle");
 		PlayIntro();
-		// Past the quick loot tutorial that the map would show (the intro's map battle won): a dev tool.
-		Commands.Call("IntroTutorialManager.AddTutorialKey QUICK_LOOT");
+		PlayQuickLootLesson();
 		ServerManager.Instance.SendMSG_addKey(BattleDB.GetBattleByID(402).needKey, true);
 		PlayerPrefs.SetInt(menu_BattleOptions.GAME_AUTOBATTLE_KEY, 1);
 		// One hero alone against it.
