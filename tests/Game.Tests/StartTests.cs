@@ -130,6 +130,14 @@ public class StartTests : GameTest
 			PlayerLoop.RunFrames(30);
 			Commands.Run(prompt);
 		}
+		// The map again: the next mission, the centaur added to the team, the fight.
+		Assert.True(PlayerLoop.RunUntil(() => IntroTutorialManager.Instance.debugMostRecentStep.StartsWith("map2_open") && VillageManager.Instance.AtVillageHome(), 1500), "no map's second prompt");
+		foreach (string prompt in new[] { "click m_ButtonMap", "click m_ButtonFight", "click Hero_155", "click subMenu_HeroPicker(Clone)/m_ButtonFight" })
+		{
+			PlayerLoop.RunFrames(30);
+			Commands.Run(prompt);
+		}
+		PlayBattle(102);
 		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 900), "the intro does not end: " + IntroTutorialManager.Instance.debugMostRecentStep);
 		// The reward's cards close by themselves: the village's home.
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance.AtVillageHome(), 1500), "the goal's reward does not close");
