@@ -413,7 +413,11 @@ public static class Scenes
 		GameObject canvas = (GameObject)intro.GetField("introTutorialCanvasPrefab").GetValue(manager);
 		Child(canvas, "Background");
 		// The overlay is a canvas too: the hints it places (the intro's affinity dialogs) are UI objects.
-		((GameObject)intro.GetField("overlayCanvasPrefab").GetValue(manager)).AddComponent<RectTransform>();
+		GameObject overlay = (GameObject)intro.GetField("overlayCanvasPrefab").GetValue(manager);
+		overlay.AddComponent<RectTransform>();
+		// Its back button (a lesson's way back to the village), on the overlay's own field.
+		overlay.GetComponent(GameType("IntroTutorialOverlay"));
+		PrefabContent.Apply(overlay, "wire specialActionBack Button.onClick IntroTutorialOverlay.ButtonBack");
 		GameObject story = Child(canvas, "StoryScreen");
 		if (story.GetComponent(storyScreen) == null)
 		{

@@ -138,6 +138,17 @@ public class StartTests : GameTest
 			Commands.Run(prompt);
 		}
 		PlayBattle(102);
+		// A hero's skills: Tim's opened from the heroes, then the words on them.
+		Assert.True(PlayerLoop.RunUntil(() => IntroTutorialManager.Instance.debugMostRecentStep.StartsWith("skills_hero") && VillageManager.Instance.AtVillageHome(), 900), "no skills' prompt");
+		foreach (string prompt in new[] { "click m_ButtonHeroes", "click Hero_86", "click m_ButtonSkills" })
+		{
+			PlayerLoop.RunFrames(30);
+			Commands.Run(prompt);
+		}
+		Assert.True(PlayerLoop.RunUntil(Prompted, 300), "no words on the skills");
+		Commands.Click("m_ContinueScreenwideButton");
+		PlayerLoop.RunFrames(30);
+		Commands.Click("overlayCanvasPrefab(Clone)/specialActionBack");
 		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 900), "the intro does not end: " + IntroTutorialManager.Instance.debugMostRecentStep);
 		// The reward's cards close by themselves: the village's home.
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance.AtVillageHome(), 1500), "the goal's reward does not close");
