@@ -28,6 +28,9 @@ public abstract class GameTest : IDisposable
 		// The news is fetched once a run (NewsManager's statics): each test's village fetches its own.
 		typeof(NewsManager).GetField("s_DoOnce", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 		IntroTutorialManager.isIntroBattle = false;
+		IntroTutorialManager.tutorialTrueStrike = false;
+		// The battle a test left (a raid's, an arena's): the intro's battles set only their own fields.
+		BattleInitData.Reset();
 	}
 
 	public virtual void Dispose()
