@@ -149,6 +149,17 @@ public class StartTests : GameTest
 		Commands.Click("m_ContinueScreenwideButton");
 		PlayerLoop.RunFrames(30);
 		Commands.Click("overlayCanvasPrefab(Clone)/specialActionBack");
+		// The map's third and fourth missions, each with the team the picker holds.
+		foreach (int battleID in new[] { 103, 107 })
+		{
+			Assert.True(PlayerLoop.RunUntil(() => IntroTutorialManager.Instance.debugMostRecentStep.StartsWith("map" + (battleID == 103 ? 3 : 4) + "_open") && VillageManager.Instance.AtVillageHome(), 900), "no map's prompt for " + battleID);
+			foreach (string prompt in new[] { "click m_ButtonMap", "click m_ButtonFight", "click subMenu_HeroPicker(Clone)/m_ButtonFight" })
+			{
+				PlayerLoop.RunFrames(30);
+				Commands.Run(prompt);
+			}
+			PlayBattle(battleID);
+		}
 		Assert.True(PlayerLoop.RunUntil(() => !IntroTutorialManager.isTutorial, 900), "the intro does not end: " + IntroTutorialManager.Instance.debugMostRecentStep);
 		// The reward's cards close by themselves: the village's home.
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance.AtVillageHome(), 1500), "the goal's reward does not close");
@@ -227,6 +238,7 @@ public class StartTests : GameTest
 		PlayIntro();
 		// Won: no first-defeat tutorial (its key 168); each key counted once, as the server counts it.
 		PlayerLoop.RunFrames(30);
+		Assert.True(BlitzHelper.currentUser.HasKey(BattleDB.GetBattleByID(107).winKey), "Forest 4 not won in the intro");
 		Assert.False(BlitzHelper.currentUser.HasKey(168));
 		Assert.All(BlitzHelper.currentUser.keys.Values, n => Assert.Equal(1, n));
 		// The summoner opened again: its review, by its prompt.
@@ -294,8 +306,8 @@ public class StartTests : GameTest
 		DevStart(true, true);
 		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 1200), "no intro battle");
 		PlayIntro();
-		ServerManager.Instance.SendMSG_giveUserExp(250);
-		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetLevel() >= 3, 100));
+		ServerManager.Instance.SendMSG_giveUserExp(50);
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetLevel() == 3, 100));
 		Assert.True(IntroTutorialManager.ConditionalTutorialsCheck());
 		// The tutorials due before it (the rank-up's: no steps) pass first.
 		PlayerLoop.RunFrames(60);
