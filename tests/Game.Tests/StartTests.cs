@@ -61,7 +61,8 @@ public class StartTests : GameTest
 	// The intro by its prompts: the first tap attacks (the first wave's grub falls), then the special
 	// skill on the second wave; attacks until it is won, and the intro goes on to the village, where
 	// the player names himself (selectUserName) and summons; then its chapters: the Skein's two scripted
-	// battles (map 2000) around the centaur's summon, and a first battle from the map; the intro ends.
+	// battles (map 2000) around the centaur's summon, the map's four missions between the heroes', goals',
+	// shop's and skills' lessons; the intro ends.
 	internal static void PlayIntro()
 	{
 		Func<bool> playersTurn = () => GameObject.Find("mSkillButtons0") != null && BattleManager.GetCurrentState() == BattleManager.BattleState.PLAYER_SKILL_SELECTION && !IntroTutorialManager.blockCharacterSelection;
