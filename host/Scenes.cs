@@ -415,9 +415,10 @@ public static class Scenes
 		// The overlay is a canvas too: the hints it places (the intro's affinity dialogs) are UI objects.
 		GameObject overlay = (GameObject)intro.GetField("overlayCanvasPrefab").GetValue(manager);
 		overlay.AddComponent<RectTransform>();
-		// Its back button (a lesson's way back to the village), on the overlay's own field.
+		// Its back button (a lesson's way back to the village) and its screen-wide button (a tap to go on), on the
+		// overlay's own fields.
 		overlay.GetComponent(GameType("IntroTutorialOverlay"));
-		PrefabContent.Apply(overlay, "wire specialActionBack Button.onClick IntroTutorialOverlay.ButtonBack");
+		PrefabContent.Apply(overlay, "wire specialActionBack Button.onClick IntroTutorialOverlay.ButtonBack\nwire overlayButton Button.onClick IntroTutorialOverlay.ButtonOverlayPressed");
 		GameObject story = Child(canvas, "StoryScreen");
 		if (story.GetComponent(storyScreen) == null)
 		{

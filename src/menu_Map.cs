@@ -150,12 +150,13 @@ public class menu_Map : GameMenu, IGameMenu
 	}
 
 	/// <summary>
-	/// Opening the map asks for the tutorials due (the quick loot lesson).
+	/// Opening the map asks for the tutorials due (the quick loot lesson) and for the hard mode lesson.
 	/// </summary>
 	public override void OpenMenu()
 	{
 		base.OpenMenu();
 		IntroTutorialManager.pendingConditionalCheck = true;
+		IntroTutorialManager.ForceConditionalTutorialCheck(IntroTutorialManager.ConditionalTutType.HARDMODE);
 	}
 
 	public void ChangeTopConfig()
@@ -253,7 +254,8 @@ public class menu_Map : GameMenu, IGameMenu
 	}
 
 	/// <summary>
-	/// Takes the chosen mission to the hero picker; the map remembers where it was.
+	/// Takes the chosen mission to the hero picker, which asks for the tutorials due (the properties
+	/// lesson) and for the fourth slot's lesson; the map remembers where it was.
 	/// </summary>
 	public void ButtonFight()
 	{
@@ -268,6 +270,8 @@ public class menu_Map : GameMenu, IGameMenu
 		IntroTutorialManager.missionSelected = true;
 		heroPicker.gameObject.SetActive(true);
 		heroPicker.SetUpMission(mission);
+		IntroTutorialManager.pendingConditionalCheck = true;
+		IntroTutorialManager.ForceConditionalTutorialCheck(IntroTutorialManager.ConditionalTutType.SLOT4UNLOCK);
 	}
 
 	/// <summary>

@@ -37,6 +37,8 @@ public class subMenu_HeroPicker : MonoBehaviour
 	public Button m_ButtonBack;
 	public Text m_StaminaCostText;
 	public Text m_OpponentPropertiesText;
+	public Button m_InfoButton;
+	public ZoopAnimation m_PropertyTooltipZoop;
 
 	/// <summary>
 	/// The map's mission the team is picked for (null for other fights).
@@ -70,6 +72,9 @@ public class subMenu_HeroPicker : MonoBehaviour
 		m_UnitPanelPrefab.gameObject.SetActive(false);
 		m_ButtonFight.onClick.AddListener(ButtonFight);
 		m_ButtonBack.onClick.AddListener(ButtonBack);
+		// The info button shows the opponents' properties in their tooltip.
+		m_PropertyTooltipZoop.gameObject.SetActive(false);
+		m_InfoButton.onClick.AddListener(() => m_PropertyTooltipZoop.ZoopEvent(true));
 	}
 
 	/// <summary>
@@ -150,12 +155,14 @@ public class subMenu_HeroPicker : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The tutorial's lock on the fourth slot: the team stays as it is once that slot is filled.
+	/// The tutorial's lock on the fourth slot, emptied: the team stays as it is once that slot is filled.
 	/// </summary>
 	public void SetTutorialLock_FourthSlot()
 	{
 		m_TutorialFourthSlotLock = true;
 		tutorialFourthSlotDone = false;
+		m_SelectedUnits[MAX_UNITS - 1] = INVALID_ID;
+		ShowTeam();
 	}
 
 	/// <summary>

@@ -250,9 +250,11 @@ public class StartTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.HasKey(177), 300), "the summoner review does not end");
 	}
 
-	// After the intro, the map opened: the quick loot lesson on Forest 1 (won in the intro), by its prompts.
+	// After the intro, the map opened: the hard mode lesson (Forest 4 won), then the quick loot lesson on
+	// Forest 1 (won in the intro), by their prompts; at level 5, Caves 1 in the hero picker: the fourth slot
+	// lesson, then the properties lesson.
 	[Fact]
-	public void AfterTheIntroTheMapBringsTheQuickLootTutorial()
+	public void AfterTheIntroTheMapBringsItsLessons()
 	{
 		DevStart(true, true);
 		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 1200), "no intro battle");
@@ -262,12 +264,35 @@ public class StartTests : GameTest
 		// Forest 1 quick looted (its cost spent), the lesson's key held.
 		Assert.Equal(stamina - BattleDB.GetQuickLootCost(101), Singleton<QuickLootStaminaManager>.Instance.GetQuickLootStamina(), 2);
 		Assert.True(BlitzHelper.currentUser.HasKey(200));
+		Assert.True(BlitzHelper.currentUser.HasKey(175), "no hard mode lesson");
+
+		// Level 5; the lessons due by then besides it (the rank-up's, the arena's, the side quests') done.
+		ServerManager.Instance.SendMSG_addKeys(new[] { 167, 170, 171, 173, 191, 192, 193, 194, 195, 196 }, true);
+		ServerManager.Instance.SendMSG_giveUserExp(AccountLevelDB.ExpToLevel(5));
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetLevel() == 5 && BlitzHelper.currentUser.HasKey(170), 100));
+		subMenu_HeroPicker picker = BattleFlowTests.PickMission(203);
+		Assert.True(IntroTutorialManager.isTutorial, "no fourth slot lesson");
+		Assert.True(PlayerLoop.RunUntil(Prompted, 300), "no words on the fourth slot");
+		Commands.Click("m_ContinueScreenwideButton");
+		PlayerLoop.RunFrames(30);
+		Assert.Equal(subMenu_HeroPicker.INVALID_ID, picker.GetSelectedUnits()[3]);
+		Character hero = BlitzHelper.currentUser.units.Values.First(x => !picker.GetSelectedUnits().Contains(x.unitID));
+		Commands.Click("Hero_" + hero.classID);
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.HasKey(176), 300), "the fourth slot lesson does not end");
+		Assert.Equal(hero.unitID, picker.GetSelectedUnits()[3]);
+		// The properties' wheel, tapped away; the opponents' properties shown by the info button.
+		PlayerLoop.RunFrames(30);
+		Commands.Click("overlayCanvasPrefab(Clone)/overlayButton");
+		PlayerLoop.RunFrames(30);
+		Commands.Click("m_InfoButton");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.HasKey(174), 300), "the properties lesson does not end");
 	}
 
-	// The map opened after the intro: the quick loot lesson, by its prompts; its reward's cards close by themselves.
+	// The map opened after the intro: the hard mode lesson, then the quick loot lesson, by their prompts; its
+	// reward's cards close by themselves.
 	internal static void PlayQuickLootLesson()
 	{
-		foreach (string prompt in new[] { "click m_ButtonMap", "click m_QuickButton", "click m_ButtonStart" })
+		foreach (string prompt in new[] { "click m_ButtonMap", "click m_ButtonHard", "click m_QuickButton", "click m_ButtonStart" })
 		{
 			Commands.Run(prompt);
 			PlayerLoop.RunFrames(30);
