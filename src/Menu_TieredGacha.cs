@@ -46,7 +46,7 @@ public class Menu_TieredGacha : GameMenu, IGameMenu
 
 	/// <summary>
 	/// Buys the tier with that ID when its price is held; short of currency, the menu that sells
-	/// more opens.
+	/// more opens, and short of its item, the resupply for that item.
 	/// </summary>
 	public void BuyTier(string tierID)
 	{
@@ -60,6 +60,13 @@ public class Menu_TieredGacha : GameMenu, IGameMenu
 			if (tier.item_required_id <= 0)
 			{
 				BlitzHelper.currentUser.UserHasResources(tier.crown_cost > 0 ? LocalUser.UserResoureType.gold : LocalUser.UserResoureType.coins, tier.GetAmountRequired(), true);
+			}
+			else
+			{
+				VillageManager.Instance.OpenMenu<Menu_Resupply>(VillageManager.MenuType.Menu_Resupply, (Menu_Resupply menu) =>
+				{
+					menu.Setup(DB.ItemDB.GetItem(tier.item_required_id), menu_Shop.StoreCategory.currencies, tier.GetAmountRequired() - tier.GetOwnedAmount(), true, this, true, null);
+				});
 			}
 			return;
 		}

@@ -173,6 +173,11 @@ public class StartSceneManager : MonoBehaviour
     void ApplyQualitySettings()
     {
         string qualityReason;
+        // The player's choice in the profile's options stands unless a dev tool forces a level.
+        if (GSQuality.s_ForcedQuality < 0)
+        {
+            GSQuality.s_ForcedQuality = PlayerPrefs.GetInt(menu_Options02.QUALITY_PREF_KEY, -1);
+        }
         // The quality level must be set first. The branch below and SetResolution both read it
         // back.
         QualitySettings.SetQualityLevel(GSQuality.GetDeviceQuality(out qualityReason));

@@ -213,7 +213,7 @@ public class menu_GuildHub : GameMenu, IGameMenu
 				row.SetActive(true);
 				row.GetComponent<GuildSelectItem>().Initialize(guild.guildID);
 				row.GetComponentInChildren<Text>().text = string.Format("{0}  {1}/{2}  {3}", guild.name, guild.numMembers, maxMembers,
-					guild.numMembers >= maxMembers ? ScriptLocalization.TXT_SCRIPTS_GuildListItem_Full : ScriptLocalization.TXT_SCRIPTS_GuildListItem_Open);
+					guild.numMembers >= maxMembers ? ScriptLocalization.TXT_SCRIPTS_GuildListItem_Full : guild.guildType == 0 ? ScriptLocalization.TXT_SCRIPTS_GuildListItem_Open : ScriptLocalization.TXT_SCRIPTS_GuildMembers_Private);
 				row.GetComponent<Button>().onClick.AddListener(() => OpenGuild(guild));
 				m_GuildRows.Add(row);
 			}

@@ -18,6 +18,7 @@ public class menu_Options02 : MonoBehaviour
 	private static readonly string LOW_QUALITY_ANTI_ALIASING = "low quality anti aliasing";
 	private const int HIGH_QUALITY_LEVEL = 1;
 	private const int LOW_QUALITY_LEVEL = 0;
+	public const string QUALITY_PREF_KEY = "QualityLevel";
 
 	[Header("Tabs")]
 	[SerializeField] private GameObject m_OptionsPage;
@@ -118,13 +119,16 @@ public class menu_Options02 : MonoBehaviour
 
 	/// <summary>
 	/// The level, frame rate and anti-aliasing as StartSceneManager sets them from the device; the
-	/// choice stands in place of the device's for the rest of the session (GSQuality.s_ForcedQuality).
+	/// choice stands in place of the device's (GSQuality.s_ForcedQuality), and is kept for the next
+	/// runs (PlayerPrefs, read back by StartSceneManager.ApplyQualitySettings).
 	/// </summary>
 	private void OnQualityToggled(bool high)
 	{
 		Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.TOGGLE);
 		int level = high ? HIGH_QUALITY_LEVEL : LOW_QUALITY_LEVEL;
 		GSQuality.s_ForcedQuality = level;
+		PlayerPrefs.SetInt(QUALITY_PREF_KEY, level);
+		PlayerPrefs.Save();
 		QualitySettings.SetQualityLevel(level);
 		Application.targetFrameRate = GSProperties.ByIdAsInt(high ? HIGH_QUALITY_TARGET_FRAMERATE : LOW_QUALITY_TARGET_FRAMERATE);
 		QualitySettings.antiAliasing = GSProperties.ByIdAsInt(high ? HIGH_QUALITY_ANTI_ALIASING : LOW_QUALITY_ANTI_ALIASING);
