@@ -323,8 +323,16 @@ public class menu_PvpLeaderboard : GameMenu, IGameMenu
     public void Button_World()
     {
         Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.GENERIC);
-        // The world tab reads the brawl's season, which an event board may not have fetched yet.
-        Singleton<BrawlManager>.Instance.GetBrawl(brawl => SetState(WORLD));
+        // The world tab reads the brawl's season, which an event board may not have fetched yet; an
+        // event board opens with no season (0) and no world rankings: the running season's are fetched.
+        Singleton<BrawlManager>.Instance.GetBrawl(brawl =>
+        {
+            if (m_SeasonID == 0)
+                m_SeasonID = brawl.season.ID;
+            SetState(WORLD);
+            if (m_WorldRankings.Count == 0)
+                GetSeasonWorldRankings(m_SeasonID, 0, MAX_RESPONSE_COUNT - 1);
+        });
     }
 
     public void Button_Guild()

@@ -393,12 +393,12 @@ public partial class Messages
 		return answer;
 	}
 
-	// The rows around the user's rank (the top rows when unranked).
+	// The rows around the user's rank (the top rows when unranked), with his and his guild's rank and points.
 	private JObject Msg_GetEventPlayerLeaderboardAtUserRange(User user, JObject data)
 	{
 		int rank = Rank(user, (string)data["eventID"]);
 		data["fromRank"] = Math.Max(1, rank - 25);
-		return Msg_GetEventPlayerLeaderboard(user, data);
+		return WithUserAndGuildPoints(user, data, Msg_GetEventPlayerLeaderboard(user, data));
 	}
 
 	// 50 guilds from fromRank.
@@ -414,7 +414,14 @@ public partial class Messages
 	private JObject Msg_GetEventGuildLeaderboardAtUserRange(User user, JObject data)
 	{
 		data["fromRank"] = Math.Max(1, GuildRank(user, (string)data["eventID"]) - 25);
-		return Msg_GetEventGuildLeaderboard(user, data);
+		return WithUserAndGuildPoints(user, data, Msg_GetEventGuildLeaderboard(user, data));
+	}
+
+	// An at-user-range answer with what GetLeaderboardUserAndGuildPoints tells of the event.
+	private JObject WithUserAndGuildPoints(User user, JObject data, JObject answer)
+	{
+		answer.Merge(Msg_GetLeaderboardUserAndGuildPoints(user, new JObject { ["scheduleItemID"] = data["eventID"] }));
+		return answer;
 	}
 
 	// The points of a guild's members.
@@ -453,6 +460,7 @@ public partial class Messages
 		JObject reward = Reward(id, type, rank);
 		if (reward == null) return Error(GOAL_NOT_REACHED, "no " + type + " reward for rank " + rank);
 		if (!user.leaderboardCollected.Add(collectedID)) return Error(ALREADY_COLLECTED, "leaderboard " + id + " was collected");
+		if (type == "personal") Award(user, id, rank);
 		return GiveItem(user, (int)reward["itemID"], 1);
 	}
 

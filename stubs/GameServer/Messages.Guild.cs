@@ -481,6 +481,7 @@ public partial class Messages
 			User player = new User { id = m_NextUserID++, password = Guid.NewGuid().ToString("N"), username = (string)p["name"], level = (int?)p["level"] ?? 1, created = Now(), computerRun = true };
 			player.avatarClassID = (int?)p["avatarClassID"] ?? 0;
 			player.lastActive = Now() - 86400L * ((int?)p["inactiveDays"] ?? 0);
+			PvpTeam(player, p);
 			m_Users[player.id] = player;
 			players[player.username] = player;
 		}

@@ -1,9 +1,12 @@
 // Part of the game server stand-in: the player profile's messages. getPlayerProfile answers any
 // player's profile (ServerObjects.PlayerProfile reads found, stats, heroes, favouriteHeroes) from that
 // user's state: his heroes, name, level and avatar, his guild (Messages.Guild.cs), his arena trophies
-// and league (Messages.Pvp.cs), online while he was active in the last ten minutes; changeAccountName and changeUserNameWithCost rename the user (names must match the
+// and league (Messages.Pvp.cs), his highest trophies, his lifetime awards (a reward claimed by rank: the
+// arena's season, the tournament's, an event leaderboard's; linkingID the season "season<n>", the
+// tournament's or the leaderboard's id), online while he was active in the last ten minutes; changeAccountName and changeUserNameWithCost rename the user (names must match the
 // GSProperties "name validation regex", as the client checks; the second costs "rename player cost
 // crowns"); changeAvatar makes one of the user's hero classes the avatar.
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -11,6 +14,11 @@ using Newtonsoft.Json.Linq;
 public partial class Messages
 {
 	private const long ONLINE_SECS = 600;
+
+	private partial class User
+	{
+		public JArray lifetimeAwards = new JArray();
+	}
 
 	private JObject Msg_getPlayerProfile(User user, JObject data)
 	{
@@ -49,15 +57,21 @@ public partial class Messages
 			["guildFlag"] = guild == null ? 0 : guild.flag,
 			["guildTotalDonations"] = guild == null ? 0 : guild.members[player.id].points,
 			["trophies"] = player.pvpTrophies,
-			["highestTrophies"] = player.pvpTrophies,
+			["highestTrophies"] = Math.Max(player.pvpHighestTrophies, player.pvpTrophies),
 			["pvpTier"] = PvpTier(player.pvpTrophies),
 			["strongestHeroUnitID"] = strongest == null ? 0 : (int)strongest["unitID"],
 			["strongestHeroClassID"] = strongest == null ? 0 : (int)strongest["classID"],
 			["strongestHeroName"] = strongest == null ? "" : (string)heroes[strongest["unitID"].ToString()]["name"],
 			["strongestHeroExp"] = strongest == null ? 0 : (long)strongest["exp"],
-			["lifetimeAwards"] = new JArray(),
+			["lifetimeAwards"] = player.lifetimeAwards.DeepClone(),
 		};
 		return answer;
+	}
+
+	// A reward claimed by rank: the player's lifetime award.
+	private void Award(User user, string linkingID, int rank)
+	{
+		user.lifetimeAwards.Add(new JObject { ["linkingID"] = linkingID, ["rank"] = rank, ["timestamp"] = Now() });
 	}
 
 	private JObject Msg_changeAccountName(User user, JObject data)

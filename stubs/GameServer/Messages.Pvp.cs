@@ -59,6 +59,8 @@ public partial class Messages
 	{
 		public bool pvpComputerRun;
 		public int pvpTrophies;
+		// The most he held, the season's fall to the reset value aside.
+		public int pvpHighestTrophies;
 		public int[] pvpDefenders = new int[0];
 		public List<int> pvpOpponents = new List<int>();
 		public int pvpRefreshCount;
@@ -237,6 +239,7 @@ public partial class Messages
 			if (player == null) continue;
 			bool won = player == user ? win : !win;
 			player.pvpTrophies = Math.Max(0, player.pvpTrophies + (won ? winTrophies : -lossTrophies));
+			player.pvpHighestTrophies = Math.Max(player.pvpHighestTrophies, player.pvpTrophies);
 			player.pvpLastWeek = PvpWeek();
 			player.pvpLastSeason = PvpSeason(player.pvpLastWeek);
 		}
@@ -308,6 +311,7 @@ public partial class Messages
 		if (!user.pvpSeasonsClaimed.Add(season)) return Error(PVP_ALREADY_CLAIMED, "the reward of season " + season + " was claimed");
 		JObject answer = PvpAnswer(user);
 		PvpGive(user, itemID, 1, answer);
+		Award(user, "season" + season, rank);
 		JObject row = m_PvpSeasonBoards[season].First(u => (int)u["userID"] == user.id);
 		answer["season"] = PvpSeasonJson(user, season, PvpRanking((int)row["trophies"], rank, true));
 		return answer;
@@ -421,6 +425,7 @@ public partial class Messages
 		JObject reward = PvpTournamentReward(user, tournament, type);
 		if (reward == null) return Error(PVP_NOTHING_TO_CLAIM, "no " + type + " reward in " + tournament["id"]);
 		if (!state.collected.Add(type)) return Error(PVP_ALREADY_CLAIMED, "the " + type + " reward of " + tournament["id"] + " was collected");
+		if (type == "personal") Award(user, (string)tournament["id"], PvpTournamentRanking((string)tournament["id"]).IndexOf(user) + 1);
 		JObject answer = Ok();
 		PvpGive(user, (int)reward["itemID"], 1, answer);
 		answer["tournamentEvent"] = PvpTournamentData(user, tournament, phase);
@@ -438,7 +443,8 @@ public partial class Messages
 			m_PvpSettings = PvpReadFile(Path.Combine(root, "stubs", "GameServer", "pvp.json"));
 			m_PvpTable = PvpReadFile(Path.Combine(root, "src", "Bundles", "bindata", "PvpDB.json"));
 			m_PvpEpoch = PvpNow() - PvpNow() % PvpWeekSecs();
-			foreach (JObject p in (m_PvpSettings["players"] as JArray ?? new JArray()).OfType<JObject>())
+			// Those kept from an earlier run (the players' file) stay as they are.
+			foreach (JObject p in (m_PvpSettings["players"] as JArray ?? new JArray()).OfType<JObject>().Where(p => !m_Users.Values.Any(u => u.pvpComputerRun && u.username == (string)p["name"])))
 			{
 				PvpNewComputerPlayer(p);
 			}
@@ -457,6 +463,14 @@ public partial class Messages
 		player.exp = (long?)m_Data.AccountLevels[level.ToString()]?["exp"] ?? 0;
 		player.avatarClassID = (int?)p["avatarClassID"] ?? 0;
 		player.pvpTrophies = (int?)p["trophies"] ?? 0;
+		PvpTeam(player, p);
+		player.pvpDefenders = player.units.Keys.Take(PVP_TEAM_SIZE).ToArray();
+		m_Users[player.id] = player;
+	}
+
+	// A computer-run player's heroes (pvp.json's or guilds.json's "team": classID, level, rank).
+	private void PvpTeam(User player, JObject p)
+	{
 		foreach (JObject hero in (p["team"] as JArray ?? new JArray()).OfType<JObject>())
 		{
 			int classID = (int)hero["classID"];
@@ -468,8 +482,6 @@ public partial class Messages
 				["rank"] = (int?)hero["rank"] ?? 1, ["unitKeys"] = new JObject(),
 			};
 		}
-		player.pvpDefenders = player.units.Keys.Take(PVP_TEAM_SIZE).ToArray();
-		m_Users[player.id] = player;
 	}
 
 	// A week's end: the standing of its brawl for each who played in it; a season's last week ranks the
@@ -528,9 +540,10 @@ public partial class Messages
 		return week / PvpWeeksPerSeason() + 1;
 	}
 
+	// The guilds' computer-run players (guilds.json) hold heroes but stay out of the arena.
 	private IEnumerable<User> PvpArenaPlayers()
 	{
-		return m_Users.Values.Where(u => u.units.Count > 0);
+		return m_Users.Values.Where(u => u.units.Count > 0 && !u.computerRun);
 	}
 
 	private List<User> PvpWorldRanking()

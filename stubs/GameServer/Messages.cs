@@ -48,9 +48,18 @@ public partial class Messages
 	private readonly GameData m_Data;
 	private int m_NextUserID = 1;
 
-	// The players' file (not the computer-run ones') in the device folder (GAME_DATA_DIR) when one is
-	// named, so that they outlive the run; the guilds are not kept. Null: in memory only.
+	// The players' file in the device folder (GAME_DATA_DIR) when one is named, so that they outlive the
+	// run: the players (the computer-run ones too, with their trophies) and the guilds. Null: in memory only.
 	private readonly string m_UsersFile;
+
+	private class Kept
+	{
+		public List<User> users;
+		// Null while the guilds were never made (guilds.json's players are made with them).
+		public List<GuildState> guilds;
+		public int nextGuildID = 1;
+		public int nextGiftID = 1;
+	}
 
 	public Messages(GameData data, string dataDir = null)
 	{
@@ -58,19 +67,22 @@ public partial class Messages
 		if (string.IsNullOrEmpty(dataDir)) return;
 		m_UsersFile = Path.Combine(dataDir, "server-users.json");
 		if (!File.Exists(m_UsersFile)) return;
-		foreach (User user in JsonConvert.DeserializeObject<List<User>>(File.ReadAllText(m_UsersFile)))
+		Kept kept = JsonConvert.DeserializeObject<Kept>(File.ReadAllText(m_UsersFile));
+		foreach (User user in kept.users)
 		{
-			user.guildID = 0;
 			m_Users[user.id] = user;
 			m_NextUserID = Math.Max(m_NextUserID, user.id + 1);
 		}
+		m_Guilds = kept.guilds?.ToDictionary(g => g.id);
+		m_NextGuildID = kept.nextGuildID;
+		m_NextGiftID = kept.nextGiftID;
 	}
 
 	// Writes the players' file, after each message.
 	public void Keep()
 	{
 		if (m_UsersFile == null) return;
-		lock (m_Lock) File.WriteAllText(m_UsersFile, JsonConvert.SerializeObject(m_Users.Values.Where(u => !u.computerRun && !u.pvpComputerRun)));
+		lock (m_Lock) File.WriteAllText(m_UsersFile, JsonConvert.SerializeObject(new Kept { users = m_Users.Values.ToList(), guilds = m_Guilds?.Values.ToList(), nextGuildID = m_NextGuildID, nextGiftID = m_NextGiftID }));
 	}
 
 	public JObject Handle(string body)

@@ -305,6 +305,24 @@ public class GuildTests : GameTest
 	}
 
 	[Fact]
+	public void AReturningPlayerIsStillInHisGuildAfterTheServerStartsAgain()
+	{
+		CreateGuild("Keepers");
+		int id = Me.ID;
+
+		// The app and the server stand-in start again on the same device folder (GAME_DATA_DIR).
+		VillageStart.Leave();
+		VillageStart.Enter(false);
+		Assert.Equal(id, Me.ID);
+		Run("call VillageManager.ButtonGuilds");
+		Open<menu_Guild>();
+		Until(() => Me.guild.Members != null, "no members");
+		Assert.Equal("Keepers", Me.guild.guildInfo.name);
+		Assert.Equal(new[] { "Pell", "Wren" }, Me.guild.Members.Where(m => m.PlayerID != id).Select(m => m.Username).OrderBy(n => n));
+		NoExceptions();
+	}
+
+	[Fact]
 	public void ALeaderLogsOutFromHisOwnProfileOverTheGuild()
 	{
 		CreateGuild("Loggers");

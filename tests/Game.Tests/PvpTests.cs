@@ -307,6 +307,20 @@ public class PvpTests : GameTest
 	}
 
 	[Fact]
+	public void AClaimedSeasonRewardIsALifetimeAwardOfTheProfile()
+	{
+		OpenArena();
+		WinMatch(Fight(), () => BlitzHelper.currentUser.pvpTrophies != 0);
+		BackToVillage();
+		EndTheSeason();
+		Assert.True(Answer(cb => ServerManager.Instance.SendMSG_claimBigBrawlRewards(cb)).success);
+
+		// The 7th of season 1 (as above).
+		listItem_LifetimeAward award = Assert.Single(ProfileTests.OpenOwnProfile().GetComponentsInChildren<listItem_LifetimeAward>());
+		Assert.Equal("#7", award.transform.Find("m_RankText").GetComponent<UnityEngine.UI.Text>().text);
+	}
+
+	[Fact]
 	public void AMatchNeedsADefenderTeamAndIsReportedOnce()
 	{
 		ServerObj_Response opponents = Answer(cb => ServerManager.Instance.SendMSG_pvpGetOpponents(cb));

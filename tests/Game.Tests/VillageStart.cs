@@ -1,6 +1,6 @@
 // The way into the village for tests of the village's own parts: as in the game, a logged-in player's
-// start (the server stand-in, the dev start screen, a new player without the intro), the menus the
-// village queues by itself closed; and the way out, the game's own restart.
+// start (the server stand-in, the dev start screen, a new player or the kept one, without the intro),
+// the menus the village queues by itself closed; and the way out, the game's own restart.
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,7 +13,7 @@ public static class VillageStart
 		return VillageManager.Instance != null && VillageManager.Instance.IsReady() && !LoadingManager.Instance.IsLoading();
 	}
 
-	public static VillageManager Enter()
+	public static VillageManager Enter(bool newUser = true)
 	{
 		// The host builds the bundle's blobs at start (the login reads AccountLevelDB's).
 		BinData.Build(System.IO.Path.Combine(Application.dataPath, "Bundles"));
@@ -23,7 +23,7 @@ public static class VillageStart
 		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<DevStartManager>() != null, 10));
 		PlayerLoop.RunFrame();
 		DevStartManager dev = UnityEngine.Object.FindObjectOfType<DevStartManager>();
-		dev.newUserToggle.isOn = true;
+		dev.newUserToggle.isOn = newUser;
 		dev.doIntroToggle.isOn = false;
 		dev.startGame();
 		Assert.True(PlayerLoop.RunUntil(InVillage, 1200), "no village, in " + SceneManager.GetActiveScene().name);
