@@ -13,7 +13,7 @@ using UnityEngine;
 public class RailManager : MonoBehaviour
 {
 	public static readonly float BOSSINTRO_READY_TIME = 2.0f;
-	public static readonly float WAVE_SPACING = 12f;
+	public static readonly float WAVE_SPACING = 16f;
 	public static readonly float ENGAGE_DISTANCE = 6f;
 	public static readonly float ENTER_DISTANCE = 4f;
 	public static readonly string MOVEMENT_SETTINGS_RESOURCE = "RailMovementSettings2";

@@ -127,6 +127,20 @@ public class EventTests : GameTest
 	}
 
 	[Fact]
+	public void EachEventsBadgeShowsAtTheReadmesLevels()
+	{
+		// Level 2 (the played intro): the challenge's badge beside XP's and the invasion's, the news' not yet.
+		ReachLevel(2);
+		VillageManager village = EnterVillage();
+		Assert.Equal(new[] { "Badge_xp1", "Badge_inv1", "Badge_ch1" }, Badges(village));
+		// Level 6 (the guild's, the tournament's): the tournament's badge before the raid's.
+		ReachLevel(6);
+		village.m_TrackingBadgeList.UpdateBadges();
+		PlayerLoop.RunFrames(2);
+		Assert.Equal(new[] { "Badge_news1", "Badge_pe1", "Badge_tour1" }, Badges(village));
+	}
+
+	[Fact]
 	public void TheXPEventMultipliesABattlesHeroExperience()
 	{
 		EnterVillage();

@@ -120,7 +120,7 @@ public class ProfileTests : GameTest
 		Assert.Equal("FR", Settings.language);
 		Assert.Equal("Oui", text.text);
 		// A hero's name with no French text shows the source's first language's.
-		Assert.Equal("Tim", GSCharacter.ByID("tim").localizedName);
+		Assert.Equal("Tim", GSCharacter.ByID("tim").localizedDisplayName);
 	}
 
 	[Fact]
