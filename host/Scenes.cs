@@ -45,10 +45,20 @@ public static class Scenes
 		{ "AudioTestManager", new[] { "AudioTestManager" } },
 	};
 
+	// The battle tester's fight and its way back to the dev start screen (its scene's, and the custom
+	// settings' that hold it).
+	static readonly string[] s_BattleTester =
+	{
+		"menu_BattleTester wire fightButton Button.onClick menu_BattleTester.FightPressed",
+		"menu_BattleTester wire devStartButton Button.onClick menu_BattleTester.DevStartButton",
+	};
+
 	// What the scene files wire: lines of a prefab file (PrefabContent), each after the name of the root
 	// object it applies to.
 	static readonly Dictionary<string, string[]> s_Content = new Dictionary<string, string[]>
 	{
+		{ "BattleTester", s_BattleTester },
+		{ "CustomSettings", s_BattleTester },
 		{ "real_start_scene", new[]
 		{
 			"DevStartManager wire startGameButton Button.onClick DevStartManager.startGame",

@@ -205,6 +205,8 @@ public class DevStartManager : MonoBehaviour
 
 	public void startGame()
 	{
+		// The game, not the custom settings that the test battle and the battle tester start into.
+		Settings.loadCustomSettingsScene = false;
 		if(newUserToggle.isOn)
 		{
 			// Clears every saved preference, including the developer options that are written

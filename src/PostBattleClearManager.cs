@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Takes the player (back) to the village: the loading screen comes up, and behind it the village
@@ -7,7 +8,9 @@ using UnityEngine;
 /// bears the bundle's name), in place of the battle or the start scene. IsDone once the scene has
 /// loaded; the loading screen goes down when the village is ready. Back from a story battle left
 /// by another way than the village button (BattleInitData.returnToVillageHome), the map opens at
-/// the battle's location, or at a battle's hero picker (the end screen's Next and Replay).
+/// the battle's location, or at a battle's hero picker (the end screen's Next and Replay). A battle
+/// tester's battle fought with no player logged in (from the dev start screen) goes back to the tester
+/// instead, as the village needs a player.
 /// </summary>
 public class PostBattleClearManager : Singleton<PostBattleClearManager>
 {
@@ -36,6 +39,12 @@ public class PostBattleClearManager : Singleton<PostBattleClearManager>
 
 	private IEnumerator LoadVillage()
 	{
+		if (BattleInitData.isBattleTest && BlitzHelper.currentUser == null)
+		{
+			m_Done = true;
+			SceneManager.LoadScene("BattleTester");
+			yield break;
+		}
 		Debug.Log("PostBattleClearManager: loading " + VillageManager.VILLAGE_SCENE_BUNDLE);
 		yield return MenusABM.Get().LoadSceneAsync(VillageManager.VILLAGE_SCENE_BUNDLE, VillageManager.VILLAGE_SCENE_BUNDLE);
 		m_Done = true;

@@ -160,7 +160,7 @@ public partial class ServerManager
 
 	/// <summary>
 	/// The login answer's session data: the server's clock, the event schedule and raid data, the
-	/// daily reward; then the quest manager starts.
+	/// daily reward, the PvE stamina; then the quest manager starts.
 	/// </summary>
 	partial void OnLoggedIn(JObject answer)
 	{
@@ -189,6 +189,10 @@ public partial class ServerManager
 			menu_DailyRewards.SetDailyRewardsResponse(response);
 		}
 		ApplyQuickLootStamina(response);
+		if (response.stamina >= 0f)
+		{
+			Singleton<StaminaManager>.Instance.SetStamina(response.stamina, response.staminaTimestamp);
+		}
 		QuestManager.Instance.Init();
 	}
 

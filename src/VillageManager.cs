@@ -276,7 +276,10 @@ public partial class VillageManager : MonoBehaviour
 			menu.gameObject.SetActive(true);
 		}
 		m_MenuStack.Remove(menu);
-		m_MenuStack.Add(menu);
+		if (m_OpenMenus.ContainsValue(menu))
+		{
+			m_MenuStack.Add(menu);
+		}
 
 		if (onOpen != null)
 		{

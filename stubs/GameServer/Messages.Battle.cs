@@ -12,6 +12,7 @@
 //                (Messages.Events.cs): the XP event's multiplier, the invasion's, the challenge's (the
 //                battle's eventID) and the progression events' progress; a raid's battle (its eventID)
 //                pays its damage to the raid instead.
+// The login answers the PvE stamina as battleStart does (stamina and staminaTimestamp).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -163,6 +164,13 @@ public partial class Messages
 	{
 		JToken level = m_Data.AccountLevels[user.level.ToString()];
 		return level == null ? 0f : (float?)level["maxStamPVE"] ?? 0f;
+	}
+
+	// What was held as of its time, which the client fills on from there as Points does (full: the maximum now).
+	private void Login_Battle(User user, JObject answer)
+	{
+		answer["stamina"] = user.pveStamina < 0f ? StaminaMax(user) : user.pveStamina;
+		answer["staminaTimestamp"] = user.pveStamina < 0f ? Now() : user.pveStaminaTime;
 	}
 
 	private float Stamina(User user)

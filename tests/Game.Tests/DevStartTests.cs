@@ -179,7 +179,7 @@ public class DevStartTests : GameTest
 		BattleManager.onBattleOver += onOver;
 		try
 		{
-			tester.FightPressed();
+			Commands.Click("fightButton");
 			Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 600), "no battle, in " + ActiveScene);
 			Assert.True(BattleInitData.isBattleTest);
 			Assert.True(BattleInitData.fullAIOverride);
@@ -196,7 +196,11 @@ public class DevStartTests : GameTest
 			BattleManager.onBattleOver -= onOver;
 		}
 		Assert.Equal(new[] { "nat", "tim" }, heroesUsed.OrderBy(id => id));
-		// Back to the village, with no player logged in.
-		Assert.True(PlayerLoop.RunUntil(() => ActiveScene == "scene_village", 1200), "not back in the village, in " + ActiveScene);
+		// With no player logged in, back to the tester (not the village); its button goes back to the dev start screen.
+		Assert.True(PlayerLoop.RunUntil(() => ActiveScene == "BattleTester" && !LoadingManager.Instance.IsLoading(), 1200), "not back at the tester, in " + ActiveScene);
+		Commands.Click("devStartButton");
+		Assert.True(PlayerLoop.RunUntil(() => ActiveScene == Program.FirstScene, 10));
+		// Its start then starts the game, not the tester.
+		StartToTheVillage(DevStartScreen());
 	}
 }

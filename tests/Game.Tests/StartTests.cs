@@ -251,8 +251,8 @@ public class StartTests : GameTest
 	}
 
 	// After the intro, the map opened: the hard mode lesson (Forest 4 won), then the quick loot lesson on
-	// Forest 1 (won in the intro), by their prompts; at level 5, Caves 1 in the hero picker: the fourth slot
-	// lesson, then the properties lesson.
+	// Forest 1 (won in the intro), by their prompts, then the map closed to the village at home; at level 5,
+	// Caves 1 in the hero picker: the fourth slot lesson, then the properties lesson.
 	[Fact]
 	public void AfterTheIntroTheMapBringsItsLessons()
 	{
@@ -265,6 +265,10 @@ public class StartTests : GameTest
 		Assert.Equal(stamina - BattleDB.GetQuickLootCost(101), Singleton<QuickLootStaminaManager>.Instance.GetQuickLootStamina(), 2);
 		Assert.True(BlitzHelper.currentUser.HasKey(200));
 		Assert.True(BlitzHelper.currentUser.HasKey(175), "no hard mode lesson");
+		// The map closed after its lessons: the village at home.
+		Commands.Click("m_CloseButton");
+		PlayerLoop.RunFrames(30);
+		Assert.True(VillageManager.Instance.AtVillageHome());
 
 		// Level 5; the lessons due by then besides it (the rank-up's, the arena's, the side quests') done.
 		ServerManager.Instance.SendMSG_addKeys(new[] { 167, 170, 171, 173, 191, 192, 193, 194, 195, 196 }, true);
@@ -386,15 +390,18 @@ public class StartTests : GameTest
 	}
 
 	[Fact]
-	public void AReturningPlayerLogsBackInWithHisItemsAfterARestart()
+	public void AReturningPlayerLogsBackInWithHisItemsAndStaminaAfterARestart()
 	{
 		DevStart(true, false);
 		Assert.True(PlayerLoop.RunUntil(InVillage, 1200), "no village, in " + ActiveScene);
 		int userID = BlitzHelper.currentUser.ID;
 		int itemID = GSItem.data.Values.First(i => !BlitzHelper.currentUser.items.ContainsKey(i.ID)).ID;
-		bool added = false;
+		bool added = false, started = false;
 		ServerManager.Instance.SendMSG_addItem(itemID, 3, false, response => added = response.success);
-		Assert.True(PlayerLoop.RunUntil(() => added, 100));
+		// A battle's start spends its stamina.
+		BattleStart.BattleStartAuthentication(101, BlitzHelper.currentUser.units.Keys.Take(1).ToList(), () => started = true);
+		Assert.True(PlayerLoop.RunUntil(() => added && started, 100));
+		float stamina = Singleton<StaminaManager>.Instance.GetStamina();
 
 		StartSceneManager.RestartGame();
 		Assert.True(PlayerLoop.RunUntil(() => ActiveScene == Program.FirstScene, 10));
@@ -405,6 +412,7 @@ public class StartTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(InVillage, 1200), "no village, in " + ActiveScene);
 		Assert.Equal(userID, BlitzHelper.currentUser.ID);
 		Assert.Equal(3, BlitzHelper.currentUser.items[itemID]);
+		Assert.Equal(stamina, Singleton<StaminaManager>.Instance.GetStamina());
 		Assert.False(IntroTutorialManager.isIntroBattle);
 	}
 
