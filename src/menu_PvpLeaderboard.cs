@@ -212,6 +212,8 @@ public class menu_PvpLeaderboard : GameMenu, IGameMenu
             // The first world request covers ranks 0 to MAX_RESPONSE_COUNT - 1, that is, one full
             // page.
             GetSeasonWorldRankings(m_SeasonID, 0, MAX_RESPONSE_COUNT - 1);
+            // The guild tab shows an event's guilds: the arena's board has none.
+            m_GuildTab.SetActive(false);
         }
         else if (m_State == PERSONAL || m_State == GUILD)
         {

@@ -105,6 +105,26 @@ public class VillageMenuTests : GameTest
 		Assert.NotNull(GameObject.Find("m_ButtonMap"));
 	}
 
+	// Each menu of the village's buttons closes by its prefab's control, back to the village's home.
+	[Fact]
+	public void EachVillageMenuClosesByATapBackToTheVillageHome()
+	{
+		VillageManager village = EnterVillage();
+		foreach ((string button, string close) in new[] { ("m_ButtonArena", "m_CloseButton"), ("m_ButtonHeroes", "m_CloseButton"),
+			("m_ButtonStore", "m_CloseButton"), ("m_ButtonSummon", "m_ButtonClose"), ("m_ButtonDraftDungeon", "m_CloseButton"),
+			("m_ButtonQuests", "backButton"), ("m_ButtonMap", "m_CloseButton"), ("m_ButtonGuilds", "m_CloseButton"),
+			("m_ButtonGoals", "m_CloseButton"), ("m_ButtonProfile", "m_CloseButton") })
+		{
+			Commands.Run("click " + button);
+			Assert.True(PlayerLoop.RunUntil(() => !village.AtVillageHome(), 300), button + " opens nothing");
+			PlayerLoop.RunFrames(10);
+			Commands.Run("click " + close);
+			Assert.True(PlayerLoop.RunUntil(village.AtVillageHome, 60), close + " leaves " + button + "'s menu open");
+			Assert.True(village.m_ButtonStore.gameObject.activeSelf);
+			Assert.True(village.m_LeftBar.activeSelf);
+		}
+	}
+
 	[Fact]
 	public void AMenuOpenedTwiceIsBroughtBackRatherThanMadeAgain()
 	{
