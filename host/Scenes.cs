@@ -22,9 +22,9 @@ public static class Scenes
 		{ "StartScene", new[] { "StartSceneManager", "IAPPurchaser", "UnityEngine.Camera", "UnityEngine.EventSystems.EventSystem" } },
 		{ "SocialAccountCheck", new[] { "SocialAccountCheck" } },
 		{ "LoginScene", new[] { "LoginManager" } },
-		// The village (the main menu): VillageManager, the tooltip its menus open (Tooltip.Get), and the
-		// EventSystem the menus read.
-		{ "scene_village", new[] { "VillageManager", "Tooltip", "UnityEngine.EventSystems.EventSystem" } },
+		// The village (the main menu): VillageManager, the tooltips its menus open (Tooltip.Get, and
+		// RewardTooltip.Get for a reward's contents), and the EventSystem the menus read.
+		{ "scene_village", new[] { "VillageManager", "Tooltip", "RewardTooltip", "UnityEngine.EventSystems.EventSystem" } },
 		// The battle (BattleManager.BATTLE_SCENE_BUNDLE): its loader (BattleLoader starts the
 		// BattleManager), the battle UI, the camera and its controller, the time scale the battle options
 		// set, the dialogue, and the EventSystem.
@@ -62,6 +62,7 @@ public static class Scenes
 			"VillageManager wire m_LeftBar/m_ButtonMap Button.onClick VillageManager.ButtonMap",
 			"VillageManager wire m_LeftBar/m_ButtonGuilds Button.onClick VillageManager.ButtonGuilds",
 			"VillageManager wire m_LeftBar/m_ButtonGoals Button.onClick VillageManager.ButtonGoals",
+			"RewardTooltip UnityEngine.RectTransform",
 		} },
 		{ "scene_battle", new[]
 		{

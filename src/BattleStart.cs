@@ -64,7 +64,8 @@ public static class BattleStart
 	}
 
 	/// <summary>
-	/// An arena battle against the opponent's team, in one wave; the server started the match (pvpID).
+	/// An arena battle against the opponent's team, in one wave, his guild's titan giving it its bonus;
+	/// the server started the match (pvpID).
 	/// </summary>
 	public static void StartMultBattle(List<Character> heroes, List<Character> enemies, Dictionary<int, int> stealTokenCounts, int pvpID, pvpOppData opponent, bool faked = false)
 	{
@@ -72,6 +73,7 @@ public static class BattleStart
 		BattleInitData.pvpID = pvpID;
 		BattleInitData.pvpFaked = faked;
 		BattleInitData.pvpOpponentData = opponent;
+		BattleInitData.opponentGuildTitanInfo = opponent != null ? opponent.guildCurrentTitanInfo : null;
 		BattleInitData.areaName = I2.Loc.ScriptLocalization.TXT_UI_Village_Arena.ToUpper();
 		BattleInitData.levelName = opponent != null ? opponent.username : string.Empty;
 		Singleton<PreBattleClearManager>.Instance.EnterBattle();
@@ -132,8 +134,9 @@ public static class BattleStart
 	}
 
 	/// <summary>
-	/// What every battle sets: the teams (copies), the map, the mode; the flags of the other kinds of
-	/// battle are cleared, and the player's level before the battle is kept.
+	/// What every battle sets: the teams (copies), the map, the mode, the titan of the player's guild
+	/// (its bonus to his heroes); the flags of the other kinds of battle are cleared, and the player's
+	/// level before the battle is kept.
 	/// </summary>
 	private static void Prepare(List<Character> heroes, List<Character[]> enemies, GameMode gameMode, int mapID)
 	{
@@ -158,6 +161,8 @@ public static class BattleStart
 		BattleInitData.pvpID = 0;
 		BattleInitData.pvpFaked = false;
 		BattleInitData.pvpOpponentData = null;
+		BattleInitData.playerGuildTitanInfo = BlitzHelper.currentUser.guild != null ? BlitzHelper.currentUser.guild.guildInfo : null;
+		BattleInitData.opponentGuildTitanInfo = null;
 		BattleInitData.eventStories = new Dictionary<int, InvasionStoryPoint>();
 		BattleInitData.waveHasEventBanner = new List<bool>();
 		BattleInitData.boss = enemies.SelectMany(wave => wave).FirstOrDefault(enemy => enemy != null && enemy.bossType == BattleInitChar.BossType.Boss);

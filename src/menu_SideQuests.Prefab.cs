@@ -4,7 +4,9 @@ using UnityEngine;
 /// What menu_SideQuests' prefab holds that the game's code does not make (the prefab files are not
 /// here), made when the menu is made: the quest frame and quest list item prefabs, templates under
 /// an inactive holder, each with its six hero panels (slotHero, slotData); the team select's six
-/// team slots (m_PlayerUnits) and the hero panel its list is made of; the frame's buttons wired.
+/// team slots (m_PlayerUnits) and the hero panel its list is made of; the frame's buttons wired, each
+/// under the state panel that shows it (pick: empty, speed-up: in progress, failed, chest: ready); the
+/// in-progress panel starts hidden, as SetState zoops it in (which flips it).
 /// </summary>
 public partial class menu_SideQuests
 {
@@ -20,8 +22,9 @@ public partial class menu_SideQuests
 		SideQuestFrame frame = new GameObject("SideQuestFrame").AddComponent<SideQuestFrame>();
 		frame.transform.SetParent(templates.transform, false);
 		frame.slotHero = HeroPanels(frame.transform);
-		PrefabContent.Apply(frame.gameObject, "wire pickQuestButton Button.onClick SideQuestFrame.PickQuestClicked\n"
-			+ "wire speedUpButton Button.onClick SideQuestFrame.SpeedUpClicked\nwire openChestButton Button.onClick SideQuestFrame.OpenChestClicked");
+		PrefabContent.Apply(frame.gameObject, "inactive inProgress\nunder pickQuestButton empty\nunder speedUpButton inProgress\nunder failedButton failed\nunder openChestButton ready\n"
+			+ "wire empty/pickQuestButton Button.onClick SideQuestFrame.PickQuestClicked\nwire inProgress/speedUpButton Button.onClick SideQuestFrame.SpeedUpClicked\n"
+			+ "wire failed/failedButton Button.onClick SideQuestFrame.FailedClicked\nwire ready/openChestButton Button.onClick SideQuestFrame.OpenChestClicked");
 		questFramePrefab = frame.gameObject;
 
 		SideQuestListItem listItem = new GameObject("SideQuestListItem").AddComponent<SideQuestListItem>();

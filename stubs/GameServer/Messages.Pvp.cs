@@ -689,7 +689,7 @@ public partial class Messages
 		return answer;
 	}
 
-	// pvpOppData: the player, his units and his defender team.
+	// pvpOppData: the player, his units, his defender team and his guild's titan.
 	private JObject PvpOppData(User player, int trophies)
 	{
 		JObject units = new JObject();
@@ -709,6 +709,7 @@ public partial class Messages
 			["userID"] = player.id, ["level"] = player.level, ["username"] = player.username, ["avatarClassID"] = player.avatarClassID,
 			["numTrophies"] = trophies, ["keys"] = new JArray(), ["items"] = new JArray(), ["units"] = units,
 			["pvpDefenders"] = new JArray(player.pvpDefenders), ["guildID"] = player.guildID, ["guildName"] = guild?.name ?? "", ["guildFlag"] = guild?.flag ?? -1,
+			["guildCurrentTitanInfo"] = guild == null ? null : TitanInfo(guild, guild.titans[guild.titanID]),
 		};
 	}
 

@@ -289,6 +289,21 @@ public class GuildTests : GameTest
 	}
 
 	[Fact]
+	public void TheGuildsTitanGivesItsBonusToTheHeroesInAStoryBattle()
+	{
+		CreateGuild("Wyld Ones");
+		Assert.Equal(295, Me.guild.guildInfo.guildTitanID);
+		Assert.Equal(1, Me.guild.guildInfo.currentTitanLvl);
+		VillageManager.Instance.CloseAllMenus();
+		PlayerPrefs.SetInt(menu_BattleOptions.GAME_AUTOBATTLE_KEY, 1);
+		PlayerLoop.RunFrames(5);
+
+		BattleFlowTests.Fight(BattleFlowTests.PickMission(101));
+		Assert.All(BattleManager.Instance().GetHeroTeam(), hero => Assert.Equal("titan_1_1", hero.titanPassiveBonusSkill.id));
+		NoExceptions();
+	}
+
+	[Fact]
 	public void AMemberLeavesTheGuild()
 	{
 		CreateGuild("Leavers");

@@ -119,21 +119,28 @@ public class QuestTests : GameTest
 	}
 
 	/// <summary>
-	/// The side quest job: the quest menu, slot 0's pick button, the first quest offered, the auto
-	/// team, the fight button, the speed-up, the chest.
+	/// The side quests' menu, opened by a player past its tutorial (its steps, empty in tutorial.json,
+	/// would only close the menu at each stage).
 	/// </summary>
-	static UserSideQuest PlaySideQuest(VillageManager village)
+	static menu_SideQuests OpenSideQuests(VillageManager village)
 	{
-		// A player past the side quest tutorial (its steps, empty in tutorial.json, would only close
-		// the menu at each stage).
 		foreach (string tutorial in new[] { "SIDEQUEST_PART1START", "SIDEQUEST_PART1SPEEDUP", "SIDEQUEST_PART1COLLECT", "SIDEQUEST_PART1END", "SIDEQUEST_PART2START", "SIDEQUEST_PART2END", "SIDEQUEST_FIRSTLOSS" })
 		{
 			Commands.Call("IntroTutorialManager.AddTutorialKey " + tutorial);
 		}
 		Commands.Click("m_ButtonQuests");
 		Assert.True(PlayerLoop.RunUntil(() => village.GetMenu<menu_SideQuests>(VillageManager.MenuType.Menu_SideQuests) != null, 30));
-		menu_SideQuests menu = village.GetMenu<menu_SideQuests>(VillageManager.MenuType.Menu_SideQuests);
 		PlayerLoop.RunFrames(30);
+		return village.GetMenu<menu_SideQuests>(VillageManager.MenuType.Menu_SideQuests);
+	}
+
+	/// <summary>
+	/// The side quest job: the quest menu, slot 0's pick button, the first quest offered, the auto
+	/// team, the fight button, the speed-up, the chest.
+	/// </summary>
+	static UserSideQuest PlaySideQuest(VillageManager village)
+	{
+		menu_SideQuests menu = OpenSideQuests(village);
 		Assert.Equal(3, menu.questFrames.Count);
 		Assert.Null(menu.questFrames[0].currentUserSideQuest);
 
@@ -182,6 +189,29 @@ public class QuestTests : GameTest
 
 		// The quest counts for the day's side quest goal.
 		Assert.Equal(1f, Goal(SIDE_QUEST_GOAL).progress);
+	}
+
+	[Fact]
+	public void TwoSideQuestsRunAtOnceInSlotsZeroAndOne()
+	{
+		// At level 5 slot 1 opens: each empty slot's pick button takes the first quest offered.
+		menu_SideQuests menu = OpenSideQuests(StartToVillage());
+		for (int slot = 0; slot < 2; slot++)
+		{
+			Commands.Click("pickQuestButton");
+			PlayerLoop.RunFrames(30);
+			Assert.Equal(slot, menu_SideQuests.currentSlot);
+			Commands.Click("button");
+			PlayerLoop.RunFrames(5);
+			Commands.Click("m_AutoTeamButton");
+			Commands.Click("m_StartGameButton");
+			Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[slot].currentUserSideQuest != null, 60), "slot " + slot + " took no quest");
+		}
+		List<UserSideQuest> quests = Singleton<SideQuestManager>.Instance.GetCachedUserSideQuests();
+		Assert.Equal(new[] { 0, 1 }, quests.Select(q => q.slot).OrderBy(slot => slot));
+		Assert.NotEqual(quests[0].sideQuestID, quests[1].sideQuestID);
+		// The quests taken are offered no more.
+		Assert.DoesNotContain(Singleton<SideQuestManager>.Instance.userSideQuestsToPickFrom, offered => quests.Any(q => q.ID == offered.ID));
 	}
 
 	[Fact]
