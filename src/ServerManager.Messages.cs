@@ -141,6 +141,10 @@ public partial class ServerManager
 		{
 			user.SetGuildGifts(response.gGifts);
 		}
+		if (response.stamina >= 0f)
+		{
+			Singleton<StaminaManager>.Instance.SetStamina(response.stamina, response.staminaTimestamp);
+		}
 		ApplyQuickLootStamina(response);
 		if (response.unopenedChests != null && source == "DonateTokens")
 		{

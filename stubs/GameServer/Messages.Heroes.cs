@@ -7,6 +7,8 @@
 //                        its tokens (the row's pieces, else by rarity)
 //   storeNonIAPPurchase  a store item (GSStoreItems) bought with currency or items: its crafting's
 //                        requirements or its multipurpose item's consume rows; gives what they make
+//                        (a stamina item, as the stamina refill's potion: its val0 of PvE stamina a
+//                        piece, above the maximum too; the answer's stamina and staminaTimestamp)
 //   storeIAPPurchase     a paid store item: the GSIAP row's item
 //   villageCraft         a crafting (GSCraftingRequirement -> GSCraftingItem), quantity times; an
 //                        awakening crafting (AwakenDB) gives the unit named by trackingValue its key
@@ -37,6 +39,7 @@ public partial class Messages
 	private const int ITEM_UNIT = 3;
 	private const int ITEM_GIVE_CURRENCY = 10;
 	private const int ITEM_SPIRIT_PET = 12;
+	private const int ITEM_STAMINA = 18;
 
 	// CraftingDB's requirement types.
 	private const int REQ_ITEM = 1;
@@ -66,6 +69,7 @@ public partial class Messages
 		public readonly JObject unitsAdded = new JObject();
 		public readonly JArray petAdded = new JArray();
 		public bool currencyChanged;
+		public bool staminaChanged;
 
 		public Changes(User user)
 		{
@@ -678,6 +682,12 @@ public partial class Messages
 			for (int i = 0; i < quantity && gsPet != null; i++) changes.petAdded.Add(NewPet(changes.user, gsPet).DeepClone());
 			if (gsPet != null) return;
 		}
+		if (category == ITEM_STAMINA)
+		{
+			SpendStamina(changes.user, -(int)item["val0"] * quantity);
+			changes.staminaChanged = true;
+			return;
+		}
 		changes.user.items[itemID] = ItemsHeld(changes.user, itemID) + quantity;
 		changes.itemsAdded.Add(new JObject { ["itemID"] = itemID, ["quantity"] = quantity });
 	}
@@ -727,6 +737,11 @@ public partial class Messages
 		{
 			answer["cur"] = JObject.FromObject(changes.user.currency);
 			answer["curAdded"] = changes.curAdded;
+		}
+		if (changes.staminaChanged)
+		{
+			answer["stamina"] = Stamina(changes.user);
+			answer["staminaTimestamp"] = changes.user.pveStaminaTime;
 		}
 		return answer;
 	}

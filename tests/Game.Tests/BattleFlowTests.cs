@@ -392,6 +392,30 @@ public class BattleFlowTests : GameTest
 	}
 
 	[Fact]
+	public void APlayerOutOfStaminaBuysARefillAndFights()
+	{
+		LocalUser user = EnterVillage();
+		List<int> team = user.units.Keys.Take(1).ToList();
+		while (Send(done => ServerManager.Instance.SendMSG_battleStart(101, team, done)).success)
+		{
+		}
+		float stamina = Singleton<StaminaManager>.Instance.GetStamina();
+		long crowns = user.currency[1];
+
+		// The fight, short of stamina, opens the refill: its stamina for the store item's crowns.
+		subMenu_HeroPicker picker = PickMission(101);
+		picker.ButtonFight();
+		PlayerLoop.RunFrames(2);
+		Assert.True(VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_OutOfPVEStamina));
+		Commands.Click("m_RefillButton");
+		Assert.True(PlayerLoop.RunUntil(() => !VillageManager.Instance.IsMenuOpen(VillageManager.MenuType.Menu_OutOfPVEStamina), 200));
+		Assert.Equal(stamina + DB.ItemDB.GetItem(18001).val0, Singleton<StaminaManager>.Instance.GetStamina());
+		Assert.Equal(crowns - GSItemMultipurpose.Cost("mp_stamina_refill").m_CurrencyCosts.Single(c => c.type == 1).amount, user.currency[1]);
+		picker.ButtonFight();
+		Assert.True(PlayerLoop.RunUntil(InBattle, 600), "no battle, in " + SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
 	public void TheBattleFightsWithCopiesOfTheTeamAndTheEnemiesOfItsWaves()
 	{
 		LocalUser user = EnterVillage();
