@@ -56,7 +56,10 @@ public static class Scenes
 			"DevStartManager wire battleTesterButton Button.onClick DevStartManager.BattleTesterButton",
 			"DevStartManager wire frameRateCounterButton Button.onClick DevStartManager.ButtonFrameRateCounter",
 			"DevStartManager wire nukeCacheButton Button.onClick DevStartManager.NukeCache",
+			"DevStartManager wire qualityComboBox Dropdown.onValueChanged DevStartManager.ButtonForceQuality",
 		} },
+		// The start's debug box (DebugCanvasManager): its button slides the panel in and out.
+		{ "StartScene", new[] { "StartSceneManager wire debugCanvas/dButton Button.onClick DebugCanvasManager.dButtonPressed" } },
 		{ "scene_village", new[]
 		{
 			"VillageManager wire m_LeftBar/m_ButtonMap Button.onClick VillageManager.ButtonMap",
@@ -65,6 +68,14 @@ public static class Scenes
 		} },
 		{ "scene_battle", new[]
 		{
+			// A skill that can't be used (its panel over the button): a tap shows why, as a long press does.
+			"BattleUIManager set skillSelectionPanel SkillSelectionPanelBehaviour.mSilenceTooltipID SkillSilenced",
+			"BattleUIManager set skillSelectionPanel SkillSelectionPanelBehaviour.mSkillLockTooltipID SkillLocked",
+			"BattleUIManager set skillSelectionPanel SkillSelectionPanelBehaviour.mCooldownTooltipID SkillCooldown",
+			"BattleUIManager wire skillSelectionPanel/mSkillButtons0/m_SkillUnuseablePanel Button.onClick skillSelectionPanel/mSkillButtons0/SkillButtonBehaviour.ButtonInvokeLongPress",
+			"BattleUIManager wire skillSelectionPanel/mSkillButtons1/m_SkillUnuseablePanel Button.onClick skillSelectionPanel/mSkillButtons1/SkillButtonBehaviour.ButtonInvokeLongPress",
+			"BattleUIManager wire skillSelectionPanel/mSkillButtons2/m_SkillUnuseablePanel Button.onClick skillSelectionPanel/mSkillButtons2/SkillButtonBehaviour.ButtonInvokeLongPress",
+			"BattleUIManager wire skillSelectionPanel/mSkillButtons3/m_SkillUnuseablePanel Button.onClick skillSelectionPanel/mSkillButtons3/SkillButtonBehaviour.ButtonInvokeLongPress",
 			"BattleUIManager wire rewardSequencePVE/m_VillageButton Button.onClick RewardSequencePVE.ButtonVillage",
 			"BattleUIManager wire rewardSequencePVE/m_WorldMapButon Button.onClick RewardSequencePVE.ButtonMap",
 			"BattleUIManager wire rewardSequencePVE/m_ReplayButton Button.onClick RewardSequencePVE.ButtonReplay",
@@ -143,6 +154,10 @@ public static class Scenes
 				string[] rootLine = line.Split(' ', 2);
 				PrefabContent.Apply(GameObject.Find(rootLine[0]), rootLine[1]);
 			}
+		}
+		if (scene.name == "real_start_scene")
+		{
+			FillDevStart();
 		}
 		if (scene.name == "StartScene")
 		{
@@ -398,6 +413,14 @@ public static class Scenes
 
 	// The fighters a side may field (the battle tester's five slots).
 	const int BATTLE_SLOTS = 5;
+
+	// The dev start's quality combo box: its first entry leaves the quality to the device, then one a
+	// quality level.
+	static void FillDevStart()
+	{
+		Kender.uGUI.ComboBox quality = UnityEngine.Object.FindObjectOfType<DevStartManager>().qualityComboBox;
+		quality.AddOptions(new List<string> { "Automatic" }.Concat(QualitySettings.names).ToList());
+	}
 
 	// StartSceneManager instantiates introTutorialPrefab, whose IntroTutorialManager runs the intro;
 	// that manager's canvas holds the "Background" it finds by name and the story screen

@@ -183,6 +183,8 @@ public partial class ServerManager
 		if (response.eventData != null)
 		{
 			DataManager.OverrideEventData(response.eventData);
+			// The user's event progress again, now that the running invasions it names are scheduled.
+			BlitzHelper.currentUser.SetEventProgress(answer["user"]["eventProgress"]?.ToObject<EventProgress>());
 		}
 		if (response.raidEventData != null)
 		{

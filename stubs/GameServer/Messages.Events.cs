@@ -70,7 +70,7 @@ public partial class Messages
 		}
 		userJson["allProgressionEventProgress"] = new JObject(m_Data.Table("GSProgressionEvent").OfType<JObject>()
 			.Select(e => new JProperty((string)e["id"], ProgressionProgress(user, (string)e["id"]))));
-		userJson["eventProgress"] = new JObject { ["challengeEventProgress"] = ChallengeProgressList(user) };
+		userJson["eventProgress"] = new JObject { ["challengeEventProgress"] = ChallengeProgressList(user), ["invasionEventProgress"] = InvasionProgress(user, 0) };
 	}
 
 	// ---- the schedule ----
@@ -674,7 +674,8 @@ public partial class Messages
 	// The running invasions' progress after a battle won: the phase running (GSInvasionEventPhase, hours
 	// from the schedule's start) is completed by its battle, once; another battle of
 	// its zone tells the player he is close, or at another difficulty which way to go; the phase's note
-	// comes with its note_chance.
+	// comes with its note_chance; its difficulty the invasion's (GSInvasionEventWave's, from 1: the battle's
+	// plus one). At the login (no battle, 0) the phase's state only.
 	private JArray InvasionProgress(User user, int battleID)
 	{
 		JArray list = new JArray();
@@ -689,14 +690,14 @@ public partial class Messages
 			JObject fought = Battle(battleID);
 			bool done = user.invasionPhasesDone.Contains(id + "/" + phase["id"]);
 			bool found = battleID == (int)target["ID"] && !done;
-			bool zone = (int)fought["zoneID"] == (int)target["zoneID"] && battleID != (int)target["ID"];
+			bool zone = fought != null && (int)fought["zoneID"] == (int)target["zoneID"] && battleID != (int)target["ID"];
 			if (found) user.invasionPhasesDone.Add(id + "/" + phase["id"]);
 			list.Add(new JObject
 			{
 				["event_id"] = id,
 				["last_completed_phase_id"] = done ? (string)phase["id"] : "",
-				["notes"] = new JArray(m_Random.NextDouble() < (double)phase["note_chance"] ? new[] { (string)phase["note_id"] } : new string[0]),
-				["difficulty"] = (int)target["difficulty"],
+				["notes"] = new JArray(fought != null && m_Random.NextDouble() < (double)phase["note_chance"] ? new[] { (string)phase["note_id"] } : new string[0]),
+				["difficulty"] = (int)target["difficulty"] + 1,
 								["same_zone"] = zone && (int)fought["difficulty"] == (int)target["difficulty"],
 				["to_easy"] = zone && (int)fought["difficulty"] > (int)target["difficulty"],
 				["to_hard"] = zone && (int)fought["difficulty"] < (int)target["difficulty"],

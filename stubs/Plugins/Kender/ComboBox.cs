@@ -1,10 +1,11 @@
-// Stand-in for Kender's uGUI ComboBox widget (Kender.uGUI): DevStartManager only declares a field
-// of this type, so it is a bare component.
-using UnityEngine;
+// Stand-in for Kender's uGUI ComboBox widget (Kender.uGUI): a list of entries that tells its choice, as
+// the uGUI Dropdown does (its entries, value and onValueChanged), which the dev start screen's quality
+// box (DevStartManager.qualityComboBox) is.
+using UnityEngine.UI;
 
 namespace Kender.uGUI
 {
-    public class ComboBox : MonoBehaviour
+    public class ComboBox : Dropdown
     {
     }
 }
