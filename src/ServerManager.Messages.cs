@@ -141,6 +141,10 @@ public partial class ServerManager
 		{
 			user.SetGuildGifts(response.gGifts);
 		}
+		if (response.stamina >= 0f)
+		{
+			Singleton<StaminaManager>.Instance.SetStamina(response.stamina, response.staminaTimestamp);
+		}
 		ApplyQuickLootStamina(response);
 		if (response.unopenedChests != null && source == "DonateTokens")
 		{
@@ -179,6 +183,8 @@ public partial class ServerManager
 		if (response.eventData != null)
 		{
 			DataManager.OverrideEventData(response.eventData);
+			// The user's event progress again, now that the running invasions it names are scheduled.
+			BlitzHelper.currentUser.SetEventProgress(answer["user"]["eventProgress"]?.ToObject<EventProgress>());
 		}
 		if (response.raidEventData != null)
 		{
