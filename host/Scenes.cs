@@ -27,8 +27,8 @@ public static class Scenes
 		{ "scene_village", new[] { "VillageManager", "Tooltip", "UnityEngine.EventSystems.EventSystem" } },
 		// The battle (BattleManager.BATTLE_SCENE_BUNDLE): its loader (BattleLoader starts the
 		// BattleManager), the battle UI, the camera and its controller, the time scale the battle options
-		// set, the dialogue, and the EventSystem.
-		{ "scene_battle", new[] { "BattleLoader", "BattleManager", "BattleUIManager", "CameraMovementController", "UnityEngine.Camera", "Core.TimeScaleManager", "DialogueManager", "UnityEngine.EventSystems.EventSystem" } },
+		// set, the dialogue, the reward tooltip (the draft dungeon's floor chest), and the EventSystem.
+		{ "scene_battle", new[] { "BattleLoader", "BattleManager", "BattleUIManager", "CameraMovementController", "UnityEngine.Camera", "Core.TimeScaleManager", "DialogueManager", "RewardTooltip", "UnityEngine.EventSystems.EventSystem" } },
 		// The battle tester (DevStartManager.BattleTesterButton): its menu of teams, map and battle.
 		{ "BattleTester", new[] { "menu_BattleTester", "UnityEngine.EventSystems.EventSystem" } },
 		// The custom battle settings that the dev start's test battle (testBattlePressed) reaches through
@@ -73,6 +73,7 @@ public static class Scenes
 			"BattleUIManager wire defeatSequence/m_WorldMapButton Button.onClick DefeatSequence.ButtonMap",
 			"BattleUIManager wire draftDungeonPostBattle/m_NextButton Button.onClick menu_DraftDungeonPostBattle.ButtonNext",
 			"BattleUIManager wire draftDungeonPostBattle/m_VillageButton Button.onClick menu_DraftDungeonPostBattle.ButtonVillage",
+			"BattleUIManager wire draftDungeonPostBattle/m_ChestIcon Button.onClick menu_DraftDungeonPostBattle.ButtonReward",
 			"BattleUIManager wire draftDungeonPostRun/m_VillageButton Button.onClick menu_DraftDungeonPostRun.ButtonVillage",
 			"BattleUIManager wire draftDungeonMenu/m_CharacterPortraitOne Button.onClick menu_DraftDungeonBattleSelect.ButtonHero1",
 			"BattleUIManager wire draftDungeonMenu/m_CharacterPortraitTwo Button.onClick menu_DraftDungeonBattleSelect.ButtonHero2",
@@ -280,7 +281,8 @@ public static class Scenes
 	}
 
 	// The village buttons' badges (NotificationHandler), each for the alerts of the menu it opens: the
-	// heroes' (a new hero, a new pet) and the side quests' (a quest to collect).
+	// heroes' (a new hero, a new pet) and the side quests' (a quest to collect); the button's tap
+	// clears its new ones.
 	static readonly string[][] s_VillageBadges = { new[] { "m_ButtonHeroes", "Hero", "Pet" }, new[] { "m_ButtonQuests", "SideQuest" } };
 
 	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own; its buttons' badges; the
@@ -300,6 +302,7 @@ public static class Scenes
 		foreach (string[] button in s_VillageBadges)
 		{
 			Component handler = ((Component)village.GetField(button[0]).GetValue(manager)).gameObject.AddComponent(badge);
+			PrefabContent.Apply(handler.gameObject, "wire . Button.onClick NotificationHandler.ButtonClearNewNotifications");
 			Array categories = Array.CreateInstance(category, button.Length - 1);
 			for (int i = 1; i < button.Length; i++)
 			{
@@ -327,9 +330,10 @@ public static class Scenes
 	}
 
 	// The battle UI's canvas (its scaler), its defeat screen and skill banner (hidden until shown), its
-	// PvP and raid end screens apart, the draft menu's team slots, no last target, and overhead panels,
-	// one a fighter's slot on each side (BattleUIManager's player and opponent DMCharacterUIHandlers),
-	// each made ready as the UI's Awake readies its panels.
+	// PvP and raid end screens apart, the draft menu's team slots, the reward tooltip a UI object, no
+	// last target, and overhead panels, one a fighter's slot on each side (BattleUIManager's player and
+	// opponent DMCharacterUIHandlers), each made ready as the UI's Awake readies its panels, its button
+	// selecting its fighter.
 	static void FillBattleScenePrefabs()
 	{
 		Type ui = GameType("BattleUIManager"), handler = GameType("DMCharacterUIHandler");
@@ -374,6 +378,8 @@ public static class Scenes
 		Component draft = (Component)ui.GetField("draftDungeonMenu").GetValue(manager);
 		FillArray(draft, "m_ActiveCharacterPortraits", GameType("SimpleCharacterPortrait"), (int)GameType("subMenu_HeroPicker").GetField("MAX_UNITS").GetValue(null));
 		FillArray(draft, "m_OpponentProperties", typeof(UnityEngine.UI.Image), 5);
+		// The reward tooltip is a UI object.
+		((Component)UnityEngine.Object.FindObjectOfType(GameType("RewardTooltip"))).gameObject.AddComponent<RectTransform>();
 		// No enemy has been targeted before the first turn: the scene leaves that field empty.
 		ui.GetField("lastEnemyTarget").SetValue(manager, null);
 		foreach (string side in new[] { "playerCharacterUIHandlers", "opponentCharacterUIHandlers" })
@@ -390,6 +396,7 @@ public static class Scenes
 				// A UI object, as its indicators are (the intro's affinity hint stands over them).
 				panel.AddComponent<RectTransform>();
 				panels.SetValue(panel.AddComponent(handler), i);
+				PrefabContent.Apply(panel, "wire m_SelectCharacterButton Button.onClick DMCharacterUIHandler.ButtonSelectCharacter");
 				handler.GetMethod("Initialize").Invoke(panels.GetValue(i), null);
 			}
 			field.SetValue(manager, panels);

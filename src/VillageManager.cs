@@ -83,8 +83,9 @@ public partial class VillageManager : MonoBehaviour
 	private static readonly string MENU_PREFAB_PATH = "UI/Menus/";
 
 	/// <summary>
-	/// The prefab of each menu type, named after the menu class its prefab carries. Two types may
-	/// share a prefab; a type without one cannot be opened.
+	/// The prefab of each menu type, named after the menu class its prefab carries, or (an event's
+	/// leaderboard: the arena board's class on a prefab of its own) after its type; a type without
+	/// one cannot be opened.
 	/// </summary>
 	private static readonly Dictionary<MenuType, string> MENU_PREFABS = new Dictionary<MenuType, string>()
 	{
@@ -113,7 +114,7 @@ public partial class VillageManager : MonoBehaviour
 		{ MenuType.Menu_DailyRewards, "menu_DailyRewards" },
 		{ MenuType.Menu_AccountName, "menu_AccountName" },
 		{ MenuType.Menu_EventNews, "menu_News" },
-		{ MenuType.Menu_EventLeaderboard, "menu_PvpLeaderboard" },
+		{ MenuType.Menu_EventLeaderboard, "menu_EventLeaderboard" },
 		{ MenuType.Menu_EventLeaderboardRewards, "Menu_LeaderboardEventRewards" },
 		{ MenuType.Menu_EventProgression, "menu_EventProgression" },
 		{ MenuType.Menu_EventRaid, "menu_EventRaid" },

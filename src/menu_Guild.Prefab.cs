@@ -7,8 +7,9 @@ using UnityEngine;
 /// here), made when the menu is made: the chat entry prefabs (m_ChatPrefabs), one for each prefab
 /// name the GSChatMessages rows use, each named after and carrying its kind of GuildChatObject; the
 /// titans' model and camera places (titanValues, cameraValues), one for each GSGuildTitan; and the
-/// member popup prefab, a template rather than a live child. The village's menu canvas renders
-/// through a UI camera (GiveCanvasACamera), through which the member popup places itself.
+/// member popup prefab, a template rather than a live child. The entries' controls are wired. The
+/// village's menu canvas renders through a UI camera (GiveCanvasACamera), through which the member
+/// popup places itself.
 /// </summary>
 public partial class menu_Guild
 {
@@ -22,6 +23,13 @@ public partial class menu_Guild
 		typeof(GuildTeamObject),
 	};
 
+	// An entry's tap selects its sender (the member popup), its name opens his profile; a join
+	// request's rows accept and reject it.
+	private static readonly string CHAT_OBJECT_WIRES = "wire . Button.onClick GuildChatObject.OnItemClicked\n"
+		+ "wire m_PlayerName Button.onClick GuildChatObject.ProfileButtonClicked\n";
+	private static readonly string JOIN_REQUEST_WIRES = "wire m_ButtonAccept Button.onClick GuildJoinRequestObject.JoinButtonClicked\n"
+		+ "wire m_ButtonReject Button.onClick GuildJoinRequestObject.RejectButtonClicked";
+
 	public override void Initialize()
 	{
 		base.Initialize();
@@ -33,6 +41,7 @@ public partial class menu_Guild
 				template.SetActive(false);
 				template.transform.SetParent(transform, false);
 				m_ChatPrefabs.Add((GuildChatObject)template.AddComponent(kind));
+				PrefabContent.Apply(template, CHAT_OBJECT_WIRES + (kind == typeof(GuildJoinRequestObject) ? JOIN_REQUEST_WIRES : ""));
 			}
 		}
 		if (titanValues.Length == 0 || cameraValues.Length == 0)

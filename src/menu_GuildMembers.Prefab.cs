@@ -1,7 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+
 /// <summary>
 /// What menu_GuildMembers' prefab holds that the game's code does not make, made when the menu is
-/// made: the member popup prefab is a template rather than a live child, and the village's menu
-/// canvas has the UI camera the popup places itself through (menu_Guild.GiveCanvasACamera).
+/// made: the member popup prefab is a template rather than a live child, the village's menu
+/// canvas has the UI camera the popup places itself through (menu_Guild.GiveCanvasACamera), and
+/// the rank info has a row for each rank.
 /// </summary>
 public partial class menu_GuildMembers
 {
@@ -10,5 +14,12 @@ public partial class menu_GuildMembers
 		base.Initialize();
 		guildMemberModifyPrefab.gameObject.SetActive(false);
 		menu_Guild.GiveCanvasACamera(transform);
+		guildRankInfo.rankText = new Text[System.Enum.GetValues(typeof(GuildRank)).Length];
+		for (int i = 0; i < guildRankInfo.rankText.Length; i++)
+		{
+			GameObject row = new GameObject("Rank" + (i + 1));
+			row.transform.SetParent(guildRankInfo.transform, false);
+			guildRankInfo.rankText[i] = row.AddComponent<Text>();
+		}
 	}
 }

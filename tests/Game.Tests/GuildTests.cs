@@ -101,12 +101,16 @@ public class GuildTests : GameTest
 		Assert.True(m_Exceptions.Count == 0, string.Join("\n", m_Exceptions));
 	}
 
-	// The player in no guild founds an open one from the village's guild button; the guild opens
-	// once its info, members and feed are in.
-	private static menu_Guild CreateGuild(string name)
+	// The player in no guild founds an open one (or one by request) from the village's guild button;
+	// the guild opens once its info, members and feed are in.
+	private static menu_Guild CreateGuild(string name, bool byRequest = false)
 	{
 		Run("call VillageManager.ButtonGuilds");
 		Open<menu_GuildHub>();
+		if (byRequest)
+		{
+			Run("click m_PrivateToggle");
+		}
 		Run("type m_NameInput " + name, "click m_CreateButton");
 		Until(() => Me.guildId > 0, "no guild made");
 		menu_Guild menu = Open<menu_Guild>();
@@ -148,6 +152,20 @@ public class GuildTests : GameTest
 		Assert.Equal("Gaea's Guard", Me.guild.guildInfo.name);
 		Assert.Equal(GuildRank.Goblin, Me.guild.GetGuildMemberByID(Me.ID).MemberRank);
 		Assert.Equal(4, Me.guild.Members.Count);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void ALeaderAcceptsAJoinRequestByItsRowsTap()
+	{
+		// The computer-run players in no guild ask to join a guild by request: each a row of its feed.
+		CreateGuild("Askers", true);
+		Assert.Single(Me.guild.Members);
+
+		Run("click GuildJoinRequestObject(Clone)/m_ButtonAccept");
+		Until(() => Me.guild.Members.Count == 2, "the request was not accepted");
+		Assert.Contains(Me.guild.Members, m => m.Username == "Pell");
+		Assert.Single(GuildManager.Instance.m_JoinRequests);
 		NoExceptions();
 	}
 
