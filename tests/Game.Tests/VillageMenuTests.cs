@@ -123,6 +123,15 @@ public class VillageMenuTests : GameTest
 			Assert.True(village.m_ButtonStore.gameObject.activeSelf);
 			Assert.True(village.m_LeftBar.activeSelf);
 		}
+		// A menu over another (the hero screen over the heroes) closes back to the one under it.
+		Commands.Run("click m_ButtonHeroes");
+		PlayerLoop.RunFrames(10);
+		Commands.Run("click Hero_86");
+		Assert.True(PlayerLoop.RunUntil(() => village.IsMenuOpen(VillageManager.MenuType.Menu_HeroCollection), 60), "Hero_86 opens nothing");
+		PlayerLoop.RunFrames(10);
+		Commands.Run("click menu_HeroCollections(Clone)/m_CloseButton");
+		Assert.True(PlayerLoop.RunUntil(() => !village.IsMenuOpen(VillageManager.MenuType.Menu_HeroCollection), 60), "the hero screen stays open");
+		Assert.True(village.IsMenuOpen(VillageManager.MenuType.Menu_HeroGrid));
 	}
 
 	[Fact]
