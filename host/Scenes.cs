@@ -67,6 +67,7 @@ public static class Scenes
 			"DevStartManager wire frameRateCounterButton Button.onClick DevStartManager.ButtonFrameRateCounter",
 			"DevStartManager wire nukeCacheButton Button.onClick DevStartManager.NukeCache",
 			"DevStartManager wire qualityComboBox Dropdown.onValueChanged DevStartManager.ButtonForceQuality",
+			"DevTutorialProgress wire tutorialProgressButton Button.onClick DevTutorialProgress.OpenDevPanel",
 		} },
 		// The start's debug box (DebugCanvasManager): its button slides the panel in and out.
 		{ "StartScene", new[] { "StartSceneManager wire debugCanvas/dButton Button.onClick DebugCanvasManager.dButtonPressed" } },

@@ -14,6 +14,8 @@ public class menu_HeroGrid : GameMenu, IGameMenu
 	private ScrollBox m_HeroList;
 	[SerializeField]
 	private SortHeroesButton[] m_SortButtons = new SortHeroesButton[0];
+	[SerializeField]
+	private SubMenu_NewHeroes m_NewHeroes;
 
 	private string m_Affinity = string.Empty;
 	private readonly List<listItem_Character> m_Items = new List<listItem_Character>();
@@ -33,6 +35,15 @@ public class menu_HeroGrid : GameMenu, IGameMenu
 	{
 		UnitManager.OnUnitsUpdate -= OnUnitsUpdated;
 		base.OnDisable();
+	}
+
+	/// <summary>
+	/// The running events' new heroes not got yet show over the grid once, marked seen.
+	/// </summary>
+	public override void OpenMenu()
+	{
+		base.OpenMenu();
+		m_NewHeroes.CheckIfMenuShouldOpen();
 	}
 
 	public void Setup()
