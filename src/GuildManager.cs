@@ -163,7 +163,8 @@ public class GuildManager : Singleton<GuildManager>
 	}
 
 	/// <summary>
-	/// On success the answer's members (the new one among them) become the guild's.
+	/// On success the answer's guild and members (the new one among them) become the guild's, as
+	/// menu_Guild.LoadGuildData takes them, and the open guild shows its count.
 	/// </summary>
 	public void AcceptJoinRequest(long requestID, Action<ServerObj_Response> callback)
 	{
@@ -171,7 +172,14 @@ public class GuildManager : Singleton<GuildManager>
 		{
 			if (resp.success && resp.guildMembers != null && BlitzHelper.currentUser.guild != null)
 			{
+				BlitzHelper.currentUser.guild.PopulateFromGuildInfo(resp.guildInfo);
+				BlitzHelper.currentUser.guild.guildInfo.guildMembers = new List<GuildMemberEntry>(resp.guildMembers);
 				BlitzHelper.currentUser.guild.SetMembers(resp.guildMembers);
+				menu_Guild menu = VillageManager.TryGetMenu<menu_Guild>();
+				if (menu != null)
+				{
+					menu.RefreshGuildInfo();
+				}
 			}
 			Call(callback, resp);
 		});

@@ -24,11 +24,12 @@ public partial class menu_Guild
 	};
 
 	// An entry's tap selects its sender (the member popup), its name opens his profile; a join
-	// request's rows accept and reject it.
+	// request's rows accept and reject it; an event phase's button goes to its event.
 	private static readonly string CHAT_OBJECT_WIRES = "wire . Button.onClick GuildChatObject.OnItemClicked\n"
 		+ "wire m_PlayerName Button.onClick GuildChatObject.ProfileButtonClicked\n";
 	private static readonly string JOIN_REQUEST_WIRES = "wire m_ButtonAccept Button.onClick GuildJoinRequestObject.JoinButtonClicked\n"
 		+ "wire m_ButtonReject Button.onClick GuildJoinRequestObject.RejectButtonClicked";
+	private static readonly string EVENT_WIRES = "wire m_Button Button.onClick GuildEventObject.OnButtonClick";
 
 	public override void Initialize()
 	{
@@ -41,7 +42,7 @@ public partial class menu_Guild
 				template.SetActive(false);
 				template.transform.SetParent(transform, false);
 				m_ChatPrefabs.Add((GuildChatObject)template.AddComponent(kind));
-				PrefabContent.Apply(template, CHAT_OBJECT_WIRES + (kind == typeof(GuildJoinRequestObject) ? JOIN_REQUEST_WIRES : ""));
+				PrefabContent.Apply(template, CHAT_OBJECT_WIRES + (kind == typeof(GuildJoinRequestObject) ? JOIN_REQUEST_WIRES : kind == typeof(GuildEventObject) ? EVENT_WIRES : ""));
 			}
 		}
 		if (titanValues.Length == 0 || cameraValues.Length == 0)

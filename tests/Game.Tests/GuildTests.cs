@@ -208,6 +208,24 @@ public class GuildTests : GameTest
 		NoExceptions();
 	}
 
+	[Fact]
+	public void AnOfficerDemotedByALowerRanksRowTakesThatRank()
+	{
+		CreateGuild("Rankers");
+		Run("click m_MembersButton");
+		Open<menu_GuildMembers>();
+		Until(() => GameObject.Find("Pell") != null, "no member rows");
+		Run("click Pell", "click promoteButton", "click Rank_3");
+		Until(() => Me.guild.GetGuildMemberByID(Pell()).MemberRank == GuildRank.Officer, "Pell was not promoted");
+
+		// The ranks above his are greyed out; the fifth row from the top is the Reaper.
+		Run("click demoteButton");
+		Assert.False(GameObject.Find("Rank_2").GetComponent<Button>().interactable);
+		Run("click Rank_5");
+		Until(() => Me.guild.GetGuildMemberByID(Pell()).MemberRank == GuildRank.Reaper, "Pell is not a Reaper");
+		NoExceptions();
+	}
+
 	private static int Pell()
 	{
 		return Me.guild.Members.First(m => m.Username == "Pell").PlayerID;
