@@ -42,8 +42,8 @@ public partial class LocalUser
 
 	/// <summary>
 	/// "units": unitID -> unitDataObj, built into heroes from their GSCharacter; "pets": petID ->
-	/// the server's pet; "guildInfo": the user's guild; "allProgressionEventProgress" and
-	/// "eventProgress" as a message answer carries them.
+	/// the server's pet; "guildInfo": the user's guild; "allProgressionEventProgress" as a message
+	/// answer carries it ("eventProgress" once the schedule runs: ServerManager.OnLoggedIn).
 	/// </summary>
 	partial void ReadServerObjects(JObject user)
 	{
@@ -83,11 +83,6 @@ public partial class LocalUser
 			{
 				SetProgressionEventProgress(p);
 			}
-		}
-		JObject eventProgress = user["eventProgress"] as JObject;
-		if (eventProgress != null)
-		{
-			SetEventProgress(eventProgress.ToObject<EventProgress>());
 		}
 	}
 

@@ -183,9 +183,9 @@ public partial class ServerManager
 		if (response.eventData != null)
 		{
 			DataManager.OverrideEventData(response.eventData);
-			// The user's event progress again, now that the running invasions it names are scheduled.
-			BlitzHelper.currentUser.SetEventProgress(answer["user"]["eventProgress"]?.ToObject<EventProgress>());
 		}
+		// The user's event progress, once the running invasions it names are scheduled.
+		BlitzHelper.currentUser.SetEventProgress(answer["user"]["eventProgress"]?.ToObject<EventProgress>());
 		if (response.raidEventData != null)
 		{
 			Singleton<RaidEventManager>.Instance.UpdateCachedDataFromServer(response.raidEventData);
