@@ -80,12 +80,14 @@ public static class BattleStart
 	}
 
 	/// <summary>
-	/// A tournament battle against the opponent's team, in one wave, on the tournament's map.
+	/// A tournament battle against the opponent's team, in one wave, on the tournament's map; a PvP
+	/// battle as the arena's is (the server started the match, pvpID).
 	/// </summary>
-	public static void StartTournamentBattle(List<Character> heroes, List<Character> enemies, Dictionary<int, int> stealTokenCounts, pvpOppData opponent, int mapID)
+	public static void StartTournamentBattle(List<Character> heroes, List<Character> enemies, Dictionary<int, int> stealTokenCounts, int pvpID, pvpOppData opponent, int mapID)
 	{
 		Prepare(heroes, new List<Character[]> { enemies.Where(enemy => enemy != null).ToArray() }, GameMode.Tournament, mapID);
 		BattleInitData.isTournament = true;
+		BattleInitData.pvpID = pvpID;
 		BattleInitData.pvpOpponentData = opponent;
 		// The tournament's trophies and rank before the match, for the end screen's change.
 		TournamentEventData state = TournamentEvent.currentState;

@@ -773,7 +773,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       }
       ServerObjects.pvpOppData pvpOppData = this.m_CachedOppData[0];
       Singleton<AnalyticsManager>.Instance.DoBattleStart(respObj, (SideQuest) null, "tournament", pvpOppData.userID, actualHeroIDs, 0);
-      BattleStart.StartTournamentBattle(characters, this.m_EnemyUnits, respObj.stealTokenCounts, pvpOppData, this.m_Tournament.mapID);
+      BattleStart.StartTournamentBattle(characters, this.m_EnemyUnits, respObj.stealTokenCounts, respObj.pvpID, pvpOppData, this.m_Tournament.mapID);
     }
   }
 

@@ -377,6 +377,8 @@ public partial class Messages
 		user.items[ticket] = held - 1;
 		state.inMatch = true;
 		JObject answer = Ok();
+		// The match's number, as the arena's (the battle is a PvP battle).
+		answer["pvpID"] = m_NextPvpMatchID++;
 		answer["removedItems"] = new JArray(new JObject { ["itemID"] = ticket, ["quantity"] = 1 });
 		answer["stealTokenCounts"] = new JObject();
 		answer["tournamentEvent"] = PvpTournamentData(user, tournament, phase);
