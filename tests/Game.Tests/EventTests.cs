@@ -133,6 +133,11 @@ public class EventTests : GameTest
 		ReachLevel(2);
 		VillageManager village = EnterVillage();
 		Assert.Equal(new[] { "Badge_xp1", "Badge_inv1", "Badge_ch1" }, Badges(village));
+		// Level 3 (the played intro's challenge won): the challenge's badge stays, the news' not yet.
+		ReachLevel(3);
+		village.m_TrackingBadgeList.UpdateBadges();
+		PlayerLoop.RunFrames(2);
+		Assert.Equal(new[] { "Badge_pe1", "Badge_ch1", "Badge_raid1" }, Badges(village));
 		// Level 6 (the guild's, the tournament's): the tournament's badge before the raid's.
 		ReachLevel(6);
 		village.m_TrackingBadgeList.UpdateBadges();
@@ -173,6 +178,31 @@ public class EventTests : GameTest
 		Assert.True(Fight(101).eventProgress.invasionEventProgress.Single().phase_completed);
 		Assert.True(invasion.IsCurrentPhaseComplete(phase));
 		Assert.True(Fight(101).eventProgress.invasionEventProgress.Single().phase_previously_completed);
+	}
+
+	[Fact]
+	public void AnInvasionsProgressIsKeptAcrossALoginWithoutError()
+	{
+		// A new login after the logout (its tables read again): the progress applied once the schedule runs.
+		int errors = 0;
+		void Count(string text, string trace, LogType type) => errors += type == LogType.Error ? 1 : 0;
+		void Login()
+		{
+			GSStaticDataManager.Reset();
+			LoginManager.Reset();
+			LoginTests.LoginScene();
+			Assert.True(LoginManager.loggedIn);
+		}
+		Application.logMessageReceived += Count;
+		Login();
+		Assert.NotNull(InvasionEvent.currentEvent.progress);
+		// Its phase completed by its battle: complete after the next login too.
+		Assert.True(Fight(101).eventProgress.invasionEventProgress.Single().phase_completed);
+		Login();
+		Application.logMessageReceived -= Count;
+		Assert.Equal(0, errors);
+		InvasionEvent invasion = InvasionEvent.currentEvent;
+		Assert.True(invasion.IsCurrentPhaseComplete(GSInvasionEventPhase.GetCurrentPhase(invasion)));
 	}
 
 	[Fact]
@@ -240,7 +270,7 @@ public class EventTests : GameTest
 	{
 		ReachLevel(3);
 		VillageManager village = EnterVillage();
-		Assert.Equal(new[] { "Badge_news1", "Badge_pe1", "Badge_raid1" }, Badges(village));
+		Assert.Equal(new[] { "Badge_pe1", "Badge_ch1", "Badge_raid1" }, Badges(village));
 
 		OpenMenu<menu_EventProgression>("Badge_pe1");
 		ProgressionEvent progression = ProgressionEvent.currentEvent;
