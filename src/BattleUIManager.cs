@@ -524,7 +524,9 @@ public class BattleUIManager : MonoBehaviour
         // then sends the battle-over message itself, so the else branch below sends nothing.
         if (playerWin)
         {
-            InvasionEvent.BattleComplete();
+            // A battle tester's battle with no player logged in (from the dev start screen) counts for no invasion.
+            if (BlitzHelper.currentUser != null)
+                InvasionEvent.BattleComplete();
             combatUITint.StartFadeOut(FADE_DURATION, () => combatUITint.gameObject.SetActive(false));
         }
         else

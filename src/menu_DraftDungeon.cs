@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// Weekly dungeon menu. Floor, player and reward panels are cloned from inactive template panels
 /// and rebuilt from DraftDungeonManager whenever the dungeon or week state changes.
 /// </summary>
-public class menu_DraftDungeon : GameMenu, IGameMenu
+public partial class menu_DraftDungeon : GameMenu, IGameMenu
 {
     public UnityEngine.UI.Text m_RankText;
     public UnityEngine.UI.Text m_ScoreText;

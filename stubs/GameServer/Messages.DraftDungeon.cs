@@ -386,8 +386,7 @@ public partial class Messages
 				["guildname"] = GuildOf(other)?.name ?? "",
 			});
 		}
-		JObject settings = m_Data.ServerFile("draftdungeon.json") as JObject ?? new JObject();
-		foreach (JObject computer in (settings["players"] as JArray ?? new JArray()).OfType<JObject>())
+		foreach (JObject computer in DungeonComputerPlayers())
 		{
 			if ((int?)computer["pvpTier"] != tier) continue;
 			JObject player = (JObject)computer.DeepClone();
@@ -402,6 +401,19 @@ public partial class Messages
 			player["week"] = week;
 		}
 		return new JArray(players);
+	}
+
+	// draftdungeon.json's computer-run players, each a user of the userID the rankings give him (his
+	// profile: name, level, avatar; no heroes, so out of the arena), made at their first use.
+	private List<JObject> DungeonComputerPlayers()
+	{
+		JObject settings = m_Data.ServerFile("draftdungeon.json") as JObject ?? new JObject();
+		List<JObject> players = (settings["players"] as JArray ?? new JArray()).OfType<JObject>().ToList();
+		foreach (JObject p in players.Where(p => !m_Users.ContainsKey((int)p["userID"])))
+		{
+			m_Users[(int)p["userID"]] = new User { id = (int)p["userID"], password = Guid.NewGuid().ToString("N"), username = (string)p["username"], level = (int)p["level"], avatarClassID = (int)p["avatarClassID"], created = Now() };
+		}
+		return players;
 	}
 
 	private int DungeonLastWeeksRank(User user, DungeonRun run)

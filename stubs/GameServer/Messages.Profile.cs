@@ -23,9 +23,10 @@ public partial class Messages
 	private JObject Msg_getPlayerProfile(User user, JObject data)
 	{
 		int playerID = (int)data["playerID"];
-		// The arena's and the guilds' computer-run players are made at their parts' first use.
+		// The arena's, the guilds' and the draft dungeon's computer-run players are made at their parts' first use.
 		PvpWorld();
 		_ = Guilds;
+		DungeonComputerPlayers();
 		JObject answer = Ok();
 		User player;
 		if (!m_Users.TryGetValue(playerID, out player))

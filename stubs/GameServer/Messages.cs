@@ -206,6 +206,8 @@ public partial class Messages
 		user.level = m_Data.LevelForExp(user.exp);
 		JObject answer = Ok();
 		answer["userExpAdded"] = new JArray(exp);
+		// The stamina held, whose maximum (full) follows the level.
+		Login_Battle(user, answer);
 		return answer;
 	}
 

@@ -1,0 +1,14 @@
+/// <summary>
+/// What menu_DraftDungeon's prefab holds that the game's code does not make, made when the menu is
+/// made: the village's menu canvas has the UI camera the leaderboard's member popup places itself
+/// through (menu_Guild.GiveCanvasACamera), and the heroes tooltip's description is a localized label.
+/// </summary>
+public partial class menu_DraftDungeon
+{
+	public override void Initialize()
+	{
+		base.Initialize();
+		menu_Guild.GiveCanvasACamera(transform);
+		m_HeroesAvailableToolTip.m_DescriptionText.gameObject.AddComponent<I2.Loc.Localize>().mTerm = "TXT_UI_DraftDungeon_HeroesAvailableInfo";
+	}
+}
