@@ -29,6 +29,10 @@ public static class Commands
 					break;
 				case "call": Call(rest); break;
 				case "tap": Input.Tap(); break;
+				case "drag":
+					string[] fromTo = rest.Split(' ', 2);
+					Drag(fromTo[0], fromTo.Length > 1 ? fromTo[1] : "");
+					break;
 				case "pause": case "resume": Pause(parts[0] == "pause"); break;
 				case "keyboard": if (!TouchScreenKeyboard.Submit(rest)) Console.WriteLine("host: no keyboard open"); break;
 				case "pick":
@@ -82,6 +86,21 @@ public static class Commands
 			if (h is IPointerClickHandler click) click.OnPointerClick(tap);
 		}
 		return handlers.Length > 0;
+	}
+
+	// A drag: the pointer, pressed on the object, starts its drag and is let go over the centre of the other (a UI object).
+	static void Drag(string name, string over)
+	{
+		GameObject go = Find(name), target = Find(over);
+		RectTransform rect = target != null ? target.transform as RectTransform : null;
+		if (go == null || rect == null) { Console.WriteLine("host: no active objects " + name + ", " + over); return; }
+		Canvas canvas = rect.GetComponentInParent<Canvas>();
+		Camera camera = canvas == null || canvas.rootCanvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.rootCanvas.worldCamera;
+		Vector3[] corners = new Vector3[4];
+		rect.GetWorldCorners(corners);
+		Input.Drag(RectTransformUtility.WorldToScreenPoint(camera, (corners[0] + corners[2]) / 2f));
+		// The drag goes to the nearest of the object and its holders that takes it, as the event system sends it.
+		go.GetComponentsInParent<IBeginDragHandler>().FirstOrDefault()?.OnBeginDrag(new PointerEventData(EventSystem.current));
 	}
 
 	// The app goes to the background (paused) or comes back: each active object hears it.

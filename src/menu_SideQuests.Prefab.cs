@@ -4,9 +4,10 @@ using UnityEngine;
 /// What menu_SideQuests' prefab holds that the game's code does not make (the prefab files are not
 /// here), made when the menu is made: the quest frame and quest list item prefabs, templates under
 /// an inactive holder, each with its six hero panels (slotHero, slotData); the team select's six
-/// team slots (m_PlayerUnits) and the hero panel its list is made of; the frame's buttons wired, each
-/// under the state panel that shows it (pick: empty, speed-up: in progress, failed, chest: ready); the
-/// in-progress panel starts hidden, as SetState zoops it in (which flips it).
+/// team slots (m_PlayerUnits, UI objects in a row, where a dragged hero drops) and the hero panel its list
+/// is made of; the frame's buttons wired, each under the state panel that shows it (pick: empty, speed-up
+/// and the reward chest's info: in progress, failed, chest: ready); the in-progress panel starts hidden, as
+/// SetState zoops it in (which flips it); the list item's reward chest wired.
 /// </summary>
 public partial class menu_SideQuests
 {
@@ -24,18 +25,24 @@ public partial class menu_SideQuests
 		frame.slotHero = HeroPanels(frame.transform);
 		PrefabContent.Apply(frame.gameObject, "inactive inProgress\nunder pickQuestButton empty\nunder speedUpButton inProgress\nunder failedButton failed\nunder openChestButton ready\n"
 			+ "wire empty/pickQuestButton Button.onClick SideQuestFrame.PickQuestClicked\nwire inProgress/speedUpButton Button.onClick SideQuestFrame.SpeedUpClicked\n"
-			+ "wire failed/failedButton Button.onClick SideQuestFrame.FailedClicked\nwire ready/openChestButton Button.onClick SideQuestFrame.OpenChestClicked");
+			+ "wire failed/failedButton Button.onClick SideQuestFrame.FailedClicked\nwire ready/openChestButton Button.onClick SideQuestFrame.OpenChestClicked\n"
+			+ "under rewardChestButton inProgress\nwire inProgress/rewardChestButton Button.onClick SideQuestFrame.RewardChestClicked");
 		questFramePrefab = frame.gameObject;
 
 		SideQuestListItem listItem = new GameObject("SideQuestListItem").AddComponent<SideQuestListItem>();
 		listItem.transform.SetParent(templates.transform, false);
 		listItem.slotData = HeroPanels(listItem.transform);
+		PrefabContent.Apply(listItem.gameObject, "wire rewardChestButton Button.onClick SideQuestListItem.RewardChestClicked");
 		QuestListItemPrefab = listItem.gameObject;
 
 		submenu_sideQuestTeamSelect teamSelect = teamSelectGO.GetComponent<submenu_sideQuestTeamSelect>();
 		if (teamSelect.m_PlayerUnits.Length == 0)
 		{
 			teamSelect.m_PlayerUnits = HeroPanels(teamSelect.transform);
+			for (int i = 0; i < HERO_PANELS; i++)
+			{
+				((RectTransform)teamSelect.m_PlayerUnits[i].transform).anchoredPosition = new Vector2(120f * i, 0f);
+			}
 		}
 		teamSelect.m_UnitPanelPrefab = HeroPanel(templates.transform, "HeroPanel");
 		teamSelectGO.SetActive(false);
@@ -53,8 +60,11 @@ public partial class menu_SideQuests
 
 	private static MapHeroPanel HeroPanel(Transform parent, string name)
 	{
-		GameObject panel = new GameObject(name);
+		GameObject panel = new GameObject(name, typeof(RectTransform));
 		panel.transform.SetParent(parent, false);
-		return panel.AddComponent<MapHeroPanel>();
+		MapHeroPanel heroPanel = panel.AddComponent<MapHeroPanel>();
+		// The power's text stands in a box of its own, which a slot hides while empty.
+		PrefabContent.Apply(panel, "nest m_HeroPower");
+		return heroPanel;
 	}
 }

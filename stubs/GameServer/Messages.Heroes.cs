@@ -4,7 +4,9 @@
 //   villageSummon        spends the summon key (GSSummonKey.itemID) and draws a hero of the key's
 //                        summon group (GSSummonGroup), a rarity drawn by the key's chances: a hero
 //                        the user lacks joins whole (as the summoner reads it), an owned one gives
-//                        its tokens (the row's pieces, else by rarity)
+//                        its tokens (the row's pieces, else by rarity); each summon gives "star points
+//                        per summon" (currency 4, the summoner's star bar), and each "star points per
+//                        star key" of them turn into the "star key item" (GSProperties)
 //   storeNonIAPPurchase  a store item (GSStoreItems) bought with currency or items: its crafting's
 //                        requirements or its multipurpose item's consume rows; gives what they make
 //                        (a stamina item, as the stamina refill's potion: its val0 of PvE stamina a
@@ -32,6 +34,7 @@ using Newtonsoft.Json.Linq;
 public partial class Messages
 {
 	private const int COIN_TYPE = 2;
+	private const int STAR_POINTS = 4;
 	private const int MAX_PET_LEVEL = 60;
 
 	// GSItem categories (src/ItemCategory.cs).
@@ -114,6 +117,12 @@ public partial class Messages
 				int piecesMax = Math.Max(pieces, (int?)row["heroPiecesMax"] ?? pieces);
 				GiveItem(changes, (int)hero["tokenItemID"], m_Random.Next(pieces, piecesMax + 1));
 			}
+		}
+		GiveCurrency(changes, STAR_POINTS, quantity * m_Data.PropertyInt("star points per summon"));
+		int perStarKey = m_Data.PropertyInt("star points per star key");
+		if (perStarKey > 0 && SpendCurrency(changes, STAR_POINTS, perStarKey))
+		{
+			GiveItem(changes, m_Data.PropertyInt("star key item"), 1);
 		}
 		return ChangesAnswer(changes);
 	}

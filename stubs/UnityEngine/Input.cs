@@ -1,24 +1,29 @@
 // Stand-in for Unity's Input and KeyCode: there is no pointer or keyboard; taps on controls reach the game through the
 // host's `click` lines instead, so every key reads as up and the pointer sits at (0, 0). A tap anywhere (Tap, the host's
-// `tap`) holds the mouse button and a touch down in the next frame and lifts them in the one after.
+// `tap`) holds the mouse button and a touch down in the next frame and lifts them in the one after. A drag (Drag, the
+// host's `drag`) holds them at a point on the screen now and in the next frame and lifts them there in the one after.
 namespace UnityEngine
 {
     public static class Input
     {
-        internal static int s_TapFrame = -2;
+        internal static int s_TapFrame = -2, s_DragFrame = -2;
+        static Vector3 s_DragPosition;
 
         /// <summary>Stand-in only: a tap anywhere on the screen, from the next frame.</summary>
         public static void Tap() { s_TapFrame = Time.frameCount + 1; }
 
+        /// <summary>Stand-in only: a drag (its press already made) held at that screen point, let go there after the next frame.</summary>
+        public static void Drag(Vector3 position) { s_DragFrame = Time.frameCount + 1; s_DragPosition = position; }
+
         public static bool multiTouchEnabled { get; set; } = true;
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition => Time.frameCount <= s_DragFrame + 1 ? s_DragPosition : Vector3.zero;
         public static int touchCount => GetMouseButton(0) || GetMouseButtonUp(0) ? 1 : 0;
         public static bool anyKey => false;
         public static bool anyKeyDown => false;
 
-        public static bool GetMouseButton(int button) => GetMouseButtonDown(button);
+        public static bool GetMouseButton(int button) => GetMouseButtonDown(button) || button == 0 && Time.frameCount <= s_DragFrame;
         public static bool GetMouseButtonDown(int button) => button == 0 && Time.frameCount == s_TapFrame;
-        public static bool GetMouseButtonUp(int button) => button == 0 && Time.frameCount == s_TapFrame + 1;
+        public static bool GetMouseButtonUp(int button) => button == 0 && (Time.frameCount == s_TapFrame + 1 || Time.frameCount == s_DragFrame + 1);
 
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;

@@ -94,7 +94,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.ResetState();
             Resources.ClearCache();
             Time.Reset();
-            Input.s_TapFrame = -2;
+            Input.s_TapFrame = Input.s_DragFrame = -2;
             Application.ResetState();
             PlayerPrefs.Reload();
             Action handlers = OnReset;

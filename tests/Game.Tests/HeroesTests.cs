@@ -96,6 +96,34 @@ public class HeroesTests : GameTest
 	}
 
 	[Fact]
+	public void SummonsFillTheStarBarWhoseKeyIsListedAndSummons()
+	{
+		int starKey = expandListItem_SummonKey.s_starKeyID;
+		menu_HeroSummoner summoner = Open<menu_HeroSummoner>("m_ButtonSummon");
+		Assert.Null(GameObject.Find("SummonKey_" + starKey));
+		Commands.Click("SummonKey_" + BASIC_KEY);
+		Assert.True(PlayerLoop.RunUntil(() => summoner.GetStarPointsPercent() == 0.25f, 200), "no star points");
+		// Three summons more fill the bar: its points become a star key, listed while held.
+		Give(BASIC_KEY, 3);
+		for (int i = 0; i < 3; i++)
+		{
+			Assert.True(Wait(done => ServerManager.Instance.SendMSG_villageSummon(GSSummonKey.ByItemID(BASIC_KEY).id, 1, done)).success);
+		}
+		Assert.Equal(1, Held(starKey));
+		Assert.Equal(0, CurrencyManager.getCurrency(CurrencyManager.STAR_POINTS_TYPE));
+		Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("m_ButtonOkay") != null, 300));
+		Commands.Click("m_ButtonOkay");
+		Commands.Click("m_ButtonClose");
+		PlayerLoop.RunFrames(10);
+		Open<menu_HeroSummoner>("m_ButtonSummon");
+		Commands.Click("SummonKey_" + starKey);
+		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>() != null, 300), "no result shown");
+		Assert.Equal(0, Held(starKey));
+		Character hero = UnityEngine.Object.FindObjectOfType<subMenu_SummonResult>().GetUnit();
+		Assert.Contains(GSSummonGroup.data.Values, row => row.summonGroupID == GSSummonKey.ByItemID(starKey).summonGroupID && row.characterID == GSCharacter.ByClassID(hero.classID).id);
+	}
+
+	[Fact]
 	public void AGachaBoxBuySpendsItsPriceAndDrawsOneOfItsPrizes()
 	{
 		long crowns = CurrencyManager.getCurrency(CROWNS);

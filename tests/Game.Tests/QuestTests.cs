@@ -215,6 +215,29 @@ public class QuestTests : GameTest
 	}
 
 	[Fact]
+	public void AHeroDraggedIntoATeamSlotIsPlaced()
+	{
+		menu_SideQuests menu = OpenSideQuests(StartToVillage());
+		Commands.Click("pickQuestButton");
+		PlayerLoop.RunFrames(30);
+		Commands.Click("button");
+		PlayerLoop.RunFrames(5);
+		List<string> exceptions = new List<string>();
+		LogCallback onLog = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+		Application.logMessageReceived += onLog;
+		// A tap on the team select, then Tim dragged from the list into the second slot.
+		Input.Tap();
+		PlayerLoop.RunFrames(5);
+		Commands.Run("drag Hero_86 HeroPanel1");
+		PlayerLoop.RunFrames(5);
+		Application.logMessageReceived -= onLog;
+		Assert.Empty(exceptions);
+		submenu_sideQuestTeamSelect teamSelect = menu.teamSelectGO.GetComponent<submenu_sideQuestTeamSelect>();
+		Assert.Equal(BlitzHelper.currentUser.units.Values.Single(u => u.classID == 86).unitID, teamSelect.m_SelectedUnits[1]);
+		Assert.Equal(new[] { teamSelect.m_SelectedUnits[1] }, teamSelect.GetHeroIDsForQuest());
+	}
+
+	[Fact]
 	public void ADailyGoalProgressedByPlayingIsClaimed()
 	{
 		VillageManager village = StartToVillage();

@@ -342,7 +342,7 @@ public class StartTests : GameTest
 		// The tutorials due before it (the rank-up's: no steps) pass first.
 		PlayerLoop.RunFrames(60);
 		long crowns = CurrencyManager.getCurrency(CurrencyManager.HARD_CURRENCY_TYPE);
-		foreach (string prompt in new[] { "click m_ButtonQuests", "call SideQuestFrame.PickQuestClicked", "click VillageManager/m_MenuParent/menu_SideQuests(Clone)/QuestListItemSpawn/SideQuestListItem(Clone)/button", "call submenu_sideQuestTeamSelect.ButtonAutoTeam",
+		foreach (string prompt in new[] { "click m_ButtonQuests", "call SideQuestFrame.PickQuestClicked", "click VillageManager/m_MenuParent/menu_SideQuests(Clone)/questListGO/QuestListItemSpawn/SideQuestListItem(Clone)/button", "call submenu_sideQuestTeamSelect.ButtonAutoTeam",
 			"call submenu_sideQuestTeamSelect.FightButtonClicked", "click questListButton", "click progressButton", "call SideQuestFrame.SpeedUpClicked" })
 		{
 			Commands.Run(prompt);
