@@ -39,7 +39,7 @@ public class RewardTooltip : MonoBehaviour
     RectTransform m_RectTransform;
     public Transform rewardSpawnPoint;
 
-    public SideQuest currentSideQuest = null;
+    [System.NonSerialized] public SideQuest currentSideQuest = null;
 
     public Text headerText;
 

@@ -171,7 +171,7 @@ public class SideQuestFrame : MonoBehaviour
       if (_inprogress)
       {
         // The in-progress panel is shown through the zoop animation rather than SetActive.
-        ZoopAnimation.StartZoop(inProgress);
+        ZoopAnimation.StartZoop(inProgress, true);
 
         var events = GSExpEvent.GetSchedulablesForCurrentDate();
         foreach (ExpEvent evnt in events)

@@ -4,10 +4,10 @@ using UnityEngine;
 /// What menu_SideQuests' prefab holds that the game's code does not make (the prefab files are not
 /// here), made when the menu is made: the quest frame and quest list item prefabs, templates under
 /// an inactive holder, each with its six hero panels (slotHero, slotData); the team select's six
-/// team slots (m_PlayerUnits, UI objects in a row, where a dragged hero drops) and the hero panel its list
+/// team slots (m_PlayerUnits, UI objects in a row, where a dragged hero drops, each wired to clear its slot) and the hero panel its list
 /// is made of; the frame's buttons wired, each under the state panel that shows it (pick: empty, speed-up
 /// and the reward chest's info: in progress, failed, chest: ready); the in-progress panel starts hidden, as
-/// SetState zoops it in (which flips it); the list item's reward chest wired.
+/// SetState zoops it in; the list item's reward chest wired.
 /// </summary>
 public partial class menu_SideQuests
 {
@@ -42,6 +42,7 @@ public partial class menu_SideQuests
 			for (int i = 0; i < HERO_PANELS; i++)
 			{
 				((RectTransform)teamSelect.m_PlayerUnits[i].transform).anchoredPosition = new Vector2(120f * i, 0f);
+				PrefabContent.Apply(teamSelect.gameObject, "wire HeroPanel" + i + " Button.onClick submenu_sideQuestTeamSelect.ButtonClearSlot " + i);
 			}
 		}
 		teamSelect.m_UnitPanelPrefab = HeroPanel(templates.transform, "HeroPanel");

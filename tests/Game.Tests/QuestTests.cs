@@ -215,6 +215,27 @@ public class QuestTests : GameTest
 	}
 
 	[Fact]
+	public void ARunningQuestsPanelStaysShownWhenItsFramesAreSetUpAgain()
+	{
+		// Slot 0's quest runs; a trip to the list view and back sets the frames up again.
+		menu_SideQuests menu = OpenSideQuests(StartToVillage());
+		Commands.Click("pickQuestButton");
+		PlayerLoop.RunFrames(30);
+		Commands.Click("button");
+		PlayerLoop.RunFrames(5);
+		Commands.Click("m_AutoTeamButton");
+		Commands.Click("m_StartGameButton");
+		Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[0].currentUserSideQuest != null, 60), "no quest taken");
+		PlayerLoop.RunFrames(10);
+		Assert.True(menu.questFrames[0].inProgress.activeInHierarchy, "hidden once started");
+		Commands.Click("questListButton");
+		PlayerLoop.RunFrames(30);
+		Commands.Click("progressButton");
+		PlayerLoop.RunFrames(30);
+		Assert.True(menu.questFrames[0].inProgress.activeInHierarchy, "hidden after the list view");
+	}
+
+	[Fact]
 	public void AHeroDraggedIntoATeamSlotIsPlaced()
 	{
 		menu_SideQuests menu = OpenSideQuests(StartToVillage());
