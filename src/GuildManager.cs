@@ -170,19 +170,24 @@ public class GuildManager : Singleton<GuildManager>
 	{
 		ServerManager.Instance.SendMSG_GuildAcceptJoinRequest(requestID, resp =>
 		{
-			if (resp.success && resp.guildMembers != null && BlitzHelper.currentUser.guild != null)
-			{
-				BlitzHelper.currentUser.guild.PopulateFromGuildInfo(resp.guildInfo);
-				BlitzHelper.currentUser.guild.guildInfo.guildMembers = new List<GuildMemberEntry>(resp.guildMembers);
-				BlitzHelper.currentUser.guild.SetMembers(resp.guildMembers);
-				menu_Guild menu = VillageManager.TryGetMenu<menu_Guild>();
-				if (menu != null)
-				{
-					menu.RefreshGuildInfo();
-				}
-			}
+			TakeMembers(resp);
 			Call(callback, resp);
 		});
+	}
+
+	private void TakeMembers(ServerObj_Response resp)
+	{
+		if (resp.success && resp.guildMembers != null && BlitzHelper.currentUser.guild != null)
+		{
+			BlitzHelper.currentUser.guild.PopulateFromGuildInfo(resp.guildInfo);
+			BlitzHelper.currentUser.guild.guildInfo.guildMembers = new List<GuildMemberEntry>(resp.guildMembers);
+			BlitzHelper.currentUser.guild.SetMembers(resp.guildMembers);
+			menu_Guild menu = VillageManager.TryGetMenu<menu_Guild>();
+			if (menu != null)
+			{
+				menu.RefreshGuildInfo();
+			}
+		}
 	}
 
 	public void RejectJoinRequest(long requestID, Action<ServerObj_Response> callback)
@@ -202,12 +207,14 @@ public class GuildManager : Singleton<GuildManager>
 	}
 
 	/// <summary>
-	/// On success the kicked member's activities leave the feed, as they leave the server's.
+	/// On success the kicked member's activities leave the feed, as they leave the server's, and the
+	/// answer's guild and members become the guild's, as after an accept.
 	/// </summary>
 	public void KickMember(int memberID, Action<ServerObj_Response> callback)
 	{
 		ServerManager.Instance.SendMSG_GuildKickMember(memberID, resp =>
 		{
+			TakeMembers(resp);
 			if (resp.success)
 			{
 				foreach (long id in m_GuildActivityLog.Where(log => log.Value.userID == memberID).Select(log => log.Key).ToList())

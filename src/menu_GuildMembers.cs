@@ -844,6 +844,7 @@ public partial class menu_GuildMembers : GameMenu, IGameMenu
                                 BlitzHelper.currentUser.guild.Members.Remove(member);
                                 ZoopAnimation.StartZoop(guildMemberModify.gameObject, false);
                             }
+                            SetDataForGuild();
                         }
                     });
                 }, ColorConstants.buttonRed, ColorConstants.buttonYellow);

@@ -249,7 +249,7 @@ public partial class Messages
 		if (own < RANK_OFFICER || member.rank >= own) return RankTooLow();
 		RemoveMember(guild, m_Users[memberID]);
 		Log(guild, user, "memberKicked", m_Users[memberID].username);
-		return Ok();
+		return GuildAnswer(guild, true);
 	}
 
 	// An officer takes the lead from a leader inactive for longer than the game allows.

@@ -197,8 +197,9 @@ public class GuildTests : GameTest
 		Until(() => Me.guild.GetGuildMemberByID(Pell()).MemberRank == GuildRank.Officer, "Pell was not promoted");
 
 		// Wren removed, after the confirmation.
+		int wren = Wren();
 		Run("click Wren", "click kickButton", "click m_NoButton");
-		Until(() => Me.guild.GetGuildMemberByID(Wren()) == null, "Wren was not removed");
+		Until(() => Me.guild.GetGuildMemberByID(wren) == null, "Wren was not removed");
 		Assert.Null(GameObject.Find("Wren"));
 
 		// The server's guild agrees.
