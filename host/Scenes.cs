@@ -68,6 +68,9 @@ public static class Scenes
 			"DevStartManager wire nukeCacheButton Button.onClick DevStartManager.NukeCache",
 			"DevStartManager wire qualityComboBox Dropdown.onValueChanged DevStartManager.ButtonForceQuality",
 			"DevTutorialProgress wire tutorialProgressButton Button.onClick DevTutorialProgress.OpenDevPanel",
+			// The tutorial progress panel holds its field and shows once the player says he is a dev.
+			"DevTutorialProgress under m_DevProgressInputField m_DevPanel",
+			"DevTutorialProgress inactive m_DevPanel",
 		} },
 		// The start's debug box (DebugCanvasManager): its button slides the panel in and out.
 		{ "StartScene", new[] { "StartSceneManager wire debugCanvas/dButton Button.onClick DebugCanvasManager.dButtonPressed" } },

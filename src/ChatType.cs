@@ -1,8 +1,9 @@
 /// <summary>
 /// The kinds of line in the guild's feed (GuildManager's chat stack): the players' messages (the
-/// player's own and the others'), the developers' messages, join requests, and the activities the
-/// server logs. GSChatMessages rows name their kind in their "type" field, and each kind has its
-/// look there (the chat object prefab, colours, texts).
+/// player's own and the others'), the developers' messages, join requests, the activities the
+/// server logs, and an event's phase line (a schedule row's phase chat, GSRaidEvent). GSChatMessages
+/// rows name their kind in their "type" field, and each kind has its look there (the chat object
+/// prefab, colours, texts).
 /// </summary>
 public enum ChatType
 {
@@ -16,4 +17,5 @@ public enum ChatType
 	memberKicked,
 	titanUnlocked,
 	titanLevelUp,
+	eventPhase,
 }

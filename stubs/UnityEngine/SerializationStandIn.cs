@@ -109,7 +109,12 @@ namespace UnityEngine
                     Debug.LogException(e.InnerException ?? e);
                     return null;
                 }
-                FillFields(o, owner, depth + 1);
+                // A panel's parts (a class holding the panel's root, a GameObject field named so, e.g.
+                // StoryPopup.Orientation.m_RootGameObject) are made under that root, as its prefab holds them.
+                FieldInfo root = SerializedFields(t).Find(f => f.FieldType == typeof(GameObject) && f.Name.Contains("Root"));
+                GameObject rootObject = root != null && root.GetValue(o) == null ? Blank(typeof(GameObject), root.Name, owner, depth + 1) as GameObject : null;
+                if (rootObject != null) root.SetValue(o, rootObject);
+                FillFields(o, rootObject != null ? rootObject.transform : owner, depth + 1);
                 return o;
             }
             return null;

@@ -131,7 +131,7 @@ public class DevStartTests : GameTest
 		Assert.False(dev.newUserToggle.isOn);
 		Commands.Type("m_DevProgressInputField", "-3");
 		Assert.Equal(0, PlayerPrefs.GetInt("TUTORIAL_PROGRESS_KEY"));
-		Assert.Equal("0", progress.transform.Find("m_DevProgressInputField").GetComponent<UnityEngine.UI.InputField>().text);
+		Assert.Equal("0", progress.transform.Find("m_DevPanel/m_DevProgressInputField").GetComponent<UnityEngine.UI.InputField>().text);
 	}
 
 	[Fact]
