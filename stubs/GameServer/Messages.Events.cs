@@ -291,10 +291,12 @@ public partial class Messages
 
 	private JObject RankingUser(User user, string leaderboardID, int rank)
 	{
+		GuildState guild = GuildOf(user);
 		return new JObject
 		{
 			["userID"] = user.id, ["username"] = user.username, ["level"] = user.level, ["rank"] = rank,
 			["index"] = rank, ["avatarID"] = user.avatarClassID, ["points"] = LeaderboardPoints(user, leaderboardID),
+			["guild_info"] = guild == null ? null : new JObject { ["guildId"] = guild.id, ["guildName"] = guild.name, ["guildFlag"] = guild.flag },
 		};
 	}
 
@@ -552,6 +554,8 @@ public partial class Messages
 			["personalRank"] = leaderboard == null ? 0 : Rank(user, leaderboard),
 			["guildRank"] = leaderboard == null ? 0 : GuildRank(user, leaderboard),
 			["nextAvailableTeamUserID"] = NextTeamUser(user, raidID),
+			// The top guild's points on the raid's board: the goal of a raid past its last phase.
+			["topGuildPoints"] = leaderboard == null ? 0 : RankedGuilds(leaderboard).Select(g => GuildPoints(g, leaderboard)).FirstOrDefault(),
 		};
 		if (teams)
 		{

@@ -339,6 +339,46 @@ public class EventTests : GameTest
 	}
 
 	[Fact]
+	public void TheRaidGoesOnPastItsLastGoal()
+	{
+		ReachLevel(3);
+		EnterVillage();
+		Commands.Call("VillageManager.ButtonGuilds");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_GuildHub>() != null, 100));
+		Commands.Type("m_NameInput", "Raiders");
+		Commands.Click("m_CreateButton");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.guildId > 0, 100), "no guild");
+		VillageManager.Instance.CloseAllMenus();
+		PlayerLoop.RunFrames(10);
+
+		// The guild's raid damage past the last phase's goal: its goal is now the top guild's points.
+		int lastGoal = GSRaidEventPhase.ByEventID("raid1").Max(phase => phase.ProgressionEventGoal.requiredCount);
+		Fight(GSRaidEventPhase.GetPhaseFromProgress("raid1", 0).BattleID, "raid1", lastGoal + 500);
+		OpenMenu<menu_EventRaid>("Badge_raid1");
+		RaidEvent raid = RaidEvent.currentEvent;
+
+		// The next raid battle runs its turns and its end is reported: the damage adds to the progress.
+		Commands.Click("m_ActionButton");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<Menu_EventRaidHeroPicker>() != null, 100), "no hero picker");
+		foreach (Character hero in BlitzHelper.currentUser.units.Values.Take(2))
+		{
+			Commands.Click("Hero_" + hero.classID);
+		}
+		int tickets = raid.DailyActionsRemaining;
+		Commands.Call("Menu_EventRaidHeroPicker.FightButton");
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 300), "no raid battle");
+		// Its map's rule closed by a tap, auto battle on.
+		PlayerLoop.RunFrames(30);
+		Input.Tap();
+		PlayerLoop.RunFrames(30);
+		Commands.Click("m_AutoBattleButton");
+		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance().GetBossDamageDealt() > 0, 3000), "no turn struck the king");
+		BattleManager.Instance().EndBattle(true);
+		Assert.True(PlayerLoop.RunUntil(() => raid.DailyActionsRemaining == tickets - 1, 1200), "the raid's end was not reported");
+		Assert.True(raid.GetCurrentProgress() > lastGoal + 500);
+	}
+
+	[Fact]
 	public void ARaidBoostIsUsedAndARaidBattleReported()
 	{
 		ReachLevel(3);
