@@ -85,6 +85,10 @@ public class Menu_TieredGacha : GameMenu, IGameMenu
 				GSItem data = DB.ItemDB.GetItem(item.itemID);
 				gains.Add((data != null ? data.localizedDisplayName : item.itemID.ToString()) + " x" + item.quantity);
 			}
+			foreach (ServerObjects.currAddedObj cur in (response.curAdded ?? new ServerObjects.currAddedObj[0]).Where(c => c.amount > 0))
+			{
+				gains.Add((cur.currencyType == (int)LocalUser.CurrencyEnum.crowns ? I2.Loc.ScriptLocalization.TXT_UI_Shop_Crowns : I2.Loc.ScriptLocalization.TXT_UI_Shop_Coins) + " x" + cur.amount);
+			}
 			m_TxtResult.text = string.Join("\n", gains);
 			VillageManager.Instance.UpdateReadout();
 			ShowTiers();

@@ -324,8 +324,14 @@ public partial class Messages
 		JObject box = m_Data.Row("GSGachaBox", (string)data["gachaBoxID"]);
 		if (box == null) return Error(UNKNOWN_ID, "no gacha box " + data["gachaBoxID"]);
 		JObject answer = Ok();
-		answer["gachaItems"] = new JObject(GachaLeft(user, box).Select(e => new JProperty(e.Key, new JObject { ["quantity"] = e.Value, ["listItemID"] = e.Key })));
+		answer["gachaItems"] = GachaItems(GachaLeft(user, box));
 		return answer;
+	}
+
+	// The draws made of each entry, as the box's tiles read them (listItem_GachaBoxReward.Initialize).
+	private JObject GachaItems(Dictionary<string, int> left)
+	{
+		return new JObject(left.Select(e => new JProperty(e.Key, new JObject { ["quantity"] = (int)m_Data.Row("GSGachaList", e.Key)["Quantity"] - e.Value, ["listItemID"] = e.Key })));
 	}
 
 	private JObject Msg_BuyGacha(User user, JObject data)
@@ -374,7 +380,7 @@ public partial class Messages
 		}
 		JObject answer = ChangesAnswer(changes);
 		answer["gacha"] = lastDraw;
-		answer["gachaItems"] = new JObject(left.Select(e => new JProperty(e.Key, new JObject { ["quantity"] = e.Value, ["listItemID"] = e.Key })));
+		answer["gachaItems"] = GachaItems(left);
 		return answer;
 	}
 

@@ -137,7 +137,6 @@ public class HeroesTests : GameTest
 		// The box shows its prizes once its draws left have come.
 		int prizes = GSGachaList.ByGachaBoxID(box.id).Count;
 		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectsOfType<listItem_GachaBoxReward>().Length == prizes, 100), "no prizes shown");
-		int pulls = GSGachaList.ByGachaBoxID(box.id).Sum(entry => entry.Quantity);
 		GSStoreItems bought = null;
 		ShopPurchaseManager.Purchase purchased = item => bought = item;
 		ShopPurchaseManager.OnPurchase += purchased;
@@ -154,7 +153,7 @@ public class HeroesTests : GameTest
 
 		Assert.Equal(crowns - box.Cost, CurrencyManager.getCurrency(CROWNS));
 		ServerObj_Response left = Wait(done => ServerManager.Instance.SendMSG_getUserGachaItems(box.id, done));
-		Assert.Equal(pulls - 1, left.gachaItems.Values.Sum(entry => entry.quantity));
+		Assert.Equal(1, left.gachaItems.Values.Sum(entry => entry.quantity));
 
 		// The draw's cards show, the screen closes, and its close callback lets a second draw through.
 		RewardSequenceScreen screen = VillageManager.TryGetMenu<RewardSequenceScreen>();
