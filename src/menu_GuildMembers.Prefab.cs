@@ -3,7 +3,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// What menu_GuildMembers' prefab holds that the game's code does not make, made when the menu is
-/// made: the member popup prefab is a template rather than a live child, the village's menu
+/// made: the member popup prefab is a template rather than a live child, and the member row prefab a
+/// template under an inactive holder (its clones show), the village's menu
 /// canvas has the UI camera the popup places itself through (menu_Guild.GiveCanvasACamera), and
 /// the rank info has a row for each rank, as the rank selector's rows (wired in the prefab content)
 /// carry their Text.
@@ -14,6 +15,10 @@ public partial class menu_GuildMembers
 	{
 		base.Initialize();
 		guildMemberModifyPrefab.gameObject.SetActive(false);
+		GameObject templates = new GameObject("Templates");
+		templates.SetActive(false);
+		templates.transform.SetParent(transform, false);
+		guildMemberPrefab.transform.SetParent(templates.transform, false);
 		menu_Guild.GiveCanvasACamera(transform);
 		guildRankInfo.rankText = new Text[System.Enum.GetValues(typeof(GuildRank)).Length];
 		GuildRankSelector selector = guildMemberModifyPrefab.rankSelector;

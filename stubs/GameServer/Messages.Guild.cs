@@ -654,7 +654,7 @@ public partial class Messages
 			["level"] = user.level,
 			["exp"] = user.exp,
 			["elapsedTimeSinceJoined"] = now - member.joined,
-			["timeSinceActive"] = now - user.lastActive,
+			["timeSinceActive"] = Math.Max(1, now - user.lastActive), // a member's row shows no time for 0 s
 			["joinedTimestamp"] = member.joined,
 			["avatarClassID"] = user.avatarClassID,
 			["guildPointsDonated"] = member.points,
