@@ -284,6 +284,28 @@ public class HeroesTests : GameTest
 		Assert.Equal(coins - cost, CurrencyManager.getCurrency(COINS));
 	}
 
+	[Fact]
+	public void APetUnequippedIsListedAgain()
+	{
+		Pet pet = HatchPet();
+		Character tim = User.GetUnitByClassID(TIM);
+		village.OpenMenu<menu_HeroCollections>(VillageManager.MenuType.Menu_HeroCollection, menu => menu.Setup(true, tim.unitID));
+		PlayerLoop.RunFrames(10);
+		menu_HeroCollections hero = VillageManager.TryGetMenu<menu_HeroCollections>();
+		hero.SetMenuState((int)menu_HeroCollections.MenuState.PETS);
+		Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("Pet_" + pet.petID) != null, 100), "no pet's row");
+
+		Commands.Click("Pet_" + pet.petID);
+		PlayerLoop.RunFrames(5);
+		Commands.Click("m_EquipButton");
+		Assert.True(PlayerLoop.RunUntil(() => User.pets[pet.petID].timesEquipped == 1, 100), "not equipped");
+		Assert.Null(GameObject.Find("Pet_" + pet.petID));
+		Commands.Click("m_UnequipButton");
+		PlayerLoop.RunFrames(30);
+		Assert.Equal(0, User.pets[pet.petID].unitID);
+		Assert.NotNull(GameObject.Find("Pet_" + pet.petID));
+	}
+
 	// ---- the rules ----
 
 	[Fact]
