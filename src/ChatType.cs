@@ -1,7 +1,8 @@
 /// <summary>
 /// The kinds of line in the guild's feed (GuildManager's chat stack): the players' messages (the
 /// player's own and the others'), the developers' messages, join requests, the activities the
-/// server logs, and an event's phase line (a schedule row's phase chat, GSRaidEvent). GSChatMessages
+/// server logs, an event's phase line (a schedule row's phase chat, GSRaidEvent) and the raid's boost
+/// line (GSRaidEvent posts it with GSChatMessages.MessageType.RaidEventBoostLost). GSChatMessages
 /// rows name their kind in their "type" field, and each kind has its look there (the chat object
 /// prefab, colours, texts).
 /// </summary>
@@ -18,4 +19,5 @@ public enum ChatType
 	titanUnlocked,
 	titanLevelUp,
 	eventPhase,
+	raidEventBoostLost = 100,
 }

@@ -8,13 +8,12 @@ public class GSChatMessages : GSStaticData<GSChatMessages>
 	static private Dictionary<ChatType, Dictionary<string, GSChatMessages>> s_ByChatTypeId = new Dictionary<ChatType, Dictionary<string, GSChatMessages>>();
 
 	/// <summary>
-	/// Feed lines that the client makes without a GSChatMessages row (the raid event's boost
-	/// ticker, GSRaidEvent.CreatePhaseMessage); numbered after the ChatType kinds, so that the two
-	/// never meet.
+	/// Feed lines that the client posts itself by kind (the raid event's boost,
+	/// GSRaidEvent.CreatePhaseMessage): the ChatType of that kind, whose row gives its look.
 	/// </summary>
 	public enum MessageType
 	{
-		RaidEventBoostLost = 100,
+		RaidEventBoostLost = ChatType.raidEventBoostLost,
 	}
 
 	public ChatType type;
