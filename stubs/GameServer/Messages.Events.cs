@@ -11,7 +11,8 @@
 //                shared one by a guild's member of a day or more); its reward item is added.
 //   raid         the user's team (UpdateRaidEventTeam), the boost (UseRaidEventBoostItem: one boost
 //                item spent, the level raised by the item's val0 up to the last tier) and the
-//                boss damage of a raid battle's end (battleOver: one raid ticket spent), which is the
+//                boss damage of a raid battle's end (battleOver: one raid ticket spent, topped up each day to
+//                the linked progression event's maxDailyActions), which is the
 //                linked progression event's progress and the linked leaderboard's points.
 //   leaderboard  points: the linked tournament's trophies, else the linked progression event's
 //                personal progress; a guild's, its members' sum; ranks among all players and
@@ -70,6 +71,7 @@ public partial class Messages
 		}
 		userJson["allProgressionEventProgress"] = new JObject(m_Data.Table("GSProgressionEvent").OfType<JObject>()
 			.Select(e => new JProperty((string)e["id"], ProgressionProgress(user, (string)e["id"]))));
+		userJson["items"] = JObject.FromObject(user.items);
 		userJson["eventProgress"] = new JObject { ["challengeEventProgress"] = ChallengeProgressList(user), ["invasionEventProgress"] = InvasionProgress(user, 0) };
 	}
 
@@ -188,7 +190,8 @@ public partial class Messages
 		return m_Data.Table("GSProgressionEventGoal").OfType<JObject>().Where(g => (string)g["progressionEventID"] == eventID);
 	}
 
-	// The daily actions reset at the next UTC midnight; the count starts again after it.
+	// The daily actions reset at the next UTC midnight; the count starts again after it, and an event whose
+	// actions are an item (the raid's tickets) has it topped up to the day's actions, as the tournament's tickets.
 	private int DailyActionsUsed(User user, string eventID)
 	{
 		long now = Now();
@@ -196,6 +199,9 @@ public partial class Messages
 		{
 			user.dailyActionsReset[eventID] = (now / 86400 + 1) * 86400;
 			user.dailyActionsUsed[eventID] = 0;
+			JObject e = m_Data.Row("GSProgressionEvent", eventID);
+			int item = (int?)e?["dailyActionItemID"] ?? 0;
+			if (item > 0) user.items[item] = Math.Max(ItemsHeld(user, item), (int?)e["maxDailyActions"] ?? 0);
 		}
 		return user.dailyActionsUsed[eventID];
 	}
