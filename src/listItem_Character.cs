@@ -52,7 +52,7 @@ public class listItem_Character : MonoBehaviour
 	{
 		listItem_Character item = InstantiateLocked(character, onSelected);
 		item.m_State = state;
-		item.m_TxtState.text = state.ToString().ToUpper();
+		item.m_TxtState.text = (state == HeroState.New ? I2.Loc.ScriptLocalization.TXT_UI_Summoner_NEWHERO : I2.Loc.ScriptLocalization.TXT_SCRIPTS_ListItemCharacter_LimitedTime).ToUpper();
 		return item;
 	}
 

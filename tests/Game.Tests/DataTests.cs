@@ -102,6 +102,14 @@ public class DataTests : GameTest
 	}
 
 	[Fact]
+	public void EveryRankBelowAHerosMaxHasItsRankUpCosts()
+	{
+		foreach (GSCharacter hero in GSStaticData<GSCharacter>.data.Values.Where(hero => hero.tokenItemID != 0))
+			for (int rank = 1; rank < hero.maxRank; rank++)
+				Assert.NotNull(GSCharacterRankUp.GetRankUpCosts(hero.id, hero.rarity, rank));
+	}
+
+	[Fact]
 	public void PetEquipCostsRiseWithTimesEquipped()
 	{
 		Assert.Equal(0, GSPetCosts.ByTimesEquipped(0).cost);
