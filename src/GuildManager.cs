@@ -297,14 +297,15 @@ public class GuildManager : Singleton<GuildManager>
 	}
 
 	/// <summary>
-	/// The chat stack's lines after the one with that id (all of them for -1). An activity is held
-	/// back while its member is not among the guild's members, as the server's feed shows only
-	/// members' activities.
+	/// The chat stack's lines after the one with that id (all of them for -1; an id gone from the stack,
+	/// a join request answered, is followed by the server's later ids, the phase lines' hashed ids
+	/// left out). An activity is held back while its member is not among the guild's members, as the
+	/// server's feed shows only members' activities.
 	/// </summary>
 	public List<ChatEntry> ChatStackSince(long id)
 	{
-		int index = id < 0 ? -1 : m_ChatStack.FindIndex(entry => entry.m_id == id);
-		IEnumerable<ChatEntry> entries = index >= 0 || id < 0 ? m_ChatStack.Skip(index + 1) : m_ChatStack.Where(entry => entry.m_id > id);
+		int index = m_ChatStack.FindIndex(entry => entry.m_id == id);
+		IEnumerable<ChatEntry> entries = index >= 0 || id == -1 ? m_ChatStack.Skip(index + 1) : m_ChatStack.Where(entry => entry.m_id > id && !m_PhaseLogs.ContainsKey(entry.m_id));
 		Guild guild = BlitzHelper.currentUser != null ? BlitzHelper.currentUser.guild : null;
 		return entries.Where(entry => !IsActivity(entry) || (guild != null && guild.GetGuildMemberByID(entry.m_UserId) != null)).ToList();
 	}

@@ -185,6 +185,21 @@ public class GuildTests : GameTest
 	}
 
 	[Fact]
+	public void APhaseLineShownLastLeavesTheFeedAsItIs()
+	{
+		// An event's phase line (GSRaidEvent's rage line) has a hashed id, negative too; the newest line
+		// shown, the chat's next polls add nothing.
+		menu_Guild menu = CreateGuild("Ragers");
+		GuildManager.Instance.AddPhaseLog(new GuildActivityLog { id = -35679400, ts = DBTimeHelper.GetCurrentDBTimestamp() + 60,
+			activityType = (int)GSChatMessages.MessageType.RaidEventBoostLost, vals = new[] { "1.5", "1h 59m" } });
+		GuildManager.Instance.RebuildChatStack();
+		PlayerLoop.RunFrames((int)(Me.guildChatUpdateTime * 30) * 2 + 30);
+
+		Assert.Equal(GuildManager.Instance.ChatStackSince(-1).Count, menu.activityLogTransform.childCount);
+		NoExceptions();
+	}
+
+	[Fact]
 	public void AnOfficerPromotesOneMemberAndKicksAnother()
 	{
 		CreateGuild("Rankers");
