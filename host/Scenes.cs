@@ -80,6 +80,11 @@ public static class Scenes
 			"VillageManager wire m_LeftBar/m_ButtonGuilds Button.onClick VillageManager.ButtonGuilds",
 			"VillageManager wire m_LeftBar/m_ButtonGoals Button.onClick VillageManager.ButtonGoals",
 			"RewardTooltip UnityEngine.RectTransform",
+			// The tooltip's texts and images stand in its panel, which its close hides.
+			"Tooltip under m_FullHeaderText m_MainPanel", "Tooltip under m_FullInfoText m_MainPanel",
+			"Tooltip under m_SectionalHeaderText m_MainPanel", "Tooltip under m_SectionalInfoText m_MainPanel",
+			"Tooltip under m_QuantityText m_MainPanel", "Tooltip under m_Image m_MainPanel",
+			"Tooltip under m_HeroCard m_MainPanel", "Tooltip under m_HeroToken m_MainPanel",
 		} },
 		{ "scene_battle", new[]
 		{
