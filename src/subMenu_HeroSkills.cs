@@ -4,7 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The hero screen's skills: each skill line of the hero at its awaken level (listItem_HeroInfoSkill,
-/// locked until the hero's awakening reaches it), and the skill the next awakening brings.
+/// locked until the hero's awakening reaches it), and the skill the next awakening brings. A skill's tap
+/// also opens its SkillInfoPopup, whose button crafts the hero's next awakening.
 /// </summary>
 public class subMenu_HeroSkills : SubMenu
 {
@@ -14,6 +15,8 @@ public class subMenu_HeroSkills : SubMenu
 	private GameObject m_SkillSample;
 	[SerializeField]
 	private Text m_TxtNextAwakening;
+	[SerializeField]
+	private SkillInfoPopup m_SkillInfoPopup;
 
 	private Character m_Character;
 	private readonly List<listItem_HeroInfoSkill> m_Items = new List<listItem_HeroInfoSkill>();
@@ -24,6 +27,7 @@ public class subMenu_HeroSkills : SubMenu
 		m_Character = character;
 		gameObject.SetActive(true);
 		m_SkillSample.SetActive(false);
+		m_SkillInfoPopup.gameObject.SetActive(false);
 		m_SkillList.Clear();
 		m_Items.Clear();
 		m_Skills.Clear();
@@ -41,6 +45,7 @@ public class subMenu_HeroSkills : SubMenu
 			m_SkillList.AddItem(entry.GetComponent<RectTransform>());
 			listItem_HeroInfoSkill item = entry.GetComponent<listItem_HeroInfoSkill>();
 			item.Setup(character, skill);
+			entry.GetComponent<Button>().onClick.AddListener(() => ShowSkillInfo(skill));
 			m_Items.Add(item);
 			m_Skills[item] = skill;
 		}
@@ -76,6 +81,12 @@ public class subMenu_HeroSkills : SubMenu
 				item.Setup(m_Character, skill);
 			}
 		}
+	}
+
+	private void ShowSkillInfo(Skill skill)
+	{
+		m_SkillInfoPopup.gameObject.SetActive(true);
+		m_SkillInfoPopup.Setup(m_Character, skill);
 	}
 
 	public override void ChangeTopConfig()

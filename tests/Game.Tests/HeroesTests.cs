@@ -1,6 +1,6 @@
 // The hero jobs from the village, through the game's own menus against the game server stand-in:
 // a summon, a gacha box, the shop (an unpaid app store purchase and a coin purchase), experience
-// items and a rank-up on a hero, a pet equipped and upgraded; then the refusals they rest on.
+// items, a rank-up and an awakening on a hero, a pet equipped and upgraded; then the refusals they rest on.
 using System;
 using System.Linq;
 using ServerObjects;
@@ -245,6 +245,26 @@ public class HeroesTests : GameTest
 		Assert.True(VillageManager.TryGetMenu<menu_HeroCollections>().rankupTutDone);
 		Assert.Equal(0, Held(grub.tokenItemID));
 		Assert.Equal(coins - cost.coinCost, CurrencyManager.getCurrency(COINS));
+	}
+
+	[Fact]
+	public void ASkillsPopupAwakensTheHeroWithItsRecipe()
+	{
+		Character grub = SummonGrub();
+		Give(130001, 2);
+		Give(130002, 1);
+		long coins = CurrencyManager.getCurrency(COINS);
+		village.OpenMenu<menu_HeroCollections>(VillageManager.MenuType.Menu_HeroCollection, menu => menu.Setup(true, grub.unitID));
+		PlayerLoop.RunFrames(10);
+		Commands.Click("m_ButtonSkills");
+		PlayerLoop.RunFrames(5);
+		Commands.Click("Skill_grub_attack");
+		PlayerLoop.RunFrames(5);
+
+		Commands.Click("m_SkillInfoPopup/m_Button");
+		Assert.True(PlayerLoop.RunUntil(() => User.units[grub.unitID].awakenedLevel == 1, 100), "not awakened");
+		Assert.Equal(0, Held(130001) + Held(130002));
+		Assert.Equal(coins - 1000, CurrencyManager.getCurrency(COINS));
 	}
 
 	[Fact]
