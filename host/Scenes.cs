@@ -79,6 +79,8 @@ public static class Scenes
 			"VillageManager wire m_LeftBar/m_ButtonMap Button.onClick VillageManager.ButtonMap",
 			"VillageManager wire m_LeftBar/m_ButtonGuilds Button.onClick VillageManager.ButtonGuilds",
 			"VillageManager wire m_LeftBar/m_ButtonGoals Button.onClick VillageManager.ButtonGoals",
+			// The calendar's hero window shows with the calendar only.
+			"VillageManager inactive m_DailyRewardsHeroWindow",
 			"RewardTooltip UnityEngine.RectTransform",
 			// The tooltip's texts and images stand in its panel, which its close hides.
 			"Tooltip under m_FullHeaderText m_MainPanel", "Tooltip under m_FullInfoText m_MainPanel",
@@ -316,9 +318,11 @@ public static class Scenes
 	}
 
 	// The village buttons' badges (NotificationHandler), each for the alerts of the menu it opens: the
-	// heroes' (a new hero, a new pet) and the side quests' (a quest to collect); the button's tap
-	// clears its new ones.
-	static readonly string[][] s_VillageBadges = { new[] { "m_ButtonHeroes", "Hero", "Pet" }, new[] { "m_ButtonQuests", "SideQuest" } };
+	// heroes' (a new hero, a new pet), the side quests' (a quest to collect) and the goals' (a new goal or
+	// achievement, one to collect); the button's tap clears
+	// its new ones.
+	static readonly string[][] s_VillageBadges = { new[] { "m_ButtonHeroes", "Hero", "Pet" }, new[] { "m_ButtonQuests", "SideQuest" },
+		new[] { "m_LeftBar/m_ButtonGoals", "DailyGoal", "Achievement" } };
 
 	// The village's tooltip (Tooltip.Get) is a UI object on a canvas of its own; its buttons' badges; the
 	// PvP token's mesh that the arena's kills bar hides as its coin flies off; the profile menu's favourite heroes:
@@ -336,7 +340,7 @@ public static class Scenes
 		Component manager = (Component)UnityEngine.Object.FindObjectOfType(village);
 		foreach (string[] button in s_VillageBadges)
 		{
-			Component handler = ((Component)village.GetField(button[0]).GetValue(manager)).gameObject.AddComponent(badge);
+			Component handler = manager.transform.Find(button[0]).gameObject.AddComponent(badge);
 			PrefabContent.Apply(handler.gameObject, "wire . Button.onClick NotificationHandler.ButtonClearNewNotifications");
 			Array categories = Array.CreateInstance(category, button.Length - 1);
 			for (int i = 1; i < button.Length; i++)

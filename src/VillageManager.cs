@@ -457,7 +457,8 @@ public partial class VillageManager : MonoBehaviour
 
 	/// <summary>
 	/// Shows the village home and starts loading the village model, then lets each menu's prefab
-	/// react to the player entering the village (some queue themselves to open); fetches the news.
+	/// react to the player entering the village (some queue themselves to open); fetches the news and
+	/// the day's goals (the goals button's badges).
 	/// </summary>
 	private void Start()
 	{
@@ -477,6 +478,10 @@ public partial class VillageManager : MonoBehaviour
 			}
 		}
 		NewsManager.CheckForNews();
+		// The goals' new alerts are made again from the goals not yet seen.
+		AlertManager.Get().ClearNotifications(AlertManager.AlertType.New, AlertManager.AlertCategory.DailyGoal);
+		AlertManager.Get().ClearNotifications(AlertManager.AlertType.New, AlertManager.AlertCategory.Achievement);
+		QuestManager.Instance.RefreshQuestList();
 		// A return to the village checks for the tutorials due (IntroTutorialManager.Update, once ready).
 		IntroTutorialManager.pendingConditionalCheck = true;
 		// The tracker row is made ready by a tutorial's end, or here when none runs.

@@ -308,6 +308,22 @@ public class QuestTests : GameTest
 	}
 
 	[Fact]
+	public void TheGoalsButtonsBadgeCountsTheGoalsNotYetSeen()
+	{
+		VillageManager village = StartToVillage();
+		Transform button = village.m_LeftBar.transform.Find("m_ButtonGoals");
+		GameObject badge = button.Find(AlertManager.Get().m_NewNotificationPrefab.name + "(Clone)").gameObject;
+		Assert.True(badge.activeSelf);
+		Assert.Equal(BlitzHelper.currentUser.activeQuests.Count(quest => quest.IsVisible()).ToString(), badge.GetComponentInChildren<UnityEngine.UI.Text>(true).text);
+
+		Commands.Click("m_ButtonGoals");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_DailyGoalsAndAchievements>() != null, 60));
+		VillageManager.TryGetMenu<menu_DailyGoalsAndAchievements>().CloseMenu();
+		PlayerLoop.RunFrames(5);
+		Assert.False(badge.activeSelf);
+	}
+
+	[Fact]
 	public void TheDaysRewardIsTakenOnce()
 	{
 		// The day's first login took day 1 of the first-time calendar (a coin), which the village
