@@ -319,8 +319,7 @@ public static class Scenes
 
 	// The village buttons' badges (NotificationHandler), each for the alerts of the menu it opens: the
 	// heroes' (a new hero, a new pet), the side quests' (a quest to collect) and the goals' (a new goal or
-	// achievement, one to collect); the button's tap clears
-	// its new ones.
+	// achievement, one to collect); the button's tap clears its new ones.
 	static readonly string[][] s_VillageBadges = { new[] { "m_ButtonHeroes", "Hero", "Pet" }, new[] { "m_ButtonQuests", "SideQuest" },
 		new[] { "m_LeftBar/m_ButtonGoals", "DailyGoal", "Achievement" } };
 

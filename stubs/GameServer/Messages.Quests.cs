@@ -75,7 +75,7 @@ public partial class Messages
 		public int questID;
 		public float progress;
 		public long expireTs;
-		[JsonIgnore] public bool achievement;
+		public bool achievement;
 	}
 
 	private readonly Dictionary<string, JToken> m_BinData = new Dictionary<string, JToken>();
