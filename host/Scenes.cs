@@ -415,6 +415,23 @@ public static class Scenes
 		FillArray(draft, "m_OpponentProperties", typeof(UnityEngine.UI.Image), 5);
 		// The reward tooltip is a UI object.
 		((Component)UnityEngine.Object.FindObjectOfType(GameType("RewardTooltip"))).gameObject.AddComponent<RectTransform>();
+		// The skill bar's own two tooltips (why a skill can't be used, the skill's), placed by its layout, not the map
+		// rule's; each tooltip's texts and images stand in its panel, which its close hides.
+		Component skills = (Component)ui.GetField("skillSelectionPanel").GetValue(manager);
+		foreach (string tip in new[] { "mUnuseableSkillTooltip", "mSkillInfoTooltip", "mapRulePanel" })
+		{
+			GameObject holder = tip == "mapRulePanel" ? ((Component)ui.GetField(tip).GetValue(manager)).gameObject : Child(skills.gameObject, tip);
+			if (tip != "mapRulePanel")
+			{
+				holder.SetActive(false);
+				Component tooltip = holder.AddComponent(GameType("Tooltip"));
+				tooltip.GetType().GetField("m_EmbeddedTooltip").SetValue(tooltip, true);
+				holder.SetActive(true);
+				skills.GetType().GetField(tip).SetValue(skills, tooltip);
+			}
+			PrefabContent.Apply(holder, string.Join("\n", Array.ConvertAll(new[] { "m_FullHeaderText", "m_FullInfoText", "m_SectionalHeaderText",
+				"m_SectionalInfoText", "m_QuantityText", "m_Image", "m_HeroCard", "m_HeroToken" }, part => "under " + part + " m_MainPanel")));
+		}
 		// No enemy has been targeted before the first turn: the scene leaves that field empty.
 		ui.GetField("lastEnemyTarget").SetValue(manager, null);
 		foreach (string side in new[] { "playerCharacterUIHandlers", "opponentCharacterUIHandlers" })
@@ -435,6 +452,12 @@ public static class Scenes
 				handler.GetMethod("Initialize").Invoke(panels.GetValue(i), null);
 			}
 			field.SetValue(manager, panels);
+		}
+		// A status bar's panel is a prefab, not in the scene: only its clones show.
+		Type statusBar = GameType("DMStatusBar");
+		foreach (Component bar in manager.GetComponentsInChildren<Component>(true).Where(statusBar.IsInstanceOfType))
+		{
+			((Component)statusBar.GetField("m_StatusPanelPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bar)).gameObject.SetActive(false);
 		}
 	}
 
