@@ -12,9 +12,9 @@ public partial class ServerManager
 		Send("GuildCreate", new { name, description, guildType, language, flag, minPlayerLevel, titanID }, callback);
 	}
 
-	public void SendMSG_GuildEdit(string description, int guildType, int language, int flag, int minPlayerLevel, Action<ServerObj_Response> callback)
+	public void SendMSG_GuildEdit(string description, int guildType, int language, int flag, int minPlayerLevel, int titanID, Action<ServerObj_Response> callback)
 	{
-		Send("GuildEdit", new { description, guildType, language, flag, minPlayerLevel }, callback);
+		Send("GuildEdit", new { description, guildType, language, flag, minPlayerLevel, titanID }, callback);
 	}
 
 	public void SendMSG_GuildSearch(string name, Action<ServerObj_Response> callback)

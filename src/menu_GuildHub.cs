@@ -11,7 +11,7 @@ using UnityEngine.UI;
 /// request), picks its titan among the titan cards and founds it. Search: the guilds whose name
 /// holds the searched text, one row each (named after the guild); a row opens the guild's page
 /// (menu_GuildMembers), where the player joins it or asks to. Edit: the guild's leaders change its
-/// description and who may join, and unlock titans on the titan cards. The prefab's buttons are
+/// description and who may join, unlock titans on the titan cards and switch to one. The prefab's buttons are
 /// wired here in code; the titan card shows one titan at a time (previous/next).
 /// </summary>
 public class menu_GuildHub : GameMenu, IGameMenu
@@ -269,7 +269,7 @@ public class menu_GuildHub : GameMenu, IGameMenu
 		}
 
 		m_CreateButton.interactable = false;
-		ServerManager.Instance.SendMSG_GuildEdit(m_DescriptionInput.text, m_PrivateToggle.isOn ? 1 : 0, guild.guildInfo.language, guild.guildInfo.flag, guild.guildInfo.minPlayerLevel, resp =>
+		ServerManager.Instance.SendMSG_GuildEdit(m_DescriptionInput.text, m_PrivateToggle.isOn ? 1 : 0, guild.guildInfo.language, guild.guildInfo.flag, guild.guildInfo.minPlayerLevel, guild.guildInfo.guildTitanID, resp =>
 		{
 			m_CreateButton.interactable = true;
 			if (!resp.success || resp.guildInfo == null)
@@ -279,6 +279,22 @@ public class menu_GuildHub : GameMenu, IGameMenu
 			}
 			guild.PopulateFromGuildInfo(resp.guildInfo);
 			CloseMenu();
+		});
+	}
+
+	// The titan card's switch button: the shown unlocked titan becomes the guild's.
+	public void SwitchTitan()
+	{
+		Guild guild = BlitzHelper.currentUser.guild;
+		ServerManager.Instance.SendMSG_GuildEdit(guild.guildInfo.description, guild.guildInfo.guildType, guild.guildInfo.language, guild.guildInfo.flag, guild.guildInfo.minPlayerLevel, m_Titans[m_TitanIndex], resp =>
+		{
+			if (!resp.success || resp.guildInfo == null)
+			{
+				return;
+			}
+			guild.PopulateFromGuildInfo(resp.guildInfo);
+			ShowTitan(m_TitanIndex);
+			VillageManager.TryGetMenu<menu_Guild>()?.RefreshGuildInfo(true);
 		});
 	}
 

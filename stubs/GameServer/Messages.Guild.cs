@@ -4,7 +4,7 @@
 // code and data: ranks are GSGuildRanks' ids (GuildRank's values); a member from Officer (800) up
 // may accept or reject join requests, kick a member of lower rank, set a lower member's rank to one
 // below his own, and unlock titans (GSGuildTitan's cost, in coins); from Vice Leader (900) up he may
-// edit the guild. Donated hero tokens give GSGuildDonation's points (titan exp) and coins by the
+// edit the guild and set an unlocked titan as its own. Donated hero tokens give GSGuildDonation's points (titan exp) and coins by the
 // hero's rarity (double coins for the day's bonus hero); each points_per_chest step of the titan's
 // level (GSGuildTitanLevels) gives every member a chest, opened for GSGuildTitanReward's items; a
 // guild gift item among them (category 24) gives every member that GSGuildGifts gift, redeemed for
@@ -124,6 +124,9 @@ public partial class Messages
 		guild.language = (int?)data["language"] ?? guild.language;
 		guild.flag = (int?)data["flag"] ?? guild.flag;
 		guild.minPlayerLevel = (int?)data["minPlayerLevel"] ?? guild.minPlayerLevel;
+		int titanID = (int?)data["titanID"] ?? guild.titanID;
+		if (!guild.titans.ContainsKey(titanID)) return Error(BAD_REQUEST, "titan " + titanID + " is locked");
+		guild.titanID = titanID;
 		return GuildAnswer(guild, false);
 	}
 

@@ -337,6 +337,11 @@ public class GuildTests : GameTest
 		Until(() => Me.guild.guildInfo.titanList.ContainsKey(296), "the titan is not unlocked");
 		Assert.Equal(coins - 1000, CurrencyManager.getCurrency(CurrencyManager.SOFT_CURRENCY_TYPE));
 		Assert.False(hub.m_TitanCard.unlockButton.activeSelf);
+
+		// The unlocked titan's switch button makes it the guild's titan.
+		Run("click switchButton");
+		Until(() => Me.guild.guildInfo.guildTitanID == 296, "the guild's titan is not switched");
+		Assert.True(hub.m_TitanCard.selectedButton.activeSelf);
 		NoExceptions();
 	}
 
