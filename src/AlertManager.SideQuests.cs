@@ -22,6 +22,11 @@ public partial class AlertManager
 		{
 			return;
 		}
+		// A quest no longer among the player's (collected) takes its alert with it.
+		foreach (Alert gone in Get().m_Alerts.FindAll(alert => alert.m_Category == AlertCategory.SideQuest && !sideQuests.Exists(quest => quest != null && quest.ID == alert.m_AssociatedID)))
+		{
+			Unnotify(gone.m_AssociatedID, gone.m_Type, AlertCategory.SideQuest);
+		}
 		long now = DBTimeHelper.GetCurrentDBTimestamp();
 		foreach (UserSideQuest sideQuest in sideQuests)
 		{

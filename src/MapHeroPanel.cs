@@ -180,6 +180,7 @@ public class MapHeroPanel : MonoBehaviour, ScrollBox2ListItem<MapHeroPanelData>,
 		m_CharacterPortrait.InitializeEmpty();
 		m_HeroPower.text = string.Empty;
 		m_Pet.SetActive(false);
+		m_SideQuestAway.SetActive(false);
 		Unselect();
 	}
 

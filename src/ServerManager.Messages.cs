@@ -200,6 +200,8 @@ public partial class ServerManager
 			Singleton<StaminaManager>.Instance.SetStamina(response.stamina, response.staminaTimestamp);
 		}
 		QuestManager.Instance.Init();
+		// The side quests under way: their heroes are away from the start, a quest to collect badged.
+		Singleton<SideQuestManager>.Instance.GetSideQuests();
 	}
 
 	private static void ApplyQuickLootStamina(ServerObj_Response response)

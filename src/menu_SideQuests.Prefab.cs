@@ -64,8 +64,8 @@ public partial class menu_SideQuests
 		GameObject panel = new GameObject(name, typeof(RectTransform));
 		panel.transform.SetParent(parent, false);
 		MapHeroPanel heroPanel = panel.AddComponent<MapHeroPanel>();
-		// The power's text stands in a box of its own, which a slot hides while empty.
-		PrefabContent.Apply(panel, "nest m_HeroPower");
+		// The power's text stands in a box of its own, which a slot hides while empty; the marks start hidden.
+		PrefabContent.Apply(panel, "nest m_HeroPower\ninactive m_Selected\ninactive m_Dragging\ninactive m_SideQuestAway");
 		return heroPanel;
 	}
 }

@@ -224,16 +224,19 @@ public class subMenu_HeroPicker : MonoBehaviour
 		m_TutorialFightLock = false;
 
 		List<Character> heroes = BlitzHelper.currentUser.units.Values.Where(x => m_OnlyAffinity == null || x.affinity == m_OnlyAffinity).OrderByDescending(x => x.displayPower).ToList();
+		// Heroes away on a side quest are listed as away and kept out of the team.
+		List<int> away = Singleton<SideQuestManager>.Instance.FindHeroesInSideQuests();
+		List<Character> free = heroes.Where(x => !away.Contains(x.unitID)).ToList();
 		for (int i = 0; i < MAX_UNITS; i++)
 		{
 			int unitID = PlayerPrefs.GetInt(string.Format(REMEMBER_SELECTED_UNIT_KEY, i), INVALID_ID);
-			m_SelectedUnits[i] = heroes.Any(x => x.unitID == unitID) && Array.IndexOf(m_SelectedUnits, unitID, 0, i) < 0 ? unitID : INVALID_ID;
+			m_SelectedUnits[i] = free.Any(x => x.unitID == unitID) && Array.IndexOf(m_SelectedUnits, unitID, 0, i) < 0 ? unitID : INVALID_ID;
 		}
 		if (m_SelectedUnits.All(id => id == INVALID_ID))
 		{
-			for (int i = 0; i < MAX_UNITS && i < heroes.Count; i++)
+			for (int i = 0; i < MAX_UNITS && i < free.Count; i++)
 			{
-				m_SelectedUnits[i] = heroes[i].unitID;
+				m_SelectedUnits[i] = free[i].unitID;
 			}
 		}
 
@@ -241,6 +244,10 @@ public class subMenu_HeroPicker : MonoBehaviour
 		foreach (Character hero in heroes)
 		{
 			m_HeroPanelData[hero.unitID] = new MapHeroPanelData(m_HeroPanelData.Count, hero, ButtonUnitSelected, null, null);
+			if (away.Contains(hero.unitID))
+			{
+				m_HeroPanelData[hero.unitID].SetSideQuest(Singleton<SideQuestManager>.Instance.userSideQuests.First(x => x != null && x.units.Contains(hero.unitID)));
+			}
 		}
 		m_ScrollBox.Clear();
 		m_ScrollBox.ApplyFilter(data => !((MapHeroPanelData)data).Selected);

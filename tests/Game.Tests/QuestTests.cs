@@ -259,6 +259,57 @@ public class QuestTests : GameTest
 	}
 
 	[Fact]
+	public void AHeroOnASideQuestIsLeftOutOfTheMapsTeam()
+	{
+		menu_SideQuests menu = OpenSideQuests(StartToVillage());
+		Commands.Click("pickQuestButton");
+		PlayerLoop.RunFrames(30);
+		Commands.Click("button");
+		PlayerLoop.RunFrames(5);
+		Commands.Click("m_AutoTeamButton");
+		Commands.Click("m_StartGameButton");
+		Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[0].currentUserSideQuest != null, 60), "no quest taken");
+		int away = menu.questFrames[0].currentUserSideQuest.units[0];
+		Commands.Click("backButton");
+		PlayerLoop.RunFrames(30);
+		// Not in the map picker's first team, nor put in by a tap while a slot is free.
+		subMenu_HeroPicker picker = BattleFlowTests.PickMission(101);
+		Assert.DoesNotContain(away, picker.GetSelectedUnits());
+		Assert.Contains(subMenu_HeroPicker.INVALID_ID, picker.GetSelectedUnits());
+		Commands.Click("Hero_" + BlitzHelper.currentUser.units[away].classID);
+		Assert.DoesNotContain(away, picker.GetSelectedUnits());
+	}
+
+	[Fact]
+	public void AFailedQuestCollectedTakesItsBadgeAlong()
+	{
+		VillageManager village = StartToVillage();
+		menu_SideQuests menu = OpenSideQuests(village);
+		// Slot 1 takes The quiet tower, which one hero fails.
+		for (int slot = 0; slot < 2; slot++)
+		{
+			Commands.Click("pickQuestButton");
+			PlayerLoop.RunFrames(30);
+			Commands.Click("button");
+			PlayerLoop.RunFrames(5);
+			Commands.Click("m_AutoTeamButton");
+			Commands.Click("m_StartGameButton");
+			Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[slot].currentUserSideQuest != null, 60), "slot " + slot + " took no quest");
+		}
+		menu.questFrames[1].SpeedUpClicked();
+		PlayerLoop.RunFrames(2);
+		menu.ConfirmSkip();
+		Assert.True(RunUntilSeconds(() => menu.questFrames[1].currentUserSideQuest.complete == 1, 5), "not completed");
+		GameObject badge = village.transform.Find("m_ButtonQuests/m_ActionAvailableNotificationPrefab(Clone)").gameObject;
+		PlayerLoop.RunFrames(2);
+		Assert.True(badge.activeSelf);
+		menu.questFrames[1].FailedClicked();
+		Assert.True(PlayerLoop.RunUntil(() => menu.currentState == menu_SideQuests.ScreenState.questList, 60), "no quest list");
+		PlayerLoop.RunFrames(2);
+		Assert.False(badge.activeSelf);
+	}
+
+	[Fact]
 	public void ADailyGoalProgressedByPlayingIsClaimed()
 	{
 		VillageManager village = StartToVillage();
