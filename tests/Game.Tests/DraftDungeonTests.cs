@@ -246,6 +246,42 @@ public class DraftDungeonTests : GameTest
 		Assert.True(row.m_LocalPlayerHighlight.activeSelf);
 	}
 
+	// Every floor done: Fight is hidden, the last floor's chest claims its reward, then the run starts over.
+	[Fact]
+	public void TheLastFloorsChestClaimsItsRewardAndTheRunStartsOver()
+	{
+		StartToVillage();
+		DraftDungeonManager dungeon = OpenWeek();
+		Dictionary<int, BattleCharacter> heroes = null;
+		foreach (GSDraftDungeonFloor floor in dungeon.GetFloors())
+		{
+			if (dungeon.IsRewardAvailable())
+			{
+				Wait(done => dungeon.ClaimFloorReward(done));
+			}
+			dungeon.StartBattle();
+			heroes = heroes ?? Battle(dungeon, Draft(dungeon, 4));
+			for (int i = 0; i < DraftDungeonManager.MAX_BATTLES_PER_FLOOR; i++)
+			{
+				dungeon.CompleteBattle(heroes, true);
+			}
+		}
+		Settle(dungeon);
+		Assert.True(dungeon.IsDungeonComplete() && dungeon.IsRewardAvailable());
+
+		VillageManager.Instance.m_ButtonDraftDungeon.onClick.Invoke();
+		PlayerLoop.RunFrames(10);
+		menu_DraftDungeon menu = VillageManager.TryGetMenu<menu_DraftDungeon>();
+		Assert.False(menu.m_FightButton.gameObject.activeSelf);
+		long coins = Coins();
+		Commands.Run("click m_RewardsChest");
+		Assert.True(PlayerLoop.RunUntil(() => Coins() > coins, 200), "no reward");
+		Commands.Run("click m_ResetButton");
+		Settle(dungeon);
+		Assert.Equal(0, dungeon.GetFloorIndex());
+		Assert.Empty(dungeon.GetUsedCharacters());
+	}
+
 	// ---- the rules ----
 
 	[Fact]
