@@ -113,10 +113,14 @@ public class menu_Map : GameMenu, IGameMenu
 		heroPicker.gameObject.SetActive(false);
 		m_QuickLoot.SetActive(false);
 		// The mission panels' prefabs are templates, not panels of the list, their hero piece in its frame
-		// in the rewards box (which a next mission's chest replaces); no mission is chosen yet.
+		// in the rewards box (which a next mission's chest replaces); no mission is chosen yet. They stand
+		// active out of sight, as prefabs do: a clone wakes at once, and keeps the sprites its SetUp names.
+		Transform templates = new GameObject("Templates").transform;
+		templates.gameObject.SetActive(false);
+		templates.SetParent(transform, false);
 		foreach (MapMissionPanel template in new[] { m_MissionPicker.m_MissionPanelPrefab, m_MissionPicker.m_MissionPanelBossPrefab })
 		{
-			template.gameObject.SetActive(false);
+			template.transform.SetParent(templates, false);
 			Transform frame = new GameObject("HeroPieceFrame").transform;
 			Transform box = new GameObject("RewardsBox").transform;
 			box.SetParent(template.transform, false);
@@ -188,6 +192,11 @@ public class menu_Map : GameMenu, IGameMenu
 		}
 		m_LocationIndex = index;
 		m_MissionIndex = -1;
+		// A location without open missions at the chosen difficulty (Caves has no hard ones) shows its easy ones.
+		if (!m_Locations[index].m_Difficulties[s_SelectedDifficulty].m_Missions.Any(x => BattleDB.BattleIsUnlocked(x.m_BattleID)))
+		{
+			s_SelectedDifficulty = 0;
+		}
 		m_LocationCarousel.Turn();
 		m_ButtonNextLocation.interactable = IsLocationOpen(index + 1);
 		m_ButtonPreviousLocation.interactable = IsLocationOpen(index - 1);

@@ -194,6 +194,25 @@ public class BattleFlowTests : GameTest
 	}
 
 	[Fact]
+	public void ALocationWithoutHardMissionsShowsItsEasyOnesAfterAHardOne()
+	{
+		EnterVillage();
+		ServerManager.Instance.SendMSG_addKey(BattleDB.GetBattleByID(115).needKey, true);
+		Assert.True(PlayerLoop.RunUntil(() => BattleDB.BattleIsUnlocked(115) && BattleDB.BattleIsUnlocked(203), 100));
+		VillageManager.Instance.ButtonMap();
+		PlayerLoop.RunFrames(5);
+		menu_Map map = VillageManager.TryGetMenu<menu_Map>();
+		Assert.True(map.TutorialSelectBattle(115));
+		Assert.Equal(1, menu_Map.s_SelectedDifficulty);
+
+		// Caves has no hard missions: its easy ones show, the first chosen.
+		map.m_ButtonNextLocation.onClick.Invoke();
+		Assert.Equal(2, map.GetLocation().m_ZoneID);
+		Assert.Equal(0, menu_Map.s_SelectedDifficulty);
+		Assert.Equal(203, map.GetMission().m_BattleID);
+	}
+
+	[Fact]
 	public void AStoryPopupShowsInItsBattleAndClosesWithoutSpendingTheWinKey()
 	{
 		LocalUser user = EnterVillage();
