@@ -163,6 +163,7 @@ public static class Commands
 	static object Parse(string text, System.Type type)
 	{
 		if (type == typeof(string)) return text;
+		if (text == "null" && !type.IsValueType) return null;
 		if (type.IsEnum) return Enum.Parse(type, text, true);
 		return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 	}

@@ -330,6 +330,8 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 		if (m_PetsMenu == null)
 		{
 			m_PetsMenu = Instantiate(Resources.Load<submenu_Pets>(PETS_PREFAB_PATH), transform, false);
+			// The name the pet lesson finds it by.
+			m_PetsMenu.name = "Submenu_Pets";
 		}
 		m_PetsMenu.gameObject.SetActive(true);
 		m_PetsMenu.Setup(m_Character);
