@@ -439,12 +439,12 @@ public partial class Messages
 	// The computer-run players at the arena's first message; then every week that ended is closed.
 	private void PvpWorld()
 	{
-		if (m_PvpEpoch < 0)
+		if (m_PvpSettings == null)
 		{
 			string root = GameServer.FindRepositoryRoot();
 			m_PvpSettings = PvpReadFile(Path.Combine(root, "stubs", "GameServer", "pvp.json"));
 			m_PvpTable = PvpReadFile(Path.Combine(root, "src", "Bundles", "bindata", "PvpDB.json"));
-			m_PvpEpoch = PvpNow() - PvpNow() % PvpWeekSecs();
+			if (m_PvpEpoch < 0) m_PvpEpoch = PvpNow() - PvpNow() % PvpWeekSecs();
 			// Those kept from an earlier run (the players' file) stay as they are.
 			foreach (JObject p in (m_PvpSettings["players"] as JArray ?? new JArray()).OfType<JObject>().Where(p => !m_Users.Values.Any(u => u.pvpComputerRun && u.username == (string)p["name"])))
 			{

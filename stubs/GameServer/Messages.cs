@@ -59,6 +59,10 @@ public partial class Messages
 		public List<GuildState> guilds;
 		public int nextGuildID = 1;
 		public int nextGiftID = 1;
+		// The arena's calendar (Messages.Pvp.cs): its first week's start, the weeks closed, the ended seasons' boards.
+		public long pvpEpoch = -1;
+		public int pvpWeeksClosed;
+		public Dictionary<int, List<JObject>> pvpSeasonBoards = new Dictionary<int, List<JObject>>();
 	}
 
 	public Messages(GameData data, string dataDir = null)
@@ -76,13 +80,16 @@ public partial class Messages
 		m_Guilds = kept.guilds?.ToDictionary(g => g.id);
 		m_NextGuildID = kept.nextGuildID;
 		m_NextGiftID = kept.nextGiftID;
+		m_PvpEpoch = kept.pvpEpoch;
+		m_PvpWeeksClosed = kept.pvpWeeksClosed;
+		foreach (KeyValuePair<int, List<JObject>> board in kept.pvpSeasonBoards) m_PvpSeasonBoards[board.Key] = board.Value;
 	}
 
 	// Writes the players' file, after each message.
 	public void Keep()
 	{
 		if (m_UsersFile == null) return;
-		lock (m_Lock) File.WriteAllText(m_UsersFile, JsonConvert.SerializeObject(new Kept { users = m_Users.Values.ToList(), guilds = m_Guilds?.Values.ToList(), nextGuildID = m_NextGuildID, nextGiftID = m_NextGiftID }));
+		lock (m_Lock) File.WriteAllText(m_UsersFile, JsonConvert.SerializeObject(new Kept { users = m_Users.Values.ToList(), guilds = m_Guilds?.Values.ToList(), nextGuildID = m_NextGuildID, nextGiftID = m_NextGiftID, pvpEpoch = m_PvpEpoch, pvpWeeksClosed = m_PvpWeeksClosed, pvpSeasonBoards = m_PvpSeasonBoards }));
 	}
 
 	public JObject Handle(string body)
