@@ -45,12 +45,14 @@ public static class Scenes
 		{ "AudioTestManager", new[] { "AudioTestManager" } },
 	};
 
-	// The battle tester's fight and its way back to the dev start screen (its scene's, and the custom
-	// settings' that hold it).
+	// The battle tester's fight, its heroes' sort orders and its way back to the dev start screen (its
+	// scene's, and the custom settings' that hold it).
 	static readonly string[] s_BattleTester =
 	{
 		"menu_BattleTester wire fightButton Button.onClick menu_BattleTester.FightPressed",
 		"menu_BattleTester wire devStartButton Button.onClick menu_BattleTester.DevStartButton",
+		"menu_BattleTester wire sortAlphabeticallyButton Button.onClick menu_BattleTester.SortAlphabetically",
+		"menu_BattleTester wire sortInDataOrderButton Button.onClick menu_BattleTester.SortInDataOrder",
 	};
 
 	// What the scene files wire: lines of a prefab file (PrefabContent), each after the name of the root
