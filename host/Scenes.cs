@@ -79,6 +79,8 @@ public static class Scenes
 			"VillageManager wire m_LeftBar/m_ButtonMap Button.onClick VillageManager.ButtonMap",
 			"VillageManager wire m_LeftBar/m_ButtonGuilds Button.onClick VillageManager.ButtonGuilds",
 			"VillageManager wire m_LeftBar/m_ButtonGoals Button.onClick VillageManager.ButtonGoals",
+			// The player panel and the tracker row stand with the home's buttons: an open menu hides them.
+			"VillageManager under m_villageMain m_LeftBar", "VillageManager under m_TrackingBadgeList m_LeftBar",
 			// The calendar's hero window shows with the calendar only.
 			"VillageManager inactive m_DailyRewardsHeroWindow",
 			"RewardTooltip UnityEngine.RectTransform",

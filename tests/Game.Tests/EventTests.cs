@@ -67,13 +67,21 @@ public class EventTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.GetLevel() == level, 100));
 	}
 
-	// The village, its tracker row ready as the intro tutorial's end leaves it.
+	// The village at its home, its tracker row ready as the intro tutorial's end leaves it.
 	static VillageManager EnterVillage()
 	{
 		SceneManager.LoadScene(VillageManager.VILLAGE_SCENE_BUNDLE);
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.Instance != null && VillageManager.Instance.IsReady(), 10));
 		VillageManager.Instance.m_TrackingBadgeList.SetReadyToTrack();
 		PlayerLoop.RunFrames(2);
+		// The menus it opens by itself closed, as the player closes them: its badges show at its home.
+		int home = 0;
+		Assert.True(PlayerLoop.RunUntil(() =>
+		{
+			VillageManager.Instance.CloseAllMenus();
+			home = VillageManager.Instance.AtVillageHome() ? home + 1 : 0;
+			return home > 10;
+		}, 300), "the village does not stay at home");
 		return VillageManager.Instance;
 	}
 
