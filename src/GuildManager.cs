@@ -175,6 +175,7 @@ public class GuildManager : Singleton<GuildManager>
 		});
 	}
 
+	// An answer's guild and members become the guild's, and the open guild shows them.
 	private void TakeMembers(ServerObj_Response resp)
 	{
 		if (resp.success && resp.guildMembers != null && BlitzHelper.currentUser.guild != null)

@@ -11,8 +11,8 @@ using UnityEngine.UI;
 /// request), picks its titan among the titan cards and founds it. Search: the guilds whose name
 /// holds the searched text, one row each (named after the guild); a row opens the guild's page
 /// (menu_GuildMembers), where the player joins it or asks to. Edit: the guild's leaders change its
-/// description and who may join, unlock titans on the titan cards and switch to one. The prefab's buttons are
-/// wired here in code; the titan card shows one titan at a time (previous/next).
+/// description and who may join, unlock titans on the titan cards and switch to one. The prefab's
+/// buttons are wired here in code; the titan card shows one titan at a time (previous/next).
 /// </summary>
 public class menu_GuildHub : GameMenu, IGameMenu
 {

@@ -75,13 +75,7 @@ public class EventTests : GameTest
 		VillageManager.Instance.m_TrackingBadgeList.SetReadyToTrack();
 		PlayerLoop.RunFrames(2);
 		// The menus it opens by itself closed, as the player closes them: its badges show at its home.
-		int home = 0;
-		Assert.True(PlayerLoop.RunUntil(() =>
-		{
-			VillageManager.Instance.CloseAllMenus();
-			home = VillageManager.Instance.AtVillageHome() ? home + 1 : 0;
-			return home > 10;
-		}, 300), "the village does not stay at home");
+		PvpTests.CloseMenus();
 		return VillageManager.Instance;
 	}
 

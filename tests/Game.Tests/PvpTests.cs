@@ -55,7 +55,7 @@ public class PvpTests : GameTest
 	}
 
 	// The menus the village opens by itself (its menu queue) closed, until it stays at home.
-	static void CloseMenus()
+	internal static void CloseMenus()
 	{
 		int home = 0;
 		Assert.True(PlayerLoop.RunUntil(() =>

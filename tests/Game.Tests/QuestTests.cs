@@ -135,6 +135,20 @@ public class QuestTests : GameTest
 	}
 
 	/// <summary>
+	/// The slot's pick button, the first quest offered, the auto team and the start, by taps.
+	/// </summary>
+	static void TakeQuest(menu_SideQuests menu, int slot)
+	{
+		Commands.Click("pickQuestButton");
+		PlayerLoop.RunFrames(30);
+		Commands.Click("button");
+		PlayerLoop.RunFrames(5);
+		Commands.Click("m_AutoTeamButton");
+		Commands.Click("m_StartGameButton");
+		Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[slot].currentUserSideQuest != null, 60), "slot " + slot + " took no quest");
+	}
+
+	/// <summary>
 	/// The side quest job: the quest menu, slot 0's pick button, the first quest offered, the auto
 	/// team, the fight button, the speed-up, the chest.
 	/// </summary>
@@ -219,13 +233,7 @@ public class QuestTests : GameTest
 	{
 		// Slot 0's quest runs; a trip to the list view and back sets the frames up again.
 		menu_SideQuests menu = OpenSideQuests(StartToVillage());
-		Commands.Click("pickQuestButton");
-		PlayerLoop.RunFrames(30);
-		Commands.Click("button");
-		PlayerLoop.RunFrames(5);
-		Commands.Click("m_AutoTeamButton");
-		Commands.Click("m_StartGameButton");
-		Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[0].currentUserSideQuest != null, 60), "no quest taken");
+		TakeQuest(menu, 0);
 		PlayerLoop.RunFrames(10);
 		Assert.True(menu.questFrames[0].inProgress.activeInHierarchy, "hidden once started");
 		Commands.Click("questListButton");
@@ -262,13 +270,7 @@ public class QuestTests : GameTest
 	public void AHeroOnASideQuestIsLeftOutOfTheMapsTeam()
 	{
 		menu_SideQuests menu = OpenSideQuests(StartToVillage());
-		Commands.Click("pickQuestButton");
-		PlayerLoop.RunFrames(30);
-		Commands.Click("button");
-		PlayerLoop.RunFrames(5);
-		Commands.Click("m_AutoTeamButton");
-		Commands.Click("m_StartGameButton");
-		Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[0].currentUserSideQuest != null, 60), "no quest taken");
+		TakeQuest(menu, 0);
 		int away = menu.questFrames[0].currentUserSideQuest.units[0];
 		Commands.Click("backButton");
 		PlayerLoop.RunFrames(30);
@@ -286,16 +288,8 @@ public class QuestTests : GameTest
 		VillageManager village = StartToVillage();
 		menu_SideQuests menu = OpenSideQuests(village);
 		// Slot 1 takes The quiet tower, which one hero fails.
-		for (int slot = 0; slot < 2; slot++)
-		{
-			Commands.Click("pickQuestButton");
-			PlayerLoop.RunFrames(30);
-			Commands.Click("button");
-			PlayerLoop.RunFrames(5);
-			Commands.Click("m_AutoTeamButton");
-			Commands.Click("m_StartGameButton");
-			Assert.True(PlayerLoop.RunUntil(() => menu.questFrames[slot].currentUserSideQuest != null, 60), "slot " + slot + " took no quest");
-		}
+		TakeQuest(menu, 0);
+		TakeQuest(menu, 1);
 		menu.questFrames[1].SpeedUpClicked();
 		PlayerLoop.RunFrames(2);
 		menu.ConfirmSkip();
