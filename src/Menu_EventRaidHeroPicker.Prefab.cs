@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// What Menu_EventRaidHeroPicker's prefab holds that the game's code does not make (the prefab files
 /// are not here), made when the menu is made: the team slots (MAX_SELECTABLE_UNITS MapHeroPanels,
-/// TeamSlot_&lt;i&gt;), the guild allies' panels (MAX_ALLY_UNITS, AllyPanel_&lt;i&gt;), the enemies'
-/// panels (EnemyPanel_&lt;i&gt;, one a fighter of a wave) and the empty-slot marks its ScaleBounce
+/// TeamSlot_&lt;i&gt;, a tap on one calling ButtonClearSlot(i)), the guild allies' panels (MAX_ALLY_UNITS,
+/// AllyPanel_&lt;i&gt;), the enemies' panels (EnemyPanel_&lt;i&gt;, one a fighter of a wave) and the empty-slot marks its ScaleBounce
 /// bounces (EmptySlot_&lt;i&gt;); the heroes' list entry is a prefab asset (UI/ListItems/MapHeroPanel),
 /// as menu_PvpVersusMenu's is, and so is the hero card that follows a drag.
 /// </summary>
@@ -29,6 +29,10 @@ public partial class Menu_EventRaidHeroPicker
 		if (m_SelectedPanels.Length == 0)
 		{
 			m_SelectedPanels = Panels("TeamSlot_", MAX_SELECTABLE_UNITS);
+			for (int i = 0; i < MAX_SELECTABLE_UNITS; i++)
+			{
+				PrefabContent.Apply(gameObject, "wire TeamSlot_" + i + " Button.onClick Menu_EventRaidHeroPicker.ButtonClearSlot " + i);
+			}
 		}
 		if (m_AllyPanels.Length == 0)
 		{

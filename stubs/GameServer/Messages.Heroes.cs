@@ -573,16 +573,18 @@ public partial class Messages
 	}
 
 	// The client raises the level and spends the coins a press at a time, then sends the count: the
-	// same costs are spent here, one level at a time, up to the unit's level.
+	// same costs are spent here, one level at a time, up to the unit's level. The count of a pet just
+	// unequipped comes after the unequip (the panel sends it as it empties): up to the player's highest
+	// hero's level.
 	private JObject Msg_villageUpgradePet(User user, JObject data)
 	{
 		JObject pet;
 		if (!user.pets.TryGetValue((int)data["petID"], out pet)) return Error(UNKNOWN_ID, "no pet " + data["petID"]);
-		JObject unit;
-		if (!user.units.TryGetValue((int)pet["unitID"], out unit)) return Error(BAD_REQUEST, "pet " + pet["petID"] + " is not equipped");
+		List<JObject> holders = user.units.Values.Where(u => (int)pet["unitID"] == 0 || (int)u["unitID"] == (int)pet["unitID"]).ToList();
+		if (holders.Count == 0) return Error(BAD_REQUEST, "pet " + pet["petID"] + " is on no unit");
 		int upgrades = (int)data["upgrades"];
 		int level = (int)pet["level"];
-		int cap = Math.Min(MAX_PET_LEVEL, LevelOf((int)unit["exp"], (int)m_Data.Character((int)unit["classID"])["rarity"]));
+		int cap = Math.Min(MAX_PET_LEVEL, holders.Max(u => LevelOf((int)u["exp"], (int)m_Data.Character((int)u["classID"])["rarity"])));
 		if (upgrades <= 0 || level + upgrades > cap) return Error(BAD_REQUEST, "pet " + pet["petID"] + " cannot pass level " + cap);
 		string rarity = (string)m_Data.Row("GSPet", (string)pet["id"])["rarity"];
 		long cost = 0;

@@ -617,11 +617,12 @@ public partial class Messages
 		return answer;
 	}
 
-	// Brawl: the players of his league that week, ranked by trophies.
+	// Brawl: the players of his league that week, ranked by trophies; its start and end on the client's
+	// clock (the calendar's offset taken off, as the events' Scheduled does).
 	private JObject PvpBrawl(User user, int week)
 	{
 		int tier = PvpTier(user.pvpTrophies);
-		long start = m_PvpEpoch + week * PvpWeekSecs();
+		long start = m_PvpEpoch + week * PvpWeekSecs() - PvpClockOffset;
 		return new JObject
 		{
 			["tier"] = tier,

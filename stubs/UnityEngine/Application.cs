@@ -3,6 +3,7 @@
 // src/ (the game's Assets folder), persistentDataPath is $GAME_DATA_DIR or ./GameData; Quit only sets
 // the stand-in's isQuitting flag, which the host reads.
 using System;
+using System.Globalization;
 using System.IO;
 
 namespace UnityEngine
@@ -70,7 +71,15 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        // The device's language: the system culture's (its English name), Unknown for one the enum lacks.
+        public static SystemLanguage systemLanguage
+        {
+            get
+            {
+                string name = new CultureInfo(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName).EnglishName.Split(' ')[0];
+                return Enum.TryParse(name, out SystemLanguage language) ? language : SystemLanguage.Unknown;
+            }
+        }
 
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 

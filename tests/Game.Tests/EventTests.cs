@@ -306,12 +306,13 @@ public class EventTests : GameTest
 	{
 		ReachLevel(3);
 		VillageManager village = EnterVillage();
-		// Without a guild the raid's menu shows its guild panel (its rage meter, under the main phase's
-		// panel, stays hidden).
+		// Without a guild the raid's menu shows its guild panel (its rage meter and potion button, under the
+		// main phase's panel, stay hidden).
 		menu_EventRaid menu = OpenMenu<menu_EventRaid>("Badge_raid1");
 		PlayerLoop.RunFrames(400);
 		Assert.True(menu.transform.Find("m_NoGuildPhase").gameObject.activeSelf);
 		Assert.False(menu.GetComponentInChildren<EventRaidRageBoostMeter>(true).gameObject.activeInHierarchy);
+		Assert.False(menu.transform.Find("m_MainPhase/m_PotionButton").gameObject.activeInHierarchy);
 		menu.CloseMenu();
 		PlayerLoop.RunFrames(30);
 		Commands.Call("VillageManager.ButtonGuilds");
@@ -329,10 +330,14 @@ public class EventTests : GameTest
 		Assert.True(menu.transform.Find("m_MainPhase").gameObject.activeSelf);
 		Commands.Click("m_ActionButton");
 		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<Menu_EventRaidHeroPicker>() != null, 100), "no hero picker");
-		foreach (Character hero in BlitzHelper.currentUser.units.Values.Take(2))
-		{
-			Commands.Click("Hero_" + hero.classID);
-		}
+		Character[] heroes = BlitzHelper.currentUser.units.Values.Take(3).ToArray();
+		Commands.Click("Hero_" + heroes[0].classID);
+		Commands.Click("Hero_" + heroes[1].classID);
+		// A slot's first tap selects it, the second takes its hero out; the third hero takes the slot.
+		Commands.Click("TeamSlot_0");
+		Commands.Click("TeamSlot_0");
+		Commands.Click("Hero_" + heroes[2].classID);
+		Assert.Equal(heroes[2].unitID, PlayerPrefs.GetInt(string.Format(Menu_EventRaidHeroPicker.REMEMBER_SELECTED_UNIT_KEY, 0)));
 		Commands.Call("Menu_EventRaidHeroPicker.FightButton");
 		Assert.True(PlayerLoop.RunUntil(() => BattleManager.Instance() != null, 300), "no raid battle");
 		Assert.True(BattleInitData.isRaidEvent);

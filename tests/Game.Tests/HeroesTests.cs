@@ -305,10 +305,12 @@ public class HeroesTests : GameTest
 	}
 
 	[Fact]
-	public void APetUnequippedIsListedAgain()
+	public void APetUpgradedThenUnequippedIsListedAgainAndKeepsItsUpgrade()
 	{
 		Pet pet = HatchPet();
 		Character tim = User.GetUnitByClassID(TIM);
+		Give(SMALL_EXP_POTION, 1);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_villageUseExpItems(tim.unitID, SMALL_EXP_POTION, 1, done)).success);
 		village.OpenMenu<menu_HeroCollections>(VillageManager.MenuType.Menu_HeroCollection, menu => menu.Setup(true, tim.unitID));
 		PlayerLoop.RunFrames(10);
 		menu_HeroCollections hero = VillageManager.TryGetMenu<menu_HeroCollections>();
@@ -320,10 +322,21 @@ public class HeroesTests : GameTest
 		Commands.Click("m_EquipButton");
 		Assert.True(PlayerLoop.RunUntil(() => User.pets[pet.petID].timesEquipped == 1, 100), "not equipped");
 		Assert.Null(GameObject.Find("Pet_" + pet.petID));
+		long coins = CurrencyManager.getCurrency(COINS);
+		int cost = User.pets[pet.petID].upgradeCost;
+		Commands.Click("m_UpgradeButton");
+		PlayerLoop.RunFrames(5);
 		Commands.Click("m_UnequipButton");
 		PlayerLoop.RunFrames(30);
 		Assert.Equal(0, User.pets[pet.petID].unitID);
 		Assert.NotNull(GameObject.Find("Pet_" + pet.petID));
+
+		// The server took the upgrade sent after the unequip: the pet sells at level 2's price, and the
+		// coins it answers are less the upgrade's.
+		float price = User.pets[pet.petID].sellPrice;
+		ServerObj_Response sold = Wait(done => ServerManager.Instance.SendMSG_villageSellPet(new System.Collections.Generic.List<int> { pet.petID }, done));
+		Assert.Equal(Mathf.RoundToInt(price), sold.petsRemoved.Single().sellValue);
+		Assert.Equal(coins - cost + sold.petsRemoved.Single().sellValue, CurrencyManager.getCurrency(COINS));
 	}
 
 	// ---- the rules ----

@@ -136,11 +136,10 @@ public class PvpTests : GameTest
 		Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectsOfType<RewardSequencePVP2>().Any(screen => screen.gameObject.activeInHierarchy), 300), "no end screen");
 	}
 
-	// The server's clock past the end of the arena's season (and of its weeks), and the game's with it.
+	// The server's arena calendar past the end of its season (and of its weeks).
 	static void EndTheSeason()
 	{
 		Messages.PvpClockOffset = 2 * WEEK;
-		DBTimeHelper.SetLoginTime(DateTimeOffset.UtcNow.ToUnixTimeSeconds() + Messages.PvpClockOffset);
 	}
 
 	[Fact]
@@ -224,6 +223,8 @@ public class PvpTests : GameTest
 		// The last week's brawl and the season ended: their results show, the brawl's first.
 		Assert.True(PlayerLoop.RunUntil(() => arena.m_SeasonResults.gameObject.activeSelf, 100), "no season results");
 		Assert.True(Singleton<BrawlManager>.Instance.GetBrawlCache().season.ID == 2);
+		// The new week's brawl ends within a week of the game's clock.
+		Assert.InRange(Singleton<BrawlManager>.Instance.GetBrawlCache().end - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 1, WEEK);
 		Assert.Equal("4", RankValue(arena));
 
 		// The brawl's rewards (the ended brawl's answer brought them), shown; then the season's
@@ -258,6 +259,37 @@ public class PvpTests : GameTest
 		Assert.Equal(1, TournamentEvent.currentState.winStreak);
 		Assert.True(TournamentEvent.currentState.personalTrophies >= tournament.tokensPerWin);
 		Assert.Equal(1, TournamentEvent.currentState.personalRank);
+	}
+
+	[Fact]
+	public void ATournamentTicketIsBoughtFromItsResupplyWhenNoneIsLeft()
+	{
+		// In a guild (the tournament's fight asks for one), the day's tickets used up (the dev tools' item cheat).
+		Commands.Click("m_ButtonGuilds");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_GuildHub>() != null, 100), "no guild hub");
+		PlayerLoop.RunFrames(2);
+		Commands.Type("m_NameInput", "Wyld Ones");
+		Commands.Click("m_CreateButton");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.guildId > 0, 100), "no guild made");
+		CloseMenus();
+		Answer(cb => ServerManager.Instance.SendMSG_GetTournamentEventInfo(cb));
+		TournamentEvent tournament = TournamentEvent.currentEvent;
+		Answer(cb => ServerManager.Instance.SendMSG_addItem(tournament.stamina_item_id, -tournament.stamina_max, false, cb));
+		Assert.Equal(0, BlitzHelper.currentUser.items[tournament.stamina_item_id]);
+		long crowns = BlitzHelper.currentUser.currency[(int)LocalUser.CurrencyEnum.crowns];
+		menu_EventTournament.OpenMenu(tournament);
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<menu_EventTournament>() != null && VillageManager.TryGetMenu<menu_EventTournament>().gameObject.activeInHierarchy, 100), "no tournament menu");
+
+		// Fight opens the ticket's resupply, whose craft buys the one missing for its crowns.
+		Commands.Click("m_FightButton");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<Menu_Resupply>() != null, 100), "no resupply");
+		PlayerLoop.RunFrames(2);
+		Commands.Click("buttBuyItem");
+		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.items[tournament.stamina_item_id] == 1, 100), "no ticket bought");
+		Assert.Equal(crowns - 20, BlitzHelper.currentUser.currency[(int)LocalUser.CurrencyEnum.crowns]);
+
+		WinTournamentMatch(tournament, 1);
+		Assert.Equal(0, BlitzHelper.currentUser.items[tournament.stamina_item_id]);
 	}
 
 	// The tournament's opponent and team select (the strongest hero), as its menu's fight gets them, the match won.

@@ -96,11 +96,12 @@ namespace I2.Loc
             LocalizeAll(true);
         }
 
-        // The saved choice if a source still holds it, otherwise the first language of the sources.
+        // The saved choice if a source still holds it, else the device's language if one does, otherwise the
+        // first language of the sources.
         static void SelectStartupLanguage()
         {
             string saved = PlayerPrefs.GetString(LanguagePrefKey, string.Empty);
-            string language = GetSupportedLanguage(saved);
+            string language = GetSupportedLanguage(string.IsNullOrEmpty(saved) ? Application.systemLanguage.ToString() : saved);
             if (string.IsNullOrEmpty(language))
             {
                 List<string> all = GetAllLanguages(true);
