@@ -5,7 +5,7 @@ using UnityEngine;
 /// What menu_PvpVersusMenu's prefab holds that the game's code does not make (the prefab files are
 /// not here), made when the menu is made: the team select's team slots and enemy panels
 /// (SubMenu_PvpTeamSelect.MAX_UNITS MapHeroPanels each, TeamSlot_&lt;i&gt; and EnemyPanel_&lt;i&gt;),
-/// the new-opponents button in its frame and the empty-slot marks its ScaleBounce bounces (EmptySlot_&lt;i&gt;); the heroes' list entry is a
+/// the new-opponents button (its cost on it) in its frame and the empty-slot marks its ScaleBounce bounces (EmptySlot_&lt;i&gt;); the heroes' list entry is a
 /// prefab asset (UI/ListItems/MapHeroPanel) rather than a part of the menu, and so is the hero card
 /// that follows a drag.
 /// </summary>
@@ -32,8 +32,9 @@ public partial class menu_PvpVersusMenu
 		{
 			m_TeamSelect.m_EnemyPanels = Panels("EnemyPanel_");
 		}
-		// The new-opponents button sits in its frame, which hides it in placement matches and tournaments.
+		// The new-opponents button, its cost on it, sits in its frame, which hides it in placement matches and tournaments.
 		m_TeamSelect.m_NewEnemyButton.transform.SetParent(m_TeamSelect.m_NewEnemyButtonFrame.transform, false);
+		m_TeamSelect.m_NewEnemyCost.transform.SetParent(m_TeamSelect.m_NewEnemyButton.transform, false);
 		ScaleBounce bounce = m_TeamSelect.GetComponent<ScaleBounce>();
 		if (bounce == null)
 		{
