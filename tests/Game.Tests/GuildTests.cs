@@ -242,6 +242,20 @@ public class GuildTests : GameTest
 		NoExceptions();
 	}
 
+	[Fact]
+	public void ALeaderPromotesAMemberFromHisLineInTheFeed()
+	{
+		menu_Guild menu = CreateGuild("Rankers");
+		int pell = Pell();
+		GuildChatObject line = menu.activityLogTransform.GetComponentsInChildren<GuildChatObject>().First(o => o.UserID == pell);
+
+		// His line's popup: the promotion opens its rank selector, whose third row makes him an officer.
+		line.GetComponent<Button>().onClick.Invoke();
+		Run("click promoteButton", "click Rank_3");
+		Until(() => Me.guild.GetGuildMemberByID(pell).MemberRank == GuildRank.Officer, "Pell was not promoted");
+		NoExceptions();
+	}
+
 	private static int Pell()
 	{
 		return Me.guild.Members.First(m => m.Username == "Pell").PlayerID;
