@@ -246,6 +246,10 @@ public class menu_HeroCollections : GameMenu, IGameMenu
 			{
 				Debug.LogWarning("menu_HeroCollections.UseExpItem: refused: " + response.error);
 			}
+			else
+			{
+				QuestManager.Instance.PotionsConsumed(m_Character, 1);
+			}
 			ResetMenuState();
 		});
 	}

@@ -216,6 +216,8 @@ public class HeroesTests : GameTest
 		Character tim = User.GetUnitByClassID(TIM);
 		Assert.Equal(100, tim.GetExperience());
 		Assert.True(tim.level > 1);
+		// The potion counts for the day's goal of using them (QuestDB_DailyQuests 3: two potions).
+		Assert.Equal(0.5f, User.activeQuests.Single(quest => quest.questID == 3).progress);
 
 		// Closing the items (their close button) shows the level-up, which plays through to its Okay.
 		int exceptions = 0;
