@@ -28,6 +28,32 @@ public class subMenu_HeroSkills : SubMenu
 		gameObject.SetActive(true);
 		m_SkillSample.SetActive(false);
 		m_SkillInfoPopup.gameObject.SetActive(false);
+		FillList(character);
+	}
+
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+		SkillInfoPopup.onHeroSkillLeveled += OnHeroSkillLeveled;
+	}
+
+	protected override void OnDisable()
+	{
+		SkillInfoPopup.onHeroSkillLeveled -= OnHeroSkillLeveled;
+		base.OnDisable();
+	}
+
+	// An awakening from the popup: the list shows the hero's skills at its new awaken level.
+	private void OnHeroSkillLeveled(int count, Character character)
+	{
+		if (character == m_Character)
+		{
+			FillList(character);
+		}
+	}
+
+	private void FillList(Character character)
+	{
 		m_SkillList.Clear();
 		m_Items.Clear();
 		m_Skills.Clear();
