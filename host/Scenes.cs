@@ -114,6 +114,9 @@ public static class Scenes
 			"BattleUIManager wire draftDungeonPostRun/m_VillageButton Button.onClick menu_DraftDungeonPostRun.ButtonVillage",
 			"BattleUIManager wire draftDungeonMenu/m_CharacterPortraitOne Button.onClick menu_DraftDungeonBattleSelect.ButtonHero1",
 			"BattleUIManager wire draftDungeonMenu/m_CharacterPortraitTwo Button.onClick menu_DraftDungeonBattleSelect.ButtonHero2",
+			// The time limit to replace a fallen hero stands in its panel, shown while it runs.
+			"BattleUIManager under draftDungeonMenu/m_TimeLimitText draftDungeonMenu/m_TimeLimitPanel",
+			"BattleUIManager under draftDungeonMenu/m_TimeLimitBar draftDungeonMenu/m_TimeLimitPanel",
 			// The pick's animation plays when shown; a second on, it tells the menu and hides.
 			"BattleUIManager inactive draftDungeonMenu/m_SelectedAnimationSequence",
 			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_PlayOnEnable true",

@@ -26,7 +26,12 @@ public partial class menu_SideQuests
 		PrefabContent.Apply(frame.gameObject, "inactive inProgress\nunder pickQuestButton empty\nunder speedUpButton inProgress\nunder failedButton failed\nunder openChestButton ready\n"
 			+ "wire empty/pickQuestButton Button.onClick SideQuestFrame.PickQuestClicked\nwire inProgress/speedUpButton Button.onClick SideQuestFrame.SpeedUpClicked\n"
 			+ "wire failed/failedButton Button.onClick SideQuestFrame.FailedClicked\nwire ready/openChestButton Button.onClick SideQuestFrame.OpenChestClicked\n"
-			+ "under rewardChestButton inProgress\nwire inProgress/rewardChestButton Button.onClick SideQuestFrame.RewardChestClicked");
+			+ "under rewardChestButton inProgress\nwire inProgress/rewardChestButton Button.onClick SideQuestFrame.RewardChestClicked\n"
+			+ "under questTitleText inProgress\nunder speedUpCostText inProgress\nunder timeLeftText inProgress\nunder levelUnlockText locked");
+		foreach (MapHeroPanel panel in frame.slotHero)
+		{
+			panel.transform.SetParent(frame.inProgress.transform, false);
+		}
 		questFramePrefab = frame.gameObject;
 
 		SideQuestListItem listItem = new GameObject("SideQuestListItem").AddComponent<SideQuestListItem>();
