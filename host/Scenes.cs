@@ -469,6 +469,12 @@ public static class Scenes
 		{
 			((Component)statusBar.GetField("m_StatusPanelPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bar)).gameObject.SetActive(false);
 		}
+		// A health bar eases to each new value along the curve its prefab sets (a curve without keys stays at the old value).
+		Type healthBar = GameType("DMHealthBar");
+		foreach (Component bar in manager.GetComponentsInChildren<Component>(true).Where(healthBar.IsInstanceOfType))
+		{
+			healthBar.GetField("m_LerpCurve", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bar, AnimationCurve.Linear(0f, 0f, 1f, 1f));
+		}
 	}
 
 	// The fighters a side may field (the battle tester's five slots).

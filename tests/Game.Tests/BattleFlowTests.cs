@@ -321,6 +321,18 @@ public class BattleFlowTests : GameTest
 	}
 
 	[Fact]
+	public void AHurtEnemysHealthBarFallsToHisHealth()
+	{
+		EnterVillage();
+		PickMission(101).ButtonFight();
+		Assert.True(PlayerLoop.RunUntil(InBattle, 600), "no battle, in " + SceneManager.GetActiveScene().name);
+		Assert.True(PlayerLoop.RunUntil(() => TapStory() && BattleManager.Instance().GetEnemyTeam().Any(e => e.character.hp < e.character.maxHP), 3000));
+		BattleCharacter hurt = BattleManager.Instance().GetEnemyTeam().First(e => e.character.hp < e.character.maxHP);
+		UnityEngine.UI.Text health = hurt.currentUIHandler.GetComponentInChildren<DMHealthBar>(true).GetComponentsInChildren<UnityEngine.UI.Text>(true).First(t => t.name == "m_HealthText");
+		Assert.True(PlayerLoop.RunUntil(() => health.text == GameUtil.FormatNumber(Mathf.CeilToInt(hurt.character.hp)) + "/" + GameUtil.FormatNumber(Mathf.CeilToInt(hurt.character.maxHP)), 300), health.text);
+	}
+
+	[Fact]
 	public void TheBattleTesterFightsTheChosenTeamsAndGoesBackWithoutAReport()
 	{
 		LocalUser user = EnterVillage();
