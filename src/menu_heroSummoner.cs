@@ -280,7 +280,7 @@ public class menu_HeroSummoner : GameMenu, IGameMenu
 		m_SummonSection.SetActive(true);
 		m_ButtonClose.SetActive(true);
 		SetMenuState(MenuState.default_NoKeySelected);
-		ResetTimerManager.DailyKeyTimeCheck();
+		ResetTimerManager.DailyKeyTimeCheck(KeysUpdated);
 		IntroTutorialManager.ForceConditionalTutorialCheck(IntroTutorialManager.ConditionalTutType.SUMMONER_REVIEW);
 
 	}

@@ -124,6 +124,17 @@ public class HeroesTests : GameTest
 	}
 
 	[Fact]
+	public void TheDailyKeyDueAgainIsListedAtTheSummonersOpening()
+	{
+		// A returning player whose last free summon, cached on the device, was a day ago.
+		PlayerPrefs.SetInt("RESETPREF_" + ResetTimerManager.ResetType.freeSummon, (int)DBTimeHelper.GetCurrentDBTimestamp() - 86401);
+		Open<menu_HeroSummoner>("m_ButtonSummon");
+		Assert.True(PlayerLoop.RunUntil(() => Held(ResetTimerManager.DAILY_SUMMON_KEY_ID) == 1, 100), "no daily key");
+		PlayerLoop.RunFrames(2);
+		Assert.Equal("x1", GameObject.Find("SummonKey_" + ResetTimerManager.DAILY_SUMMON_KEY_ID).GetComponentsInChildren<Text>().First(t => t.name == "m_TxtQuantity").text);
+	}
+
+	[Fact]
 	public void AGachaBoxBuySpendsItsPriceAndDrawsOneOfItsPrizes()
 	{
 		long crowns = CurrencyManager.getCurrency(CROWNS);
