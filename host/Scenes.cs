@@ -505,9 +505,11 @@ public static class Scenes
 		GameObject overlay = (GameObject)intro.GetField("overlayCanvasPrefab").GetValue(manager);
 		overlay.AddComponent<RectTransform>();
 		// Its back button (a lesson's way back to the village) and its screen-wide button (a tap to go on), on the
-		// overlay's own fields.
+		// overlay's own fields; its prompts' texts stand in the prompts that the lessons hide (the arrow's text box in
+		// the arrow, the tap-to-attack and use-your-skill bubbles in theirs).
 		overlay.GetComponent(GameType("IntroTutorialOverlay"));
-		PrefabContent.Apply(overlay, "wire specialActionBack Button.onClick IntroTutorialOverlay.ButtonBack\nwire overlayButton Button.onClick IntroTutorialOverlay.ButtonOverlayPressed");
+		PrefabContent.Apply(overlay, "wire specialActionBack Button.onClick IntroTutorialOverlay.ButtonBack\nwire overlayButton Button.onClick IntroTutorialOverlay.ButtonOverlayPressed"
+			+ "\nunder arrowGeneralText arrowGeneralTextBox\nunder arrowGeneralTextBox arrowGeneral\nunder zoopTapToAttack tapToAttack\nunder zoopUseAoeTextHead zoopUseAoe\nunder zoopUseAoeTextBody zoopUseAoe");
 		GameObject story = Child(canvas, "StoryScreen");
 		if (story.GetComponent(storyScreen) == null)
 		{
