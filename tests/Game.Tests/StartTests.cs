@@ -290,6 +290,8 @@ public class StartTests : GameTest
 		PlayerLoop.RunFrames(30);
 		Commands.Click("m_InfoButton");
 		Assert.True(PlayerLoop.RunUntil(() => BlitzHelper.currentUser.HasKey(174), 300), "the properties lesson does not end");
+		// The speed lesson's battle (Caves 1) still to come: not passed over as won.
+		Assert.False(BlitzHelper.currentUser.HasKey(202), "the speed lesson is passed over");
 	}
 
 	// The map opened after the intro: the hard mode lesson, then the quick loot lesson, by their prompts; its
