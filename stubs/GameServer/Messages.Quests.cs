@@ -26,6 +26,7 @@ public partial class Messages
 
 	private const int SIDE_QUESTS_TO_PICK = 3;
 	private const int GO_CHALLENGE = 2;      // SideQuestType.GoChallenge
+	private const int TUTORIAL_QUEST = 4;    // the side quest lessons' quest type (IntroTutorialManager looks for it)
 	private const int SIDEQUEST_PART1START_KEY = 191;   // IntroTutorialManager's side quest tutorial keys
 	private const int SIDEQUEST_PART1SPEEDUP_KEY = 192;
 	private const int FIRST_CALENDAR = 1;    // ItemDB_DailyRewards' first-time calendar
@@ -87,11 +88,17 @@ public partial class Messages
 		return SideQuestAnswer(user, Ok());
 	}
 
+	// A tutorial quest that fits is offered again once collected, until its hide key (the side quest
+	// lessons take it twice).
 	private JObject Msg_getSideQuestsToPickFrom(User user, JObject data)
 	{
 		if (user.sideQuestsToPick.Count == 0)
 		{
 			MakeSideQuestsToPick(user);
+		}
+		foreach (JObject row in FittingSideQuests(user).Where(r => (int)r["type"] == TUTORIAL_QUEST && user.sideQuestsToPick.All(q => q.sideQuestID != (int)r["ID"])))
+		{
+			user.sideQuestsToPick.Insert(0, new SideQuestState { ID = user.nextSideQuestID++, sideQuestID = (int)row["ID"] });
 		}
 		return PickAnswer(user);
 	}
@@ -229,11 +236,20 @@ public partial class Messages
 		return answer;
 	}
 
-	// The quests for the user's level and keys, not hidden by a key, that the user is not on: the
-	// ones not offered last time first, in the table's order.
+	// The fitting quests to pick from: the ones not offered last time first, in the table's order.
 	private void MakeSideQuestsToPick(User user)
 	{
 		HashSet<int> offeredBefore = new HashSet<int>(user.sideQuestsToPick.Select(q => q.sideQuestID));
+		user.sideQuestsToPick = FittingSideQuests(user)
+			.OrderBy(row => offeredBefore.Contains((int)row["ID"]) ? 1 : 0)
+			.Take(SIDE_QUESTS_TO_PICK)
+			.Select(row => new SideQuestState { ID = user.nextSideQuestID++, sideQuestID = (int)row["ID"] })
+			.ToList();
+	}
+
+	// The quests for the user's level and keys, not hidden by a key, that the user is not on.
+	private List<JObject> FittingSideQuests(User user)
+	{
 		HashSet<int> taken = new HashSet<int>(user.sideQuests.Select(q => q.sideQuestID));
 		List<JObject> fitting = new List<JObject>();
 		foreach (JProperty entry in ((JObject)BinData("SideQuestDB")).Properties())
@@ -246,11 +262,7 @@ public partial class Messages
 				fitting.Add(row);
 			}
 		}
-		user.sideQuestsToPick = fitting
-			.OrderBy(row => offeredBefore.Contains((int)row["ID"]) ? 1 : 0)
-			.Take(SIDE_QUESTS_TO_PICK)
-			.Select(row => new SideQuestState { ID = user.nextSideQuestID++, sideQuestID = (int)row["ID"] })
-			.ToList();
+		return fitting;
 	}
 
 	// Slot n (from 0) opens at the level of GSLevelUnlock "side quest slot n+1" and holds one quest

@@ -476,6 +476,22 @@ public class QuestTests : GameTest
 	}
 
 	[Fact]
+	public void TheTutorialQuestCollectedIsOfferedAgainForTheNextLesson()
+	{
+		Login();
+		ServerManager.Instance.SendMSG_giveUserExp(250); // level 3, where the side quest lessons start
+		PlayerLoop.RunFrames(30);
+		// Nat's quest (type 4), taken by the first lesson and collected, is offered again for the second.
+		UserSideQuest first = Offered(5);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_acceptSideQuest(first.ID, new[] { Unit(183) }, 3000f, 0, done)).success);
+		Assert.DoesNotContain(Wait(done => ServerManager.Instance.SendMSG_getSideQuestsToPickFrom(done)).sideQuests, q => q.sideQuestID == 5);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_hurrySideQuest(first.ID, done)).success);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_completeSideQuest(first.ID, done)).success);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_collectSideQuest(first.ID, done)).success);
+		Assert.NotEqual(first.ID, Offered(5).ID);
+	}
+
+	[Fact]
 	public void QuestsToPickFromRefreshOnceAnInterval()
 	{
 		Login();
