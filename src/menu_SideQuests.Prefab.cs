@@ -7,7 +7,8 @@ using UnityEngine;
 /// team slots (m_PlayerUnits, UI objects in a row, where a dragged hero drops, each wired to clear its slot) and the hero panel its list
 /// is made of; the frame's buttons wired, each under the state panel that shows it (pick: empty, speed-up
 /// and the reward chest's info: in progress, failed, chest: ready); the in-progress panel starts hidden, as
-/// SetState zoops it in; the list item's reward chest wired.
+/// SetState zoops it in; the list item's reward chest wired, and the tooltip of its greyed button (no free heroes meet the
+/// quest's requirements).
 /// </summary>
 public partial class menu_SideQuests
 {
@@ -37,7 +38,7 @@ public partial class menu_SideQuests
 		SideQuestListItem listItem = new GameObject("SideQuestListItem").AddComponent<SideQuestListItem>();
 		listItem.transform.SetParent(templates.transform, false);
 		listItem.slotData = HeroPanels(listItem.transform);
-		PrefabContent.Apply(listItem.gameObject, "wire rewardChestButton Button.onClick SideQuestListItem.RewardChestClicked");
+		PrefabContent.Apply(listItem.gameObject, "wire rewardChestButton Button.onClick SideQuestListItem.RewardChestClicked\nset buttonGO TooltipButton.m_TooltipID SideQuestNoHeroes");
 		QuestListItemPrefab = listItem.gameObject;
 
 		submenu_sideQuestTeamSelect teamSelect = teamSelectGO.GetComponent<submenu_sideQuestTeamSelect>();
