@@ -78,8 +78,8 @@ public partial class Messages
 	// ---- the schedule ----
 
 	// How far the events' calendar runs ahead of the clock, in seconds (moves the events into their next
-	// phase; the client reads the schedule at its next login); kept across server starts, as the arena's
-	// PvpClockOffset, so whoever moves it puts it back.
+	// phase; the client reads the schedule at its next login); kept across server starts (and in the device
+	// folder's file), as the arena's PvpClockOffset, so whoever moves it puts it back.
 	public static long EventClockOffset;
 
 	// The host's way to move it: call Messages.MoveEventClock <seconds>.
@@ -90,7 +90,8 @@ public partial class Messages
 
 	// How long an event running at the server's start lasts.
 	private const int EVENT_DAYS = 7;
-	private readonly long m_EventsStart = Now();
+	// The server's start; with a device folder, its first start's (kept with the users).
+	private long m_EventsStart = Now();
 
 	// A GSSchedule row on the stand-in's clock: one whose dates hold the server's start began an hour
 	// before it and runs EVENT_DAYS days, another keeps its dates; both move back by the event clock's offset.

@@ -49,7 +49,7 @@ public partial class Messages
 	private int m_NextUserID = 1;
 
 	// The players' file in the device folder (GAME_DATA_DIR) when one is named, so that they outlive the
-	// run: the players (the computer-run ones too, with their trophies) and the guilds. Null: in memory only.
+	// run: the players (the computer-run ones too, with their trophies), the guilds and the calendars. Null: in memory only.
 	private readonly string m_UsersFile;
 
 	private class Kept
@@ -63,6 +63,10 @@ public partial class Messages
 		public long pvpEpoch = -1;
 		public int pvpWeeksClosed;
 		public Dictionary<int, List<JObject>> pvpSeasonBoards = new Dictionary<int, List<JObject>>();
+		// The events' calendar (Messages.Events.cs): the first start's time, 0 in an older file; and both clocks' offsets.
+		public long eventsStart;
+		public long eventClockOffset;
+		public long pvpClockOffset;
 	}
 
 	public Messages(GameData data, string dataDir = null)
@@ -83,13 +87,16 @@ public partial class Messages
 		m_PvpEpoch = kept.pvpEpoch;
 		m_PvpWeeksClosed = kept.pvpWeeksClosed;
 		foreach (KeyValuePair<int, List<JObject>> board in kept.pvpSeasonBoards) m_PvpSeasonBoards[board.Key] = board.Value;
+		if (kept.eventsStart > 0) m_EventsStart = kept.eventsStart;
+		EventClockOffset = kept.eventClockOffset;
+		PvpClockOffset = kept.pvpClockOffset;
 	}
 
 	// Writes the players' file, after each message.
 	public void Keep()
 	{
 		if (m_UsersFile == null) return;
-		lock (m_Lock) File.WriteAllText(m_UsersFile, JsonConvert.SerializeObject(new Kept { users = m_Users.Values.ToList(), guilds = m_Guilds?.Values.ToList(), nextGuildID = m_NextGuildID, nextGiftID = m_NextGiftID, pvpEpoch = m_PvpEpoch, pvpWeeksClosed = m_PvpWeeksClosed, pvpSeasonBoards = m_PvpSeasonBoards }));
+		lock (m_Lock) File.WriteAllText(m_UsersFile, JsonConvert.SerializeObject(new Kept { users = m_Users.Values.ToList(), guilds = m_Guilds?.Values.ToList(), nextGuildID = m_NextGuildID, nextGiftID = m_NextGiftID, pvpEpoch = m_PvpEpoch, pvpWeeksClosed = m_PvpWeeksClosed, pvpSeasonBoards = m_PvpSeasonBoards, eventsStart = m_EventsStart, eventClockOffset = EventClockOffset, pvpClockOffset = PvpClockOffset }));
 	}
 
 	public JObject Handle(string body)
