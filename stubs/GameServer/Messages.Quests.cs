@@ -55,7 +55,8 @@ public partial class Messages
 		public int rewardRolls;
 	}
 
-	// ServerObjects.UserSideQuest, and the power of the team sent on it.
+	// ServerObjects.UserSideQuest, and the power of the team sent on it (kept with the user, so a quest
+	// ends as won after a restart too; the client reads no power).
 	private class SideQuestState
 	{
 		public int ID;
@@ -66,7 +67,7 @@ public partial class Messages
 		public int collected;
 		public int slot = -1;
 		public int[] units;
-		[JsonIgnore] public float power;
+		public float power;
 	}
 
 	// LocalUser.ActiveQuest
