@@ -84,7 +84,7 @@ public class menu_Shop : GameMenu, IGameMenu
 	public void SetMenuState(StoreCategory category, bool animate)
 	{
 		m_Category = category;
-		LocUtil.AssignText(m_TxtCategory, category.ToString().ToUpper());
+		LocUtil.LocalizeAndAssignText(m_TxtCategory, I2.Loc.Localize.TermModification.ToUpper, "TXT_UI_Shop_Category_" + category);
 		m_ItemSample.SetActive(false);
 		m_ItemList.Clear();
 		foreach (GSStoreItems storeItem in DB.StoreDB.GetStoreItems((int)category))
