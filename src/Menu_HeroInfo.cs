@@ -94,11 +94,11 @@ public class Menu_HeroInfo : GameMenu, IGameMenu
 		m_TxtPower.text = Mathf.RoundToInt(character.displayPower).ToString();
 		m_TxtStory.text = LocUtil.Localize(character.story);
 		m_TxtStats.text = string.Join("\n",
-			"HP " + Mathf.RoundToInt(character.maxHP),
-			"ATK " + Mathf.RoundToInt(character.attackDamageBasic),
-			"DEF " + Mathf.RoundToInt(character.Defense * 100f) + "%",
-			"SKL " + Mathf.RoundToInt(character.skillPower),
-			"SPD " + Mathf.RoundToInt(character.Speed));
+			I2.Loc.ScriptLocalization.TXT_SCRIPTS_PetStatName_Health + " " + Mathf.RoundToInt(character.maxHP),
+			I2.Loc.ScriptLocalization.TXT_SCRIPTS_PetStatName_Attack + " " + Mathf.RoundToInt(character.attackDamageBasic),
+			I2.Loc.ScriptLocalization.TXT_SCRIPTS_PetStatName_Defense + " " + Mathf.RoundToInt(character.Defense * 100f) + "%",
+			I2.Loc.ScriptLocalization.TXT_SCRIPTS_PetStatName_Skill + " " + Mathf.RoundToInt(character.skillPower),
+			I2.Loc.ScriptLocalization.TXT_SCRIPTS_PetStatName_Speed + " " + Mathf.RoundToInt(character.Speed));
 		m_RarityBanner.Initialize(character);
 		m_RankStars.SetStars(character.rank, character.maxRank);
 
