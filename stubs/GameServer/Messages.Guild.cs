@@ -151,7 +151,7 @@ public partial class Messages
 		JObject answer = GuildAnswer(guild, withMembers);
 		if ((bool?)data["withMessages"] == true)
 		{
-			answer["guildChat"] = new JArray(guild.chat.Select(c => c.DeepClone()));
+			answer["guildChat"] = new JArray(guild.chat.Select(c => FeedRow(c, "username")));
 			answer["joinRequests"] = JoinRequests(guild);
 		}
 		if ((bool?)data["withActivityLog"] == true)
@@ -306,7 +306,7 @@ public partial class Messages
 		if (guild == null) return NotInAGuild();
 		long since = (long?)data["sinceID"] ?? 0;
 		JObject answer = Ok();
-		answer["guildChat"] = new JArray(guild.chat.Where(c => (long)c["id"] > since).Select(c => c.DeepClone()));
+		answer["guildChat"] = new JArray(guild.chat.Where(c => (long)c["id"] > since).Select(c => FeedRow(c, "username")));
 		answer["guildActivityLog"] = ActivityLog(guild, since);
 		answer["joinRequests"] = JoinRequests(guild);
 		return answer;
@@ -587,10 +587,19 @@ public partial class Messages
 		long now = Now();
 		return new JArray(guild.activity.Where(a => (long)a["id"] > sinceID && guild.members.ContainsKey((int)a["userID"])).Select(a =>
 		{
-			JObject log = (JObject)a.DeepClone();
+			JObject log = FeedRow(a, "userName");
 			log["elapsedTime"] = now - (long)a["ts"];
 			return log;
 		}));
+	}
+
+	// A chat or activity row as sent: its writer's name is his name now, so a rename shows on his
+	// earlier lines too.
+	private JObject FeedRow(JToken row, string nameField)
+	{
+		JObject copy = (JObject)row.DeepClone();
+		copy[nameField] = m_Users[(int)row["userID"]].username;
+		return copy;
 	}
 
 	private JArray JoinRequests(GuildState guild)
