@@ -42,7 +42,8 @@ public partial class Messages
 	public const int TOURNAMENT_NO_TICKETS = 36;
 
 	// How far the arena's calendar runs ahead of the clock, in seconds (a test moves it past the end of
-	// a week or a season); kept across server starts (and in the device folder's file), so whoever sets it puts it back.
+	// a week or a season); kept across server starts (and in the device folder's file), so whoever sets
+	// it puts it back.
 	public static long PvpClockOffset;
 
 	// The host's way to move it: call Messages.MovePvpClock <seconds>.

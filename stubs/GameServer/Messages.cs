@@ -49,7 +49,8 @@ public partial class Messages
 	private int m_NextUserID = 1;
 
 	// The players' file in the device folder (GAME_DATA_DIR) when one is named, so that they outlive the
-	// run: the players (the computer-run ones too, with their trophies), the guilds and the calendars. Null: in memory only.
+	// run: the players (the computer-run ones too, with their trophies), the guilds and the calendars.
+	// Null: in memory only.
 	private readonly string m_UsersFile;
 
 	private class Kept
@@ -63,7 +64,8 @@ public partial class Messages
 		public long pvpEpoch = -1;
 		public int pvpWeeksClosed;
 		public Dictionary<int, List<JObject>> pvpSeasonBoards = new Dictionary<int, List<JObject>>();
-		// The events' calendar (Messages.Events.cs): the first start's time, 0 in an older file; and both clocks' offsets.
+		// The events' calendar (Messages.Events.cs): the first start's time, 0 in an older file; and both
+		// clocks' offsets.
 		public long eventsStart;
 		public long eventClockOffset;
 		public long pvpClockOffset;
