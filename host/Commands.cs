@@ -64,19 +64,23 @@ public static class Commands
 		else button.onClick.Invoke();
 	}
 
-	// The active object of that name, or of that path from the root or from any active object.
+	// The active object of that name, or of that path from the root or from any active object; "#n" after it: the
+	// n-th of them (from 0, as a list's rows).
 	static GameObject Find(string name)
 	{
+		int hash = name.LastIndexOf('#'), index = 0;
+		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out index)) name = name.Substring(0, hash);
 		int slash = name.IndexOf('/');
-		return GameObject.Find(name) ?? (slash < 0 ? null : UnityEngine.Object.FindObjectsOfType<Transform>()
-			.Where(t => t.name == name.Substring(0, slash)).Select(t => t.Find(name.Substring(slash + 1)))
-			.FirstOrDefault(t => t != null && t.gameObject.activeInHierarchy)?.gameObject);
+		return (index == 0 ? GameObject.Find(name) : null) ?? (slash < 0 && index == 0 ? null : UnityEngine.Object.FindObjectsOfType<Transform>()
+			.Where(t => t.name == (slash < 0 ? name : name.Substring(0, slash))).Select(t => slash < 0 ? t : t.Find(name.Substring(slash + 1)))
+			.Where(t => t != null && t.gameObject.activeInHierarchy).ElementAtOrDefault(index)?.gameObject);
 	}
 
-	// An object that takes the pointer itself (a list row): the tap's up and click; false if none does.
+	// An object that takes the pointer itself (a list row): the tap's down, up and click, to its enabled components, as the
+	// event system sends them; false if none takes it.
 	static bool Tap(GameObject go)
 	{
-		MonoBehaviour[] handlers = go.GetComponents<MonoBehaviour>().Where(h => h is IPointerUpHandler || h is IPointerClickHandler).ToArray();
+		MonoBehaviour[] handlers = go.GetComponents<MonoBehaviour>().Where(h => h.enabled && (h is IPointerUpHandler || h is IPointerClickHandler)).ToArray();
 		foreach (MonoBehaviour h in handlers)
 		{
 			PointerEventData tap = new PointerEventData(EventSystem.current);

@@ -499,6 +499,17 @@ public static class Scenes
 			return;
 		}
 		Component manager = (Component)Resources.Load("Prefabs/IntroTutorial", intro);
+		// The prefabs its fields name (its canvas, camera and overlay) are prefabs of their own: no part of it nor
+		// of the scene.
+		foreach (string name in new[] { "introTutorialCanvasPrefab", "introTutorialCameraPrefab", "overlayCanvasPrefab" })
+		{
+			GameObject part = (GameObject)intro.GetField(name).GetValue(manager);
+			if (part.transform.parent == manager.transform)
+			{
+				intro.GetField(name).SetValue(manager, Resources.Load<GameObject>("Prefabs/" + name));
+				UnityEngine.Object.DestroyImmediate(part);
+			}
+		}
 		GameObject canvas = (GameObject)intro.GetField("introTutorialCanvasPrefab").GetValue(manager);
 		Child(canvas, "Background");
 		// The overlay is a canvas too: the hints it places (the intro's affinity dialogs) are UI objects.
@@ -506,10 +517,14 @@ public static class Scenes
 		overlay.AddComponent<RectTransform>();
 		// Its back button (a lesson's way back to the village) and its screen-wide button (a tap to go on), on the
 		// overlay's own fields; its prompts' texts stand in the prompts that the lessons hide (the arrow's text box in
-		// the arrow, the tap-to-attack and use-your-skill bubbles in theirs).
+		// the arrow, the tap-to-attack and use-your-skill bubbles in theirs); the prompts and buttons that a lesson shows
+		// start hidden.
 		overlay.GetComponent(GameType("IntroTutorialOverlay"));
 		PrefabContent.Apply(overlay, "wire specialActionBack Button.onClick IntroTutorialOverlay.ButtonBack\nwire overlayButton Button.onClick IntroTutorialOverlay.ButtonOverlayPressed"
-			+ "\nunder arrowGeneralText arrowGeneralTextBox\nunder arrowGeneralTextBox arrowGeneral\nunder zoopTapToAttack tapToAttack\nunder zoopUseAoeTextHead zoopUseAoe\nunder zoopUseAoeTextBody zoopUseAoe");
+			+ "\nunder arrowGeneralText arrowGeneralTextBox\nunder arrowGeneralTextBox arrowGeneral\nunder zoopTapToAttack tapToAttack\nunder zoopUseAoeTextHead zoopUseAoe\nunder zoopUseAoeTextBody zoopUseAoe"
+			+ "\n" + string.Join("\n", new[] { "overlayButton", "tapToAttack", "zoopUseAoe", "focusGradient", "SelectEnemiesArrows", "potion", "dragHero_Map",
+				"dragHero_MapFourthSlot", "dragHero_SideQuest", "specialActionKey", "specialActionKey2", "specialActionBack", "specialActionDefeatPotions",
+				"specialActionPropertyWheel", "specialActionPropertyDialog", "specialActionSlot4UnlockAnim" }.Select(part => "inactive " + part)));
 		GameObject story = Child(canvas, "StoryScreen");
 		if (story.GetComponent(storyScreen) == null)
 		{

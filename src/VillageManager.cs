@@ -495,6 +495,8 @@ public partial class VillageManager : MonoBehaviour
 	private void Update()
 	{
 		UpdateMenuQueue();
+		// The stamina fills with time and its maximum grows with the player's level: the readouts follow.
+		RefreshReadouts();
 	}
 
 	private void OnDestroy()
