@@ -86,6 +86,8 @@ public static class Scenes
 			// The calendar's hero window shows with the calendar only.
 			"VillageManager inactive m_DailyRewardsHeroWindow",
 			"RewardTooltip UnityEngine.RectTransform",
+			// The reward tooltip's header and items stand in its panel, which its close hides.
+			"RewardTooltip under headerText m_MainPanel", "RewardTooltip under rewardSpawnPoint m_MainPanel",
 			// The tooltip's texts and images stand in its panel, which its close hides.
 			"Tooltip under m_FullHeaderText m_MainPanel", "Tooltip under m_FullInfoText m_MainPanel",
 			"Tooltip under m_SectionalHeaderText m_MainPanel", "Tooltip under m_SectionalInfoText m_MainPanel",
@@ -125,6 +127,7 @@ public static class Scenes
 			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence.0.m_Timing 1",
 			"BattleUIManager set draftDungeonMenu/m_SelectedAnimationSequence UIAnimationSequence.m_EventSequence.1.m_Timing 1",
 			"BattleUIManager wire rewardSequencePVP/m_OkayButton Button.onClick RewardSequencePVP2.ButtonOkay",
+			"RewardTooltip under headerText m_MainPanel", "RewardTooltip under rewardSpawnPoint m_MainPanel",
 			// The raid's end screen: its banner shows the buttons.
 			"BattleUIManager wire rewardSequenceRaidEvent/m_BannerAnimationSequence UIAnimationSequence.m_EventSequence RewardSequenceRaidEvent.ButtonsEvent",
 			"BattleUIManager wire rewardSequenceRaidEvent/m_OkayButton Button.onClick RewardSequenceRaidEvent.ButtonOkay",
@@ -417,6 +420,23 @@ public static class Scenes
 		foreach (string screen in new[] { "rewardSequencePVP", "rewardSequenceRaidEvent" })
 		{
 			((Component)ui.GetField(screen).GetValue(manager)).transform.SetParent(null, false);
+		}
+		// The raid's end screen: its banner sequence plays the banner's animation, which keys (in the skeleton's data, not
+		// here) the trumpets, then the stats (their count-up) and the rewards.
+		Component raid = (Component)ui.GetField("rewardSequenceRaidEvent").GetValue(manager);
+		Spine.Unity.SkeletonAnimation banner = (Spine.Unity.SkeletonAnimation)raid.GetType().GetField("m_BannerAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(raid);
+		UIAnimationSequence bannerSequence = (UIAnimationSequence)raid.GetType().GetField("m_BannerAnimationSequence", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(raid);
+		bannerSequence.GetType().GetField("m_SpineSequence", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bannerSequence,
+			new[] { new UIAnimationSequence.SpineSequenceElement { m_AltTarget = banner, m_InitialAnimationName = "Banner" } });
+		Spine.Animation bannerAnimation = banner.skeletonDataAsset.GetSkeletonData(true).FindAnimation("Banner");
+		if (bannerAnimation.Events.Count == 0)
+		{
+			string[] keys = { "TRUMPETS_SPINE_EVENT_NAME", "STATS_EVENT_NAME", "REWARDS_EVENT_NAME" };
+			for (int i = 0; i < keys.Length; i++)
+			{
+				string key = (string)raid.GetType().GetField(keys[i], BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+				bannerAnimation.Events.Add(new Spine.Event(0.25f * (i + 1), new Spine.EventData(key)));
+			}
 		}
 		// The draft dungeon's draft menu shows the team's slots, one portrait a hero the team may hold,
 		// and the enemies' affinities, one icon each (gaea, mirror, elemental, wyld, dark).

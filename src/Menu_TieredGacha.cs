@@ -95,6 +95,14 @@ public class Menu_TieredGacha : GameMenu, IGameMenu
 		});
 	}
 
+	/// <summary>
+	/// An item bought from the resupply counts at once in its tier's row.
+	/// </summary>
+	public override void UpdateAfterRessuply()
+	{
+		ShowTiers();
+	}
+
 	private void ShowTiers()
 	{
 		m_TierSample.SetActive(false);

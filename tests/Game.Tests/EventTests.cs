@@ -383,6 +383,9 @@ public class EventTests : GameTest
 		BattleManager.Instance().EndBattle(true);
 		Assert.True(PlayerLoop.RunUntil(() => raid.DailyActionsRemaining == tickets - 1, 1200), "the raid's end was not reported");
 		Assert.True(raid.GetCurrentProgress() > lastGoal + 500);
+		// Its end screen's banner counts the progress up to the raid's.
+		UnityEngine.UI.Text progress = UnityEngine.Object.FindObjectOfType<RewardSequenceRaidEvent>().GetComponentsInChildren<UnityEngine.UI.Text>(true).First(t => t.name == "m_ProgressText");
+		Assert.True(PlayerLoop.RunUntil(() => progress.text.StartsWith(GameUtil.FormatNumber(raid.GetCurrentProgress()) + " /"), 300), progress.text);
 	}
 
 	[Fact]

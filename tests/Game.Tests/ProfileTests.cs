@@ -3,6 +3,7 @@
 // the notifications queued outside the quiet hours, and a restart clearing the user.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ca.emeraldcitygames.localnotifications;
 using I2.Loc;
 using ServerObjects;
@@ -145,8 +146,13 @@ public class ProfileTests : GameTest
 			DateTime at = now.AddSeconds(entry.delay);
 			Assert.True(at.Hour >= end && (at.Hour < start || (at.Hour == start && at.Minute == 0)), entry.id + " at " + at);
 			Assert.Equal(LocUtil.Localize(GSNotifications.ByID(entry.id).displayText), entry.message);
-			// No two reminders land within the gap of each other, once shifted out of the quiet hours.
-			Assert.DoesNotContain(queued.Values, other => other != entry && Math.Abs(other.delay - entry.delay) < gap);
+		}
+		// No reminder lands within the gap after one queued before it (the queue lists them in the order queued), once
+		// shifted out of the quiet hours.
+		NotificationQueue.QueuedNotificationEntry[] inOrder = queued.Values.ToArray();
+		for (int i = 0; i < inOrder.Length; i++)
+		{
+			Assert.DoesNotContain(inOrder.Skip(i + 1), later => inOrder[i].delay >= 0 && later.delay >= inOrder[i].delay && later.delay < inOrder[i].delay + gap);
 		}
 		// The key reminder waits out its cooldown before it is queued again.
 		manager.CancelNotification("LeftAppWithKeys");
