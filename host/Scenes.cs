@@ -423,20 +423,18 @@ public static class Scenes
 		}
 		// The raid's end screen: its banner sequence plays the banner's animation, which keys (in the skeleton's data, not
 		// here) the trumpets, then the stats (their count-up) and the rewards.
+		Type raidScreen = typeof(RewardSequenceRaidEvent);
 		Component raid = (Component)ui.GetField("rewardSequenceRaidEvent").GetValue(manager);
-		Spine.Unity.SkeletonAnimation banner = (Spine.Unity.SkeletonAnimation)raid.GetType().GetField("m_BannerAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(raid);
-		UIAnimationSequence bannerSequence = (UIAnimationSequence)raid.GetType().GetField("m_BannerAnimationSequence", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(raid);
-		bannerSequence.GetType().GetField("m_SpineSequence", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bannerSequence,
+		Spine.Unity.SkeletonAnimation banner = (Spine.Unity.SkeletonAnimation)raidScreen.GetField("m_BannerAnimation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(raid);
+		UIAnimationSequence bannerSequence = (UIAnimationSequence)raidScreen.GetField("m_BannerAnimationSequence", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(raid);
+		typeof(UIAnimationSequence).GetField("m_SpineSequence", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bannerSequence,
 			new[] { new UIAnimationSequence.SpineSequenceElement { m_AltTarget = banner, m_InitialAnimationName = "Banner" } });
 		Spine.Animation bannerAnimation = banner.skeletonDataAsset.GetSkeletonData(true).FindAnimation("Banner");
-		if (bannerAnimation.Events.Count == 0)
+		string[] keys = { "TRUMPETS_SPINE_EVENT_NAME", "STATS_EVENT_NAME", "REWARDS_EVENT_NAME" };
+		for (int i = bannerAnimation.Events.Count; i < keys.Length; i++)
 		{
-			string[] keys = { "TRUMPETS_SPINE_EVENT_NAME", "STATS_EVENT_NAME", "REWARDS_EVENT_NAME" };
-			for (int i = 0; i < keys.Length; i++)
-			{
-				string key = (string)raid.GetType().GetField(keys[i], BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-				bannerAnimation.Events.Add(new Spine.Event(0.25f * (i + 1), new Spine.EventData(key)));
-			}
+			string key = (string)raidScreen.GetField(keys[i], BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			bannerAnimation.Events.Add(new Spine.Event(0.25f * (i + 1), new Spine.EventData(key)));
 		}
 		// The draft dungeon's draft menu shows the team's slots, one portrait a hero the team may hold,
 		// and the enemies' affinities, one icon each (gaea, mirror, elemental, wyld, dark).

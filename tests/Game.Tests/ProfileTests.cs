@@ -152,7 +152,7 @@ public class ProfileTests : GameTest
 		NotificationQueue.QueuedNotificationEntry[] inOrder = queued.Values.ToArray();
 		for (int i = 0; i < inOrder.Length; i++)
 		{
-			Assert.DoesNotContain(inOrder.Skip(i + 1), later => inOrder[i].delay >= 0 && later.delay >= inOrder[i].delay && later.delay < inOrder[i].delay + gap);
+			Assert.DoesNotContain(inOrder.Skip(i + 1), later => later.delay >= inOrder[i].delay && later.delay < inOrder[i].delay + gap);
 		}
 		// The key reminder waits out its cooldown before it is queued again.
 		manager.CancelNotification("LeftAppWithKeys");
