@@ -1,5 +1,6 @@
 // The standard-input commands: a player's taps, and what a button wired in the scene would call.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -27,7 +28,7 @@ public static class Commands
 					string[] nameText = rest.Split(' ', 2);
 					Type(nameText[0], nameText.Length > 1 ? nameText[1] : "");
 					break;
-				case "call": Call(rest); break;
+				case "call": object result = Call(rest); if (result != null) Console.WriteLine("host: " + result); break;
 				case "tap": Input.Tap(); break;
 				case "drag":
 					string[] fromTo = rest.Split(' ', 2);
@@ -70,10 +71,16 @@ public static class Commands
 	{
 		int hash = name.LastIndexOf('#'), index = 0;
 		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out index)) name = name.Substring(0, hash);
-		int slash = name.IndexOf('/');
-		return (index == 0 ? GameObject.Find(name) : null) ?? (slash < 0 && index == 0 ? null : UnityEngine.Object.FindObjectsOfType<Transform>()
-			.Where(t => t.name == (slash < 0 ? name : name.Substring(0, slash))).Select(t => slash < 0 ? t : t.Find(name.Substring(slash + 1)))
-			.Where(t => t != null && t.gameObject.activeInHierarchy).ElementAtOrDefault(index)?.gameObject);
+		string[] parts = name.Split('/');
+		return (index == 0 ? GameObject.Find(name) : null) ?? (parts.Length == 1 && index == 0 ? null : UnityEngine.Object.FindObjectsOfType<Transform>()
+			.Where(t => t.name == parts[0]).SelectMany(t => Under(t, parts, 1))
+			.Where(t => t.gameObject.activeInHierarchy).ElementAtOrDefault(index)?.gameObject);
+	}
+
+	// Every object under t along the path's parts from i on.
+	static IEnumerable<Transform> Under(Transform t, string[] parts, int i)
+	{
+		return i == parts.Length ? new[] { t } : t.Cast<Transform>().Where(c => c.name == parts[i]).SelectMany(c => Under(c, parts, i + 1));
 	}
 
 	// An object that takes the pointer itself (a list row): the tap's down, up and click, to its enabled components, as the

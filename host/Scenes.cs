@@ -535,14 +535,16 @@ public static class Scenes
 		overlay.AddComponent<RectTransform>();
 		// Its back button (a lesson's way back to the village) and its screen-wide button (a tap to go on), on the
 		// overlay's own fields; its prompts' texts stand in the prompts that the lessons hide (the arrow's text box in
-		// the arrow, the tap-to-attack and use-your-skill bubbles in theirs); the prompts and buttons that a lesson shows
-		// start hidden.
+		// the arrow, the tap-to-attack and use-your-skill bubbles in theirs, the properties dialog's strong and weak hints
+		// in it, the focus's text box in the focus); the prompts and buttons that a lesson shows start hidden.
 		overlay.GetComponent(GameType("IntroTutorialOverlay"));
 		PrefabContent.Apply(overlay, "wire specialActionBack Button.onClick IntroTutorialOverlay.ButtonBack\nwire overlayButton Button.onClick IntroTutorialOverlay.ButtonOverlayPressed"
 			+ "\nunder arrowGeneralText arrowGeneralTextBox\nunder arrowGeneralTextBox arrowGeneral\nunder zoopTapToAttack tapToAttack\nunder zoopUseAoeTextHead zoopUseAoe\nunder zoopUseAoeTextBody zoopUseAoe"
+			+ "\nunder specialActionPropertyDialog_Strong specialActionPropertyDialog\nunder specialActionPropertyDialog_Weak specialActionPropertyDialog"
+			+ "\nunder txtFocusGradient focusGradientTextContainer\nunder focusGradientTextContainer focusGradient"
 			+ "\n" + string.Join("\n", new[] { "overlayButton", "tapToAttack", "zoopUseAoe", "focusGradient", "SelectEnemiesArrows", "potion", "dragHero_Map",
 				"dragHero_MapFourthSlot", "dragHero_SideQuest", "specialActionKey", "specialActionKey2", "specialActionBack", "specialActionDefeatPotions",
-				"specialActionPropertyWheel", "specialActionPropertyDialog", "specialActionSlot4UnlockAnim" }.Select(part => "inactive " + part)));
+				"specialActionPropertyWheel", "specialActionPropertyDialog", "specialActionSlot4UnlockAnim", "specialActionMap" }.Select(part => "inactive " + part)));
 		GameObject story = Child(canvas, "StoryScreen");
 		if (story.GetComponent(storyScreen) == null)
 		{

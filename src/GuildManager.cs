@@ -175,7 +175,7 @@ public class GuildManager : Singleton<GuildManager>
 		});
 	}
 
-	// An answer's guild and members become the guild's, and the open guild shows them.
+	// An answer's guild and members become the guild's (its donations among them), and the open guild shows them.
 	private void TakeMembers(ServerObj_Response resp)
 	{
 		if (resp.success && resp.guildMembers != null && BlitzHelper.currentUser.guild != null)
@@ -186,6 +186,7 @@ public class GuildManager : Singleton<GuildManager>
 			menu_Guild menu = VillageManager.TryGetMenu<menu_Guild>();
 			if (menu != null)
 			{
+				menu.cachedDonationPoints = 0;
 				menu.RefreshGuildInfo();
 			}
 		}

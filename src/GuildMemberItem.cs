@@ -81,9 +81,9 @@ public class GuildMemberItem : MonoBehaviour, IPointerUpHandler
 			if(menu != null)
 			{
 				int numDonated = 0;
-				// The local player's total adds donation points the guild menu holds in its cache,
-				// so own rows can read higher than the server value.
-				if(member.PlayerID == (int)BlitzHelper.currentUser.ID)
+				// The local player's row from the guild menu's member list adds the donations made
+				// since that list was fetched (the guild menu's cache); a list fetched later holds them.
+				if(member.PlayerID == (int)BlitzHelper.currentUser.ID && BlitzHelper.currentUser.guild.Members.Contains(member))
 				{
 					numDonated = member.guildPointsDonated + menu.cachedDonationPoints;
 				}

@@ -33,7 +33,7 @@ public class listItem_EventRaidReward : MonoBehaviour
     /// </summary>
     public void UpdateDisplay()
     {
-        // m_Progress is taken once in Setup, so UpdateDisplay reads that same object.
+        m_Progress = m_EventData.GetProgress();
         m_GoalIsComplete = m_Progress != null ? m_Progress.SharedProgress >= m_GoalData.requiredCount : false;
         m_CollectedState.SetActive(m_GoalIsComplete && m_Progress != null && m_Progress.IsGoalCollected(m_GoalData.id));
         m_UncollectedState.SetActive(!m_GoalIsComplete || (m_Progress != null && !m_Progress.IsGoalCollected(m_GoalData.id)));

@@ -1,13 +1,15 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// What menu_Guild's prefab holds that the game's code does not make (the prefab files are not
 /// here), made when the menu is made: the chat entry prefabs (m_ChatPrefabs), one for each prefab
 /// name the GSChatMessages rows use, each named after and carrying its kind of GuildChatObject; the
 /// titans' model and camera places (titanValues, cameraValues), one for each GSGuildTitan; and the
-/// member popup prefab, a template rather than a live child. The entries' controls are wired. The
+/// member popup prefab, a template rather than a live child, whose rank selector's rows carry their
+/// Text as the members page's do. The entries' controls are wired. The
 /// village's menu canvas renders through a UI camera (GiveCanvasACamera), through which the member
 /// popup places itself.
 /// </summary>
@@ -52,6 +54,8 @@ public partial class menu_Guild
 			cameraValues = titans.Select(id => new PositionData { id = id, pos = new Vector3(0f, 1f, -5f), size = 3f }).ToArray();
 		}
 		guildMemberModifyPrefab.gameObject.SetActive(false);
+		GuildRankSelector selector = guildMemberModifyPrefab.rankSelector;
+		selector.rankText = Enumerable.Range(1, Enum.GetValues(typeof(GuildRank)).Length).Select(i => selector.transform.Find("Rank_" + i).gameObject.AddComponent<Text>()).ToArray();
 		GiveCanvasACamera(transform);
 	}
 

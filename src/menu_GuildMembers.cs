@@ -152,7 +152,7 @@ public partial class menu_GuildMembers : GameMenu, IGameMenu
         // alpha are set only in the callback.
         if (guild.Members != null)
         {
-            PopulateMembers(guild.Members);
+            RefreshMembers();
             SetDataForGuild();
             LoadingManager.Instance.HideSmallLoad();
             canvasGroup.alpha = 1;
@@ -166,7 +166,7 @@ public partial class menu_GuildMembers : GameMenu, IGameMenu
                 if (response.guildMembers != null)
                 {
                     guild.SetMembers(response.guildMembers);
-                    PopulateMembers(guild.Members);
+                    RefreshMembers();
                 }
 
                 if (response.guildInfo != null)

@@ -450,12 +450,14 @@ public partial class Messages
 
 	// ---- the login's guild ----
 
-	// The login answer's user carries his guild id and guild info.
+	// The login answer's user carries his guild id and guild info, with its members (the game reads
+	// his join time in them).
 	private void AddGuildToLogin(User user, JObject userObject)
 	{
 		GuildState guild = GuildOf(user);
 		userObject["guildId"] = guild == null ? 0 : guild.id;
 		if (guild != null) userObject["guildInfo"] = GuildInfo(guild);
+		if (guild != null) userObject["guildInfo"]["guildMembers"] = new JArray(guild.members.Keys.Select(id => MemberEntry(guild, id)));
 		userObject["guildGifts"] = new JArray(user.guildGifts.Select(g => g.DeepClone()));
 	}
 
