@@ -53,14 +53,21 @@ public class ScrollBox2 : MonoBehaviour
 
 	public void AddItem(ScrollBox2DataSource data, GameObject prefab)
 	{
-		m_Entries.Add(NewEntry(data, prefab));
-		Rebuild();
+		Insert(m_Entries.Count, data, prefab, false);
 	}
 
+	/// <summary>
+	/// Sets up and places the new data's item alone (when the filter lets it through); the other items stay as they are.
+	/// </summary>
 	public T Insert<T>(int index, T data, GameObject prefab, bool selectInFront = true) where T : ScrollBox2DataSource
 	{
-		m_Entries.Insert(Mathf.Clamp(index, 0, m_Entries.Count), NewEntry(data, prefab));
-		Rebuild();
+		int at = Mathf.Clamp(index, 0, m_Entries.Count);
+		Entry entry = NewEntry(data, prefab);
+		m_Entries.Insert(at, entry);
+		if (m_Filter == null || m_Filter(data))
+		{
+			ShowItem(entry, m_Entries.GetRange(0, at).FindAll(e => e.m_Item != null).Count);
+		}
 		if (selectInFront)
 		{
 			ScrollToIndex(index);
@@ -129,15 +136,20 @@ public class ScrollBox2 : MonoBehaviour
 				RemoveItem(entry);
 				continue;
 			}
-			if (entry.m_Item == null)
-			{
-				GameObject itemObject = Instantiate(entry.m_Prefab, m_ScrollRect.content, false);
-				itemObject.SetActive(true);
-				entry.m_Item = itemObject.GetComponent(entry.m_Data.ListItemType());
-			}
-			entry.m_Item.transform.SetSiblingIndex(sibling++);
-			SetupItem(entry.m_Item, entry.m_Data);
+			ShowItem(entry, sibling++);
 		}
+	}
+
+	private void ShowItem(Entry entry, int sibling)
+	{
+		if (entry.m_Item == null)
+		{
+			GameObject itemObject = Instantiate(entry.m_Prefab, m_ScrollRect.content, false);
+			itemObject.SetActive(true);
+			entry.m_Item = itemObject.GetComponent(entry.m_Data.ListItemType());
+		}
+		entry.m_Item.transform.SetSiblingIndex(sibling);
+		SetupItem(entry.m_Item, entry.m_Data);
 	}
 
 	public void ScrollToIndex(int index)

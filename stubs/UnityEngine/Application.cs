@@ -135,9 +135,11 @@ namespace UnityEngine
             isQuitting = true;
         }
 
+        // A new start of the player: no log handlers yet (the game's load-time methods add theirs again).
         internal static void ResetState()
         {
             isQuitting = false;
+            logMessageReceived = null;
         }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)

@@ -1,8 +1,11 @@
 // Stand-in for the ca.emeraldcitygames local notifications plug-in's NotificationQueue component:
-// it keeps the scheduled local notifications by id (title, message, delay in seconds from when it
-// was queued, badge count) so they can be read, moved and cancelled; nothing is shown by a device.
+// it keeps the scheduled local notifications by id (title, message, badge count, and the time it
+// fires, as a device keeps it: the delay read back is counted from now, and one whose time has
+// passed is gone) so they can be read, moved and cancelled; nothing is shown by a device.
 // When the app goes to the background (OnApplicationPause(true)) it calls the game's callback given
-// to Init, which queues the reminders afresh.
+// to Init, which queues the reminders of leaving; when the app comes back they are withdrawn and the
+// schedule is again the one queued before it left (each at its own time), so the next leave queues
+// its reminders as the first did, not checked against the last leave's.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -18,10 +21,11 @@ namespace ca.emeraldcitygames.localnotifications
             public string message;
             public float delay;
             public int badgeCount;
-            public float queuedAt;
+            public DateTime at;
         }
 
-        readonly Dictionary<string, QueuedNotificationEntry> m_Queue = new Dictionary<string, QueuedNotificationEntry>();
+        Dictionary<string, QueuedNotificationEntry> m_Queue = new Dictionary<string, QueuedNotificationEntry>();
+        Dictionary<string, QueuedNotificationEntry> m_BeforeLeaving;
         Color m_Color;
         bool m_ShowLogs;
         Action m_PrepNotifications;
@@ -50,7 +54,7 @@ namespace ca.emeraldcitygames.localnotifications
                 message = message,
                 delay = delay,
                 badgeCount = badgeCount,
-                queuedAt = Time.realtimeSinceStartup,
+                at = DateTime.Now.AddSeconds(delay),
             };
             if (m_ShowLogs)
                 Debug.Log("NotificationQueue: scheduled " + id + " in " + delay + " s");
@@ -70,13 +74,27 @@ namespace ca.emeraldcitygames.localnotifications
         // A copy of the schedule, so a caller may queue or cancel while going through it.
         public Dictionary<string, QueuedNotificationEntry> QueuedNotifications()
         {
+            foreach (QueuedNotificationEntry entry in new List<QueuedNotificationEntry>(m_Queue.Values))
+            {
+                entry.delay = (float)(entry.at - DateTime.Now).TotalSeconds;
+                if (entry.delay <= 0f)
+                    m_Queue.Remove(entry.id);
+            }
             return new Dictionary<string, QueuedNotificationEntry>(m_Queue);
         }
 
         void OnApplicationPause(bool paused)
         {
             if (paused && m_PrepNotifications != null)
+            {
+                m_BeforeLeaving = QueuedNotifications();
                 m_PrepNotifications();
+            }
+            else if (!paused && m_BeforeLeaving != null)
+            {
+                m_Queue = m_BeforeLeaving;
+                m_BeforeLeaving = null;
+            }
         }
     }
 }
