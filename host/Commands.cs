@@ -66,15 +66,21 @@ public static class Commands
 	}
 
 	// The active object of that name, or of that path from the root or from any active object; "#n" after it: the
-	// n-th of them (from 0, as a list's rows).
+	// n-th of them (from 0, in the hierarchy's order, as a list's rows stand).
 	static GameObject Find(string name)
 	{
 		int hash = name.LastIndexOf('#'), index = 0;
 		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out index)) name = name.Substring(0, hash);
 		string[] parts = name.Split('/');
 		return (index == 0 ? GameObject.Find(name) : null) ?? (parts.Length == 1 && index == 0 ? null : UnityEngine.Object.FindObjectsOfType<Transform>()
-			.Where(t => t.name == parts[0]).SelectMany(t => Under(t, parts, 1))
+			.Where(t => t.parent == null).SelectMany(Walk).Where(t => t.name == parts[0]).SelectMany(t => Under(t, parts, 1))
 			.Where(t => t.gameObject.activeInHierarchy).ElementAtOrDefault(index)?.gameObject);
+	}
+
+	// t and every object under it, each before its children, the children in their order.
+	static IEnumerable<Transform> Walk(Transform t)
+	{
+		return new[] { t }.Concat(t.Cast<Transform>().SelectMany(Walk));
 	}
 
 	// Every object under t along the path's parts from i on.

@@ -18,8 +18,9 @@ public static class Scenes
 		// The dev start screen: its toggles, selectors and buttons, the tutorial progress panel, and the
 		// EventSystem they need.
 		{ "real_start_scene", new[] { "DevStartManager", "?DevTutorialProgress", "UnityEngine.EventSystems.EventSystem" } },
-		// The start: StartSceneManager; the IAP store it waits for; the camera the intro tutorial turns off.
-		{ "StartScene", new[] { "StartSceneManager", "IAPPurchaser", "UnityEngine.Camera", "UnityEngine.EventSystems.EventSystem" } },
+		// The start: StartSceneManager; its debug box (a root, which its init keeps across scenes); the IAP
+		// store it waits for; the camera the intro tutorial turns off.
+		{ "StartScene", new[] { "StartSceneManager", "DebugCanvasManager", "IAPPurchaser", "UnityEngine.Camera", "UnityEngine.EventSystems.EventSystem" } },
 		{ "SocialAccountCheck", new[] { "SocialAccountCheck" } },
 		{ "LoginScene", new[] { "LoginManager" } },
 		// The village (the main menu): VillageManager, the tooltips its menus open (Tooltip.Get, and
@@ -75,7 +76,7 @@ public static class Scenes
 			"DevTutorialProgress inactive m_DevPanel",
 		} },
 		// The start's debug box (DebugCanvasManager): its button slides the panel in and out.
-		{ "StartScene", new[] { "StartSceneManager wire debugCanvas/dButton Button.onClick DebugCanvasManager.dButtonPressed" } },
+		{ "StartScene", new[] { "DebugCanvasManager wire dButton Button.onClick DebugCanvasManager.dButtonPressed" } },
 		{ "scene_village", new[]
 		{
 			"VillageManager wire m_LeftBar/m_ButtonMap Button.onClick VillageManager.ButtonMap",

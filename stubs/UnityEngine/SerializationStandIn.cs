@@ -138,8 +138,8 @@ namespace UnityEngine
             {
                 Component c = entry.Key;
                 Type t = c.GetType();
-                if (!(entry.Value == 0 || KeepsOwnInstance(t)) || Inside(c.transform, blanks)) continue;
-                if (!chosen.ContainsKey(t)) chosen[t] = c;
+                if (Inside(c.transform, blanks)) continue;
+                if (!chosen.ContainsKey(t)) { if (entry.Value == 0 || KeepsOwnInstance(t)) chosen[t] = c; }
                 else if (c.gameObject.m_Placeholder) blanks.Add(c.gameObject);
             }
             foreach (KeyValuePair<Component, int> entry in found)
