@@ -145,6 +145,7 @@ public static class Commands
 		GameObject go = Find(name);
 		Dropdown dropdown = go != null ? go.GetComponents<Dropdown>().FirstOrDefault() : null;
 		if (dropdown == null) { Console.WriteLine("host: no Dropdown " + name); return; }
+		if (!dropdown.enabled || !dropdown.interactable) { Console.WriteLine("host: " + name + " is not interactable"); return; }
 		int index = dropdown.options.FindIndex(o => o.text == option);
 		if (index < 0) index = dropdown.options.FindIndex(o => o.text != null && o.text.Contains(option));
 		if (index < 0) { Console.WriteLine("host: " + name + " has no option " + option); return; }
