@@ -117,6 +117,9 @@ public static class Scenes
 			"BattleUIManager wire draftDungeonPostRun/m_VillageButton Button.onClick menu_DraftDungeonPostRun.ButtonVillage",
 			"BattleUIManager wire draftDungeonMenu/m_CharacterPortraitOne Button.onClick menu_DraftDungeonBattleSelect.ButtonHero1",
 			"BattleUIManager wire draftDungeonMenu/m_CharacterPortraitTwo Button.onClick menu_DraftDungeonBattleSelect.ButtonHero2",
+			// The portraits are the select buttons that the menu greys when their offer is empty.
+			"BattleUIManager ref draftDungeonMenu m_SelectCharacterOneButton draftDungeonMenu/m_CharacterPortraitOne",
+			"BattleUIManager ref draftDungeonMenu m_SelectCharacterTwoButton draftDungeonMenu/m_CharacterPortraitTwo",
 			// The time limit to replace a fallen hero stands in its panel, shown while it runs.
 			"BattleUIManager under draftDungeonMenu/m_TimeLimitText draftDungeonMenu/m_TimeLimitPanel",
 			"BattleUIManager under draftDungeonMenu/m_TimeLimitBar draftDungeonMenu/m_TimeLimitPanel",
