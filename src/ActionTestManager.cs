@@ -739,11 +739,11 @@ public class ActionTestManager : MonoBehaviour {
 		}
 
 		int count = m_TriggerSection.childCount;
-		// Destroy is deferred until the end of the frame, so children are counted once and index 0
-		// is reused. The old buttons stay in the hierarchy until then.
+		// Destroy is deferred until the end of the frame, so children are counted once and each
+		// index still refers to its original child. The old buttons stay in the hierarchy until then.
 		for (int a = 0; a < count; a++)
 		{
-			GameObject.Destroy(m_TriggerSection.GetChild(0).gameObject);
+			GameObject.Destroy(m_TriggerSection.GetChild(a).gameObject);
 		}
 		Animator animator = m_Testers[m_MainTesterIndex].m_ActiveCharacter.GetComponentInChildren<Animator>();
 		int trueCount = 0;
