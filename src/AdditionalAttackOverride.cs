@@ -187,12 +187,11 @@ public class AdditionalAttackOverride : ACOverride
 
         if (actionController.projectileSettings.Length > 0)
         {
-            float projDelay = 0f;
+            float projDelay = lastHit ? 0f : float.MaxValue;
             foreach (ActionController.ActionProjectileData proj in actionController.projectileSettings)
             {
                 float delay = proj.projectileDelay + distance / proj.projectileSpeed;
-                // lastHit keeps the latest projectile arrival. The running value starts at 0, so
-                // for the earliest hit only negative delays can win and the result is normally 0.
+                // lastHit keeps the latest projectile arrival; otherwise the earliest one is kept.
                 if (lastHit && delay > projDelay || !lastHit && delay < projDelay)
                 {
                     projDelay = delay;
@@ -203,7 +202,7 @@ public class AdditionalAttackOverride : ACOverride
         }
         else if (actionController.addons.getHitAddons.Length > 0)
         {
-            float addonDelay = 0f;
+            float addonDelay = lastHit ? 0f : float.MaxValue;
             foreach (ActionController.ActionSingleAddon addon in actionController.addons.getHitAddons)
             {
                 if (lastHit && addon.delay > addonDelay || !lastHit && addon.delay < addonDelay)
