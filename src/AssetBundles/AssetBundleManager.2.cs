@@ -217,7 +217,7 @@ namespace AssetBundles {
                 if (exceptDict != null && exceptDict.ContainsKey(abm.abmName)) {
                     abmExceptions = exceptDict[abm.abmName];
                 }
-                abm.UnloadAllExcept(abmExceptions, true);
+                abm.UnloadAllExcept(abmExceptions, unloadAssets);
             }
         }
 
