@@ -127,8 +127,11 @@ public class AudioManager : Singleton<AudioManager>
             return;
         }
 
-        // Mixer can be null here if no bus has a mixer channel, in which case this line throws.
-        Mixer.updateMode = AudioMixerUpdateMode.UnscaledTime;
+        // Mixer can be null here if no bus has a mixer channel, in which case it is skipped.
+        if (Mixer != null)
+        {
+            Mixer.updateMode = AudioMixerUpdateMode.UnscaledTime;
+        }
         DontDestroyOnLoad(gameObject);
         m_isInitialized = true;
         SetGameState(GameState.STOP);
@@ -619,6 +622,7 @@ public class AudioManager : Singleton<AudioManager>
 
         // Resets on every accepted call, including states that did not change m_gameState.
         m_stateTime = 0f;
+        m_gameStateParam = param;
     }
 
     public void SetGroundType(GroundType type)
