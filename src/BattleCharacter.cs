@@ -80,9 +80,9 @@ public class BattleCharacter : MonoBehaviour, IComparable<BattleCharacter> {
 		if (other.character.rarity != character.rarity)
 			return other.character.rarity.CompareTo(character.rarity);
 
-		// Negated so that the hero side sorts first when everything above ties.
+		// Comparing b to a so that the hero side sorts first when everything above ties.
 		if (other.isHeroTeam != isHeroTeam)
-			return -other.isHeroTeam.CompareTo(isHeroTeam);
+			return other.isHeroTeam.CompareTo(isHeroTeam);
 
 		return other.character.displayPower.CompareTo(character.displayPower);
 	}
