@@ -611,7 +611,7 @@ public class BattleManager : MonoBehaviour
 
     void OnDestroy()
     {
-        CleanUp();
+        CleanUp(true);
         s_Singleton = null;
         // Clear all the events, just in case
         onWaveStart = null;
