@@ -214,6 +214,13 @@ public class BattleTextManager : MonoBehaviour
 
         // Only the short-term queues and the active text are cleared here. Long-term queues keep
         // their text and will play on the next trigger.
+        foreach (BattleTextQueue queue in s_Singleton.m_ShortTermQueues)
+        {
+            foreach (BattleText queuedText in queue.m_QueuedText)
+            {
+                queuedText.CleanUp();
+            }
+        }
         s_Singleton.m_ShortTermQueues.Clear();
         foreach (BattleText battleText in s_Singleton.m_ActiveText)
         {
