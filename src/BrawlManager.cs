@@ -39,6 +39,10 @@ public class BrawlManager : Singleton<BrawlManager>
 
         if (updatingBrawl)
         {
+            if (onUpdateOpponent != null)
+            {
+                this.onComplete += (b) => { if (b != null) UpdateOpponentInternal(onUpdateOpponent, forced); };
+            }
             return;
         }
 
