@@ -698,7 +698,7 @@ public class CameraMovementController : MonoBehaviour
         {
             m_FOVBlend = new CameraFOVBlend(duration, ease);
         }
-        m_FOVBlend.m_OriginFOV = Camera.main.fieldOfView;
+        m_FOVBlend.m_OriginFOV = Mathf.Atan(Mathf.Tan(Camera.main.fieldOfView / 360.0f * Mathf.PI) * Camera.main.aspect / REFERENCE_ASPECT) * 360.0f / Mathf.PI;
         m_FOVBlend.m_TargetFOV = fov;
         // The target is recorded at once, so repeating the same fov during a blend returns early.
         m_CurrentFOV = fov;
@@ -723,6 +723,7 @@ public class CameraMovementController : MonoBehaviour
         if (s_Singleton != null)
         {
             Destroy(this.gameObject);
+            return;
         }
         s_Singleton = this;
         Initialize();
@@ -731,7 +732,10 @@ public class CameraMovementController : MonoBehaviour
     void OnDestroy()
     {
         // Cleared so Instance() builds a new controller after this one is gone.
-        s_Singleton = null;
+        if (s_Singleton == this)
+        {
+            s_Singleton = null;
+        }
     }
 
     /// <summary>
