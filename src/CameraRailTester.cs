@@ -141,6 +141,11 @@ public class CameraRailTester : MonoBehaviour
 		{
 			CameraOrientation2 preset = m_RailMovementSettings.FindCameraOrientation(m_CurrentMapID, true);
 
+			if(preset == null)
+			{
+				return;
+			}
+
 			m_FOV = preset.m_FieldOfView;
 			UpdateFOV();
 
@@ -153,6 +158,11 @@ public class CameraRailTester : MonoBehaviour
 		else
 		{
 			CameraOrientation2 preset = m_RailMovementSettings.FindCameraOrientation(m_CurrentMapID, false);			
+
+			if(preset == null)
+			{
+				return;
+			}
 
 			m_FOV = preset.m_FieldOfView;
 			UpdateFOV();
