@@ -109,7 +109,7 @@ public class Character : GSCharacter
 
 	public override string rarityIcon => "Ico_Rarity_" + System.Threading.Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(rarityNameWithRank).Replace(" ", string.Empty);
 
-	public string maxRarityIcon => "Ico_Rarity_" + System.Threading.Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(rarityNameWithRank).Replace(" ", string.Empty);
+	public string maxRarityIcon => "Ico_Rarity_" + System.Threading.Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(rarityNameForMaxRank).Replace(" ", string.Empty);
 
 	public string localizedDisplayRarity
 	{
