@@ -203,7 +203,7 @@ public class CharacterRotationBehaviour : MonoBehaviour
     private void Update()
     {
         // Initialize runs once, on the frame the start delay runs out. With m_StartTimer at zero
-        // or less it never runs, and mObjects stays empty.
+        // or less it runs on the first frame.
         if (m_StartTimer > 0f)
         {
             m_StartTimer -= Time.deltaTime;
@@ -212,7 +212,10 @@ public class CharacterRotationBehaviour : MonoBehaviour
             {
                 return;
             }
+        }
 
+        if (mObjects.Length == 0)
+        {
             Initialize();
         }
 
