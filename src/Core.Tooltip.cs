@@ -38,8 +38,8 @@ public class Tooltip : MonoBehaviour
     float? m_TooltipTimer;
 
     /// <summary>
-    /// Returns the last non-embedded Tooltip that ran Awake, or null once any Tooltip has been
-    /// destroyed, since OnDestroy clears the field whichever instance it was.
+    /// Returns the last non-embedded Tooltip that ran Awake, or null once that Tooltip has been
+    /// destroyed.
     /// </summary>
     public static Tooltip Get()
     {
@@ -80,7 +80,7 @@ public class Tooltip : MonoBehaviour
 
         // Closing first marks the previous tooltip as seen and clears the timer, so the duration
         // overloads must set m_TooltipTimer only after this point, which they do by setting it
-        // before calling in here.
+        // after calling in here.
         CloseTooltip();
         DisplayTooltip(tooltip);
     }
@@ -107,10 +107,12 @@ public class Tooltip : MonoBehaviour
     /// <param name="duration">Duration (seconds).</param>
     public void OpenTooltip(string tooltipID, float duration)
     {
-        // Stored before opening; CloseTooltip inside OpenTooltip(GSTooltip) resets it, so the
-        // timer survives only if CanBeShown fails, in which case it carries over to a later open.
-        m_TooltipTimer = duration;
+        // Stored after opening, since CloseTooltip inside OpenTooltip(GSTooltip) resets it.
         OpenTooltip(tooltipID);
+        if (m_CurrentTooltip != null && m_CurrentTooltip.id == tooltipID)
+        {
+            m_TooltipTimer = duration;
+        }
     }
 
     /// <summary>
@@ -120,8 +122,11 @@ public class Tooltip : MonoBehaviour
     /// <param name="duration">Duration (seconds).</param>
     public void OpenTooltip(GSTooltip tooltip, float duration)
     {
-        m_TooltipTimer = duration;
         OpenTooltip(tooltip);
+        if (m_CurrentTooltip == tooltip)
+        {
+            m_TooltipTimer = duration;
+        }
     }
 
     /// <summary>
@@ -320,9 +325,9 @@ public class Tooltip : MonoBehaviour
             return;
         }
 
-        // The quantity label only shows when quantity text is set, but this class never writes
-        // that text to the label.
+        // The quantity label only shows when quantity text is set.
         m_QuantityText.gameObject.SetActive(!Core.Str.IsEmpty(tooltip.quantityText));
+        m_QuantityText.text = tooltip.quantityText;
         m_Image.gameObject.SetActive(true);
         m_Image.SetSprite( tooltip.image );
     }
@@ -339,6 +344,7 @@ public class Tooltip : MonoBehaviour
         }
 
         m_QuantityText.gameObject.SetActive(!Core.Str.IsEmpty(tooltip.quantityText));
+        m_QuantityText.text = tooltip.quantityText;
         m_HeroToken.gameObject.SetActive(true);
 
         GSCharacter character = GSStaticData<GSCharacter>.ByID(tooltip.heroToken);
@@ -397,7 +403,8 @@ public class Tooltip : MonoBehaviour
 
     void OnDestroy()
     {
-        s_Singleton = null;
+        if (s_Singleton == this)
+            s_Singleton = null;
     }
 
     void Update()
