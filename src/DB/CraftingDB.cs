@@ -471,12 +471,12 @@ namespace DB
             {
                 GSItemMultipurpose c = chancers[i];
                 if (!string.IsNullOrEmpty(c.multipurpose_name_id))
-                    items.AddRange(CheckChanceRecursion(c, ref givers, depth));
+                    items.AddRange(CheckChanceRecursion(c, ref givenItems, depth));
                 else items.Add(c);
             }
 
             // The givers list is passed by ref from FlattenMultipurposeQC, so this AddRange grows
-            // the caller's give list after the gives have already been flattened there.
+            // the caller's list, which the caller flattens afterwards.
             if (givers != null)
                 givenItems.AddRange(givers);
             return items;
@@ -511,8 +511,10 @@ namespace DB
                         // A chance entry that points to another multipurpose item is resolved to
                         // its leaf chance entries. Those entries are then merged per chance group
                         // and flattened under their override names.
-                        List<GSItemMultipurpose> refinedList = CheckChanceRecursion(c, ref give);
+                        List<GSItemMultipurpose> nestedGive = new List<GSItemMultipurpose>();
+                        List<GSItemMultipurpose> refinedList = CheckChanceRecursion(c, ref nestedGive);
                         items.AddRange(FlattenMultipurposeQCList(refinedList, true));
+                        items.AddRange(FlattenMultipurposeQCList(nestedGive));
                     }
                     else items.AddRange(FlattenMultipurposeQCList(new List<GSItemMultipurpose>() { c }));
                 }
@@ -575,7 +577,7 @@ namespace DB
             {
                 // Entries with zero or negative weight are skipped. They never create a group and
                 // never widen its range.
-                if (list[i].weight.Value <= 0) continue; //ignore lineup only entries
+                if ((list[i].weight ?? 100) <= 0) continue; //ignore lineup only entries
 
                 int group = list[i].chance_group.Value;
                 if (!cg.ContainsKey(group))
@@ -588,8 +590,9 @@ namespace DB
                 }
                 else
                 {
+                    if (cg[group].max == null) cg[group].max = cg[group].min.Value;
                     if (cg[group].min.Value > list[i].min.Value) cg[group].min = list[i].min.Value;
-                    if (cg[group].max.Value < list[i].max.Value) cg[group].max = list[i].max.Value;
+                    if (cg[group].max.Value < (list[i].max ?? list[i].min.Value)) cg[group].max = list[i].max ?? list[i].min.Value;
 
                     //dont recheck this
                     if (Core.Str.Equals(names[group], GENERIC_ITEM_NAME)) continue;
@@ -866,12 +869,15 @@ namespace DB
                         if (items[i].chance != 1 && groupChanges)
                         {
                             likeID = Core.Str.Build("gem", items[i].item.rarity.ToString()); //skip properties so they group with EX gems
-                            if (likeItems.ContainsKey(likeID) && likeItems[likeID].item.property != items[i].item.property)
+                            string affID = Core.Str.Build("gem", items[i].item.rarity.ToString(), "aff", items[i].item.property.ToString());
+                            if (likeItems.ContainsKey(affID)) likeID = affID;
+                            else if (likeItems.ContainsKey(likeID) && likeItems[likeID].item.property != items[i].item.property)
                             {
                                 string lastID = likeID;
-                                likeID = Core.Str.Build("gem", items[i].item.rarity.ToString(), "aff", items[i].item.property.ToString());
+                                likeID = Core.Str.Build("gem", items[i].item.rarity.ToString(), "aff", likeItems[lastID].item.property.ToString());
                                 likeItems.Add(likeID, likeItems[lastID]);
                                 likeItems.Remove(lastID);
+                                likeID = lastID;
                             }
                         }
                         break;
