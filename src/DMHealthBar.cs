@@ -244,24 +244,24 @@ public class DMHealthBar : MonoBehaviour
 				shield = Mathf.Max(m_BattleCharacter.character.shield, 0f);
 			}
 
-			// Shield is queued before health and health before max health, so damage visibly
-			// strips the shield first.
+			// Shield is queued first, so damage visibly strips the shield first. Max health is
+			// queued before health, so health always ends on its real value.
 			if (!Core.Util.Approximately(shield, checkShield))
 			{
 				m_ShieldUpdates.Add(shield);
 				m_ValueUpdates.Add(ValueUpdate.Shield);
 			}
 
-			if (!Core.Util.Approximately(health, checkHealth))
-			{
-				m_HealthUpdates.Add(health);
-				m_ValueUpdates.Add(ValueUpdate.Health);
-			}
-
 			if (!Core.Util.Approximately(maxHealth, checkMaxHealth))
 			{
 				m_MaxHealthUpdates.Add(maxHealth);
 				m_ValueUpdates.Add(ValueUpdate.MaxHealth);
+			}
+
+			if (!Core.Util.Approximately(health, checkHealth))
+			{
+				m_HealthUpdates.Add(health);
+				m_ValueUpdates.Add(ValueUpdate.Health);
 			}
 		}
 	}
@@ -308,8 +308,9 @@ public class DMHealthBar : MonoBehaviour
 				m_ToMaxHealth = m_MaxHealthUpdates[0];
 				m_FromValue = m_Health;
 				// Health keeps its proportion when max health changes, with a minimum of 1. E.g.
-				// 500/1000 going to max 2000 targets 1000.
-				m_ToValue = Mathf.Max(Mathf.RoundToInt(m_ToMaxHealth * m_Health / m_MaxHealth), 1f);
+				// 500/1000 going to max 2000 targets 1000. If a health change is queued, health
+				// is only capped to the new max, since that change sets its real value.
+				m_ToValue = m_HealthUpdates.Count > 0 ? Mathf.Min(m_Health, m_ToMaxHealth) : Mathf.Max(Mathf.RoundToInt(m_ToMaxHealth * m_Health / m_MaxHealth), 1f);
 				m_MaxHealthUpdates.RemoveAt(0);
 			}
 			else if (m_ValueUpdate == ValueUpdate.Health)
@@ -425,12 +426,14 @@ public class DMHealthBar : MonoBehaviour
 		if (m_IsDamagePreview)
 		{
 			barToAmount = m_IsShieldPreview ? barToAmount : damageFromAmount;
+			m_HealBar.gameObject.SetActive(false);
 			PositionAndFillBar(m_DamageBar, damageFromAmount, damageToAmount);
 			PositionAndFillBar(m_GlowBar, damageFromAmount, damageToAmount);
 			UITintable.SetBaseColor(m_GlowBar, Core.Util.NewColor(m_DamageGlowColour, m_GlowBar.color.a));
 		}
 		else if (m_IsHealPreview)
 		{
+			m_DamageBar.gameObject.SetActive(false);
 			PositionAndFillBar(m_HealBar, healFromAmount, healToAmount);
 			PositionAndFillBar(m_GlowBar, healFromAmount, healToAmount);
 			UITintable.SetBaseColor(m_GlowBar, Core.Util.NewColor(m_HealGlowColour, m_GlowBar.color.a));
