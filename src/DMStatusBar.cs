@@ -209,9 +209,10 @@ public class DMStatusBar : MonoBehaviour
 		{
 			DMStatusPanel statusPanel = m_ActiveStatusPanels[i];
 			List<Effect> statusEffects = statusPanel.GetStatusEffects();
+			List<Effect> matchingGroup = groupedStatusEffects.FirstOrDefault(x => x.SequenceEqual(statusEffects));
 
 			// If the groups no longer contain these effects, remove the panel
-			if (!groupedStatusEffects.Contains(statusEffects))
+			if (matchingGroup == null)
 			{
 				if (gameObject.activeInHierarchy)
 				{
@@ -227,10 +228,11 @@ public class DMStatusBar : MonoBehaviour
 				// Steps back so the element shifted into this index is not skipped.
 				i--;
 			}
-			// If we find the group, remove it
+			// If we find the group, refresh the panel from it and remove it
 			else
 			{
-				groupedStatusEffects.Remove(statusEffects);
+				statusPanel.Initialize(matchingGroup);
+				groupedStatusEffects.Remove(matchingGroup);
 			}
 		}
 
