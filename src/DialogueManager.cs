@@ -464,15 +464,18 @@ void FilterOutRecentlyUsedDialogueOptions(List<GSDialogue> dialogueOptions, int 
 		bool everythingHappened = true;
 		for(int j = 0; j < dialogueOptions.Count; ++j)
 		{
+			bool happened = false;
 			for(int k = 0; k < i; ++k)
 			{
 				if(dialogueOptions[j].m_IDHash == m_DialogueHistory[unitID][k].m_IDHash)
 				{
-					everythingHappened = false;
+					happened = true;
 				}
 			}
+			if(!happened)
+				everythingHappened = false;
 		}
-		if(everythingHappened)
+		if(!everythingHappened)
 		{
 			validHistoricalBoundary = i;
 			break;
