@@ -39,14 +39,17 @@ public class DonationListItem : MonoBehaviour, ScrollBox2ListItem<DonationItemDa
   // setup
   public void Init(GSCharacter chara, DonationsPopup controller, Character charaInstance, bool bonus)
   {
-    // With no character instance the power readout keeps whatever it showed before, because it is
-    // neither set nor hidden.
+    // With no character instance the power readout is hidden.
+    m_CharacterInstance =charaInstance;
     if(charaInstance != null)
     {
-      m_CharacterInstance =charaInstance;
       float power = charaInstance.displayPower;
       m_PowerReadout.transform.parent.gameObject.SetActive(true);
       m_PowerReadout.text = GameUtil.FormatNumber(Mathf.RoundToInt(power));
+    }
+    else
+    {
+      m_PowerReadout.transform.parent.gameObject.SetActive(false);
     }
     m_Controller = controller;
     ReInit(chara, bonus);
