@@ -161,6 +161,10 @@ public partial class DonationsPopup : MonoBehaviour
             {
                 waitingForServerResponse = true;
                 SendDonation(false);
+                if (m_CurrentDonations > 0)
+                {
+                    waitingForServerResponse = false;
+                }
             }
             else
             {
