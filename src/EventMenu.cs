@@ -629,7 +629,9 @@ public class EventMenu<T> : GameMenu, IGameMenu where T : class, ISchedulable {
         }
 
         // Desaturate button based on Post state
-        DesaturateActionButtonForState(ScheduleState.PostPhase);
+        if(m_ActionButton != null) {
+            DesaturateActionButtonForState(ScheduleState.PostPhase);
+        }
     }
 
     public virtual void ChangeTopConfig() {
