@@ -159,7 +159,7 @@ public class EventRaidRageBoostMeter : MonoBehaviour
                 float convertedValue = ConvertRange(interpValue, 0, 1, 0, segmentValue);
                 value += convertedValue;
                 m_Multiplier.text = string.Format("{0}x", m_BoostTiers[i].Multiplier.ToString());
-                m_DecaySeconds = Singleton<RaidEventManager>.Instance.GetCachedBoost(m_Event.id).GetSecondsUntilMultiplierDecay();
+                m_DecaySeconds = cachedBoost != null ? cachedBoost.GetSecondsUntilMultiplierDecay() : 0;
                 m_DecayTimer.text = TimeStringConverter.SecToString(m_DecaySeconds, TimeStringConverter.timeFormat.dayHourMinSec_Letters);
                 // Setting the timer to the full interval here, not to zero, makes Update's next
                 // check pass, so a refresh follows on the next frame while the level is in a tier.
