@@ -22,6 +22,7 @@ public class ExpandableListItem : MonoBehaviour
 	Vector2 m_ClosedPos;
 	MenuState m_CurrentState = MenuState.closed;
 	MenuState m_CurrentTargetState = MenuState.closed;
+	Coroutine m_StateRoutine;
 
 	void Awake()
 	{
@@ -42,12 +43,12 @@ public class ExpandableListItem : MonoBehaviour
 		if( m_CurrentState == MenuState.closed ) {
 			m_CurrentTargetState = MenuState.open;
 			StopCoroutine( "SetStateRoutine" );
-			StartCoroutine( SetStateRoutine( MenuState.open, false ) );
+			m_StateRoutine = StartCoroutine( SetStateRoutine( MenuState.open, false ) );
 		}
 		else if( m_CurrentState == MenuState.open ) {
 			m_CurrentTargetState = MenuState.closed;
 			StopCoroutine( "SetStateRoutine" );
-			StartCoroutine( SetStateRoutine( MenuState.closed, false ) );
+			m_StateRoutine = StartCoroutine( SetStateRoutine( MenuState.closed, false ) );
 		}
 		
 		SortBox();
@@ -56,12 +57,15 @@ public class ExpandableListItem : MonoBehaviour
 	public void SetState( MenuState m, bool instant )
 	{
 		m_CurrentTargetState = m;
-		StopCoroutine( "SetStateRoutine" );
+		if( m_StateRoutine != null )
+			StopCoroutine( m_StateRoutine );
+		if( m_RectTrans != null )
+			m_RectTrans.DOKill();
 		// On an inactive object only the target state is recorded, because coroutines cannot start
 		// there.
 		if( !gameObject.activeInHierarchy )
 			return;
-		StartCoroutine( SetStateRoutine( m, instant ) );
+		m_StateRoutine = StartCoroutine( SetStateRoutine( m, instant ) );
 		SortBox();
 	}
 
