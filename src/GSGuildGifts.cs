@@ -24,8 +24,7 @@ public class GSGuildGifts : GSStaticData<GSGuildGifts>
     {
         if (data != null)
         {
-            // This cache is never cleared, so it keeps the rows from the first load after data is
-            // reloaded.
+            // Built on first use; OnClearStaticCache empties it so the next call rebuilds it.
             if (s_ByNameId.Count <= 0)
             {
                 foreach (var gs in data.Values)
@@ -46,4 +45,6 @@ public class GSGuildGifts : GSStaticData<GSGuildGifts>
 
         return null;
     }
+
+    protected override void OnClearStaticCache() { base.OnClearStaticCache(); s_ByNameId.Clear(); }
 }
