@@ -29,7 +29,7 @@ public class GSLeaderboardEvent : GSEvent<GSLeaderboardEvent>
         {
             // The type strings "personal" and "guild" must match the reward rows exactly; lists
             // are sorted by starting rank.
-            return GSLeaderboardEventReward.ByEventIdAndType(id, "personal").OrderBy(x => x.startRank).ToList();
+            return (GSLeaderboardEventReward.ByEventIdAndType(id, "personal") ?? Enumerable.Empty<GSLeaderboardEventReward>()).OrderBy(x => x.startRank).ToList();
         }
     }
     [JsonIgnore]
@@ -37,7 +37,7 @@ public class GSLeaderboardEvent : GSEvent<GSLeaderboardEvent>
     {
         get
         {
-            return GSLeaderboardEventReward.ByEventIdAndType(id, "guild").OrderBy(x => x.startRank).ToList();
+            return (GSLeaderboardEventReward.ByEventIdAndType(id, "guild") ?? Enumerable.Empty<GSLeaderboardEventReward>()).OrderBy(x => x.startRank).ToList();
         }
     }
     [JsonIgnore]
