@@ -440,7 +440,7 @@ public class RaidEvent : GSRaidEvent, ISchedulable
 
     public GSRaidEventPhase GetCurrentPhase()
     {
-        // Shared progress with no phase goal below it yields the first listed phase.
+        // Shared progress with no phase goal at or below it yields the first listed phase.
         return GSRaidEventPhase.GetPhaseFromProgress(this.id, GetCurrentProgress());
     }
     

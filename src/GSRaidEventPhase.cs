@@ -41,14 +41,14 @@ public class GSRaidEventPhase : GSStaticData<GSRaidEventPhase>
     /// </summary>
     public static GSRaidEventPhase GetPhaseFromProgress(string eventID, int progress)
     {
-        // Picks the phase whose goal is the highest one strictly below progress. Example: goals at
-        // 0, 100 and 500 with progress 100 give the phase at 0, and progress 101 gives the phase
+        // Picks the phase whose goal is the highest one at or below progress. Example: goals at
+        // 0, 100 and 500 with progress 99 give the phase at 0, and progress 100 gives the phase
         // at 100.
         GSProgressionEventGoal closest = null;
         GSRaidEventPhase targetPhase = null;
         foreach(GSRaidEventPhase phase in GSRaidEventPhase.ByEventID(eventID))
         {
-            // When no goal lies below progress, the first listed phase is returned; it is null
+            // When no goal lies at or below progress, the first listed phase is returned; it is null
             // only when the event has no phases.
             if (targetPhase == null)
                 targetPhase = phase;            
@@ -60,7 +60,7 @@ public class GSRaidEventPhase : GSStaticData<GSRaidEventPhase>
                 continue;
             }
 
-            if(goal.requiredCount < progress)
+            if(goal.requiredCount <= progress)
             {
                 if(closest == null || goal.requiredCount > closest.requiredCount)
                 {
@@ -95,7 +95,7 @@ public class GSRaidEventPhase : GSStaticData<GSRaidEventPhase>
     }
 
     /// <summary>
-    /// Picks the lowest goal strictly above progress. If progress is past the highest goal, returns
+    /// Picks the lowest goal strictly above progress. If progress is at or past the highest goal, returns
     /// a copy of the highest phase instead.
     /// </summary>
     public static GSRaidEventPhase GetNextPhaseFromProgress(string eventID, int progress)
@@ -139,9 +139,9 @@ public class GSRaidEventPhase : GSStaticData<GSRaidEventPhase>
             }
         }
 
-        // When progress equals the highest goal, nextPhase stays the first listed phase because no
-        // goal lay above progress.
-        if(closestHighGoal != null && progress > closestHighGoal.requiredCount)
+        // When progress reaches the highest goal, no goal lies above progress, so the final phase
+        // is returned.
+        if(closestHighGoal != null && progress >= closestHighGoal.requiredCount)
         {
             return GetFinalPhase(highestPhase);
         }
