@@ -433,7 +433,7 @@ public class GSSchedule : GSStaticData<GSSchedule> {
 			if (
 				(!includeEarlyHudBadges && schedule.minPlayerLevel > 0 && playerLevel < schedule.minPlayerLevel) ||
 				(schedule.maxPlayerLevel > 0 && playerLevel > schedule.maxPlayerLevel) ||
-				(schedule.keyRequired > 0 && !BlitzHelper.currentUser.HasKey (schedule.keyRequired)) ||
+				(schedule.keyRequired > 0 && (BlitzHelper.currentUser == null || !BlitzHelper.currentUser.HasKey (schedule.keyRequired))) ||
 				(schedule.abTestGroup != null && abTestGroup != schedule.abTestGroup) ||
 				(!schedule.isDateWithin (start) && !schedule.isDateWithin (end)))
 					continue;
