@@ -55,8 +55,10 @@ public class GSTournamentEvent : GSEvent<GSTournamentEvent>
         get
         {
             // A tournament with no rewards of a type makes ByTournamentEventIDAndType return null,
-            // so this throws.
-            return GSTournamentEventReward.ByTournamentEventIDAndType(id, TournamentType.personal).OrderBy(x => x.startRank).ToList();
+            // so an empty list is returned then.
+            var rewards = GSTournamentEventReward.ByTournamentEventIDAndType(id, TournamentType.personal);
+            if (rewards == null) return new List<GSTournamentEventReward>();
+            return rewards.OrderBy(x => x.startRank).ToList();
         }
     }
 
@@ -65,7 +67,9 @@ public class GSTournamentEvent : GSEvent<GSTournamentEvent>
     {
         get
         {
-            return GSTournamentEventReward.ByTournamentEventIDAndType(id, TournamentType.guild).OrderBy(x => x.startRank).ToList();
+            var rewards = GSTournamentEventReward.ByTournamentEventIDAndType(id, TournamentType.guild);
+            if (rewards == null) return new List<GSTournamentEventReward>();
+            return rewards.OrderBy(x => x.startRank).ToList();
         }
     }
 
@@ -199,9 +203,10 @@ public class TournamentEvent : GSTournamentEvent, ISchedulable {
     {
         get
         {
-            // The cached choice is kept until its schedule state changes, so a newly started event
-            // replaces a cached past or future one only after that change.
-            if (_relevantEvent == null || _relevantEvent.schedule.state != _relevantEventState)
+            // The cached choice is kept until its schedule state changes or another event is in its
+            // main phase.
+            if (_relevantEvent == null || _relevantEvent.schedule.state != _relevantEventState
+                || (_relevantEventState != ScheduleState.MainPhase && currentEvent != null))
             {
                 TournamentEvent past = pastEvent;
                 TournamentEvent current = currentEvent;
