@@ -171,7 +171,10 @@ public class GodListItem : MonoBehaviour {
             {
                 // The titan is added locally at level 1 so the card and the list reflect the
                 // unlock without a refetch.
-                BlitzHelper.currentUser.guild.guildInfo.titanList.Add(titanId, new ServerObjects.TitanListData(BlitzHelper.currentUser.guild.guildInfo.guildID, 0, titanId, 0, 1, 0));
+                if (BlitzHelper.currentUser.guild.guildInfo.titanList != null)
+                {
+                    BlitzHelper.currentUser.guild.guildInfo.titanList.Add(titanId, new ServerObjects.TitanListData(BlitzHelper.currentUser.guild.guildInfo.guildID, 0, titanId, 0, 1, 0));
+                }
                 unlockButton.SetActive(false);
                 lockImage.SetActive(false);
                 switchButton.SetActive(true);
