@@ -23,8 +23,9 @@ public class GuildActivityObject : GuildChatObject {
 		if( m_Rank != null ){
 			m_Rank.gameObject.SetActive( message.rank );
 			// The rank text is looked up even when the label is hidden; an author no longer in the
-			// guild makes GetGuildMemberByID's result null here.
-			m_Rank.text = menu_Guild.GetRankStringForRank (BlitzHelper.currentUser.guild.GetGuildMemberByID (m_GuildActivityLog.userID).MemberRank);
+			// guild makes GetGuildMemberByID's result null, and the rank text is then left empty.
+			var member = BlitzHelper.currentUser.guild.GetGuildMemberByID (m_GuildActivityLog.userID);
+			m_Rank.text = member != null ? menu_Guild.GetRankStringForRank (member.MemberRank) : string.Empty;
 		}
 
 		if (m_Sprite != null && !string.IsNullOrEmpty (message.image)) {
