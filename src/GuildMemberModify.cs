@@ -83,7 +83,7 @@ public class GuildMemberModify : MonoBehaviour
 	#region Public Methods
 	/// <summary>
 	/// Promote and demote callbacks are only stored and handed to the rank selector later; profile
-	/// listeners are replaced, while kick listeners accumulate on each call.
+	/// and kick listeners are replaced on each call.
 	/// </summary>
 	public void InitializeGuildMember(GuildMember targetMember, UnityEngine.Events.UnityAction profilePressed = null, UnityEngine.Events.UnityAction demotePressed = null, 
 		UnityEngine.Events.UnityAction kickPressed = null, UnityEngine.Events.UnityAction promotePressed = null)
@@ -101,7 +101,9 @@ public class GuildMemberModify : MonoBehaviour
 		}
 		if(kickButton != null && kickPressed != null)
 		{
-			kickButton.GetComponentInChildren<UnityEngine.UI.Button>().onClick.AddListener(kickPressed);
+			UnityEngine.UI.Button kickTarget = kickButton.GetComponentInChildren<UnityEngine.UI.Button>();
+			kickTarget.onClick.RemoveAllListeners();
+			kickTarget.onClick.AddListener(kickPressed);
 		}
 		if(promoteButton != null && promotePressed != null)
 		{
