@@ -57,9 +57,9 @@ public class HealthBarBehaviour : MonoBehaviour
         // Clamped so health never goes past the maximum; healing at full health yields zero.
         amount = Mathf.Min(mMaximumHealth - mCurrentHealth, amount);
 
-        // Adds to any fill still pending. The +1 from the -1 sentinel is cancelled by the Max with
-        // the fresh fraction.
-        mPercentHealthGained = Mathf.Max(amount / mMaximumHealth, (mPercentHealthGained + amount) / mMaximumHealth);
+        // Adds to any fill still pending. The -1 sentinel is cancelled by the Max with the fresh
+        // fraction.
+        mPercentHealthGained = Mathf.Max(amount / mMaximumHealth, mPercentHealthGained + amount / mMaximumHealth);
         // A pending loss is netted against the gain, e.g. 0.2 gained minus 0.3 lost leaves 0.1
         // still to lose and no gain.
         if(mPercentHealthLost > 0.0f)
@@ -84,7 +84,7 @@ public class HealthBarBehaviour : MonoBehaviour
         amount = Mathf.Min(mCurrentHealth, amount);
 
         // Mirrors Heal: accumulates pending loss and nets it against any pending gain.
-        mPercentHealthLost = Mathf.Max(amount / mMaximumHealth, (mPercentHealthLost + amount) / mMaximumHealth);
+        mPercentHealthLost = Mathf.Max(amount / mMaximumHealth, mPercentHealthLost + amount / mMaximumHealth);
         if(mPercentHealthGained > 0.0f)
         {
             mPercentHealthLost -= mPercentHealthGained;
