@@ -92,11 +92,11 @@ public class HealthBarGlowBehaviour : MonoBehaviour
             healGlowImage.gameObject.SetActive(false);
             damageGlowImage.gameObject.SetActive(true);
 
-            // On a deathblow the icon glow is recolored but not activated here; it keeps whatever
-            // active state it had.
+            // On a deathblow the icon glow is recolored and activated.
             if (isDeathblow)
             {
                 iconGlowImage.color = damageGlowImage.color;
+                iconGlowImage.gameObject.SetActive(true);
             }
             else
             {
