@@ -22,6 +22,8 @@ namespace I2.Loc
 			else
 				index = (index+1)%Languages.Count;
 
+			LocalizationManager.CurrentLanguage = Languages[index];
+
 			Invoke("test", 3);
 		}        
 	}
