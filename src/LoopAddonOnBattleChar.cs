@@ -140,6 +140,11 @@ public class LoopAddonOnBattleChar : StateMachineBehaviour
         m_AddonHandlers.Clear();
     }
 
+    public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+    {
+        OnStateUpdate();
+    }
+
     private void OnStateUpdate()
     {
         if (m_AddonHandlers != null)
