@@ -372,6 +372,7 @@ public class Menu_LeaderboardEventRewards : GameMenu, IGameMenu
         // handshake.
         m_ChestIsDespawned = false;
         m_InCollectSequence = false;
+        m_CollectRewardResponse = null;
 
         // Switches to the other reward if it is still pending; otherwise nothing is left and the
         // menu closes.
