@@ -60,6 +60,10 @@ public class NewsManager : Singleton<NewsManager>
 
 				Instance.LoadSprites();
 			}
+			if (onComplete != null)
+			{
+				onComplete();
+			}
 		});
 	}
 
