@@ -23,7 +23,7 @@ public class PlayAddonOnBattleChar : StateMachineBehaviour
         anim = animator;
     }
 
-    private void OnStateUpdate()
+    public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
         timePassed += Time.deltaTime;
 
