@@ -359,7 +359,7 @@ public class ProgressionEvent : GSProgressionEvent, ISchedulable
 	public bool CanCollectSharedGoals()
 	{
 		// A guildId of 0 means the player is in no guild.
-		bool isInGuild = (BlitzHelper.currentUser.guildId != 0);
+		bool isInGuild = (BlitzHelper.currentUser != null && BlitzHelper.currentUser.guildId != 0);
 		if (isInGuild)
 		{
 			// When the join time cannot be found, GetJoinedGuildTimestamp returns long.MaxValue,
