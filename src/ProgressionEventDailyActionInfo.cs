@@ -128,8 +128,11 @@ public class ProgressionEventDailyActionInfo : MonoBehaviour
     private void SetupTooltip()
     {
         GSTooltip tooltipData = GSStaticData<GSTooltip>.ByID(m_EventData.dailyActionsAutoTooltipID);
-        m_TooltipHeaderText.text = tooltipData.localizedHeaderText;
-        m_TooltipBodyText.text = tooltipData.localizedInfoText;
+        if (tooltipData != null)
+        {
+            m_TooltipHeaderText.text = tooltipData.localizedHeaderText;
+            m_TooltipBodyText.text = tooltipData.localizedInfoText;
+        }
 
         // The layout must be rebuilt first so rect.height reflects the new text; the tooltip is
         // then raised by half its height.
