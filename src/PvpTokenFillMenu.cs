@@ -29,6 +29,8 @@ public class PvpTokenFillMenu : MonoBehaviour {
 
     public IEnumerator DoFill(bool isRewardWin, int tier) {
         this.gameObject.SetActive(true);
+        timeTillClose = 2.3f;
+        timeWaitToFill = 0.78f;
 
         // On a reward win the count is reduced by one, so the values come from the tier just
         // completed.
@@ -59,8 +61,7 @@ public class PvpTokenFillMenu : MonoBehaviour {
         bool didSound = false;
         PlaySoundResult sound = null;
 
-        // timeTillClose and timeWaitToFill are fields and are never reset, so a second DoFill on
-        // the same instance runs at most one frame.
+        // timeTillClose and timeWaitToFill are fields and are reset at the start of each DoFill.
         while (timeTillClose > 0) {
             timeTillClose -= Time.deltaTime;
             if (timeTillClose < 0) {
