@@ -188,7 +188,7 @@ public class QuestManager
 			return;
 		}
 
-		// Local follow-up work runs inside the response callback whether or not the claim
+		// Local follow-up work runs inside the response callback only when the claim
 		// succeeded. This covers CompleteOtherGoals progress, the collected event and removal from
 		// the list.
 		ServerManager.Instance.SendMSG_claimQuestReward(activeQuest.ID, response =>
@@ -196,6 +196,11 @@ public class QuestManager
 			if (onComplete != null)
 			{
 				onComplete(response);
+			}
+
+			if (response == null || !response.success)
+			{
+				return;
 			}
 
 			// Other goals are advanced before the collected quest is removed, but that quest is
