@@ -116,10 +116,12 @@ public class RaidEventBoostData
         var boostTier = GSRaidEventBoostTier.GetTierForLevel(m_EventID, currentLevel);
         if (boostTier != null)
         {
-            // Adds the full periods of the remaining levels above the tier's MinLevel to the next
-            // decay time. This assumes every level in the tier has the same DecayPeriod.
-            int levelsUntilClear = currentLevel - boostTier.MinLevel - 1;
-            decayTime += boostTier.DecayPeriod * levelsUntilClear;
+            // Adds the full periods of the levels left after the next decay until the tier is left:
+            // below its MinLevel, or level 0 (no boost) in a tier that starts at 0. This assumes
+            // every level in the tier has the same DecayPeriod.
+            int levelsUntilClear = currentLevel - Mathf.Max(boostTier.MinLevel, 1);
+            if (levelsUntilClear > 0)
+                decayTime += boostTier.DecayPeriod * levelsUntilClear;
         }
         return decayTime;
     }
