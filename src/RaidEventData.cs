@@ -17,6 +17,9 @@ public class RaidEventData
     [JsonProperty("guildBoost")]
     private RaidEventBoostData m_BoostData = null;
 
+    [JsonIgnore]
+    private bool m_BoostDataReceived = true;
+
     /// <summary>
     /// The zero checks in UpdateFromServer depend on this.
     /// </summary>
@@ -172,7 +175,7 @@ public class RaidEventData
             }
         }
 
-        if (eventData.m_BoostData != null)
+        if (eventData.m_BoostData != null && eventData.m_BoostDataReceived)
         {
             m_BoostData = eventData.m_BoostData;
         }
@@ -219,6 +222,7 @@ public class RaidEventData
         m_GuildTeams = m_GuildTeams ?? new Dictionary<int, RaidEventUnitData[]>();
 
         // Keeps BoostData non-null so callers can skip null checks.
+        m_BoostDataReceived = m_BoostData != null;
         m_BoostData = m_BoostData ?? RaidEventBoostData.GetEmpty(m_EventID);
     }
 }
