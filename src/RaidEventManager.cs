@@ -110,10 +110,11 @@ public class RaidEventManager : Singleton<RaidEventManager>
     {
         ServerManager.Instance.SendMSG_UpdateRaidEventTeam(eventID, unitIDs, (response) =>
         {
-            if (OnUserTeamUpdated != null)
+            RaidEventData cachedData = GetCachedEventData(eventID);
+            if (response != null && response.raidEventData != null && cachedData != null && OnUserTeamUpdated != null)
             {
-                // Fires before the response is checked and throws if the event is not cached.
-                OnUserTeamUpdated(GetCachedEventData(eventID).GetSelectedUserTeam());
+                // Fires only when the response succeeded and the event is cached.
+                OnUserTeamUpdated(cachedData.GetSelectedUserTeam());
             }
 
             if (response != null && response.raidEventData != null && callback != null)
