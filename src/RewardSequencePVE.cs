@@ -213,12 +213,12 @@ public class RewardSequencePVE : MonoBehaviour
 					}
 
 					Singleton<AudioManager>.Instance.PlaySoundAndForget("ui_battlechest_appear");
-				}
 
-				// Position and orient center container under camera.
-				mChestInstance.transform.position = mManager.map.GetCurrentEnemyControllerOrientation().GetPosition();
-				// Turn the chest to face the main camera.
-				mChestInstance.transform.rotation = Quaternion.LookRotation(-Camera.main.transform.forward, Vector3.up);
+					// Position and orient center container under camera.
+					mChestInstance.transform.position = mManager.map.GetCurrentEnemyControllerOrientation().GetPosition();
+					// Turn the chest to face the main camera.
+					mChestInstance.transform.rotation = Quaternion.LookRotation(-Camera.main.transform.forward, Vector3.up);
+				}
 			}
 		}
 		else
