@@ -270,7 +270,7 @@ public class RewardSequenceRaidEvent : MonoBehaviour
 
 		// Phases are looked up again only after progress passes the current goal, so the bar rolls
 		// into the next phase while it animates.
-		if (m_CurrentProgress > m_CurrentRaidEventPhaseGoal.requiredCount)
+		if (m_CurrentRaidEventPhaseGoal != null && m_CurrentProgress > m_CurrentRaidEventPhaseGoal.requiredCount)
 		{
 			UpdatePhase();
 		}
