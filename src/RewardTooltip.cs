@@ -74,7 +74,7 @@ public class RewardTooltip : MonoBehaviour
 
         for (int i = 0; i < items.Count; i++)
         {
-            RewardTTItem tempItem = new RewardTTItem(items[i], 1);
+            RewardTTItem tempItem = new RewardTTItem(items[i], 1, 1);
             rewardItems.Add(tempItem);
         }
 
