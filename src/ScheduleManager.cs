@@ -53,9 +53,9 @@ public class ScheduleManager : MonoBehaviour
         }
         m_Timer = 0f;
 
-        // Looks one second ahead so an event due before the next check fires on this tick rather
-        // than up to a second late.
-        DateTime now = DBTimeHelper.GetCurrentDBDateTime().AddSeconds(1);
+        // Uses the current time so an event fires only once its time has passed, up to a second
+        // late.
+        DateTime now = DBTimeHelper.GetCurrentDBDateTime();
 
         // check for events that can start
         if (m_NextStartingSchedulables.Count > 0 && now >= m_NextStartingSchedulables[0].schedule.start) {
@@ -93,7 +93,7 @@ public class ScheduleManager : MonoBehaviour
         // look for the schedulables that have the next soonest start time
         for (int i = 0; i < all.Count; i++) {
             // we don't care about events that already started
-            if (all[i].schedule.start < now) {
+            if (all[i].schedule.start <= now) {
                 continue;
             }
 
@@ -118,7 +118,7 @@ public class ScheduleManager : MonoBehaviour
         // look for the schedulables that have the next soonest end time
         for (int i = 0; i < all.Count; i++) {
             // we don't care about events that already ended
-            if (all[i].schedule.end < now) {
+            if (all[i].schedule.end <= now) {
                 continue;
             }
 
