@@ -108,12 +108,15 @@ public class SideQuestManager : Singleton<SideQuestManager>
 
     private void handleSideQuestToPickFrom(ServerObj_Response resp)
     {
-        userSideQuestsToPickFrom = resp.sideQuests;
-        cacheExpireTimeToPickFrom = DBTimeHelper.GetCurrentDBTimestamp() + cacheDurationToPickFrom;
+        if (resp != null)
+        {
+            userSideQuestsToPickFrom = resp.sideQuests;
+            cacheExpireTimeToPickFrom = DBTimeHelper.GetCurrentDBTimestamp() + cacheDurationToPickFrom;
+            // This holds the server's last refresh value plus the configured interval, not a count
+            // down from now.
+            refreshSecondsRemaining = resp.sideQuestLastRefresh + GSProperties.ByIdAsInt("side quests refresh interval seconds");
+        }
         updatingToPickFrom = false;
-        // This holds the server's last refresh value plus the configured interval, not a count
-        // down from now.
-        refreshSecondsRemaining = resp.sideQuestLastRefresh + GSProperties.ByIdAsInt("side quests refresh interval seconds");
         if (onCompleteToPickFrom != null)
         {
             onCompleteToPickFrom.Invoke(userSideQuestsToPickFrom);
