@@ -703,6 +703,8 @@ public class StartSceneManager : MonoBehaviour
         envABM.SetDownloadSlotCount(GSProperties.ByIdAsInt("env ABM download slots"));
         charABM.SetDownloadSlotCount(GSProperties.ByIdAsInt("chars ABM download slots"));
 
+        List<BundleListHandle> requiredLoaders = new List<BundleListHandle>();
+
         List<GSDownloadQueue> sortedQueue = GSDownloadQueue.sortedDownloadQueue();
 
         int tutorialKey = GSProperties.ByIdAsInt("final tutorial checkpoint key");
@@ -723,6 +725,7 @@ public class StartSceneManager : MonoBehaviour
             if (entry.required)
             {
                 Core.ABMs.Get(entry.directory).SetBundleRequired(entry.assetbundle);
+                requiredLoaders.Add(new BundleListHandle(Core.ABMs.Get(entry.directory), new List<string> { entry.assetbundle }));
             }
             else
             {
@@ -748,7 +751,11 @@ public class StartSceneManager : MonoBehaviour
         menusABM.AddBundleToDownloadQueue(VillageManager.TUTORIAL_SCENE_BUNDLE);
         menusABM.AddBundleToDownloadQueue(VillageManager.MENUS_SCENE_BUNDLE);
 
-        while (DMBundleUtil.IsInitialized() == false)
+        List<string> menusRequired = new List<string> { "intro_part02", "tutorial", "sprite_intro_tutorial_bundle", BattleManager.BATTLE_SCENE_BUNDLE };
+        menusRequired.AddRange(BattleManager.REQUIRED_BUNDLE_LIST);
+        requiredLoaders.Add(new BundleListHandle(menusABM, menusRequired));
+
+        while (DMBundleUtil.IsInitialized() == false || requiredLoaders.Exists(loader => !loader.IsDone()))
         {
             yield return null;
         }
