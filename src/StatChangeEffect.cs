@@ -49,7 +49,7 @@ public class StatChangeEffect : Effect
 				string propertyType = property;
 				// When more than one visible effect qualifies, the title uses the plural word
 				// instead of one property.
-				if (applyTo.character.GetAllEffects().Count(x => x.isVisible && propertyStatAffected.Contains(statAffected)) > 1)
+				if (applyTo.character.GetAllEffects().Count(x => x.isVisible && propertyStatAffected.Contains(x.statAffected)) > 1)
 				{
 					if (statAffected == StatType.raceBonus || statAffected == StatType.raceDefense)
 					{
