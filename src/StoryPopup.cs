@@ -52,6 +52,15 @@ public class StoryPopup : MonoBehaviour
     /// </summary>
     public void Setup(StoryDB.BattleStory story, bool closeManually, bool hideBattleUI, UnityAction completeCall = null)
     {
+        if (m_IsFading)
+        {
+            m_Background.myImg.DOKill();
+            m_FullBackground.DOKill();
+            m_FullBackground.color = new Color(0, 0, 0, 1);
+            m_Background.myImg.color = new Color(1, 1, 1, 1);
+            m_IsFading = false;
+        }
+
         if (gameObject.activeSelf)
         {
             Close();
@@ -104,6 +113,11 @@ public class StoryPopup : MonoBehaviour
 
         m_Background.gameObject.SetActive(false);
         m_Background.UnloadSprite();
+
+        if (m_FocusObject != null)
+        {
+            m_FocusObject.gameObject.transform.SetParent(gameObject.transform);
+        }
 
         m_ActiveStory = null;
         m_CurrentStoryIndex = -1;
