@@ -559,7 +559,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       if (questIndex > -1)
       {
         Debug.Log((object) ("Away in quest!!! " + (object) heroID));
-        UserSideQuest userSideQuest = userSideQuests.FirstOrDefault<UserSideQuest>((Func<UserSideQuest, bool>) (x => x != null && ((IEnumerable<int>) x.units).Contains<int>(heroID)));
+        UserSideQuest userSideQuest = userSideQuests.FirstOrDefault<UserSideQuest>((Func<UserSideQuest, bool>) (x => x != null && x.units != null && ((IEnumerable<int>) x.units).Contains<int>(heroID)));
         if (userSideQuest != null)
         {
           data.SetSideQuest(userSideQuest);
