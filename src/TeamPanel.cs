@@ -148,6 +148,11 @@ public class TeamPanel : MonoBehaviour {
     animationState = AnimationState.Small;
 
     this.battleCharacter = battleCharacter;
+    if (battleCharacter == null) {//clearing panel
+      strongWeakIndicators.ClearBonusDamageEffects();
+      m_StatusBar.ClearBattleCharacter();
+      return;
+    }
 
     // Sprite swaps are skipped when the path matches the last one set, avoiding a reload for the
     // same image.
