@@ -77,7 +77,7 @@ public class TrackingEvent : TrackingEventBase {
 
     public string EventName {
         // Null when no event name has been set.
-        get { return Data.attr.ContainsKey("eventName") ? Data.attr["eventName"].ToString() : null; }
+        get { object v; return Data.attr.TryGetValue("eventName", out v) && v != null ? v.ToString() : null; }
         set { Data.attr["eventName"] = value; }
     }
 	
