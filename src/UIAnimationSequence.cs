@@ -260,10 +260,11 @@ public class UIAnimationSequence : MonoBehaviour
 
 			for(int j = 0; j < m_SpineSequence[index].m_AddedAnimations.Length; j++)
 			{
-				// Each added animation is queued with a delay of endingTimer plus its offset, so
-				// that absolute sequence time is passed to Spine as the delay.
-				Spine.TrackEntry nextTrack = m_SpineSequence[index].m_Target.AnimationState.AddAnimation(0, m_SpineSequence[index].m_AddedAnimations[j].m_AnimationName, m_SpineSequence[index].m_AddedAnimations[j].m_Loop, endingTimer + m_SpineSequence[index].m_AddedAnimations[j].m_TimingOffest);
-				endingTimer += nextTrack.Animation.Duration / m_SpineSequence[index].m_Target.timeScale;
+				// Each added animation is queued with a delay of the previous entry's duration plus
+				// its offset, as Spine reads the delay from the previous entry's start.
+				Spine.TrackEntry nextTrack = m_SpineSequence[index].m_Target.AnimationState.AddAnimation(0, m_SpineSequence[index].m_AddedAnimations[j].m_AnimationName, m_SpineSequence[index].m_AddedAnimations[j].m_Loop, track.Animation.Duration + m_SpineSequence[index].m_AddedAnimations[j].m_TimingOffest);
+				endingTimer += (m_SpineSequence[index].m_AddedAnimations[j].m_TimingOffest + nextTrack.Animation.Duration) / m_SpineSequence[index].m_Target.timeScale;
+				track = nextTrack;
 			}
 
 			m_Duration = Mathf.Max(m_Duration, endingTimer);
@@ -287,12 +288,14 @@ public class UIAnimationSequence : MonoBehaviour
 			
 			for(int j = 0; j < m_SpineSequence[index].m_AddedAnimations.Length; j++)
 			{
-				Spine.TrackEntry nextTrack = m_SpineSequence[index].m_AltTarget.state.AddAnimation(0, m_SpineSequence[index].m_AddedAnimations[j].m_AnimationName, m_SpineSequence[index].m_AddedAnimations[j].m_Loop, endingTimer + m_SpineSequence[index].m_AddedAnimations[j].m_TimingOffest);
-				endingTimer += nextTrack.Animation.Duration / m_SpineSequence[index].m_AltTarget.timeScale;
+				Spine.TrackEntry nextTrack = m_SpineSequence[index].m_AltTarget.state.AddAnimation(0, m_SpineSequence[index].m_AddedAnimations[j].m_AnimationName, m_SpineSequence[index].m_AddedAnimations[j].m_Loop, track.Animation.Duration + m_SpineSequence[index].m_AddedAnimations[j].m_TimingOffest);
+				endingTimer += (m_SpineSequence[index].m_AddedAnimations[j].m_TimingOffest + nextTrack.Animation.Duration) / m_SpineSequence[index].m_AltTarget.timeScale;
+				track = nextTrack;
 			}
 			
 			m_Duration = Mathf.Max(m_Duration, endingTimer);
 			
+			m_SpineSequence[index].m_AltTarget.state.Event -= OnSpineEvent;
 			m_SpineSequence[index].m_AltTarget.state.Event += OnSpineEvent;
 		}
 	}
