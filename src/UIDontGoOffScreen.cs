@@ -54,8 +54,9 @@ public class UIDontGoOffScreen : MonoBehaviour
 			Rect rr = Core.Util.ScreenRectForRectTransform(m_RepositionOptions[i], null);
 			// Each option is tested with this element's size, recentred so that this element's
 			// pivot sits on the option's position.
+			Vector2 optionCenter = rr.center;
 			rr.size = r.size;
-            rr.center -= new Vector2((m_RectTransform.pivot.x - 0.5f) * r.width, (m_RectTransform.pivot.y - 0.5f) * r.height);
+            rr.center = optionCenter - new Vector2((m_RectTransform.pivot.x - 0.5f) * r.width, (m_RectTransform.pivot.y - 0.5f) * r.height);
 
             if (IsOnScreen(screenRect, rr))
 			{
