@@ -52,6 +52,6 @@ public class UIPositionFromFillAmount : MonoBehaviour
 
         // Offset is fill length along the axis: a 300 wide horizontal image at fillAmount 0.4
         // places the marker 120 from the anchor.
-        m_RectTransform.anchoredPosition = (m_Target.fillMethod == Image.FillMethod.Horizontal) ? new Vector2(targetTransform.rect.width * m_Target.fillAmount, m_RectTransform.anchoredPosition.y) : new Vector2(m_RectTransform.anchoredPosition.x, targetTransform.rect.height * m_Target.fillAmount);
+        m_RectTransform.anchoredPosition = (m_Target.fillMethod == Image.FillMethod.Horizontal) ? new Vector2(targetTransform.rect.width * m_Target.fillAmount * (m_Target.fillOrigin == 0 ? 1f : -1f), m_RectTransform.anchoredPosition.y) : new Vector2(m_RectTransform.anchoredPosition.x, targetTransform.rect.height * m_Target.fillAmount * (m_Target.fillOrigin == 0 ? 1f : -1f));
     }
 }
