@@ -192,10 +192,11 @@ public class UITintable : MonoBehaviour
         {
             m_Fading = false;
             SetAlpha(m_DestinationAlpha);
-            if (m_FadeCompleteAction != null)
+            UnityAction fadeCompleteAction = m_FadeCompleteAction;
+            m_FadeCompleteAction = null;
+            if (fadeCompleteAction != null)
             {
-                m_FadeCompleteAction();
-                m_FadeCompleteAction = null;
+                fadeCompleteAction();
             }
         }
     }
@@ -287,12 +288,13 @@ public class UITintable : MonoBehaviour
             // cleared first in case it starts a new fade.
             if (m_CrossFadeTimer > m_CrossFadeDuration)
             {
-                if (m_CrossFadeCompleteAction != null)
-                {
-                    m_CrossFadeCompleteAction();
-                    m_CrossFadeCompleteAction = null;
-                }
+                UnityAction crossFadeCompleteAction = m_CrossFadeCompleteAction;
+                m_CrossFadeCompleteAction = null;
                 m_CrossFading = false;
+                if (crossFadeCompleteAction != null)
+                {
+                    crossFadeCompleteAction();
+                }
             }
         }
         if (m_Fading)
