@@ -40,23 +40,25 @@ public class UnitManager
 	public static void addUnits(Character[] units, string source)
 	{
 		// Each unit is stored and flagged with a New hero alert before the batch events fire.
+		List<Character> added = new List<Character>(units.Length);
 		foreach(Character c in units)
 		{
 			if (BlitzHelper.currentUser.units.ContainsKey(c.unitID))
 			{
 				Debug.LogError("Unit ID " + c.unitID + " already exists!");
-				return;
+				continue;
 			}
 
 			BlitzHelper.currentUser.units.Add(c.unitID, c);
+			added.Add(c);
 			AlertManager.Notify(c.unitID, AlertManager.AlertType.New, AlertManager.AlertCategory.Hero);
 		}
 		
 		if(OnUnitsUpdate != null) {
-			OnUnitsUpdate.Invoke(units, source);
+			OnUnitsUpdate.Invoke(added.ToArray(), source);
 		}
 		if (OnNewUnitsAdded != null) {
-			OnNewUnitsAdded.Invoke(units, source);
+			OnNewUnitsAdded.Invoke(added.ToArray(), source);
 		}
 	}
 
