@@ -48,6 +48,7 @@ public class WaitForAnimation : StateMachineBehaviour
 
     private void OnStateEnter(Animator animator, AnimatorStateInfo animatorStateInfo, int layerIndex)
     {
+        elapsedTime = 0f;
         if (startWaitOnStateEnter)
         {
             waiting = true;
