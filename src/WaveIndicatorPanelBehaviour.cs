@@ -58,9 +58,11 @@ public class WaveIndicatorPanelBehaviour : MonoBehaviour {
       int draftBattleIndex = DraftDungeonManager.Instance.GetBattleIndex() + 1;
       LocUtil.AssignText(waveText, string.Format(ScriptLocalization.TXT_SCRIPTS_DraftDungeon_BattleNumber, GameUtil.FormatNumber(draftBattleIndex)));
     }
-    // This runs unconditionally after the draft-dungeon text is assigned, so for draft dungeons it
-    // overwrites that text.
-    LocUtil.LocalizeAndAssignText(waveText, "TXT_SCRIPTS_BattleUI_Wave", waveNumber, maxWaves);
+    // Battles outside draft dungeons show the generic wave count instead.
+    else
+    {
+      LocUtil.LocalizeAndAssignText(waveText, "TXT_SCRIPTS_BattleUI_Wave", waveNumber, maxWaves);
+    }
 
     area.SetSizeFromText();
     RectTransform areaLayout = area.GetComponent<RectTransform>();
