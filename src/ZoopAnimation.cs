@@ -271,10 +271,10 @@ public class ZoopAnimation : MonoBehaviour
 
 		if(!interrupted && m_OnComplete != null)
 		{
-			m_OnComplete();
-			// Cleared after the call, so a callback that starts a new zoop gets its own callback
-			// wiped.
+			System.Action onComplete = m_OnComplete;
+			// Cleared before the call, so a callback that starts a new zoop keeps its own callback.
 			m_OnComplete = null;
+			onComplete();
 		}
 	}
 
