@@ -100,8 +100,8 @@ public class listItem_EventRewards : MonoBehaviour {
 				int q = iter.minQuantity;
 				GSItem i = iter.item;
 				// Entries with a quantity of 0 are skipped but still count toward the icon limit.
-				if (item != null && q > 0) {
-					listItem_HorizontalReward hlistItem = listItem_HorizontalReward.InstantiateAsItem(item, q, -1);
+				if (i != null && q > 0) {
+					listItem_HorizontalReward hlistItem = listItem_HorizontalReward.InstantiateAsItem(i, q, -1);
 					hlistItem.transform.SetParent(m_HorizontalRewardsParent, false);
 					hlistItem.transform.localScale = Vector3.one;
 					hlistItem.transform.rotation = Quaternion.identity;
