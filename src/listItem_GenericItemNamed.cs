@@ -33,8 +33,8 @@ public class listItem_GenericItemNamed : MonoBehaviour {
             m_Img.SetSprite(item.img, false);
         }
 
-        // A missing background with showBackground true still dereferences it in the body.
-        if (!showBackground || m_BackgroundImage == null) {
+        // A missing background is left untouched.
+        if (!showBackground && m_BackgroundImage != null) {
             m_BackgroundImage.enabled = false;
         }
 
@@ -70,7 +70,7 @@ public class listItem_GenericItemNamed : MonoBehaviour {
         listItem_GenericItemNamed newItem = Instantiate<listItem_GenericItemNamed>(Resources.Load<listItem_GenericItemNamed>(ResourcePaths.LISTITEM_GENERICNAMED_RESOURCES_PATH));
         newItem.m_Img.SetSprite(spritePath, false);
 
-        if (!showBackground || newItem.m_BackgroundImage == null) {
+        if (!showBackground && newItem.m_BackgroundImage != null) {
             newItem.m_BackgroundImage.enabled = false;
         }
 
