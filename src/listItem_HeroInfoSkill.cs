@@ -41,6 +41,7 @@ public class listItem_HeroInfoSkill : MonoBehaviour {
             return;
         }
         
+        gameObject.SetActive(true);
         // Unlocked once the awakened level reaches the skill's level, e.g. level 3 against 3
         // unlocks.
         m_SkillUnlocked = m_Character.awakenedLevel >= m_Skill.awakenLevel;
