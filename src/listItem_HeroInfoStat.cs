@@ -92,7 +92,7 @@ public class listItem_HeroInfoStat : MonoBehaviour {
         if (matchingHPStat != null) {
             string textFormat = "{0} <color=#{1}> +{2}</color>";
             string bonusColor = ColorUtility.ToHtmlStringRGBA(ColorConstants.skillNameYellow);
-            int baseValue = Mathf.RoundToInt(m_BaseValue);
+            int baseValue = Mathf.RoundToInt(m_BaseValue - matchingHPStat.amount);
             int bonusValue = Mathf.RoundToInt(matchingHPStat.amount);
 
             m_StatText.text = string.Format(
