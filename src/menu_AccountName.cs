@@ -86,7 +86,7 @@ public class menu_AccountName : GameMenu, IGameMenu
 		}
 		else
 		{
-			txtInputName.text = BlitzHelper.currentUser.GetUsername();
+			txtInputName.text = GameUtil.DecodeNonAsciiString(BlitzHelper.currentUser.GetUsername());
 		}
 		txtInputName.SelectAllText();
 		keyboard = TouchScreenKeyboard.Open(txtInputName.text);
