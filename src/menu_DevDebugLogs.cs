@@ -37,7 +37,7 @@ public class menu_DevDebugLogs : GameMenu
 		s_LogsReceived.Insert(0, message);
 
 		// If we're showing it, add the new message
-		if(menu_DevDebugLogs.Instance != null)
+		if(menu_DevDebugLogs.Instance != null && menu_DevDebugLogs.Instance.isActiveAndEnabled)
 		{
 			// The static handler reaches the live menu through Instance, which is set in Awake and
 			// cleared in OnDestroy.
