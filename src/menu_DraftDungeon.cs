@@ -554,8 +554,13 @@ public partial class menu_DraftDungeon : GameMenu, IGameMenu
             // from the totals computed over the whole list.
             List<GSItem> gsItems = DB.CraftingDB.FlattenItem(weeklyRewards.itemID);
             Dictionary<int, int> gsItemCounts = DB.ItemDB.ItemCounts(gsItems);
+            HashSet<int> shownItemIDs = new HashSet<int>();
             foreach (GSItem gsItem in gsItems)
             {
+                if (!shownItemIDs.Add(gsItem.ID))
+                {
+                    continue;
+                }
                 AddItemPanel(m_SourceRewardPanel, m_RewardPanels, gsItem, gsItemCounts[gsItem.ID]);
             }
         }
