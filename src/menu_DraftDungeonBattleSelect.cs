@@ -430,6 +430,7 @@ public class menu_DraftDungeonBattleSelect : MonoBehaviour
 			// exists it is picked; if only hero two exists it is picked.
 			if (m_Timer > m_TimeLimit)
 			{
+				m_WaitingForSelection = false;
 				if (m_Char2 == null || (m_Char1 != null && m_Char1.displayPower + Core.Util.EPSILON >= m_Char2.displayPower) )
 				{
 					ButtonHero1();
