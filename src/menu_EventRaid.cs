@@ -226,11 +226,12 @@ public class menu_EventRaid : EventMenu<RaidEvent> {
             m_PrePhaseActionButton.onClick.RemoveAllListeners();
             m_PrePhaseActionButton.onClick.AddListener(OnActionButtonClickedPrePhase);
 
-            m_SelectedHeroesInfoText.text = EventData.UserTeamExists ? m_Event.LocalizedPrePhaseHeroesSelectedtext : m_Event.LocalizedPrePhaseNoHeroesSelectedText;
-            m_PrePhaseActionButtonText.text = EventData.UserTeamExists ? m_Event.LocalizedPrePhaseActionButtonTeamSelectedText : m_Event.LocalizedPrePhaseActionButtonText;
-            m_SelectHeroesText.text = EventData.UserTeamExists ? m_Event.LocalizedPrePhaseEditTeamText : m_Event.LocalizedPrePhaseSelectTeamText;
+            bool teamExists = EventData != null && EventData.UserTeamExists;
+            m_SelectedHeroesInfoText.text = teamExists ? m_Event.LocalizedPrePhaseHeroesSelectedtext : m_Event.LocalizedPrePhaseNoHeroesSelectedText;
+            m_PrePhaseActionButtonText.text = teamExists ? m_Event.LocalizedPrePhaseActionButtonTeamSelectedText : m_Event.LocalizedPrePhaseActionButtonText;
+            m_SelectHeroesText.text = teamExists ? m_Event.LocalizedPrePhaseEditTeamText : m_Event.LocalizedPrePhaseSelectTeamText;
 
-            m_PrePhaseActionButtonFX.SetActive(!EventData.UserTeamExists);
+            m_PrePhaseActionButtonFX.SetActive(!teamExists);
 
             m_ViewTeamsButton.gameObject.SetActive(true);
             m_ViewTeamsButton.onClick.RemoveAllListeners();
@@ -339,8 +340,10 @@ public class menu_EventRaid : EventMenu<RaidEvent> {
         }
 
         m_StartsInText.text = LocUtil.Localize("TXT_UI_GuildRaid_RaidEnded");
-        m_YourRank.text = EventData.PersonalRankString;
-        m_GuildRank.text = EventData.GuildRankString;
+        if (EventData != null) {
+            m_YourRank.text = EventData.PersonalRankString;
+            m_GuildRank.text = EventData.GuildRankString;
+        }
 
         ProgressionEvent progressionEvent = this.GetLinkedEvent<ProgressionEvent>(GSSchedule.EventType.ProgressionEvent);
 
@@ -515,11 +518,13 @@ public class menu_EventRaid : EventMenu<RaidEvent> {
     }
 
     private void RefreshAfterRaidEventStart(RaidEventData data) {
+        m_EventData = data ?? m_EventData;
         if(m_EventData != null) {
             // Ranks are written from the stored data. Zero or below is shown as "-".
             m_YourRank.text = m_EventData.PersonalRank > 0 ? m_EventData.PersonalRank.ToString() : "-";
             m_GuildRank.text = m_EventData.GuildRank > 0 ? m_EventData.GuildRank.ToString() : "-";
         }
+        SetupUserTeam();
     }
 
     private void RefreshAfterProgressionEventStart(ProgressionEventProgress progress) {
