@@ -264,7 +264,9 @@ public partial class menu_Guild : GameMenu, IGameMenu {
                         BlitzHelper.currentUser.guild.PopulateFromGuildInfo(resp.guildInfo);
 
                         // Populate guild members
-                        BlitzHelper.currentUser.guild.guildInfo.guildMembers = new List<ServerObjects.GuildMemberEntry>(resp.guildMembers);
+                        if (resp.guildMembers != null) {
+                            BlitzHelper.currentUser.guild.guildInfo.guildMembers = new List<ServerObjects.GuildMemberEntry>(resp.guildMembers);
+                        }
 
                         PopupateGuildInfo();
                     }
