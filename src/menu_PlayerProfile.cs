@@ -215,9 +215,12 @@ public class menu_PlayerProfile : GameMenu, IGameMenu {
 
 		// At most m_MaxLifetimeAwardsToDisplay items are created; the full list is in the lifetime
 		// awards sub-menu.
+		foreach( Transform child in m_LifetimeAwardsParent ) {
+			Destroy( child.gameObject );
+		}
 		int created = Mathf.Min( m_MaxLifetimeAwardsToDisplay, m_LifetimeAwardCount );
 		for( int i = 0; i < created; i++ ) {
-			// Award items are added on each call without clearing earlier ones.
+			// Award items from earlier calls are cleared above before new ones are added.
 			GameObject awardGO = (GameObject)Instantiate( m_LifetimeAwardPrefab );
 			awardGO.transform.SetParent( m_LifetimeAwardsParent, false );
 
