@@ -440,6 +440,13 @@ public class menu_PvpLeaderboard : GameMenu, IGameMenu
                     if (onComplete != null)
                         onComplete();
                 }
+                else
+                {
+                    m_GettingWorldRankings = false;
+
+                    if (onComplete != null)
+                        onComplete();
+                }
             });
         }
     }
@@ -650,10 +657,9 @@ public class menu_PvpLeaderboard : GameMenu, IGameMenu
                 for (int i = 0; i < response.users.Count; ++i)
                 {
                     // This overwrites the placeholder rows created by the initial page, reading
-                    // them by list position. It relies on scroll box position i + minRank holding
-                    // the row for that rank, which holds only while the player list is the one
-                    // displayed.
-                    EventRankedItemData itemData = m_ScrollBox.GetData<EventRankedItemData>(i + minRank);
+                    // them by list position. Position i + minRank in the player list holds the
+                    // row for that rank.
+                    EventRankedItemData itemData = m_EventPlayerRankings[i + minRank];
                     itemData.user = response.users[i];
                 }
 
@@ -1227,10 +1233,10 @@ public class menu_PvpLeaderboard : GameMenu, IGameMenu
                 m_IgnoreNextScrollEvent = true;
                 m_ScrollBox.AddItems(m_EventGuildRankings, m_LeaderboardUserPrefab, false);
 
-                if (m_SnappedToPersonalEventRank)
+                if (m_SnappedToGuildEventRank)
                 {
                     m_IgnoreNextScrollEvent = true;
-                    m_ScrollBox.scrollRect.verticalNormalizedPosition = m_PersonalVerticalPosition;
+                    m_ScrollBox.scrollRect.verticalNormalizedPosition = m_GuildVerticalPosition;
                 }
                 else
                 {
