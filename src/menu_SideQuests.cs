@@ -165,8 +165,8 @@ public partial class menu_SideQuests : GameMenu ,  IGameMenu
 		LoadingManager.Instance.ShowSmallLoad(.8f);
 		LoadingManager.Instance.EnableInputBlocker();
 		 
-		// The loading indicator and input blocker are cleared only on success, so a failed or null
-		// response leaves them up.
+		// The loading indicator and input blocker are cleared once a response arrives, whatever
+		// it is.
 		ServerManager.Instance.SendMSG_hurrySideQuest(ID, resp =>
 		{					 
 			if (resp != null)
@@ -186,7 +186,14 @@ public partial class menu_SideQuests : GameMenu ,  IGameMenu
 				else
 				{
 					Debug.Log("Speed up request failed!");
+					LoadingManager.Instance.HideSmallLoad();
+					LoadingManager.Instance.DisableInputBlocker();
 				}
+			}
+			else
+			{
+				LoadingManager.Instance.HideSmallLoad();
+				LoadingManager.Instance.DisableInputBlocker();
 			}
 		});
 	}
@@ -244,7 +251,12 @@ public partial class menu_SideQuests : GameMenu ,  IGameMenu
 				else
 				{
 					Debug.Log("Unsuccessfyl in collecting a quest");
+					LoadingManager.Instance.DisableInputBlocker();
 				}
+			}
+			else
+			{
+				LoadingManager.Instance.DisableInputBlocker();
 			}
 		});
 	}
@@ -406,9 +418,12 @@ public partial class menu_SideQuests : GameMenu ,  IGameMenu
 
 		ServerManager.Instance.SendMSG_refreshQuestsToPickFrom(resp =>
 		{
-			LoadSideQuests(resp.sideQuests);
-			Singleton<SideQuestManager>.Instance.RefreshTimer(resp.sideQuestLastRefresh);
-			StartCoroutine(PrintTime());
+			if (resp != null)
+			{
+				LoadSideQuests(resp.sideQuests);
+				Singleton<SideQuestManager>.Instance.RefreshTimer(resp.sideQuestLastRefresh);
+				StartCoroutine(PrintTime());
+			}
 			LoadingManager.Instance.DisableInputBlocker();
 		});
 	}
@@ -445,6 +460,11 @@ public partial class menu_SideQuests : GameMenu ,  IGameMenu
 				if (userSideQuest != null)
 				{
 					SideQuestDB.SideQuest go = SideQuestDB.GetSideQuestById(userSideQuest.sideQuestID);
+					if (go == null)
+					{
+						Debug.LogError("A Quest in UserSideQuests does not exist!");
+						continue;
+					}
 					if(go.type == (int)SideQuestType.GoChallenge)
 					{
 						hasGoquest = true;
