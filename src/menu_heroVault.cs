@@ -67,9 +67,9 @@ public class menu_HeroVault : GameMenu, IGameMenu
 			// We should perhaps track this without having to check every frame
 			for(int j = 0; j < m_ProtectedUnits.Length; ++j)
 			{
-				// Protected entries are fresh instances from Protect, so this compares component
-				// references rather than characters.
-				if(item.Equals(m_ProtectedUnits[j]))
+				// Protected entries are fresh instances from Protect, so this compares the characters
+				// they show rather than component references.
+				if(m_ProtectedUnits[j] != null && item.GetUnitInfo() == m_ProtectedUnits[j].GetUnitInfo())
 				{	
 					enabled			= false;
 					break;
