@@ -92,6 +92,11 @@ public class subMenu_EventRewards : GameMenu, IGameMenu
 				m_ButtonArrowDown.gameObject.SetActive(false);
 				m_ButtonArrowUp.gameObject.SetActive(false);
 			}
+			else
+			{
+				m_ButtonArrowDown.gameObject.SetActive(true);
+				m_ButtonArrowUp.gameObject.SetActive(true);
+			}
 		}
 		else
 		{
@@ -153,8 +158,17 @@ public class subMenu_EventRewards : GameMenu, IGameMenu
 		if (theEvent != null)
 		{
 			List<GSLeaderboardEventReward> reward = theEvent.rewards.FindAll(x => x.type == m_DisplayedType.ToString());
-			// Picks the reward with the lowest startRank, meaning the top prize. Aggregate throws
-			// if no reward matches the type.
+			if (reward.Count == 0)
+			{
+				m_PetInfoContainer.SetActive(false);
+				foreach (Transform child in VillageManager.Instance.m_HeroModelAnchorRight.transform)
+				{
+					GameObject.Destroy(child.gameObject);
+				}
+				return;
+			}
+			// Picks the reward with the lowest startRank, meaning the top prize. Aggregate needs
+			// at least one reward matching the type.
 			GSLeaderboardEventReward rewardfiltered = reward.Aggregate((x, y) => x.startRank < y.startRank ? x : y);
 			m_PetInfoContainer.SetActive(false);
             
