@@ -178,7 +178,7 @@ public class subMenu_SeasonsLeaderboard : SubMenu, IGameMenu
         string banner = isBrawl ? "TXT_UI_ArenaSeason_BrawlRecord" : "TXT_UI_ArenaSeason_SeasonRecord";
         m_RankTitleText.text = LocUtil.Localize( title );
         m_RankValueText.text = ranking.Rank.ToString();
-        m_PointsValueText.text = m_Trophies.ToString();
+        m_PointsValueText.text = isBrawl ? ranking.Points.ToString() : m_Trophies.ToString();
     }
 
     private void SetUpBrawlLeaderboards()
@@ -329,8 +329,8 @@ public class subMenu_SeasonsLeaderboard : SubMenu, IGameMenu
 
         m_ChestIsDespawned = true;
         m_WorldRewardCollected = true;
-        // If the claim fails or the response is null, the reward screen never opens and
-        // m_InCollectSequence stays set, so both buttons stay inactive.
+        // If the claim fails or the response is null, the reward screen does not open and the
+        // collect sequence is cleared so the claim can be tried again.
         ServerManager.Instance.SendMSG_claimBigBrawlRewards(OnRewardReceived);
     }
 
@@ -342,6 +342,15 @@ public class subMenu_SeasonsLeaderboard : SubMenu, IGameMenu
             if (m_ChestIsDespawned)
             {
                 OpenRewardSequence();
+            }
+        }
+        else
+        {
+            m_ChestIsDespawned = false;
+            m_InCollectSequence = false;
+            if (m_State == WORLD_STATE)
+            {
+                m_WorldRewardCollected = false;
             }
         }
     }
