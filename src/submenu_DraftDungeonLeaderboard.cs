@@ -191,7 +191,8 @@ public class subMenu_DraftDungeonLeaderBoard : GameMenu, IGameMenu
 		if (Input.GetMouseButtonUp(0) && !m_tappedthisframe)
 		{
 			currentSelected = null;
-			ZoopAnimation.StartZoop(guildMemberModify.gameObject, false);
+			if (guildMemberModify != null)
+				ZoopAnimation.StartZoop(guildMemberModify.gameObject, false);
         }
 		m_tappedthisframe = false;
 
