@@ -423,7 +423,7 @@ public class submenu_PetInfo : MonoBehaviour
     private void SetupEquipButtonWithPet()
     {
         // Dim the equip button if the selected pet's level is above the current character's level
-        if (this.m_Pet.level > this.m_Character.level)
+        if (this.m_Character == null || this.m_Pet.level > this.m_Character.level)
         {
             this.m_EquipButton.enabled = false;
             this.m_EquipButtonGreyscaler.SetGreyscaled(true);
@@ -695,13 +695,13 @@ public class submenu_PetInfo : MonoBehaviour
     {
         Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.GENERIC);
         Singleton<LoadingManager>.Instance.EnableInputBlocker();
-        // unitID is cleared before the message is built, so the server receives 0 as the unit
-        // here.
+        // The unit is kept before unitID is cleared, so the server receives the hero's unit.
+        var unequippedUnitID = this.m_Pet.unitID;
         this.m_Pet.unitID = 0;
         this.m_Pet.active = false;
         this.m_HeroCollectionMenu.OnPetUnequipped(this.m_Pet);
         this.m_PetMenu.OnPetUnequipped(this.m_Pet);
-        ServerManager.Instance.SendMSG_villageUnequipPet(this.m_Pet.petID, this.m_Pet.unitID, delegate (ServerObj_Response resp)
+        ServerManager.Instance.SendMSG_villageUnequipPet(this.m_Pet.petID, unequippedUnitID, delegate (ServerObj_Response resp)
         {
             if (resp.pets != null)
             {
