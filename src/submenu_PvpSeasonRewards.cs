@@ -65,11 +65,14 @@ public class submenu_PvpSeasonRewards : GameMenu
 
         // Fill in data
 
-        m_TitleText.text = LocUtil.Localize("TXT_UI_ArenaSeason_Title",
-                                            cachedBrawl.season.ID);
+        if (cachedBrawl.season != null)
+        {
+            m_TitleText.text = LocUtil.Localize("TXT_UI_ArenaSeason_Title",
+                                                cachedBrawl.season.ID);
+        }
 
-        // This check covers only the rank; the title, end timestamp and rewards read season
-        // without any null check.
+        // This check covers the rank; the title, end timestamp and rewards check season
+        // separately.
         if (cachedBrawl.season           != null &&
             cachedBrawl.season.RankInfo  != null)
         {
@@ -94,7 +97,7 @@ public class submenu_PvpSeasonRewards : GameMenu
 
         // Get season end info
 
-        m_SeasonEndTimestamp            = cachedBrawl.season.GetEndTimestamp();
+        m_SeasonEndTimestamp            = cachedBrawl.season != null ? cachedBrawl.season.GetEndTimestamp() : DBTimeHelper.GetCurrentDBTimestamp();
 
         int trophyResetValue            = GSProperties.ByIdAsInt("big brawl trophy reset value");
 
@@ -107,7 +110,7 @@ public class submenu_PvpSeasonRewards : GameMenu
         // Fill in rewards
 
         GSBigTournamentWeekReward
-            .SeasonRewards rewards  = GSBigTournamentWeekReward.GetRewardsForSeason(cachedBrawl.season.ID);
+            .SeasonRewards rewards  = cachedBrawl.season != null ? GSBigTournamentWeekReward.GetRewardsForSeason(cachedBrawl.season.ID) : null;
 
         if (rewards                 != null)
         {
