@@ -105,9 +105,8 @@ public class submenu_sideQuestTeamSelect : SubMenu
 		m_Init = false;
 		
 		MapHeroPanelData enhanceEquip = null;
-		// The scroll list entry flagged here is the first hero whose class matches the slot's
-		// class ID.
-		enhanceEquip = m_HeroPanelData.Find(match => match.Character.classID == m_PlayerUnits[slotIndex].m_ClassID);
+		// The scroll list entry flagged here is the hero that was held in the slot.
+		enhanceEquip = m_HeroPanelData[unitIndex];
 		
 		if (enhanceEquip != null)
 		{
@@ -120,6 +119,7 @@ public class submenu_sideQuestTeamSelect : SubMenu
 		m_ScrollBox.scrollRect.horizontalNormalizedPosition = 0;
 
 		int powerTotal = 0;
+		m_SelectedUnitCount = 0;
 		// Update power number
 		for (int i = 0; i < m_SelectedUnits.Length; i++)
 		{
@@ -145,6 +145,7 @@ public class submenu_sideQuestTeamSelect : SubMenu
 	void UnLoadUnit(int unitIndex, int selectionIndex, int unitId)
 	{
 		m_SelectedUnits[selectionIndex] = INVALID_ID;
+		m_SelectedUnitCount = m_SelectedUnits.Count(id => id != INVALID_ID);
 		Character character = BlitzHelper.currentUser.units[unitId];
 		m_HeroPanelData[unitIndex].SetSelected(false);
 		ApplyFilter();
@@ -389,6 +390,7 @@ public class submenu_sideQuestTeamSelect : SubMenu
 	void LoadUnit(int unitIndex, int selectionIndex, int unitId)
 	{
 		m_SelectedUnits[selectionIndex] = unitId;
+		m_SelectedUnitCount = 0;
 		
 		int powerTotal = 0;
 		for (int i = 0; i < m_SelectedUnits.Length; i++)
@@ -553,7 +555,7 @@ public class submenu_sideQuestTeamSelect : SubMenu
 
                 // The panel is tagged with the first ongoing cached quest whose units contain this
                 // hero. That quest is not filtered by the completion and time rules above.
-                ServerObjects.UserSideQuest userOngoingSideQuest = sideQuests.FirstOrDefault(x => x != null && x.units.Contains(heroID));
+                ServerObjects.UserSideQuest userOngoingSideQuest = sideQuests.FirstOrDefault(x => x != null && x.units != null && x.units.Contains(heroID));
 				if (userOngoingSideQuest != null)
 				{
 					data.SetSideQuest(userOngoingSideQuest);
@@ -663,7 +665,7 @@ public class submenu_sideQuestTeamSelect : SubMenu
 		Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.GENERIC);
 
         // Determine the number of heroes that can be auto-assigned given class reqs
-        int availableSlots = sideQuest.heroCount - sideQuest.reqs.Count;
+        int availableSlots = sideQuest.heroCount - (sideQuest.reqs != null ? sideQuest.reqs.Count : 0);
 
         List<ServerObjects.UserSideQuest> sideQuests = Singleton<SideQuestManager>.Instance.GetCachedUserSideQuests();
         List<int> heroesInSideQuests = sideQuests?.SelectMany(x => x != null &&
@@ -686,7 +688,7 @@ public class submenu_sideQuestTeamSelect : SubMenu
         List<Character> selectedCharacters = new List<Character>(sideQuest.heroCount);
 		// Requirements are satisfied before any free slot is filled, so a strong hero who matches
 		// a requirement is not used up as filler. An unmatched requirement leaves its slot empty.
-		foreach (var requirement in sideQuest.reqs)
+		foreach (var requirement in sideQuest.reqs ?? Enumerable.Empty<DB.SideQuestDB.SideQuestRequirements>())
 		{
 			Character heroToAdd = null;
 
