@@ -62,11 +62,15 @@ public class toolTip_DDFloorRewards : MonoBehaviour
                 menu_DraftDungeon.AddCurrencyPanel(m_SourceRewardPanel, m_RewardPanels, floorReward.coins, 2);
                 List<GSItem> itemData = DB.CraftingDB.FlattenItem(floorReward.itemID);
                 Dictionary<int, int> itemCount = DB.ItemDB.ItemCounts(itemData);
-                // A repeated item ID gets one panel per occurrence, each showing the total count
+                // Each item ID gets one panel, showing the total count
                 // for that ID.
+                HashSet<int> shownItemIDs = new HashSet<int>();
                 foreach (GSItem item in itemData)
                 {
-                    menu_DraftDungeon.AddItemPanel(m_SourceRewardPanel, m_RewardPanels, item, itemCount[item.ID]);
+                    if (shownItemIDs.Add(item.ID))
+                    {
+                        menu_DraftDungeon.AddItemPanel(m_SourceRewardPanel, m_RewardPanels, item, itemCount[item.ID]);
+                    }
                 }
             }
         }
