@@ -47,9 +47,8 @@ public class listItem_GenericItem : MonoBehaviour {
             m_Img.SetSprite(item.img, false);
         }
 
-        // The null check sits after the "||", so a missing background with showBackground true
-        // still dereferences it here.
-        if (!showBackground || m_BackgroundImage == null) {
+        // A missing background is left untouched.
+        if (!showBackground && m_BackgroundImage != null) {
             m_BackgroundImage.enabled = false;
         }
 
@@ -103,7 +102,7 @@ public class listItem_GenericItem : MonoBehaviour {
             break;
         }
         
-        if (!showBackground || m_BackgroundImage == null) {
+        if (!showBackground && m_BackgroundImage != null) {
             m_BackgroundImage.enabled = false;
         }
 
@@ -141,7 +140,7 @@ public class listItem_GenericItem : MonoBehaviour {
         if (newItem.m_Img.myImg.sprite == null) {
             newItem.m_Img.SetSprite(DB.ItemDB.GetItem(itemID).img, false);
         }
-        if (!showBackground || newItem.m_BackgroundImage == null) {
+        if (!showBackground && newItem.m_BackgroundImage != null) {
             newItem.m_BackgroundImage.enabled = false;
         }
 
@@ -181,7 +180,7 @@ public class listItem_GenericItem : MonoBehaviour {
 
         listItem_GenericItem newItem = Instantiate<listItem_GenericItem>(Resources.Load<listItem_GenericItem>(ResourcePaths.LISTITEM_GENERIC_RESOURCES_PATH));
         newItem.m_Img.SetSprite(DB.ItemDB.LoadSpriteImageName(itemID), false);
-        if (!showBackground || newItem.m_BackgroundImage == null) {
+        if (!showBackground && newItem.m_BackgroundImage != null) {
             newItem.m_BackgroundImage.enabled = false;
         }
 
@@ -216,7 +215,7 @@ public class listItem_GenericItem : MonoBehaviour {
         listItem_GenericItem newItem = Instantiate<listItem_GenericItem>(Resources.Load<listItem_GenericItem>(ResourcePaths.LISTITEM_GENERIC_RESOURCES_PATH));
         newItem.m_Img.SetSprite(spritePath, false);
 
-        if (!showBackground || newItem.m_BackgroundImage == null) {
+        if (!showBackground && newItem.m_BackgroundImage != null) {
             newItem.m_BackgroundImage.enabled = false;
         }
 
@@ -276,7 +275,7 @@ public class listItem_GenericItem : MonoBehaviour {
             newItem.SetBonusActive(false);
         }
 
-        if (!showBackground || newItem.m_BackgroundImage == null) {
+        if (!showBackground && newItem.m_BackgroundImage != null) {
             newItem.m_BackgroundImage.enabled = false;
         }
 
