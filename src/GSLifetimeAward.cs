@@ -33,8 +33,7 @@ public class GSLifetimeAward : GSStaticData<GSLifetimeAward>
     {
         get
         {
-            // Built once on first access and kept until the process ends, since nothing here
-            // resets it.
+            // Built once on first access; OnClearStaticCache drops it so the next access rebuilds it.
             if (s_ByLinkingID == null)
             {
                 s_ByLinkingID = new Dictionary<string, List<GSLifetimeAward>>();
@@ -90,6 +89,8 @@ public class GSLifetimeAward : GSStaticData<GSLifetimeAward>
         }
         return award;
     }
+
+    protected override void OnClearStaticCache() { base.OnClearStaticCache(); s_ByLinkingID = null; }
     
 #endregion
 

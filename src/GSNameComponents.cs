@@ -18,8 +18,7 @@ public class GSNameComponents : GSStaticData<GSNameComponents>
 	{
 	    if (data != null)
 	    {
-            // Grouped on first use and never cleared here, so it reflects whatever data existed at
-            // that time.
+            // Grouped on first use; OnClearStaticCache empties it so the next call groups again.
             if (s_BySegment.Count <= 0)
             {
                 foreach (GSNameComponents gsBit in data.Values)
@@ -48,4 +47,6 @@ public class GSNameComponents : GSStaticData<GSNameComponents>
         }
         return null;
 	}
+
+	protected override void OnClearStaticCache() { base.OnClearStaticCache(); s_BySegment.Clear(); }
 }
