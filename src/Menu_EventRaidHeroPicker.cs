@@ -132,7 +132,7 @@ public partial class Menu_EventRaidHeroPicker : GameMenu, IGameMenu
                 // The hero list came from quests that are unfinished and not expired, but this
                 // search runs over all cached quests, so it can match a different quest holding
                 // the same hero.
-                UserSideQuest heroSideQuest = userSideQuests.FirstOrDefault(x => x != null && x.units.Contains(heroID));
+                UserSideQuest heroSideQuest = userSideQuests.FirstOrDefault(x => x != null && x.units != null && x.units.Contains(heroID));
                 if (heroSideQuest != null)
                 {
                     data.SetSideQuest(heroSideQuest);

@@ -246,7 +246,7 @@ public class subMenu_HeroPicker : MonoBehaviour
 			m_HeroPanelData[hero.unitID] = new MapHeroPanelData(m_HeroPanelData.Count, hero, ButtonUnitSelected, null, null);
 			if (away.Contains(hero.unitID))
 			{
-				m_HeroPanelData[hero.unitID].SetSideQuest(Singleton<SideQuestManager>.Instance.userSideQuests.First(x => x != null && x.units.Contains(hero.unitID)));
+				m_HeroPanelData[hero.unitID].SetSideQuest(Singleton<SideQuestManager>.Instance.userSideQuests.First(x => x != null && x.units != null && x.units.Contains(hero.unitID)));
 			}
 		}
 		m_ScrollBox.Clear();
