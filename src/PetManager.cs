@@ -89,7 +89,7 @@ public class PetManager
 			if (BlitzHelper.currentUser.pets.ContainsKey(bPet.petID))
 			{
 				Debug.LogError("pet ID " + bPet.petID + " already exists!");
-				return;
+				continue;
 			}
 
 			BlitzHelper.currentUser.pets[bPet.petID] = bPet;
