@@ -328,7 +328,7 @@ public class RewardSequencePVE : MonoBehaviour
 		if (userXPTarget > 0)
 		{
 			m_EarnedPlayerXPReward = true;
-			m_PlayerProfileName.text = BlitzHelper.currentUser.GetUsername();
+			m_PlayerProfileName.text = GameUtil.DecodeNonAsciiString(BlitzHelper.currentUser.GetUsername());
 			// The panel starts from the level, bar fraction and XP text saved before the battle.
 			// The current values are used when none were saved.
 			int levelText = PlayerPrefs.GetInt(AccountLevelDB.S_PlayerLevelTextBeforeBattle, BlitzHelper.currentUser.GetLevel());

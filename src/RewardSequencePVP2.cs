@@ -207,7 +207,7 @@ public partial class RewardSequencePVP2 : MonoBehaviour
 
 		m_Victory = playerWin;
 
-		LocUtil.AssignText(m_PlayerNameText, BlitzHelper.currentUser.GetUsername());
+		LocUtil.AssignText(m_PlayerNameText, GameUtil.DecodeNonAsciiString(BlitzHelper.currentUser.GetUsername()));
 		LocUtil.AssignText(m_PlayerGuildNameText, Core.Str.EMPTY);
 		LocUtil.AssignText(m_PlayerTrophyText, BattleInitData.playerTrophies.ToString());
 		LocUtil.AssignText(m_PlayerTrophyChangeText, Core.Str.EMPTY);

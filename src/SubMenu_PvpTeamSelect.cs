@@ -408,7 +408,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     this.SetOpponenent(opponentData);
     this.m_NewEnemyButtonFrame.SetActive(this.m_Tournament == null && !flag);
     this.m_DraggableUnitTile.gameObject.SetActive(false);
-    this.m_PlayerName.text = BlitzHelper.currentUser.GetUsername();
+    this.m_PlayerName.text = GameUtil.DecodeNonAsciiString(BlitzHelper.currentUser.GetUsername());
     this.m_PlayerGuild.text = this.GetPlayerGuildText();
     this.SetupPlayerGuildFlag();
     // A tournament shows personal tournament trophies when that state exists. Otherwise the arena
