@@ -411,7 +411,7 @@ public class menu_EventRaid : EventMenu<RaidEvent> {
                                         // Fresh event data is fetched before the hero picker
                                         // opens. The top bar is hidden and the loader is shown
                                         // until then.
-                                        Singleton<RaidEventManager>.Instance.GetEventData(EventData.EventID, OpenFightMenu);
+                                        Singleton<RaidEventManager>.Instance.GetEventData(m_Event.id, OpenFightMenu);
                                     }
                                     else if (!BlitzHelper.currentUser.items.ContainsKey(events[i].dailyActionItemID) || BlitzHelper.currentUser.items[events[i].dailyActionItemID] <= 0)
                                     {
