@@ -201,7 +201,10 @@ public partial class menu_GuildMembers : GameMenu, IGameMenu
                     BlitzHelper.currentUser.guild.PopulateFromGuildInfo(resp.guildInfo);
                     // The member entry list is copied, so later changes to the response list do
                     // not affect the stored guild.
-                    BlitzHelper.currentUser.guild.guildInfo.guildMembers = new List<ServerObjects.GuildMemberEntry>(resp.guildMembers);
+                    if (resp.guildMembers != null)
+                    {
+                        BlitzHelper.currentUser.guild.guildInfo.guildMembers = new List<ServerObjects.GuildMemberEntry>(resp.guildMembers);
+                    }
                     this.guild = BlitzHelper.currentUser.guild;
                     SetDataForGuild();
                 }

@@ -538,7 +538,10 @@ public class menu_PvpLeaderboard : GameMenu, IGameMenu
                     // set.
                     BlitzHelper.currentUser.guild.PopulateFromGuildInfo(resp.guildInfo);
 
-                    BlitzHelper.currentUser.guild.guildInfo.guildMembers = new List<ServerObjects.GuildMemberEntry>(resp.guildMembers);
+                    if (resp.guildMembers != null)
+                    {
+                        BlitzHelper.currentUser.guild.guildInfo.guildMembers = new List<ServerObjects.GuildMemberEntry>(resp.guildMembers);
+                    }
 
                     PopulateGuildMemberRankings();
                 }
