@@ -835,9 +835,9 @@ public class menu_PvpLeaderboard : GameMenu, IGameMenu
 
                 for (int i = 0; i < response.guilds.Count; ++i)
                 {
-                    // This fills guild placeholder rows by scroll box position, so it depends on
-                    // the guild list being the one displayed.
-                    EventRankedItemData itemData = m_ScrollBox.GetData<EventRankedItemData>(i + minRank);
+                    // This fills guild placeholder rows by list position. Position i + minRank in the
+                    // guild list holds the row for that rank.
+                    EventRankedItemData itemData = m_EventGuildRankings[i + minRank];
                     itemData.guild = response.guilds[i];
                 }
 
