@@ -123,7 +123,11 @@ public class menu_PlayerProfile : GameMenu, IGameMenu {
 	}
 
 	private void SetupBasicInfo() {
-		// A new avatar is instantiated under the parent on every Setup call.
+		// A new avatar is instantiated under the parent on every Setup call, in place of the
+		// earlier one.
+		if( m_PlayerAvatar != null ) {
+			Destroy( m_PlayerAvatar.gameObject );
+		}
 		m_PlayerAvatar = PlayerAvatar.Instantiate( m_PlayerAvatarParent );
 		SetupAvatar();
 		UpdateUserName();
