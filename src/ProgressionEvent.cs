@@ -60,10 +60,12 @@ public class ProgressionEvent : GSProgressionEvent, ISchedulable
 	{
 		get
 		{
-			// The cached choice is reused until its schedule phase changes; a null result is never
-			// cached, so with no past, current or future event every call recomputes.
+			// The cached choice is reused until its schedule phase changes or another event is in
+			// its main phase; a null result is never cached, so with no past, current or future
+			// event every call recomputes.
 			if (_relevantEvent == null ||
-				_relevantEvent.schedule.state != _relevantEventState)
+				_relevantEvent.schedule.state != _relevantEventState ||
+				(_relevantEventState != ScheduleState.MainPhase && ProgressionEvent.currentEvent != null))
 			{
 				ProgressionEvent pastEvent = ProgressionEvent.pastEvent;
 				ProgressionEvent currentEvent = ProgressionEvent.currentEvent;
