@@ -70,8 +70,8 @@ public class RewardSequenceRaidEvent : MonoBehaviour
 		}
 
 		m_RewardsAnimation.Initialize(response);
-		// Subscribed on each call with no matching removal, so calling PlaySequence twice would
-		// fire every Spine event handler twice.
+		// Removed before it is added, so calling PlaySequence twice fires each Spine event once.
+		m_BannerAnimationSequence.SpineEvent -= OnSpineEvent;
 		m_BannerAnimationSequence.SpineEvent += OnSpineEvent;
 		m_BannerAnimationSequence.Play();
 
