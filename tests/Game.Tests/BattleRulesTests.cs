@@ -175,6 +175,17 @@ public class BattleRulesTests : GameTest
 	}
 
 	[Fact]
+	public void AHeroActsBeforeAnEnemyAlikeInSpeedAndRarity()
+	{
+		BattleCharacter enemy = Unit("knight", false, 0);
+		BattleCharacter hero = Unit("knight", true, 0);
+
+		CharTurnManager turns = new GameObject("turns").AddComponent<CharTurnManager>();
+		turns.OnWaveStart(new List<BattleCharacter> { enemy, hero });
+		Assert.Equal(new[] { true, false }, turns.sortedCharacters.Select(x => x.isHeroTeam));
+	}
+
+	[Fact]
 	public void DirectDamageIsCutByTheTargetsDefense()
 	{
 		BattleCharacter knight = Unit("knight", true);
@@ -205,6 +216,26 @@ public class BattleRulesTests : GameTest
 		Assert.Equal(1f, knight.character.damageMultiplier, 3);
 		Assert.Equal(0.2f, knight.character.Defense, 3);
 		Assert.Empty(knight.character.GetAllEffects());
+	}
+
+	[Fact]
+	public void AStatusBarKeepsAnEffectsPanelWhileTheEffectStays()
+	{
+		BattleCharacter knight = Unit("knight", true);
+		BattleCharacter brute = Unit("brute", false);
+		DMStatusBar bar = new GameObject("status").AddComponent<DMStatusBar>();
+		bar.SetBattleCharacter(knight);
+		Func<DMStatusPanel[]> panels = () => bar.transform.Find("m_StatusPanelParent").GetComponentsInChildren<DMStatusPanel>(true);
+
+		Use(knight, knight, SkillOf(knight, "rage"));
+		PlayerLoop.RunFrames(30);
+		DMStatusPanel rage = panels().Single();
+
+		// Hurt, and a turn of the rage gone: the same panel shows it.
+		Use(brute, knight, SkillOf(brute, "strike"));
+		PassTurn(knight);
+		PlayerLoop.RunFrames(30);
+		Assert.Same(rage, panels().Single());
 	}
 
 	[Fact]

@@ -173,6 +173,22 @@ public class ProfileRulesTests : GameTest
 		Assert.Equal(GSTooltip.ByID("League01").localizedHeaderText, Tooltip.Get().m_FullHeaderText.text);
 	}
 
+	// As the pets menu and the battle's skill buttons open theirs: shown for a time, then closed.
+	[Fact]
+	public void ATooltipOpenedForATimeClosesByItselfOnceItIsUp()
+	{
+		Tooltip tooltip = Tooltip.Get();
+		tooltip.OpenTooltip("NoLifetimeAwards", 3f);
+		PlayerLoop.RunFrames(80);                 // 2.7 s
+		Assert.True(tooltip.IsOpen());
+		PlayerLoop.RunFrames(20);                 // 3.3 s
+		Assert.False(tooltip.IsOpen());
+
+		tooltip.OpenTooltip(GSTooltip.ByID("League01"), 1f);
+		PlayerLoop.RunFrames(40);
+		Assert.False(tooltip.IsOpen());
+	}
+
 	[Fact]
 	public void AnUnknownPlayersProfileIsAPopup()
 	{
