@@ -215,6 +215,19 @@ public class EventRuleTests : GameTest
 	}
 
 	[Fact]
+	public void ARaidBoostsMultiplierLastsUntilItsLevelLeavesTheTier()
+	{
+		// raid1's tiers: levels 0-4, 5-9 and 10-99, 3600 s a level; the last level up 100 s ago.
+		long now = DBTimeHelper.GetCurrentDBTimestamp();
+		Func<int, RaidEventBoostData> boost = level => JsonConvert.DeserializeObject<RaidEventBoostData>(
+			"{\"eventID\":\"raid1\",\"currentLevel\":" + level + ",\"lastLevelTSAsUnixTimestamp\":" + (now - 100) + "}");
+		Assert.Equal(3500, boost(1).GetSecondsUntilMultiplierDecay());
+		// Level 5, the second tier's lowest, drops out of it at its next decay; level 6 a period later.
+		Assert.Equal(3500, boost(5).GetSecondsUntilMultiplierDecay());
+		Assert.Equal(7100, boost(6).GetSecondsUntilMultiplierDecay());
+	}
+
+	[Fact]
 	public void AnXPEventBoostsOnlyWithinItsPeriods()
 	{
 		GSSchedule row = Row("x", GSSchedule.EventType.ExpEvent, "xp2");

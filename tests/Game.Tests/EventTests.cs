@@ -442,6 +442,21 @@ public class EventTests : GameTest
 	}
 
 	[Fact]
+	public void ARaidTeamUpdatedKeepsTheRaidBoost()
+	{
+		// The team update's answer carries the teams but no boost: the boost used before stays.
+		RaidEventManager raids = Singleton<RaidEventManager>.Instance;
+		RaidEventBoostData boost = null;
+		raids.UseBoostItem("raid1", 28001, b => boost = b);
+		Assert.True(PlayerLoop.RunUntil(() => boost != null, 100));
+		Assert.Equal(1, boost.GetCurrentLevel());
+		bool updated = false;
+		raids.UpdateUserTeam("raid1", BlitzHelper.currentUser.units.Keys.Take(2).ToArray(), () => updated = true);
+		Assert.True(PlayerLoop.RunUntil(() => updated, 100));
+		Assert.Equal(1, raids.GetCachedBoost("raid1").GetCurrentLevel());
+	}
+
+	[Fact]
 	public void TheNewsIsFetchedWithItsImagesAndMarkedRead()
 	{
 		// At the level that opens it, the news reaches the player as he enters the village.

@@ -267,6 +267,38 @@ public class QuestTests : GameTest
 	}
 
 	[Fact]
+	public void AHeroClearedFromAnAffinitySlotCanBePickedAgain()
+	{
+		// Grub (Dark), the event key's hero, and battle 103's key, which opens quest 4: Tim, a Dark hero and one more.
+		VillageManager village = StartToVillage();
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_addItem(205, 1, false, done)).success);
+		Assert.True(Wait(done => ServerManager.Instance.SendMSG_villageSummon(GSSummonKey.ByItemID(205).id, 1, done)).success);
+		Commands.Call("ServerManager.SendMSG_addKey 1103 false");
+		menu_SideQuests menu = OpenSideQuests(village);
+		Commands.Click("pickQuestButton");
+		PlayerLoop.RunFrames(30);
+		// The quests first offered are refreshed: quest 4 was not among them.
+		Commands.Click("refreshQuestButton");
+		Commands.Click("m_YesButton");
+		PlayerLoop.RunFrames(30);
+		menu.questListItems.Single(q => q.sideQuestID == 4).button.onClick.Invoke();
+		PlayerLoop.RunFrames(5);
+		submenu_sideQuestTeamSelect teamSelect = menu.teamSelectGO.GetComponent<submenu_sideQuestTeamSelect>();
+		int grub = Unit(89);
+
+		// Tim fills the first slot by himself; Grub tapped takes the Dark slot, and two taps on it clear it.
+		Commands.Click("Hero_89");
+		Assert.Equal(grub, teamSelect.m_SelectedUnits[1]);
+		Commands.Run("click teamSelectGO/HeroPanel1");
+		Commands.Run("click teamSelectGO/HeroPanel1");
+		Assert.Equal(submenu_sideQuestTeamSelect.INVALID_ID, teamSelect.m_SelectedUnits[1]);
+		// He is back in the list, and a tap puts him in again.
+		PlayerLoop.RunFrames(2);
+		Commands.Click("Hero_89");
+		Assert.Equal(grub, teamSelect.m_SelectedUnits[1]);
+	}
+
+	[Fact]
 	public void AHeroOnASideQuestIsLeftOutOfTheMapsTeam()
 	{
 		menu_SideQuests menu = OpenSideQuests(StartToVillage());
