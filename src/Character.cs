@@ -405,14 +405,14 @@ public class Character : GSCharacter
 	{
 		get
 		{
-			float num = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " exponent");
-			float num2 = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " scale");
-			float num3 = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " offset");
-			float num4 = GSProperties.ByIdAsFloat("power distribution level fraction");
+			float exponent = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " exponent");
+			float scale = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " scale");
+			float offset = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " offset");
+			float levelFraction = GSProperties.ByIdAsFloat("power distribution level fraction");
 			// Level 1 maps to 0 and level 60 maps to the full level fraction, since (level - 1) /
 			// 59 reaches 1 at level 60.
-			float num5 = (float)(level - 1) / 59f * num4;
-			return (Mathf.Pow(num5, num) * num2 + num3) * multiplier;
+			float levelProgress = (float)(level - 1) / 59f * levelFraction;
+			return (Mathf.Pow(levelProgress, exponent) * scale + offset) * multiplier;
 		}
 	}
 
@@ -432,8 +432,8 @@ public class Character : GSCharacter
 			if (level != _powerCacheForLevel || rank != _powerCacheForRank || awakenedLevel != _powerCacheForAwakenedLevel || effectsHash != _powerCacheEffectsHash || multiplier != _powerCacheForMultiplier || _power < 0f)
 			{
 				string log;
-				float num = Power(level, rarity, awakenedLevel, maxAwakeningLevel, rank, multiplier, out log);
-				_power = ApplyStatAdjustments(StatType.power, num);
+				float unbuffedPower = Power(level, rarity, awakenedLevel, maxAwakeningLevel, rank, multiplier, out log);
+				_power = ApplyStatAdjustments(StatType.power, unbuffedPower);
 				_powerCacheForLevel = level;
 				_powerCacheForAwakenedLevel = awakenedLevel;
 				_powerCacheForRank = rank;
@@ -449,23 +449,23 @@ public class Character : GSCharacter
 
 	public static float Power(int level, int rarity, int awakenedLevel, int maxAwakenLevel, int rank, float multiplier, out string log)
 	{
-		float num = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " exponent");
-		float num2 = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " scale");
-		float num3 = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " offset");
-		float num4 = GSProperties.ByIdAsFloat("power distribution level fraction");
-		float num5 = GSProperties.ByIdAsFloat("power distribution rank fraction");
-		float num6 = GSProperties.ByIdAsFloat("power distribution awaken fraction");
+		float exponent = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " exponent");
+		float scale = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " scale");
+		float offset = GSProperties.ByIdAsFloat("power graph " + GSCharacter.rarityNameForNumber(rarity) + " offset");
+		float levelFraction = GSProperties.ByIdAsFloat("power distribution level fraction");
+		float rankFraction = GSProperties.ByIdAsFloat("power distribution rank fraction");
+		float awakenFraction = GSProperties.ByIdAsFloat("power distribution awaken fraction");
 		// Awaken progress is clamped to 0..1; with no awakening tiers it counts as fully awakened
 		// (1).
-		float num7 = ((maxAwakenLevel > 0) ? Mathf.Clamp01((float)awakenedLevel / (float)maxAwakenLevel) : 1f);
+		float awakenProgress = ((maxAwakenLevel > 0) ? Mathf.Clamp01((float)awakenedLevel / (float)maxAwakenLevel) : 1f);
 		// Example: level 31, full awakening, rank 3 gives 30/59*levelFraction + awakenFraction +
 		// 0.5*rankFraction. The 59 and 6 assume level 60 and rank 6 as the top values.
-		float num8 = (float)(level - 1) / 59f * num4 + num7 * num6 + (float)rank / 6f * num5;
-		float num9 = Mathf.Pow(num8, num) * num2 + num3;
-		float num10 = num9 * multiplier;
-		log = "power = " + num10 + " = multiplier " + multiplier + " * calculated " + num9 + "\ncalculated = ((level " + level + " - 1) / 59 * levelFraction " + num4 + " + awakenProgress " + num7 + " * awakenFraction " + num6 + " + rank " + rank + " / 6 * rankFraction " + num5 + ") ^ exp " + num + " * scale " + num2 + " + offset " + num3;
+		float weightedProgress = (float)(level - 1) / 59f * levelFraction + awakenProgress * awakenFraction + (float)rank / 6f * rankFraction;
+		float calculated = Mathf.Pow(weightedProgress, exponent) * scale + offset;
+		float power = calculated * multiplier;
+		log = "power = " + power + " = multiplier " + multiplier + " * calculated " + calculated + "\ncalculated = ((level " + level + " - 1) / 59 * levelFraction " + levelFraction + " + awakenProgress " + awakenProgress + " * awakenFraction " + awakenFraction + " + rank " + rank + " / 6 * rankFraction " + rankFraction + ") ^ exp " + exponent + " * scale " + scale + " + offset " + offset;
 		
-		return num10;
+		return power;
 	}
 
 	public static float DisplayPower(int level, int rarity, int awakenedLevel, int maxAwakenLevel, int rank, float multiplier, Pet pet)
@@ -477,14 +477,14 @@ public class Character : GSCharacter
 
 	public static float DisplayPower(float power, int awakenedLevel, int maxAwakenLevel, Pet pet)
 	{
-		float num = ((pet != null) ? pet.displayPower : 0f);
-		float num2 = GSProperties.ByIdAsFloat("display power skill upgrades");
-		float num3 = ((maxAwakenLevel != 0) ? Mathf.Clamp01((float)awakenedLevel / (float)maxAwakenLevel) : 1f);
-		float num4 = power + num;
+		float petPower = ((pet != null) ? pet.displayPower : 0f);
+		float skillUpgradeShare = GSProperties.ByIdAsFloat("display power skill upgrades");
+		float awakenProgress = ((maxAwakenLevel != 0) ? Mathf.Clamp01((float)awakenedLevel / (float)maxAwakenLevel) : 1f);
+		float totalPower = power + petPower;
 		// Only the "skill upgrades" share of display power scales with awaken progress. Example:
 		// with a share of 0.2 and progress 0.5, the result is 0.8*total + 0.1*total = 0.9*total.
-		float num5 = num3 * num4 * num2;
-		return num4 * (1f - num2) + num5;
+		float skillUpgradePower = awakenProgress * totalPower * skillUpgradeShare;
+		return totalPower * (1f - skillUpgradeShare) + skillUpgradePower;
 	}
 
 	[Newtonsoft.Json.JsonIgnore]
@@ -496,8 +496,8 @@ public class Character : GSCharacter
 			// recomputes it.
 			if (power != _defensePowerCachePower || effectsHash != _defensePowerCacheEffectsHash || _defensePower < 0f)
 			{
-				float num = fractionDefense * power;
-				_defensePower = ApplyStatAdjustments(StatType.defensePower, num);
+				float unbuffedDefensePower = fractionDefense * power;
+				_defensePower = ApplyStatAdjustments(StatType.defensePower, unbuffedDefensePower);
 				_defensePowerCacheEffectsHash = effectsHash;
 				_defensePowerCachePower = power;
 			}
