@@ -522,10 +522,10 @@ public class Character : GSCharacter
 		}
 		// Keeps the same health percentage under the new max, clamped to at least 1 so the
 		// character cannot die from this. Example: 50% of a new max of 300 gives 150.
-		float num = maxHP * percentHP;
-		if (!Core.Util.ApproximatelyLowPrecision(hp, num))
+		float keptHP = maxHP * percentHP;
+		if (!Core.Util.ApproximatelyLowPrecision(hp, keptHP))
 		{
-			hp = Mathf.Clamp(Mathf.RoundToInt(num), 1f, maxHP);
+			hp = Mathf.Clamp(Mathf.RoundToInt(keptHP), 1f, maxHP);
 		}
 	}
 
@@ -572,18 +572,18 @@ public class Character : GSCharacter
 
 	private float maxHpBaseForPower(float defPow, bool bossScaled = true)
 	{
-		float num = GSProperties.ByIdAsFloat("hp weight");
+		float hpWeight = GSProperties.ByIdAsFloat("hp weight");
 		// Health grows with defense power, is scaled down by the defense fraction, then boss,
 		// health multiplier and maxHpBase buffs are applied, and it never drops below 1.
-		float num2 = defPow * num * (1f - defense);
+		float baseHP = defPow * hpWeight * (1f - defense);
 		if (bossScaled)
 		{
-			num2 *= bossMultiplier;
+			baseHP *= bossMultiplier;
 		}
-		num2 *= healthMultiplier;
-		num2 = ApplyStatAdjustments(StatType.maxHpBase, num2);
-		num2 = Mathf.Max(num2, 1f);
-		return Mathf.RoundToInt(num2);
+		baseHP *= healthMultiplier;
+		baseHP = ApplyStatAdjustments(StatType.maxHpBase, baseHP);
+		baseHP = Mathf.Max(baseHP, 1f);
+		return Mathf.RoundToInt(baseHP);
 	}
 
 	private float maxHpForPower(float defPow, bool bossScaled = true)
@@ -591,9 +591,9 @@ public class Character : GSCharacter
 		float baseAmount = maxHpBaseForPower(defPow, bossScaled);
 		// maxHp buffs stack on top of the already adjusted base, so a maxHpBase buff also feeds
 		// into the maxHp multipliers.
-		float num = ApplyStatAdjustments(StatType.maxHp, baseAmount);
-		num = Mathf.Max(num, 1f);
-		return Mathf.RoundToInt(num);
+		float adjustedHP = ApplyStatAdjustments(StatType.maxHp, baseAmount);
+		adjustedHP = Mathf.Max(adjustedHP, 1f);
+		return Mathf.RoundToInt(adjustedHP);
 	}
 
 	[Newtonsoft.Json.JsonIgnore]
