@@ -627,21 +627,21 @@ public class Character : GSCharacter
 		get
 		{
 			Skill skill = null;
-			foreach (Skill skill2 in skills)
+			foreach (Skill candidate in skills)
 			{
 				// The last skill that deals caster attack-power damage wins. If none does, the
 				// skillID1 skill is used, but only when it has no cooldown.
-				if (skill2.staticEffects.Any((GSEffect x) => x != null && x.type == EffectType.Damage && x.statSourceTarget == EffectTargetType.Caster && x.statSource == StatType.attackPower))
+				if (candidate.staticEffects.Any((GSEffect x) => x != null && x.type == EffectType.Damage && x.statSourceTarget == EffectTargetType.Caster && x.statSource == StatType.attackPower))
 				{
-					skill = skill2;
+					skill = candidate;
 				}
 			}
 			if (skill == null)
 			{
-				Skill skill3 = skills.FirstOrDefault((Skill x) => x.skillID == skillID1);
-				if (skill3 != null && skill3.cooldown == 0)
+				Skill fallback = skills.FirstOrDefault((Skill x) => x.skillID == skillID1);
+				if (fallback != null && fallback.cooldown == 0)
 				{
-					skill = skill3;
+					skill = fallback;
 				}
 			}
 			return skill;
@@ -663,13 +663,13 @@ public class Character : GSCharacter
 	private float attackPowerFromPowerUnbuffed(float pow)
 	{
 		float num = pow;
-		float num2 = GSProperties.ByIdAsFloat("double chance weight");
-		float num3 = GSProperties.ByIdAsFloat("speed weight");
-		float speedRatio = speed / num3;
-		float num4 = speedRatio * GSProperties.ByIdAsFloat("speed power damage reduction fraction");
+		float doubleChanceWeight = GSProperties.ByIdAsFloat("double chance weight");
+		float speedWeight = GSProperties.ByIdAsFloat("speed weight");
+		float speedRatio = speed / speedWeight;
+		float speedDamageReduction = speedRatio * GSProperties.ByIdAsFloat("speed power damage reduction fraction");
 		// Raw attack is divided by the expected hit multiplier from double chance and crit, so
 		// those stats don't inflate the value twice, and a speed-based amount is subtracted.
-		return num / (1f + doubleChance * num2 + crit * (critDamage - 1f)) - num4;
+		return num / (1f + doubleChance * doubleChanceWeight + crit * (critDamage - 1f)) - speedDamageReduction;
 	}
 
 	public float damageMultiplier => ApplyStatAdjustments(StatType.damage, baseDamageMultiplier);
@@ -680,24 +680,24 @@ public class Character : GSCharacter
 	public float SimulateAttackDamage()
 	{
 		Skill skill = attackSkill;
-		float num = attackDamageBasic;
+		float basicDamage = attackDamageBasic;
 		if (skill == null)
 		{
-			return num;
+			return basicDamage;
 		}
 		if (battleCharacter == null)
 		{
-			return num;
+			return basicDamage;
 		}
 		// The caster's own defense is zeroed while its skill is previewed against itself, so the
 		// sum reflects raw damage. It is restored on both the success and the exception path.
 		float defense = battleCharacter.character.defense;
 		battleCharacter.character.defense = 0f;
-		float num2 = 0f;
+		float skillDamage = 0f;
 		try
 		{
 			List<Effect> effects = skill.SpawnEffects(battleCharacter, battleCharacter);
-			num2 = effects.Sum((Effect x) => x.damagePreviewWithoutSequence);
+			skillDamage = effects.Sum((Effect x) => x.damagePreviewWithoutSequence);
 		}
 		catch (Exception ex)
 		{
@@ -706,11 +706,11 @@ public class Character : GSCharacter
 		}
 		battleCharacter.character.defense = defense;
 		// The result never falls below the basic attack damage.
-		if (num > num2)
+		if (basicDamage > skillDamage)
 		{
-			num2 = num;
+			skillDamage = basicDamage;
 		}
-		return num2;
+		return skillDamage;
 	}
 
 	[Newtonsoft.Json.JsonIgnore]
@@ -741,15 +741,15 @@ public class Character : GSCharacter
 	{
 		get
 		{
-			float num = GSProperties.ByIdAsFloat("will power weight for skills");
-			float num2 = GSProperties.ByIdAsFloat("attack power weight for skills");
-			float num3 = (num + num2) * 0.5f;
-			float num4 = attackPower - attackPowerUnbuffed;
-			float num5 = willPower - willPowerUnbuffed;
+			float willWeight = GSProperties.ByIdAsFloat("will power weight for skills");
+			float attackWeight = GSProperties.ByIdAsFloat("attack power weight for skills");
+			float meanWeight = (willWeight + attackWeight) * 0.5f;
+			float attackBuffGain = attackPower - attackPowerUnbuffed;
+			float willBuffGain = willPower - willPowerUnbuffed;
 			// Skill power counts the non-defense share of power plus the buff gains on attack and
 			// will, weighted by the mean of two property weights.
-			float num6 = power - defensePower + num4 + num5;
-			return num6 * num3;
+			float unweightedSkillPower = power - defensePower + attackBuffGain + willBuffGain;
+			return unweightedSkillPower * meanWeight;
 		}
 	}
 
