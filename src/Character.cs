@@ -783,10 +783,10 @@ public class Character : GSCharacter
 		{
 			// Speed adds a crit bonus on top of the adjusted base crit, after the crit buffs are
 			// applied.
-			float num = Speed / GSProperties.ByIdAsFloat("speed weight");
-			float num2 = num * GSProperties.ByIdAsFloat("speed power crit bonus fraction");
-			float num3 = num2 * GSProperties.ByIdAsFloat("crit weight");
-			return ApplyStatAdjustments(StatType.crit, crit) + num3;
+			float speedRatio = Speed / GSProperties.ByIdAsFloat("speed weight");
+			float unweightedCritBonus = speedRatio * GSProperties.ByIdAsFloat("speed power crit bonus fraction");
+			float critBonus = unweightedCritBonus * GSProperties.ByIdAsFloat("crit weight");
+			return ApplyStatAdjustments(StatType.crit, crit) + critBonus;
 		}
 	}
 
