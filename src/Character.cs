@@ -1030,39 +1030,39 @@ public class Character : GSCharacter
 	/// </summary>
 	private float ApplyStatAdjustments(StatType statType, float baseAmount)
 	{
-		float num = 0f;
+		float flatBonus = 0f;
 		if (activePet != null)
 		{
 			for (int i = 0; i < activePet.stats.Count; i++)
 			{
 				if (activePet.stats[i].statTypeForPetStatType == statType)
 				{
-					num += activePet.stats[i].amount;
+					flatBonus += activePet.stats[i].amount;
 				}
 			}
 		}
-		float num2 = 1f;
-		List<Effect> list = GetEffectsOfType(EffectType.Buff);
-		list.AddRange(GetEffectsOfType(EffectType.StatCopy));
-		for (int j = 0; j < list.Count; j++)
+		float buffMultiplier = 1f;
+		List<Effect> buffs = GetEffectsOfType(EffectType.Buff);
+		buffs.AddRange(GetEffectsOfType(EffectType.StatCopy));
+		for (int j = 0; j < buffs.Count; j++)
 		{
-			if (!list[j].isCleanedUp && list[j].statAffected == statType)
+			if (!buffs[j].isCleanedUp && buffs[j].statAffected == statType)
 			{
-				if (list[j].storesAmount)
+				if (buffs[j].storesAmount)
 				{
-					num += list[j].setAmount;
+					flatBonus += buffs[j].setAmount;
 				}
 				else
 				{
-					num2 += list[j].statSourceFraction;
+					buffMultiplier += buffs[j].statSourceFraction;
 				}
 			}
 		}
-		float num3 = (GSStaticData<GSProperties>.IDExists(statType.ToString() + " buff min") ? GSProperties.ByIdAsFloat(statType.ToString() + " buff min") : float.PositiveInfinity);
+		float buffMax = (GSStaticData<GSProperties>.IDExists(statType.ToString() + " buff min") ? GSProperties.ByIdAsFloat(statType.ToString() + " buff min") : float.PositiveInfinity);
 		// The buff multiplier is at least 1 and capped by the optional "<stat> buff min" property;
 		// with no property there is no cap.
-		num2 = Mathf.Clamp(num2, 1f, num3);
-		float num4 = 1f;
+		buffMultiplier = Mathf.Clamp(buffMultiplier, 1f, buffMax);
+		float debuffMultiplier = 1f;
 		List<Effect> effectsOfType = GetEffectsOfType(EffectType.Debuff);
 		for (int k = 0; k < effectsOfType.Count; k++)
 		{
@@ -1070,24 +1070,24 @@ public class Character : GSCharacter
 			{
 				if (effectsOfType[k].storesAmount)
 				{
-					num -= effectsOfType[k].setAmount;
+					flatBonus -= effectsOfType[k].setAmount;
 				}
 				else
 				{
-					num4 -= effectsOfType[k].statSourceFraction;
+					debuffMultiplier -= effectsOfType[k].statSourceFraction;
 				}
 			}
 		}
 		if (statType == StatType.speed && HasEffect(EffectType.Chill))
 		{
-			num4 -= GSProperties.ByIdAsFloat("chill speed reduction");
+			debuffMultiplier -= GSProperties.ByIdAsFloat("chill speed reduction");
 		}
-		float num5 = (GSStaticData<GSProperties>.IDExists(statType.ToString() + " debuff min") ? GSProperties.ByIdAsFloat(statType.ToString() + " debuff min") : float.NegativeInfinity);
+		float debuffMin = (GSStaticData<GSProperties>.IDExists(statType.ToString() + " debuff min") ? GSProperties.ByIdAsFloat(statType.ToString() + " debuff min") : float.NegativeInfinity);
 		// The debuff multiplier is at most 1 and bounded below by the optional "<stat> debuff min"
 		// property. Example: (100 + 10) * 1.2 * 0.8 = 105.6.
-		num4 = Mathf.Clamp(num4, num5, 1f);
-		float num6 = num2 * num4;
-		return (baseAmount + num) * num6;
+		debuffMultiplier = Mathf.Clamp(debuffMultiplier, debuffMin, 1f);
+		float totalMultiplier = buffMultiplier * debuffMultiplier;
+		return (baseAmount + flatBonus) * totalMultiplier;
 	}
 
 	public bool RollForEvasion()
