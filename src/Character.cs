@@ -1249,11 +1249,11 @@ public class Character : GSCharacter
 			return;
 		}
 		damage = Mathf.Round(damage);
-		float num = shieldPreview;
+		float shieldBefore = shieldPreview;
 		// The shield absorbs damage first; only the part beyond it reduces hp. Example: 30 damage
 		// against a 20 shield leaves 10 hp damage.
 		shieldPreview = Mathf.Max(shieldPreview - damage, 0f);
-		damage -= num;
+		damage -= shieldBefore;
 		if (damage <= 0f)
 		{
 			return;
@@ -1303,19 +1303,19 @@ public class Character : GSCharacter
 		List<Effect> effectsOfType = GetEffectsOfType(newEffect.typeID);
 		// This removes enough of the shortest-lived effects of the same type to leave room for the
 		// new one. Example: 3 existing with a max of 3 removes 1; a max of 0 removes all.
-		int num = Mathf.Min(effectsOfType.Count + 1 - maxStacks, effectsOfType.Count);
-		for (int i = 0; i < num; i++)
+		int removeCount = Mathf.Min(effectsOfType.Count + 1 - maxStacks, effectsOfType.Count);
+		for (int i = 0; i < removeCount; i++)
 		{
-			int num2 = 0;
+			int shortestIndex = 0;
 			for (int j = 1; j < effectsOfType.Count; j++)
 			{
-				if (effectsOfType[j].durationRemaining < effectsOfType[num2].durationRemaining)
+				if (effectsOfType[j].durationRemaining < effectsOfType[shortestIndex].durationRemaining)
 				{
-					num2 = j;
+					shortestIndex = j;
 				}
 			}
-			RemoveEffect(effectsOfType[num2]);
-			effectsOfType.RemoveAt(num2);
+			RemoveEffect(effectsOfType[shortestIndex]);
+			effectsOfType.RemoveAt(shortestIndex);
 		}
 		if (InPreview())
 		{
@@ -1354,9 +1354,9 @@ public class Character : GSCharacter
 		battleCharacter.SetValueUpdateRequired();
 		// Every real effect is cleaned up, but in preview only the preview list is cleared and the
 		// real list stays.
-		for (int num = effects.Count - 1; num >= 0; num--)
+		for (int i = effects.Count - 1; i >= 0; i--)
 		{
-			effects[num].CleanUp(0f);
+			effects[i].CleanUp(0f);
 		}
 		if (InPreview())
 		{
@@ -1372,12 +1372,12 @@ public class Character : GSCharacter
 	public void RemoveAllEffectsOnDeath()
 	{
 		battleCharacter.SetValueUpdateRequired();
-		for (int num = effects.Count - 1; num >= 0; num--)
+		for (int i = effects.Count - 1; i >= 0; i--)
 		{
 			// Deathless and ReviveBlock survive death because they still control revival.
-			if (effects[num].type != EffectType.Deathless && effects[num].type != EffectType.ReviveBlock)
+			if (effects[i].type != EffectType.Deathless && effects[i].type != EffectType.ReviveBlock)
 			{
-				Effect effect = effects[num];
+				Effect effect = effects[i];
 				if (InPreview())
 				{
 					effectsPreview.Remove(effect);
@@ -1396,8 +1396,8 @@ public class Character : GSCharacter
 	{
 		battleCharacter.SetValueUpdateRequired();
 		// The predicate only matches effects in the real list, even during a preview.
-		List<Effect> list = effects.Where(predicate).ToList();
-		foreach (Effect item in list)
+		List<Effect> matching = effects.Where(predicate).ToList();
+		foreach (Effect item in matching)
 		{
 			if (InPreview())
 			{
@@ -1503,12 +1503,12 @@ public class Character : GSCharacter
 		battleCharacter.SetValueUpdateRequired();
 		// Works on the real list only and walks it backwards so RemoveAt keeps the remaining
 		// indices valid.
-		for (int num = effects.Count - 1; num >= 0; num--)
+		for (int i = effects.Count - 1; i >= 0; i--)
 		{
-			Effect effect = effects[num];
+			Effect effect = effects[i];
 			if (effect.ShouldBeRemoved())
 			{
-				effects.RemoveAt(num);
+				effects.RemoveAt(i);
 				effectsHash = GetEffectsHash();
 				effect.CleanUp(0f);
 			}
@@ -1579,14 +1579,14 @@ public class Character : GSCharacter
 
 	private int GetEffectsHash()
 	{
-		int num = 27;
-		foreach (Effect allEffect in GetAllEffects())
+		int hash = 27;
+		foreach (Effect effect in GetAllEffects())
 		{
 			// The hash is order-sensitive and serves as the cache key for level, power and defense
 			// power; it must be refreshed after every change to the list.
-			num = 13 * num + allEffect.GetHashCode();
+			hash = 13 * hash + effect.GetHashCode();
 		}
-		return num;
+		return hash;
 	}
 
 	public void AddUnitKey(int kID, int q)
@@ -1627,13 +1627,13 @@ public class Character : GSCharacter
 	{
 		get
 		{
-			float num = 0f;
+			float total = 0f;
 			foreach (Effect item in GetEffectsOfType(EffectType.Shield))
 			{
 				// Negative shield amounts count as 0.
-				num += Mathf.Max(item.setAmount, 0f);
+				total += Mathf.Max(item.setAmount, 0f);
 			}
-			return num;
+			return total;
 		}
 	}
 
