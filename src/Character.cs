@@ -166,28 +166,28 @@ public class Character : GSCharacter
 		// FromCharacter copies the static record through a JSON round trip so the new Character
 		// owns its own fields; only JSON-visible members survive, so localizedRace is reassigned
 		// by hand right after.
-		string value = Newtonsoft.Json.JsonConvert.SerializeObject(character);
-		Character character2 = Newtonsoft.Json.JsonConvert.DeserializeObject<Character>(value);
-		character2.localizedRace = character.localizedRace;
-		character2.experience = exp;
-		character2.rank = rank;
-		character2.unitKeys = ((unitKeys != null) ? unitKeys : new Dictionary<int, int>());
-		character2.bossType = bossType;
-		character2.entersOnWave = entersOnWave;
-		Character character3 = character2;
-		int num;
+		string json = Newtonsoft.Json.JsonConvert.SerializeObject(character);
+		Character newCharacter = Newtonsoft.Json.JsonConvert.DeserializeObject<Character>(json);
+		newCharacter.localizedRace = character.localizedRace;
+		newCharacter.experience = exp;
+		newCharacter.rank = rank;
+		newCharacter.unitKeys = ((unitKeys != null) ? unitKeys : new Dictionary<int, int>());
+		newCharacter.bossType = bossType;
+		newCharacter.entersOnWave = entersOnWave;
+		Character character3 = newCharacter;
+		int newUnitID;
 		// A negative unitID hands out the next temporary ID, counting down from -1 (-1, -2, -3,
 		// ...), so temporary units never collide with real non-negative IDs.
 		if (unitID >= 0)
 		{
-			num = unitID;
+			newUnitID = unitID;
 		}
 		else
 		{
-			num = _tempUnitIDs;
-			_tempUnitIDs = num - 1;
+			newUnitID = _tempUnitIDs;
+			_tempUnitIDs = newUnitID - 1;
 		}
-		character3.unitID = num;
+		character3.unitID = newUnitID;
 		// The countdown wraps back to -1 once it reaches int.MinValue instead of going past it.
 		if (_tempUnitIDs <= int.MinValue)
 		{
@@ -195,16 +195,16 @@ public class Character : GSCharacter
 		}
 		// Effects are reset here, before hp is set, so the effects hash and maxHP start from a
 		// clean list.
-		character2.effects = new List<Effect>();
-		character2.effectsHash = character2.GetEffectsHash();
+		newCharacter.effects = new List<Effect>();
+		newCharacter.effectsHash = newCharacter.GetEffectsHash();
 		// A negative currentHp means "start at full health"; any other value is rounded to a whole
 		// number.
-		character2.hp = ((currentHp >= 0f) ? Mathf.Round(currentHp) : character2.maxHP);
+		newCharacter.hp = ((currentHp >= 0f) ? Mathf.Round(currentHp) : newCharacter.maxHP);
 		// Each instance subscribes to static PetManager events so its cached pet is dropped when
 		// pets change; the finalizer removes these handlers.
-		PetManager.OnAnyUpdate += character2.PetsUpdated;
-		PetManager.OnPetActivated += character2.PetActivated;
-		return character2;
+		PetManager.OnAnyUpdate += newCharacter.PetsUpdated;
+		PetManager.OnPetActivated += newCharacter.PetActivated;
+		return newCharacter;
 	}
 
 	public Character CreateCleanDuplicate()
@@ -1700,17 +1700,17 @@ public class Character : GSCharacter
 			GSCharacter character = GSCharacter.ByClassID(classId);
 			// Experience is set to the total needed for the stored level, and the awakened level
 			// is forced because no unit keys are carried over.
-			Character character2 = FromCharacter(character, GSLevelExperience.total(lvl, character.rarity), rank);
-			character2.SetFakeAwakenedLevel(awakenedLevel);
+			Character newCharacter = FromCharacter(character, GSLevelExperience.total(lvl, character.rarity), rank);
+			newCharacter.SetFakeAwakenedLevel(awakenedLevel);
 			if (petId > 0)
 			{
 				Pet pet = Pet.FromStatic(GSPet.ByItemID(petId), petId, 0, (PetStatType)petPrimStat, (PetStatType)petSecStat, (PetStatType)petTerStat, petLvl);
 				if (pet != null)
 				{
-					character2.overridePet = pet;
+					newCharacter.overridePet = pet;
 				}
 			}
-			return character2;
+			return newCharacter;
 		}
 	}
 }
