@@ -262,32 +262,32 @@ public class Character : GSCharacter
 	{
 		get
 		{
-			int num = awakenedLevel;
-			if (_skills == null || num != skillCacheAwakenLevel)
+			int currentAwakenLevel = awakenedLevel;
+			if (_skills == null || currentAwakenLevel != skillCacheAwakenLevel)
 			{
 				_skills = new List<Skill>();
 				foreach (KeyValuePair<string, List<GSSkill>> rawSkill in rawSkills)
 				{
-					List<GSSkill> value = rawSkill.Value;
+					List<GSSkill> skillLine = rawSkill.Value;
 					// min is the lowest awaken level this skill line has; it only matters when
 					// skills are overridden.
-					int min = value.Min((GSSkill x) => x.awakenLevel);
-					int awakenToUse = num;
+					int min = skillLine.Min((GSSkill x) => x.awakenLevel);
+					int awakenToUse = currentAwakenLevel;
 					if (skillsOverridden)
 					{
 						// With overridden skills, the lowest tier of each line is always available
 						// even when awakenedLevel is below it.
-						awakenToUse = Mathf.Max(num, min);
+						awakenToUse = Mathf.Max(currentAwakenLevel, min);
 					}
 					// For each line, picks the highest tier whose awakenLevel does not exceed the
 					// current level; a line with no eligible tier is left out.
-					GSSkill gSSkill = value.Where((GSSkill x) => x.awakenLevel <= awakenToUse).OrderByDescending((GSSkill x) => x.awakenLevel).FirstOrDefault();
-					if (gSSkill != null)
+					GSSkill staticSkill = skillLine.Where((GSSkill x) => x.awakenLevel <= awakenToUse).OrderByDescending((GSSkill x) => x.awakenLevel).FirstOrDefault();
+					if (staticSkill != null)
 					{
-						_skills.Add(Skill.FromStaticSkill(gSSkill, this));
+						_skills.Add(Skill.FromStaticSkill(staticSkill, this));
 					}
 				}
-				skillCacheAwakenLevel = num;
+				skillCacheAwakenLevel = currentAwakenLevel;
 			}
 			return _skills;
 		}
@@ -302,9 +302,9 @@ public class Character : GSCharacter
 			// exists at all.
 			if (_maxAwakenLevel < 0)
 			{
-				foreach (List<GSSkill> value in rawSkills.Values)
+				foreach (List<GSSkill> skillLine in rawSkills.Values)
 				{
-					foreach (GSSkill item in value)
+					foreach (GSSkill item in skillLine)
 					{
 						_maxAwakenLevel = Mathf.Max(_maxAwakenLevel, item.awakenLevel);
 					}
@@ -369,12 +369,12 @@ public class Character : GSCharacter
 	{
 		get
 		{
-			foreach (List<GSSkill> value in rawSkills.Values)
+			foreach (List<GSSkill> skillLine in rawSkills.Values)
 			{
-				GSSkill gSSkill = value.Find((GSSkill x) => x.awakenLevel == awakenedLevel + 1);
-				if (gSSkill != null)
+				GSSkill staticSkill = skillLine.Find((GSSkill x) => x.awakenLevel == awakenedLevel + 1);
+				if (staticSkill != null)
 				{
-					return Skill.FromStaticSkill(gSSkill, this);
+					return Skill.FromStaticSkill(staticSkill, this);
 				}
 			}
 			return null;
