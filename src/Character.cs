@@ -886,25 +886,25 @@ public class Character : GSCharacter
 		if (overridePet == null)
 		{
 
-			List<Pet> list = BlitzHelper.currentUser.pets.Values.ToList();
+			List<Pet> pets = BlitzHelper.currentUser.pets.Values.ToList();
 			if (BattleInitData.pvpOpponentData != null && BattleInitData.pvpOpponentData.pets != null)
 			{
-				list.AddRange(BattleInitData.pvpOpponentData.pets);
+				pets.AddRange(BattleInitData.pvpOpponentData.pets);
 			}
 			if (BattleInitData.potentialOpponentsData != null)
 			{
-				foreach (pvpOppData potentialOpponentsDatum in BattleInitData.potentialOpponentsData)
+				foreach (pvpOppData opponentData in BattleInitData.potentialOpponentsData)
 				{
-					if (potentialOpponentsDatum.pets != null)
+					if (opponentData.pets != null)
 					{
-						list.AddRange(potentialOpponentsDatum.pets);
+						pets.AddRange(opponentData.pets);
 					}
 				}
 			}
-			list.AddRange(PlayerProfile.GetPets());
+			pets.AddRange(PlayerProfile.GetPets());
 			// Gathers pets from the user, PvP opponents and the profile, keeps those bound to this
 			// unitID and keeps one pet per petID to remove duplicates.
-			return (from match in list
+			return (from match in pets
 					where match.unitID == unitID
 					group match by match.petID into pet
 					select pet.First()).ToArray();
