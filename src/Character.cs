@@ -929,15 +929,15 @@ public class Character : GSCharacter
 			Debug.LogError(target.id + "'s affinity " + target.currentAffinity + " isn't a real affinity.");
 			return 1f;
 		}
-		int num = GSCharacter.affinities.IndexOf(currentAffinity);
-		int num2 = GSCharacter.affinities.IndexOf(target.currentAffinity);
+		int ownIndex = GSCharacter.affinities.IndexOf(currentAffinity);
+		int targetIndex = GSCharacter.affinities.IndexOf(target.currentAffinity);
 		// The affinities form a five-step cycle; the next index wraps from 4 to 0 and counts as
 		// strong, the previous index as weak.
-		if (num2 - num == 1 || (num == 4 && num2 == 0))
+		if (targetIndex - ownIndex == 1 || (ownIndex == 4 && targetIndex == 0))
 		{
 			return GSProperties.ByIdAsFloat("strong affinity multiplier");
 		}
-		if (num - num2 == 1 || (num2 == 4 && num == 0))
+		if (ownIndex - targetIndex == 1 || (targetIndex == 4 && ownIndex == 0))
 		{
 			return GSProperties.ByIdAsFloat("weak affinity multiplier");
 		}
