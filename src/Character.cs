@@ -411,7 +411,7 @@ public class Character : GSCharacter
 			float levelFraction = GSProperties.ByIdAsFloat("power distribution level fraction");
 			// Level 1 maps to 0 and level 60 maps to the full level fraction, since (level - 1) /
 			// 59 reaches 1 at level 60.
-			float levelProgress = (float)(level - 1) / 59f * levelFraction;
+			float levelProgress = (level - 1) / 59f * levelFraction;
 			return (Mathf.Pow(levelProgress, exponent) * scale + offset) * multiplier;
 		}
 	}
@@ -460,7 +460,7 @@ public class Character : GSCharacter
 		float awakenProgress = ((maxAwakenLevel > 0) ? Mathf.Clamp01((float)awakenedLevel / (float)maxAwakenLevel) : 1f);
 		// Example: level 31, full awakening, rank 3 gives 30/59*levelFraction + awakenFraction +
 		// 0.5*rankFraction. The 59 and 6 assume level 60 and rank 6 as the top values.
-		float weightedProgress = (float)(level - 1) / 59f * levelFraction + awakenProgress * awakenFraction + (float)rank / 6f * rankFraction;
+		float weightedProgress = (level - 1) / 59f * levelFraction + awakenProgress * awakenFraction + rank / 6f * rankFraction;
 		float calculated = Mathf.Pow(weightedProgress, exponent) * scale + offset;
 		float power = calculated * multiplier;
 		log = "power = " + power + " = multiplier " + multiplier + " * calculated " + calculated + "\ncalculated = ((level " + level + " - 1) / 59 * levelFraction " + levelFraction + " + awakenProgress " + awakenProgress + " * awakenFraction " + awakenFraction + " + rank " + rank + " / 6 * rankFraction " + rankFraction + ") ^ exp " + exponent + " * scale " + scale + " + offset " + offset;
