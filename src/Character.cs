@@ -174,7 +174,6 @@ public class Character : GSCharacter
 		newCharacter.unitKeys = ((unitKeys != null) ? unitKeys : new Dictionary<int, int>());
 		newCharacter.bossType = bossType;
 		newCharacter.entersOnWave = entersOnWave;
-		Character character3 = newCharacter;
 		int newUnitID;
 		// A negative unitID hands out the next temporary ID, counting down from -1 (-1, -2, -3,
 		// ...), so temporary units never collide with real non-negative IDs.
@@ -187,7 +186,7 @@ public class Character : GSCharacter
 			newUnitID = _tempUnitIDs;
 			_tempUnitIDs = newUnitID - 1;
 		}
-		character3.unitID = newUnitID;
+		newCharacter.unitID = newUnitID;
 		// The countdown wraps back to -1 once it reaches int.MinValue instead of going past it.
 		if (_tempUnitIDs <= int.MinValue)
 		{
@@ -662,14 +661,13 @@ public class Character : GSCharacter
 
 	private float attackPowerFromPowerUnbuffed(float pow)
 	{
-		float num = pow;
 		float doubleChanceWeight = GSProperties.ByIdAsFloat("double chance weight");
 		float speedWeight = GSProperties.ByIdAsFloat("speed weight");
 		float speedRatio = speed / speedWeight;
 		float speedDamageReduction = speedRatio * GSProperties.ByIdAsFloat("speed power damage reduction fraction");
 		// Raw attack is divided by the expected hit multiplier from double chance and crit, so
 		// those stats don't inflate the value twice, and a speed-based amount is subtracted.
-		return num / (1f + doubleChance * doubleChanceWeight + crit * (critDamage - 1f)) - speedDamageReduction;
+		return pow / (1f + doubleChance * doubleChanceWeight + crit * (critDamage - 1f)) - speedDamageReduction;
 	}
 
 	public float damageMultiplier => ApplyStatAdjustments(StatType.damage, baseDamageMultiplier);
