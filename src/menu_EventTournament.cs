@@ -107,30 +107,30 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
     protected override void OnSetUp()
     {
         TournamentEventData currentState = TournamentEvent.currentState;
-        bool flag = !(BlitzHelper.currentUser.guild == null);
+        bool inGuild = !(BlitzHelper.currentUser.guild == null);
         // Ranks are hidden until the player has played at least minimum_fights matches.
         m_Ranked = currentState.matchesPlayed >= m_Event.minimum_fights;
-        float num = 0f;
-        string str = string.Empty;
+        float streakMultiplier = 0f;
+        string multiplierTooltip = string.Empty;
         // The multiplier is looked up for the next win, so a streak of 2 is checked against tiers
         // needing 3 or fewer wins.
-        int num1 = currentState.winStreak + 1;
+        int nextWinStreak = currentState.winStreak + 1;
         for (int i = 1; i <= GSProperties.ByIdAsInt("tournament event win streak tiers"); i++)
         {
-            int num2 = GSProperties.ByIdAsInt(string.Concat("tournament event win streak tier ", i, " wins required"));
-            float single = GSProperties.ByIdAsFloat(string.Concat("tournament event win streak tier ", i, " stones multiplier"));
-            str = Core.Str.Build(str, LocUtil.Localize("TXT_TOC_Multiplier_TT_Desc", new object[] { num2, single }));
-            // Each tier that is met overwrites num, so with ascending thresholds the highest tier
+            int winsRequired = GSProperties.ByIdAsInt(string.Concat("tournament event win streak tier ", i, " wins required"));
+            float tierMultiplier = GSProperties.ByIdAsFloat(string.Concat("tournament event win streak tier ", i, " stones multiplier"));
+            multiplierTooltip = Core.Str.Build(multiplierTooltip, LocUtil.Localize("TXT_TOC_Multiplier_TT_Desc", new object[] { winsRequired, tierMultiplier }));
+            // Each tier that is met overwrites streakMultiplier, so with ascending thresholds the highest tier
             // reached wins. Example: tiers at 2 and 5 wins and a next-win count of 5 gives the
             // tier-5 multiplier.
-            if (num1 >= num2)
+            if (nextWinStreak >= winsRequired)
             {
-                num = single;
+                streakMultiplier = tierMultiplier;
             }
         }
         // Removes the last character of the tooltip text, which is the separator after the final
         // tier. Zero tiers would make this Remove(-1) and throw.
-        str = str.Remove(str.Count<char>() - 1);
+        multiplierTooltip = multiplierTooltip.Remove(multiplierTooltip.Count<char>() - 1);
         if (m_Event != null)
         {
             if (m_Event.schedule.state != ScheduleState.PostPhase)
@@ -138,7 +138,7 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
                 m_KillStreak.text = LocUtil.Localize("TXT_Tournament_Reward_Streak");
                 Text text = m_KillStreakNum;
                 string str1 = "TXT_Tournament_Streak_Num";
-                object[] singleArray = new object[] { num };
+                object[] singleArray = new object[] { streakMultiplier };
                 text.text = LocUtil.Localize(str1, singleArray);
                 Text text1 = m_WinStreak;
                 string str2 = "TXT_Tournament_Streak";
@@ -149,7 +149,7 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
                 {
                     UnityEngine.UI.Text description = m_Desc;
                     string desc = m_Event.desc;
-                    if (flag)
+                    if (inGuild)
                     {
                         desc = string.Concat(desc, m_Event.schedule.DescSuffix);
                     }
@@ -159,21 +159,21 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
                     }
                     description.text = LocUtil.Localize(desc);
                 }
-                m_ButtonStaminaIcon.gameObject.SetActive(flag);
-                m_MultiplierTT.SetCustomTooltip(LocUtil.Localize("TXT_Tournament_Streak_Title"), str);
+                m_ButtonStaminaIcon.gameObject.SetActive(inGuild);
+                m_MultiplierTT.SetCustomTooltip(LocUtil.Localize("TXT_Tournament_Streak_Title"), multiplierTooltip);
             }
             else
             {
                 SetupPostPhase();
             }
         }
-        m_ButtonText.text = LocUtil.Localize((flag ? "TXT_UI_Generic_FIGHT" : "Data_GSProgressionEvent_JoinGuildButton"));
+        m_ButtonText.text = LocUtil.Localize((inGuild ? "TXT_UI_Generic_FIGHT" : "Data_GSProgressionEvent_JoinGuildButton"));
         Text mUnderGuildRank = m_UnderGuildRank;
-        string str3 = (!m_Ranked ? "TXT_Tournament_Minimum" : "TXT_Tournament_Rank");
+        string rankTextKey = (!m_Ranked ? "TXT_Tournament_Minimum" : "TXT_Tournament_Rank");
         // Fills the minimum-fights text, for example "3 of 5", while the player is unranked.
         object[] matchesPlayed = new object[] { currentState.matchesPlayed, null };
         matchesPlayed[1] = m_Event.minimum_fights;
-        mUnderGuildRank.text = LocUtil.Localize(str3, matchesPlayed);
+        mUnderGuildRank.text = LocUtil.Localize(rankTextKey, matchesPlayed);
         m_GuildRank.text = (!m_Ranked ? "-" : currentState.guildRank.ToString());
         if (!m_Ranked)
         {
