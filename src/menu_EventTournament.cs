@@ -136,14 +136,8 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
             if (m_Event.schedule.state != ScheduleState.PostPhase)
             {
                 m_KillStreak.text = LocUtil.Localize("TXT_Tournament_Reward_Streak");
-                Text text = m_KillStreakNum;
-                string str1 = "TXT_Tournament_Streak_Num";
-                object[] singleArray = new object[] { streakMultiplier };
-                text.text = LocUtil.Localize(str1, singleArray);
-                Text text1 = m_WinStreak;
-                string str2 = "TXT_Tournament_Streak";
-                object[] winStreak = new object[] { currentState.winStreak };
-                text1.text = LocUtil.Localize(str2, winStreak);
+                m_KillStreakNum.text = LocUtil.Localize("TXT_Tournament_Streak_Num", new object[] { streakMultiplier });
+                m_WinStreak.text = LocUtil.Localize("TXT_Tournament_Streak", new object[] { currentState.winStreak });
                 m_KillStreakObj.SetActive((currentState.winStreak <= 0 ? false : true));
                 if (m_Desc != null)
                 {
