@@ -196,18 +196,18 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
         {
             mStaminaTTs[i].GenerateFromItem(item);
         }
-        int item1 = (BlitzHelper.currentUser.items.ContainsKey(m_Event.stamina_item_id) ? BlitzHelper.currentUser.items[m_Event.stamina_item_id] : 0);
-        int num = m_Event.stamina_max;
+        int ticketCount = (BlitzHelper.currentUser.items.ContainsKey(m_Event.stamina_item_id) ? BlitzHelper.currentUser.items[m_Event.stamina_item_id] : 0);
+        int staminaMax = m_Event.stamina_max;
         m_StaminaIcon.SetSprite(item.img, false);
         m_ButtonStaminaIcon.SetSprite(item.img, false);
-        string[] str = new string[] { "<color=", null, null, null, null };
-        str[1] = (item1 <= 0 ? "#EA3B58FF" : "#65FFFB");
-        str[2] = "> ";
+        string[] ticketCountParts = new string[] { "<color=", null, null, null, null };
+        ticketCountParts[1] = (ticketCount <= 0 ? "#EA3B58FF" : "#65FFFB");
+        ticketCountParts[2] = "> ";
         // Shown in red when no tickets are left, otherwise in cyan. UpdateAfterRessuply builds the
         // same string.
-        str[3] = item1.ToString();
-        str[4] = "</color>";
-        m_Stamina.text = LocUtil.Localize("TXT_Tournament_Tickets", new object[] { string.Concat(str), num });
+        ticketCountParts[3] = ticketCount.ToString();
+        ticketCountParts[4] = "</color>";
+        m_Stamina.text = LocUtil.Localize("TXT_Tournament_Tickets", new object[] { string.Concat(ticketCountParts), staminaMax });
         if ((m_Desc != null && !string.IsNullOrEmpty(m_Event.desc)))
         {
             if (!m_Event.schedule.UserMeetsLevelRequirements())
@@ -274,14 +274,14 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
     public override void UpdateAfterRessuply()
     {
         base.UpdateAfterRessuply();
-        int item = (BlitzHelper.currentUser.items.ContainsKey(m_Event.stamina_item_id) ? BlitzHelper.currentUser.items[m_Event.stamina_item_id] : 0);
-        int num = m_Event.stamina_max;
-        string[] str = new string[] { "<color=", null, null, null, null };
-        str[1] = (item <= 0 ? "#EA3B58FF" : "#65FFFB");
-        str[2] = "> ";
-        str[3] = item.ToString();
-        str[4] = "</color>";
-        m_Stamina.text = LocUtil.Localize("TXT_Tournament_Tickets", new object[] { string.Concat(str), num });
+        int ticketCount = (BlitzHelper.currentUser.items.ContainsKey(m_Event.stamina_item_id) ? BlitzHelper.currentUser.items[m_Event.stamina_item_id] : 0);
+        int staminaMax = m_Event.stamina_max;
+        string[] ticketCountParts = new string[] { "<color=", null, null, null, null };
+        ticketCountParts[1] = (ticketCount <= 0 ? "#EA3B58FF" : "#65FFFB");
+        ticketCountParts[2] = "> ";
+        ticketCountParts[3] = ticketCount.ToString();
+        ticketCountParts[4] = "</color>";
+        m_Stamina.text = LocUtil.Localize("TXT_Tournament_Tickets", new object[] { string.Concat(ticketCountParts), staminaMax });
     }
 
     public void ButtonFight()
