@@ -266,9 +266,9 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
         {
             ReSetup();
         }
-        float num = DBTimeHelper.SecondsUntilTimestamp(DBTimeHelper.NextUTCAlignedPeriod(86400L));
-        string str = TimeStringConverter.SecToString((int)num, TimeStringConverter.timeFormat.dayHourMinSec_Letters);
-        m_RefillTimer.text = str;
+        float secondsToRefill = DBTimeHelper.SecondsUntilTimestamp(DBTimeHelper.NextUTCAlignedPeriod(86400L));
+        string refillTime = TimeStringConverter.SecToString((int)secondsToRefill, TimeStringConverter.timeFormat.dayHourMinSec_Letters);
+        m_RefillTimer.text = refillTime;
     }
 
     public override void UpdateAfterRessuply()
@@ -286,8 +286,8 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
 
     public void ButtonFight()
     {
-        bool flag = (m_Event != null && m_Event.schedule.state == ScheduleState.MainPhase);
-        if (!flag)
+        bool inMainPhase = (m_Event != null && m_Event.schedule.state == ScheduleState.MainPhase);
+        if (!inMainPhase)
         {
             Tooltip.Get().OpenTooltip((m_Event.schedule.state != ScheduleState.PrePhase ? "TournamentEventPostPhaseFight" : "TournamentEventPrePhaseFight"));
             return;
@@ -315,9 +315,9 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
         if ((!BlitzHelper.currentUser.items.ContainsKey(m_Event.stamina_item_id) ? true : BlitzHelper.currentUser.items[m_Event.stamina_item_id] <= 0))
         {
             GSItem item = DB.ItemDB.GetItem(m_Event.stamina_item_id);
-            int num = 1;
+            int missingQty = 1;
             VillageManager.Instance.OpenMenu<Menu_Resupply>(VillageManager.MenuType.Menu_Resupply, (Menu_Resupply menu) => {
-                menu.Setup(item, menu_Shop.StoreCategory.currencies, num, true, this, false, null);
+                menu.Setup(item, menu_Shop.StoreCategory.currencies, missingQty, true, this, false, null);
             });
         }
         else
