@@ -130,7 +130,7 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
         }
         // Removes the last character of the tooltip text, which is the separator after the final
         // tier. Zero tiers would make this Remove(-1) and throw.
-        multiplierTooltip = multiplierTooltip.Remove(multiplierTooltip.Count<char>() - 1);
+        multiplierTooltip = multiplierTooltip.Remove(multiplierTooltip.Count() - 1);
         if (m_Event != null)
         {
             if (m_Event.schedule.state != ScheduleState.PostPhase)
@@ -249,7 +249,7 @@ public class menu_EventTournament : EventMenu<TournamentEvent>
 
     private void SetupEndRewards(ServerObj_Response getEventInfoResp, ServerObj_Response personalResp, ServerObj_Response guildResp)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(m_DraftDungeonWeekEndPrefab);
+        GameObject gameObject = UnityEngine.Object.Instantiate(m_DraftDungeonWeekEndPrefab);
         gameObject.transform.SetParent(base.transform, false);
         (gameObject.GetComponent<subMenu_DraftDungeonWeekEnd>()).SetUpAsTournamentEventRewards(getEventInfoResp, personalResp, guildResp, delegate
         {
