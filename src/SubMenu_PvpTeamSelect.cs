@@ -220,7 +220,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       return;
     // This is the sum of each enemy's rounded power, so the total matches the numbers shown on the
     // individual panels.
-    int num = 0;
+    int powerTotal = 0;
     foreach (pvpUnitObj pvpUnitObj in this.m_CachedOppData[0].units.Values)
     {
       // Empty or invalid entries are skipped. Panels are indexed by m_EnemyUnits.Count, so the
@@ -253,12 +253,12 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
           if (this.m_Tournament != null)
             this.m_EnemyPanels[this.m_EnemyUnits.Count].SetLevel(enemyPreview.rarity, enemyPreview.level, enemyPreview.level >= m_Tournament.GetLevelForRarity(enemyPreview.rarity));
           this.m_EnemyPanels[this.m_EnemyUnits.Count].Unselect();
-          num += roundedPower;
+          powerTotal += roundedPower;
           this.m_EnemyUnits.Add(enemyPreview);
         }
       }
     }
-    this.m_OpponentPowerTotal.text = num.ToString();
+    this.m_OpponentPowerTotal.text = powerTotal.ToString();
   }
 
   public void ButtonClearSlot(int slotIndex)
@@ -342,14 +342,14 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
 
   private void UnitDroppedEvent()
   {
-    int index = System.Array.FindIndex<MapHeroPanel>(this.m_SelectedPanels, (System.Predicate<MapHeroPanel>) (x => Util.ScreenRectForRectTransform(x.transform as RectTransform).Contains(Input.mousePosition)));
-    int num = System.Array.FindIndex<MapHeroPanel>(this.m_EnemyPanels, (System.Predicate<MapHeroPanel>) (x => Util.ScreenRectForRectTransform(x.transform as RectTransform).Contains(Input.mousePosition)));
+    int slotIndex = System.Array.FindIndex<MapHeroPanel>(this.m_SelectedPanels, (System.Predicate<MapHeroPanel>) (x => Util.ScreenRectForRectTransform(x.transform as RectTransform).Contains(Input.mousePosition)));
+    int enemyPanelIndex = System.Array.FindIndex<MapHeroPanel>(this.m_EnemyPanels, (System.Predicate<MapHeroPanel>) (x => Util.ScreenRectForRectTransform(x.transform as RectTransform).Contains(Input.mousePosition)));
     // A drop over a player slot loads the dragged hero there, replacing any hero already in it. A
     // drop anywhere else returns the hero to the list, and a drop on an enemy panel also opens the
     // enemy tooltip.
-    if (index >= 0)
+    if (slotIndex >= 0)
     {
-      this.LoadUnit(index, this.m_HeroPanelData[this.m_DraggingUnitID].Character);
+      this.LoadUnit(slotIndex, this.m_HeroPanelData[this.m_DraggingUnitID].Character);
 			Singleton<AudioManager>.Instance.PlaySoundAndForget("ui_loadout_hero_drop");
 			Singleton<AudioManager>.Instance.PlaySoundAndForget("ui_loadout_hero_assign");
     }
@@ -358,7 +358,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       this.m_HeroPanelData[this.m_DraggingUnitID].SetSelected(false);
       this.m_ScrollBox.ApplyFilter(new System.Func<ScrollBox2DataSource, bool>(this.ScrollBoxFilter));
       Singleton<AudioManager>.Instance.PlaySoundAndForget("ui_loadout_hero_drop");
-      if (num >= 0)
+      if (enemyPanelIndex >= 0)
         Tooltip.Get().OpenTooltip("PvpEnemies");
     }
     ZoopAnimation.StartZoop(this.m_DraggableUnitTile.gameObject, false);
@@ -402,11 +402,11 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     // Until every placement-match key is present, arena opponents are replaced with fakes chosen
     // by how many placement matches are done. The new-opponent button stays hidden during this and
     // in tournaments.
-    bool flag = this.m_Tournament == null && completedTutorialPlacementMatches < PvpDB.s_PlacementMatchkeys.Length;
-    if (flag)
+    bool inPlacementMatches = this.m_Tournament == null && completedTutorialPlacementMatches < PvpDB.s_PlacementMatchkeys.Length;
+    if (inPlacementMatches)
       PvpDB.ReplaceEnemiesWithFakes(ref opponentData.oppData, completedTutorialPlacementMatches);
     this.SetOpponenent(opponentData);
-    this.m_NewEnemyButtonFrame.SetActive(this.m_Tournament == null && !flag);
+    this.m_NewEnemyButtonFrame.SetActive(this.m_Tournament == null && !inPlacementMatches);
     this.m_DraggableUnitTile.gameObject.SetActive(false);
     this.m_PlayerName.text = GameUtil.DecodeNonAsciiString(BlitzHelper.currentUser.GetUsername());
     this.m_PlayerGuild.text = this.GetPlayerGuildText();
@@ -441,37 +441,37 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     List<UserSideQuest> cachedUserSideQuests = Singleton<SideQuestManager>.Instance.GetCachedUserSideQuests();
     // This collects the unit IDs of heroes on side quests that are incomplete and not yet past
     // their end time. Null quests and quests with no units contribute nothing.
-    List<int> list = cachedUserSideQuests == null ? new List<int>() : cachedUserSideQuests.SelectMany<UserSideQuest, int>((Func<UserSideQuest, IEnumerable<int>>) (x => x != null && x.units != null && x.complete == 0L && x.endTS - DBTimeHelper.GetCurrentDBTimestamp() > 0L ? x.units : new int[0])).ToList<int>();
-    this.InitHeroes(cachedUserSideQuests, list);
+    List<int> heroesInSideQuests = cachedUserSideQuests == null ? new List<int>() : cachedUserSideQuests.SelectMany<UserSideQuest, int>((Func<UserSideQuest, IEnumerable<int>>) (x => x != null && x.units != null && x.complete == 0L && x.endTS - DBTimeHelper.GetCurrentDBTimestamp() > 0L ? x.units : new int[0])).ToList<int>();
+    this.InitHeroes(cachedUserSideQuests, heroesInSideQuests);
     for (int i = 0; i < this.m_SelectedUnits.Length; ++i)
     {
       this.m_SelectedUnits[i] = null;
       string key = this.m_Tournament == null ? REMEMBER_SELECTED_UNIT_KEY : REMEMBER_TOURNAMENT_UNIT_KEY;
-      int int32 = PlayerPrefs.GetInt(string.Format(key, i), INVALID_ID);
+      int rememberedUnitID = PlayerPrefs.GetInt(string.Format(key, i), INVALID_ID);
       // Heroes away on an unfinished, unexpired side quest are not restored into a slot, even if
       // they were remembered.
-      if (int32 != INVALID_ID && !list.Contains(int32))
+      if (rememberedUnitID != INVALID_ID && !heroesInSideQuests.Contains(rememberedUnitID))
       {
         Character character = null;
-        if (BlitzHelper.currentUser.units.TryGetValue(int32, out character))
+        if (BlitzHelper.currentUser.units.TryGetValue(rememberedUnitID, out character))
         {
           if (this.m_Tournament == null)
           {
-            MapHeroPanelData MapHeroPanelData = (MapHeroPanelData) null;
-            if (this.m_HeroPanelData.TryGetValue(character.unitID, out MapHeroPanelData))
+            MapHeroPanelData mapHeroPanelData = (MapHeroPanelData) null;
+            if (this.m_HeroPanelData.TryGetValue(character.unitID, out mapHeroPanelData))
             {
-              this.LoadUnit(i, MapHeroPanelData.Character);
+              this.LoadUnit(i, mapHeroPanelData.Character);
             }
           }
           else
           {
             // In a tournament the panel characters are capped copies whose unit IDs do not match
             // owned units, so the remembered hero is matched by class ID instead.
-            foreach (MapHeroPanelData MapHeroPanelData in this.m_HeroPanelData.Values)
+            foreach (MapHeroPanelData mapHeroPanelData in this.m_HeroPanelData.Values)
             {
-              if (MapHeroPanelData.Character.classID == character.classID)
+              if (mapHeroPanelData.Character.classID == character.classID)
               {
-                this.LoadUnit(i, MapHeroPanelData.Character);
+                this.LoadUnit(i, mapHeroPanelData.Character);
                 break;
               }
             }
@@ -545,10 +545,10 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
         int rank = System.Math.Min(this.m_Tournament.GetRankForRarity(character.rarity), character.rank);
         int expForRarity = this.m_Tournament.GetExpForRarity(character.rarity);
         maxLevel = character.GetExperience() >= expForRarity;
-        Character from = Character.FromCharacter(GSStaticData<GSCharacter>.ByID(character.id), Mathf.Min(character.GetExperience(), expForRarity), rank, -1);
+        Character cappedCharacter = Character.FromCharacter(GSStaticData<GSCharacter>.ByID(character.id), Mathf.Min(character.GetExperience(), expForRarity), rank, -1);
         for (int level = 1; level <= character.awakenedLevel; ++level)
-          from.AddUnitKey(AwakenDB.s_AwakenKeys[level], 1);
-        character = from;
+          cappedCharacter.AddUnitKey(AwakenDB.s_AwakenKeys[level], 1);
+        character = cappedCharacter;
       }
       MapHeroPanelData data = new MapHeroPanelData(panelIndex, character, new System.Action<Character, int>(this.ButtonUnitSelected), new System.Action<Character, int>(this.UnitDragStartEvent), new System.Action<Character, int>(this.UnitHoldEvent));
       data.SetupType = MapHeroPanelData.SetupFunction.Advanced;
@@ -596,36 +596,36 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     {
       if (selectedUnit != null)
       {
-        MapHeroPanelData MapHeroPanelData = (MapHeroPanelData) null;
-        if (this.m_HeroPanelData.TryGetValue(selectedUnit.unitID, out MapHeroPanelData))
-          MapHeroPanelData.SetSelected(true);
+        MapHeroPanelData mapHeroPanelData = (MapHeroPanelData) null;
+        if (this.m_HeroPanelData.TryGetValue(selectedUnit.unitID, out mapHeroPanelData))
+          mapHeroPanelData.SetSelected(true);
       }
     }
     this.m_ScrollBox.ApplyFilter(new System.Func<ScrollBox2DataSource, bool>(this.ScrollBoxFilter));
-    int num1 = 0;
-    int num2 = 0;
+    int powerTotal = 0;
+    int selectedCount = 0;
     for (int index = 0; index < this.m_SelectedUnits.Length; ++index)
     {
       Character selectedUnit = this.m_SelectedUnits[index];
       if (selectedUnit != null)
       {
         int roundedPower = Mathf.RoundToInt(selectedUnit.displayPower);
-        num1 += roundedPower;
-        ++num2;
+        powerTotal += roundedPower;
+        ++selectedCount;
       }
     }
-    this.m_PlayerPowerTotal.text = num1.ToString();
+    this.m_PlayerPowerTotal.text = powerTotal.ToString();
     this.m_ScrollBox.scrollRect.horizontalNormalizedPosition = Mathf.Clamp01(this.m_ScrollBox.scrollRect.horizontalNormalizedPosition);
     // The fight button is usable only with at least MIN_UNITS heroes. Its effect is shown only
     // when it is usable and a main-phase pvp-kill event with button effects still has daily
     // actions left.
-    bool flag = num2 >= MIN_UNITS;
-    this.m_StartGameButton.enabled = flag;
-    this.m_StartGameButton.GetComponent<UIDesaturater>().SetGreyscaled(!flag);
+    bool canFight = selectedCount >= MIN_UNITS;
+    this.m_StartGameButton.enabled = canFight;
+    this.m_StartGameButton.GetComponent<UIDesaturater>().SetGreyscaled(!canFight);
     if (!((UnityEngine.Object) this.m_FightButtonEventFX != (UnityEngine.Object) null))
       return;
     this.m_FightButtonEventFX.SetActive(false);
-    if (!flag)
+    if (!canFight)
       return;
     List<ProgressionEvent> phaseAll = GSSchedule.GetPhaseAll<ProgressionEvent>(ScheduleState.MainPhase);
     for (int index = 0; index < phaseAll.Count; ++index)
@@ -670,16 +670,16 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       return;
     // At least one slot must be filled, which matches MIN_UNITS as enforced on the button in
     // UpdateSelectedHeroes.
-    bool flag = true;
+    bool noUnitSelected = true;
     for (int index = 0; index < this.m_SelectedUnits.Length; ++index)
     {
       if (this.m_SelectedUnits[index] != null)
       {
-        flag = false;
+        noUnitSelected = false;
         break;
       }
     }
-    if (flag)
+    if (noUnitSelected)
       return;
     this.m_MatchStarted = true;
     // The defender bonus is applied to the enemy units only once the match is committed, so
@@ -694,19 +694,19 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
 
   private void StartPVP()
   {
-    List<int> intList = new List<int>();
+    List<int> unitPowers = new List<int>();
     List<int> unitIDs = new List<int>();
     foreach (Character selectedUnit in this.m_SelectedUnits)
     {
       if (selectedUnit != null)
       {
         unitIDs.Add(selectedUnit.unitID);
-        intList.Add(Mathf.RoundToInt(selectedUnit.displayPower));
+        unitPowers.Add(Mathf.RoundToInt(selectedUnit.displayPower));
       }
     }
     // The chosen team is sent as the player's defender lineup, with rounded powers in the same
     // order as the IDs, before the match request goes out.
-    ServerManager.Instance.SendMSG_pvpSetPVPDefender(unitIDs, intList);
+    ServerManager.Instance.SendMSG_pvpSetPVPDefender(unitIDs, unitPowers);
     ServerObjects.pvpOppData pvpOppData = this.m_CachedOppData[0];
     ServerManager.Instance.SendMSG_pvpStartMatch(pvpOppData.userID, new System.Action<ServerObjects.ServerObj_Response>(this.OnPVPStartMatch));
   }
