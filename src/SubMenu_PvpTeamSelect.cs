@@ -194,13 +194,13 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       this.SetOpponenent(response);
       // On success the button is re-enabled only inside the brawl callback. If that returns null,
       // the button stays disabled.
-      BrawlManager.Instance.GetBrawl((System.Action<Brawl>) (brawl =>
+      BrawlManager.Instance.GetBrawl(brawl =>
       {
         if (brawl == null)
           return;
-        this.m_InYourBrawl.SetActive(System.Linq.Enumerable.Any<BrawlUser>((IEnumerable<BrawlUser>) brawl.users, (Func<BrawlUser, bool>) (x => x.userID == this.m_CachedOppData[0].userID)));
+        this.m_InYourBrawl.SetActive(System.Linq.Enumerable.Any(brawl.users, x => x.userID == this.m_CachedOppData[0].userID));
         this.m_NewEnemyButton.interactable = true;
-      }));
+      });
       LoadingManager.Instance.DisableInputBlocker();
     }
   }
@@ -337,13 +337,13 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
   {
     if (character == null)
       return;
-    VillageManager.Instance.OpenMenu<Menu_HeroInfo>(VillageManager.MenuType.Menu_HeroInfo, (System.Action<Menu_HeroInfo>) (menu => menu.Setup(character, false)));
+    VillageManager.Instance.OpenMenu<Menu_HeroInfo>(VillageManager.MenuType.Menu_HeroInfo, menu => menu.Setup(character, false));
   }
 
   private void UnitDroppedEvent()
   {
-    int slotIndex = System.Array.FindIndex<MapHeroPanel>(this.m_SelectedPanels, (System.Predicate<MapHeroPanel>) (x => Util.ScreenRectForRectTransform(x.transform as RectTransform).Contains(Input.mousePosition)));
-    int enemyPanelIndex = System.Array.FindIndex<MapHeroPanel>(this.m_EnemyPanels, (System.Predicate<MapHeroPanel>) (x => Util.ScreenRectForRectTransform(x.transform as RectTransform).Contains(Input.mousePosition)));
+    int slotIndex = System.Array.FindIndex(this.m_SelectedPanels, x => Util.ScreenRectForRectTransform(x.transform as RectTransform).Contains(Input.mousePosition));
+    int enemyPanelIndex = System.Array.FindIndex(this.m_EnemyPanels, x => Util.ScreenRectForRectTransform(x.transform as RectTransform).Contains(Input.mousePosition));
     // A drop over a player slot loads the dragged hero there, replacing any hero already in it. A
     // drop anywhere else returns the hero to the list, and a drop on an enemy panel also opens the
     // enemy tooltip.
@@ -441,7 +441,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     List<UserSideQuest> cachedUserSideQuests = Singleton<SideQuestManager>.Instance.GetCachedUserSideQuests();
     // This collects the unit IDs of heroes on side quests that are incomplete and not yet past
     // their end time. Null quests and quests with no units contribute nothing.
-    List<int> heroesInSideQuests = cachedUserSideQuests == null ? new List<int>() : cachedUserSideQuests.SelectMany<UserSideQuest, int>((Func<UserSideQuest, IEnumerable<int>>) (x => x != null && x.units != null && x.complete == 0L && x.endTS - DBTimeHelper.GetCurrentDBTimestamp() > 0L ? x.units : new int[0])).ToList<int>();
+    List<int> heroesInSideQuests = cachedUserSideQuests == null ? new List<int>() : cachedUserSideQuests.SelectMany(x => x != null && x.units != null && x.complete == 0L && x.endTS - DBTimeHelper.GetCurrentDBTimestamp() > 0L ? x.units : new int[0]).ToList();
     this.InitHeroes(cachedUserSideQuests, heroesInSideQuests);
     for (int i = 0; i < this.m_SelectedUnits.Length; ++i)
     {
@@ -501,7 +501,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     this.m_InYourBrawl.SetActive(false);
     if (this.m_Tournament != null)
       return;
-    BrawlManager.Instance.GetBrawl((Action<Brawl>) (brawl => this.m_InYourBrawl.SetActive(brawl != null && brawl.users.Any<BrawlUser>((Func<BrawlUser, bool>) (x => x.userID == this.m_CachedOppData[0].userID)))));
+    BrawlManager.Instance.GetBrawl(brawl => this.m_InYourBrawl.SetActive(brawl != null && brawl.users.Any(x => x.userID == this.m_CachedOppData[0].userID)));
   }
 
   private void SetOpponenent(ServerObjects.ServerObj_Response opponentData)
@@ -511,9 +511,9 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     foreach (ServerObjects.pvpOppData pvpOppData in opponentData.oppData)
     {
       if (pvpOppData.pets != null)
-        pvpOppData.pets = pvpOppData.pets.Select<Pet, Pet>(Pet.FromServer).ToList<Pet>();
+        pvpOppData.pets = pvpOppData.pets.Select(Pet.FromServer).ToList();
     }
-    BattleInitData.potentialOpponentsData = opponentData.oppData.ToList<ServerObjects.pvpOppData>();
+    BattleInitData.potentialOpponentsData = opponentData.oppData.ToList();
     this.m_CachedOppData = opponentData.oppData;
     // A missing username shows the localized unknown-user text instead of an empty label.
     if (Str.IsEmpty(this.m_CachedOppData[0].username))
@@ -532,7 +532,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     this.m_ScrollBox.Clear();
     int panelIndex = 0;
     // Owned heroes are listed by display power, strongest first.
-    foreach (Character ownedCharacter in BlitzHelper.currentUser.units.Values.OrderBy<Character, float>((Func<Character, float>) (x => x.displayPower)).ToList<Character>().Reverse<Character>())
+    foreach (Character ownedCharacter in BlitzHelper.currentUser.units.Values.OrderBy(x => x.displayPower).ToList().Reverse<Character>())
     {
       Character character = ownedCharacter;
       int unitID = character.unitID;
@@ -555,11 +555,11 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       this.m_HeroPanelData.Add(character.unitID, data);
       ++panelIndex;
       int heroID = unitID;
-      int questIndex = heroesInSideQuests.FindIndex((Predicate<int>) (x => x == heroID));
+      int questIndex = heroesInSideQuests.FindIndex(x => x == heroID);
       if (questIndex > -1)
       {
         Debug.Log((object) ("Away in quest!!! " + (object) heroID));
-        UserSideQuest userSideQuest = userSideQuests.FirstOrDefault<UserSideQuest>((Func<UserSideQuest, bool>) (x => x != null && x.units != null && ((IEnumerable<int>) x.units).Contains<int>(heroID)));
+        UserSideQuest userSideQuest = userSideQuests.FirstOrDefault(x => x != null && x.units != null && ((IEnumerable<int>) x.units).Contains<int>(heroID));
         if (userSideQuest != null)
         {
           data.SetSideQuest(userSideQuest);
@@ -582,7 +582,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       }
     }
     this.m_ScrollBox.ApplyFilter(new System.Func<ScrollBox2DataSource, bool>(this.ScrollBoxFilter));
-    this.m_ScrollBox.AddItems<MapHeroPanelData>(this.m_HeroPanelData.Values.ToList<MapHeroPanelData>(), this.m_UnitPanelPrefab.gameObject);
+    this.m_ScrollBox.AddItems(this.m_HeroPanelData.Values.ToList(), this.m_UnitPanelPrefab.gameObject);
     this.m_ScrollBox.scrollRect.horizontalNormalizedPosition = 0.0f;
   }
 
@@ -752,7 +752,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       }
     }
     ServerObjects.pvpOppData pvpOppData = this.m_CachedOppData[0];
-    ServerManager.Instance.SendMSG_tournamentStartMatch(pvpOppData.userID, defenderIds, (System.Action<ServerObjects.ServerObj_Response>) (resp => this.OnTournamentStart(resp, defenderIds)));
+    ServerManager.Instance.SendMSG_tournamentStartMatch(pvpOppData.userID, defenderIds, resp => this.OnTournamentStart(resp, defenderIds));
   }
 
   private void OnTournamentStart(ServerObjects.ServerObj_Response respObj, List<int> actualHeroIDs)
