@@ -105,7 +105,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
   {
     // The cost may be a fractional value, so it is rounded up the same way as in the purchase
     // check, keeping the red colour consistent with what a tap would allow.
-    if (!BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, Mathf.CeilToInt((float) this.m_RefreshCost)))
+    if (!BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, Mathf.CeilToInt(this.m_RefreshCost)))
       this.m_NewEnemyCost.color = ColorConstants.outOfResources;
     else
       this.m_NewEnemyCost.color = Color.white;
@@ -136,7 +136,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     {
       // The tile follows the pointer. Screen pixels are divided by the canvas scale to get
       // anchored canvas units.
-      this.m_DraggableUnitTile.GetRectTransform().anchoredPosition = (Vector2) (Input.mousePosition / this.m_DraggableUnitTile.GetRectTransform().GetCanvasScale());
+      this.m_DraggableUnitTile.GetRectTransform().anchoredPosition = Input.mousePosition / this.m_DraggableUnitTile.GetRectTransform().GetCanvasScale();
       // Releasing the button ends the drag on the same frame the tile was last positioned.
       if (!Input.GetMouseButton(0))
         this.UnitDroppedEvent();
@@ -153,7 +153,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       for (int index = 0; index < this.m_SelectedPanels.Length; ++index)
         this.m_SelectedPanels[index].SetDragging(this.m_Dragging);
     }
-    if (!((UnityEngine.Object) this.m_ScrollBox.scrollRect != (UnityEngine.Object) null))
+    if (!(this.m_ScrollBox.scrollRect != null))
       return;
     // When the content is narrower than the viewport there is nothing to scroll, so both edge
     // fades are hidden. Otherwise each fade shows only while more content lies beyond that edge.
@@ -173,7 +173,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
   {
     // A new opponent cannot be bought in tournaments. The trailing true is passed to the resource
     // check when a purchase is attempted.
-    if (this.m_Tournament != null || !BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, Mathf.CeilToInt((float) this.m_RefreshCost), true))
+    if (this.m_Tournament != null || !BlitzHelper.currentUser.UserHasResources(LocalUser.UserResoureType.coins, Mathf.CeilToInt(this.m_RefreshCost), true))
       return;
     LoadingManager.Instance.EnableInputBlocker();
     this.m_NewEnemyButton.interactable = false;
@@ -291,7 +291,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
         this.m_SelectedPanels[slotIndex].m_LevelText.SetActive(false);
         this.m_SelectedPanels[slotIndex].Unselect();
         this.m_SelectedPanels[slotIndex].InvalidateCharacter();
-        this.m_SelectedUnits[slotIndex] = (Character) null;
+        this.m_SelectedUnits[slotIndex] = null;
         this.UpdateSelectedHeroes();
       }
     }
@@ -381,7 +381,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     // back on for empty slots.
     this.GetComponent<ScaleBounce>().m_TargetTransforms[selectionIndex].gameObject.SetActive(false);
     this.m_SelectedPanels[selectionIndex].m_CharacterPortrait.m_RarityImage.gameObject.SetActive(true);
-    this.m_SelectedPanels[selectionIndex].AdvancedSetUp(selectionIndex, c, (System.Action<Character, int>) null, (System.Action<Character, int>) null, new System.Action<Character, int>(this.OnPlayerUnitHold));
+    this.m_SelectedPanels[selectionIndex].AdvancedSetUp(selectionIndex, c, null, null, new System.Action<Character, int>(this.OnPlayerUnitHold));
     this.m_SelectedPanels[selectionIndex].m_HeroPower.transform.parent.gameObject.SetActive(true);
     this.m_SelectedPanels[selectionIndex].Unselect();
     this.m_SelectedPanels[selectionIndex].m_HeroPower.text = Mathf.RoundToInt(c.displayPower).ToString();
@@ -414,7 +414,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     // A tournament shows personal tournament trophies when that state exists. Otherwise the arena
     // trophy count is shown.
     this.m_PlayerTrophyCount.text = this.m_Tournament != null && TournamentEvent.currentState != null ? TournamentEvent.currentState.personalTrophies.ToString() : BlitzHelper.currentUser.pvpTrophies.ToString();
-    if ((UnityEngine.Object) this.m_PlayerAvatarContainer != (UnityEngine.Object) null)
+    if (this.m_PlayerAvatarContainer != null)
     {
       PlayerAvatar playerAvatar = PlayerAvatar.Instantiate(this.m_PlayerAvatarContainer);
       playerAvatar.SetupForLocalUser(true);
@@ -436,7 +436,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     // event's multiplier. For example, 1.25 shows "25%", while a value of 1.0 or less hides the
     // panel.
     this.m_DefendersBonus = this.m_Tournament == null ? GSProperties.ByIdAsFloat("pvp opponent power multiplier") : this.m_Tournament.powerMultiplier;
-    this.m_DefendersBonusPanel.SetActive((double) this.m_DefendersBonus > 1.0);
+    this.m_DefendersBonusPanel.SetActive(this.m_DefendersBonus > 1.0);
     this.m_DefendersBonusText.text = Mathf.RoundToInt(100f * (this.m_DefendersBonus - 1f)).ToString() + "%";
     List<UserSideQuest> cachedUserSideQuests = Singleton<SideQuestManager>.Instance.GetCachedUserSideQuests();
     // This collects the unit IDs of heroes on side quests that are incomplete and not yet past
@@ -457,7 +457,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
         {
           if (this.m_Tournament == null)
           {
-            MapHeroPanelData mapHeroPanelData = (MapHeroPanelData) null;
+            MapHeroPanelData mapHeroPanelData = null;
             if (this.m_HeroPanelData.TryGetValue(character.unitID, out mapHeroPanelData))
             {
               this.LoadUnit(i, mapHeroPanelData.Character);
@@ -493,7 +493,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     }
     this.UpdateSelectedHeroes();
     LoadingManager.Instance.DisableInputBlocker();
-    if ((UnityEngine.Object) this.m_OpponentAvatarContainer != (UnityEngine.Object) null)
+    if (this.m_OpponentAvatarContainer != null)
     {
       PlayerAvatar playerAvatar = PlayerAvatar.Instantiate(this.m_OpponentAvatarContainer);
       playerAvatar.SetupForRemoteUser(this.m_CachedOppData[0].avatarClassID, new int?(this.m_CachedOppData[0].level), 86);
@@ -558,15 +558,15 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       int questIndex = heroesInSideQuests.FindIndex(x => x == heroID);
       if (questIndex > -1)
       {
-        Debug.Log((object) ("Away in quest!!! " + (object) heroID));
+        Debug.Log("Away in quest!!! " + (object) heroID);
         UserSideQuest userSideQuest = userSideQuests.FirstOrDefault(x => x != null && x.units != null && ((IEnumerable<int>) x.units).Contains<int>(heroID));
         if (userSideQuest != null)
         {
           data.SetSideQuest(userSideQuest);
-          Debug.Log((object) "Got heroSideQuest");
+          Debug.Log("Got heroSideQuest");
         }
         else
-          Debug.Log((object) "Couldn't find userSideQuest where the hero is WTF");
+          Debug.Log("Couldn't find userSideQuest where the hero is WTF");
       }
       if (this.m_Tournament != null)
         data.SetPowerOverrides(character.rarity, character.level, maxLevel);
@@ -596,7 +596,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     {
       if (selectedUnit != null)
       {
-        MapHeroPanelData mapHeroPanelData = (MapHeroPanelData) null;
+        MapHeroPanelData mapHeroPanelData = null;
         if (this.m_HeroPanelData.TryGetValue(selectedUnit.unitID, out mapHeroPanelData))
           mapHeroPanelData.SetSelected(true);
       }
@@ -622,7 +622,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     bool canFight = selectedCount >= MIN_UNITS;
     this.m_StartGameButton.enabled = canFight;
     this.m_StartGameButton.GetComponent<UIDesaturater>().SetGreyscaled(!canFight);
-    if (!((UnityEngine.Object) this.m_FightButtonEventFX != (UnityEngine.Object) null))
+    if (!(this.m_FightButtonEventFX != null))
       return;
     this.m_FightButtonEventFX.SetActive(false);
     if (!canFight)
@@ -719,7 +719,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       return;
     if (this.m_EnemyUnits == null || this.m_EnemyUnits.Count <= 0)
     {
-      Debug.LogError((object) "[menu_PvpMatchFound.cs]: ERROR! a server-confirmed battle is starting with an empty list of enemies.");
+      Debug.LogError("[menu_PvpMatchFound.cs]: ERROR! a server-confirmed battle is starting with an empty list of enemies.");
     }
     else
     {
@@ -734,7 +734,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
         }
       }
       ServerObjects.pvpOppData pvpOppData = this.m_CachedOppData[0];
-      Singleton<AnalyticsManager>.Instance.DoBattleStart(respObj, (SideQuest) null, "pvp", pvpOppData.userID, unitIDs, 0);
+      Singleton<AnalyticsManager>.Instance.DoBattleStart(respObj, null, "pvp", pvpOppData.userID, unitIDs, 0);
       BattleStart.StartMultBattle(characters, this.m_EnemyUnits, respObj.stealTokenCounts, respObj.pvpID, pvpOppData, PvpDB.s_PlacementMatchkeys.Any(key => !BlitzHelper.currentUser.keys.ContainsKey(key)));
     }
   }
@@ -761,7 +761,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     // reused for analytics so that both report the same owned units.
     if (!Core.Str.IsEmpty(respObj.error) || respObj.errorCode != 0)
     {
-      Debug.LogError((object) ("menu_PvpMatchFound.OnTournamentStart() Failed to start match " + respObj.error + " " + (object) respObj.errorCode));
+      Debug.LogError("menu_PvpMatchFound.OnTournamentStart() Failed to start match " + respObj.error + " " + (object) respObj.errorCode);
     }
     else
     {
@@ -772,7 +772,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
           characters.Add(selectedUnit);
       }
       ServerObjects.pvpOppData pvpOppData = this.m_CachedOppData[0];
-      Singleton<AnalyticsManager>.Instance.DoBattleStart(respObj, (SideQuest) null, "tournament", pvpOppData.userID, actualHeroIDs, 0);
+      Singleton<AnalyticsManager>.Instance.DoBattleStart(respObj, null, "tournament", pvpOppData.userID, actualHeroIDs, 0);
       BattleStart.StartTournamentBattle(characters, this.m_EnemyUnits, respObj.stealTokenCounts, respObj.pvpID, pvpOppData, this.m_Tournament.mapID);
     }
   }
@@ -780,7 +780,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
   private string GetPlayerGuildText()
   {
     LocalUser currentUser = BlitzHelper.currentUser;
-    if (currentUser.guild != null && currentUser.guild.guildInfo != null && (int) currentUser.guild.guildInfo.guildID != 0)
+    if (currentUser.guild != null && currentUser.guild.guildInfo != null && currentUser.guild.guildInfo.guildID != 0)
       return currentUser.guild.guildInfo.name;
     return LocUtil.Localize("TXT_SCRIPTS_Generic_NoGuild");
   }
@@ -788,7 +788,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
   private void SetupPlayerGuildFlag()
   {
     LocalUser currentUser = BlitzHelper.currentUser;
-    if (currentUser.guild != null && currentUser.guild.guildInfo != null && (int) currentUser.guild.guildInfo.guildID != 0)
+    if (currentUser.guild != null && currentUser.guild.guildInfo != null && currentUser.guild.guildInfo.guildID != 0)
     {
       string guildFlag = VillageManager.Instance.GetGuildFlag(currentUser.guild.guildInfo.flag);
       this.m_PlayerGuildFlag.SetSprite(guildFlag);
@@ -855,7 +855,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
 
   public void ChangeTopConfig()
   {
-    if (!((UnityEngine.Object) VillageManager.Instance != (UnityEngine.Object) null))
+    if (!(VillageManager.Instance != null))
       return;
     VillageManager.Instance.SetTopVisible(true, false, true, false, false, false, false, false, false, false, ReadoutEvent.ReadoutCategory.defaulted);
   }
