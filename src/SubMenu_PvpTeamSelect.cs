@@ -559,7 +559,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       if (questIndex > -1)
       {
         Debug.Log("Away in quest!!! " + (object) heroID);
-        UserSideQuest userSideQuest = userSideQuests.FirstOrDefault(x => x != null && x.units != null && ((IEnumerable<int>) x.units).Contains<int>(heroID));
+        UserSideQuest userSideQuest = userSideQuests.FirstOrDefault(x => x != null && x.units != null && x.units.Contains(heroID));
         if (userSideQuest != null)
         {
           data.SetSideQuest(userSideQuest);
