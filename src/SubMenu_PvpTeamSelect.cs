@@ -129,7 +129,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       // Locked slots never drag.
       if (!Input.GetMouseButton(0))
         this.m_InTouch = false;
-      else if (((double) Vector3.Distance(Input.mousePosition, this.m_InitialTouchPosition) > (double) Screen.width * 0.00999999977648258 || !Util.ScreenRectForRectTransform(this.m_SelectedPanels[this.m_TouchedWindowIndex].transform as RectTransform).Contains(Input.mousePosition)) && !this.m_SelectedPanels[this.m_TouchedWindowIndex].isLocked)
+      else if ((Vector3.Distance(Input.mousePosition, this.m_InitialTouchPosition) > Screen.width * 0.00999999977648258 || !Util.ScreenRectForRectTransform(this.m_SelectedPanels[this.m_TouchedWindowIndex].transform as RectTransform).Contains(Input.mousePosition)) && !this.m_SelectedPanels[this.m_TouchedWindowIndex].isLocked)
         this.OnWindowDrag(this.m_TouchedWindowIndex);
     }
     if (this.m_DraggingUnitID != INVALID_ID)
@@ -157,15 +157,15 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       return;
     // When the content is narrower than the viewport there is nothing to scroll, so both edge
     // fades are hidden. Otherwise each fade shows only while more content lies beyond that edge.
-    if ((double) this.m_ScrollBox.scrollRect.viewport.rect.width > (double) this.m_ScrollBox.scrollRect.content.rect.width)
+    if (this.m_ScrollBox.scrollRect.viewport.rect.width > this.m_ScrollBox.scrollRect.content.rect.width)
     {
       this.m_LeftEdgeGradient.gameObject.SetActive(false);
       this.m_RightEdgeGradient.gameObject.SetActive(false);
     }
     else
     {
-      this.m_LeftEdgeGradient.gameObject.SetActive((double) this.m_ScrollBox.scrollRect.normalizedPosition.x > (double) Util.SUPER_LOW_PRECISION_EPSILON);
-      this.m_RightEdgeGradient.gameObject.SetActive((double) this.m_ScrollBox.scrollRect.normalizedPosition.x < 1.0 - (double) Util.SUPER_LOW_PRECISION_EPSILON);
+      this.m_LeftEdgeGradient.gameObject.SetActive(this.m_ScrollBox.scrollRect.normalizedPosition.x > Util.SUPER_LOW_PRECISION_EPSILON);
+      this.m_RightEdgeGradient.gameObject.SetActive(this.m_ScrollBox.scrollRect.normalizedPosition.x < 1.0 - Util.SUPER_LOW_PRECISION_EPSILON);
     }
   }
 
