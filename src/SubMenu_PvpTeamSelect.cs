@@ -558,7 +558,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
       int questIndex = heroesInSideQuests.FindIndex(x => x == heroID);
       if (questIndex > -1)
       {
-        Debug.Log("Away in quest!!! " + (object) heroID);
+        Debug.Log("Away in quest!!! " + heroID);
         UserSideQuest userSideQuest = userSideQuests.FirstOrDefault(x => x != null && x.units != null && x.units.Contains(heroID));
         if (userSideQuest != null)
         {
@@ -761,7 +761,7 @@ public class SubMenu_PvpTeamSelect : MonoBehaviour, IGameMenu
     // reused for analytics so that both report the same owned units.
     if (!Core.Str.IsEmpty(respObj.error) || respObj.errorCode != 0)
     {
-      Debug.LogError("menu_PvpMatchFound.OnTournamentStart() Failed to start match " + respObj.error + " " + (object) respObj.errorCode);
+      Debug.LogError("menu_PvpMatchFound.OnTournamentStart() Failed to start match " + respObj.error + " " + respObj.errorCode);
     }
     else
     {
