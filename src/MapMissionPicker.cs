@@ -84,9 +84,9 @@ public class MapMissionPicker : MonoBehaviour
 		this.m_MissionPanelBossHeight = this.m_MissionPanelBossPrefab.GetComponent<RectTransform>().rect.height;
 		this.m_ViewportHeight = this.m_ScrollRect.viewport.GetComponent<RectTransform>().rect.height;
 		this.m_ContentHeight = 0f;
-		int num = 0;
-		MapMissionPanel mapMissionPanel = null;
-		MapMissionPanel mapMissionPanel2 = null;
+		int lastBeatenMissionNumber = 0;
+		MapMissionPanel lastUnlockedPanel = null;
+		MapMissionPanel newlyUnlockedPanel = null;
 		// Boss panels are taller, so content height is added up panel by panel; for example, 3
 		// normal panels at 100 plus 1 boss panel at 160 gives 460.
 		this.m_MissionPanels = new MapMissionPanel[location.m_Difficulties[difficulty].m_Missions.Length];
@@ -94,8 +94,8 @@ public class MapMissionPicker : MonoBehaviour
 		{
 			menu_Map.MapLocation.Mission mission = location.m_Difficulties[difficulty].m_Missions[i];
 			int battleID = mission.m_BattleID;
-			List<GSBattleEnemy> source = GSBattleEnemy.ByBattleID(battleID);
-			if (source != null && source.Any((GSBattleEnemy x) => x.isBoss == 1))
+			List<GSBattleEnemy> enemies = GSBattleEnemy.ByBattleID(battleID);
+			if (enemies != null && enemies.Any((GSBattleEnemy x) => x.isBoss == 1))
 			{
 				this.m_MissionPanels[i] = UnityEngine.Object.Instantiate<MapMissionPanelBoss>(this.m_MissionPanelBossPrefab);
 				this.m_ContentHeight += this.m_MissionPanelBossHeight;
@@ -110,41 +110,41 @@ public class MapMissionPicker : MonoBehaviour
 			if (DB.BattleDB.BattleIsBeaten(location.m_Difficulties[difficulty].m_Missions[i].m_BattleID))
 			{
 				// Set but never read afterwards.
-				num = i + 1;
+				lastBeatenMissionNumber = i + 1;
 			}
 			DB.BattleDB.BattleDBItem battleDBItem = (!DB.BattleDB.s_Battles.ContainsKey(battleID)) ? null : DB.BattleDB.s_Battles[battleID];
 			// A freshly unlocked battle takes priority for the scroll target over the last
 			// playable one.
 			if (battleDBItem != null && battleDBItem.needKey == PlayerPrefs.GetInt(MapMissionPanel.RECENT_BATTLE_WIN_KEY, -1))
 			{
-				mapMissionPanel2 = this.m_MissionPanels[i];
+				newlyUnlockedPanel = this.m_MissionPanels[i];
 			}
 			if (this.m_MissionPanels[i].m_SelectButton.interactable)
 			{
 				// Ends on the last unlocked panel, because interactable was set during that
 				// panel's SetUp.
-				mapMissionPanel = this.m_MissionPanels[i];
+				lastUnlockedPanel = this.m_MissionPanels[i];
 			}
 		}
 		this.m_ScrollRect.content.sizeDelta = new Vector2(this.m_ScrollRect.content.sizeDelta.x, this.m_ContentHeight);
-		if (mapMissionPanel2 != null)
+		if (newlyUnlockedPanel != null)
 		{
-			this.m_ToVerticalPosition = this.CalculateVerticalPostion(mapMissionPanel2.GetIndex(), this.m_ContentHeight, this.m_ViewportHeight, this.m_MissionPanelHeight, this.m_MissionPanelBossHeight);
+			this.m_ToVerticalPosition = this.CalculateVerticalPostion(newlyUnlockedPanel.GetIndex(), this.m_ContentHeight, this.m_ViewportHeight, this.m_MissionPanelHeight, this.m_MissionPanelBossHeight);
 		}
-		else if (mapMissionPanel != null)
+		else if (lastUnlockedPanel != null)
 		{
-			int num2 = mapMissionPanel.GetIndex();
-			int @int = PlayerPrefs.GetInt(MapMissionPicker.LAST_SELECTED_MISSION_PREFKEY, mapMissionPanel.GetIndex());
+			int missionIndex = lastUnlockedPanel.GetIndex();
+			int savedMissionIndex = PlayerPrefs.GetInt(MapMissionPicker.LAST_SELECTED_MISSION_PREFKEY, lastUnlockedPanel.GetIndex());
 			// The saved index is used only when the saved location is this one, and the check
 			// excludes the final mission. The location key is then cleared so the saved index is
 			// used only once.
-			if (@int >= 0 && @int < location.m_Difficulties[difficulty].m_Missions.Length - 1 && PlayerPrefs.GetInt(menu_Map.LAST_SELECTED_LOCATION_PREFKEY, -1) == location.m_Index)
+			if (savedMissionIndex >= 0 && savedMissionIndex < location.m_Difficulties[difficulty].m_Missions.Length - 1 && PlayerPrefs.GetInt(menu_Map.LAST_SELECTED_LOCATION_PREFKEY, -1) == location.m_Index)
 			{
-				num2 = @int;
+				missionIndex = savedMissionIndex;
 				PlayerPrefs.SetInt(menu_Map.LAST_SELECTED_LOCATION_PREFKEY, -1);
 			}
-			this.SelectMission(num2);
-			this.m_ToVerticalPosition = this.CalculateVerticalPostion(num2, this.m_ContentHeight, this.m_ViewportHeight, this.m_MissionPanelHeight, this.m_MissionPanelBossHeight);
+			this.SelectMission(missionIndex);
+			this.m_ToVerticalPosition = this.CalculateVerticalPostion(missionIndex, this.m_ContentHeight, this.m_ViewportHeight, this.m_MissionPanelHeight, this.m_MissionPanelBossHeight);
 		}
 		else
 		{
@@ -266,12 +266,12 @@ public class MapMissionPicker : MonoBehaviour
 		float canvasScale = Core.Util.GetCanvasScale(this.m_ScrollRect.content);
 		if (contentHeight > viewportHeight)
 		{
-			float num = 0f;
+			float heightThroughMission = 0f;
 			for (int i = 0; i <= missionIndex; i++)
 			{
-				num += ((!(this.m_MissionPanels[i] is MapMissionPanelBoss)) ? missionPanelHeight : missionPanelBossHeight);
+				heightThroughMission += ((!(this.m_MissionPanels[i] is MapMissionPanelBoss)) ? missionPanelHeight : missionPanelBossHeight);
 			}
-			return Mathf.Max(num - viewportHeight, 0f);
+			return Mathf.Max(heightThroughMission - viewportHeight, 0f);
 		}
 		return 0f;
 	}
