@@ -27,8 +27,8 @@ public class MapMissionPanelBoss : MapMissionPanel
 			// A localized name that equals the text "null" is treated as having no name.
 			this.m_MissionName.text = I2.Loc.ScriptLocalization.TXT_SCRIPTS_MapMissionPanel_Boss + " " + boss.localizedDisplayName + " " + ((!(boss.localizedName == "null")) ? boss.localizedName : Core.Str.EMPTY);
 		}
-		bool flag = DB.BattleDB.BattleIsUnlocked(mission.m_BattleID);
-		this.bossImage.GetComponent<UIDesaturater>().SetGreyscaled(!flag);
+		bool isUnlocked = DB.BattleDB.BattleIsUnlocked(mission.m_BattleID);
+		this.bossImage.GetComponent<UIDesaturater>().SetGreyscaled(!isUnlocked);
 		// Falls back to the Image on the same object when the swapper has none assigned.
 		if (this.bossImage.myImg == null)
 		{
@@ -40,9 +40,9 @@ public class MapMissionPanelBoss : MapMissionPanel
 		}
 		else
 		{
-			this.bossImage.myImg.color = ((!flag) ? ColorConstants.bossDarkened : Color.white);
+			this.bossImage.myImg.color = ((!isUnlocked) ? ColorConstants.bossDarkened : Color.white);
 		}
-		this.bossUndiscovered.gameObject.SetActive(!flag);
+		this.bossUndiscovered.gameObject.SetActive(!isUnlocked);
 	}
 
 	/// <summary>
@@ -52,16 +52,16 @@ public class MapMissionPanelBoss : MapMissionPanel
 	private GSCharacter getBoss(menu_Map.MapLocation.Mission mission)
 	{
 		int battleID = mission.m_BattleID;
-		List<GSBattleEnemy> source = GSBattleEnemy.ByBattleID(battleID);
-		if (source == null)
+		List<GSBattleEnemy> enemies = GSBattleEnemy.ByBattleID(battleID);
+		if (enemies == null)
 		{
 			return null;
 		}
-		GSBattleEnemy gSBattleEnemy = source.FirstOrDefault((GSBattleEnemy x) => x.isBoss == 1);
-		if (gSBattleEnemy == null)
+		GSBattleEnemy bossEnemy = enemies.FirstOrDefault((GSBattleEnemy x) => x.isBoss == 1);
+		if (bossEnemy == null)
 		{
 			return null;
 		}
-		return GSStaticData<GSCharacter>.ByID(gSBattleEnemy.enemyID);
+		return GSStaticData<GSCharacter>.ByID(bossEnemy.enemyID);
 	}
 }
