@@ -218,9 +218,9 @@ public class menu_BattleOptions : MonoBehaviour
 			Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.TOGGLE);
 			Singleton<AudioManager>.Instance.SetMusicVolume(index);
 			m_MusicButtonTitle.text = Singleton<AudioManager>.Instance.CurrentMusicLevel();
-			int @int = PlayerPrefs.GetInt(GAME_MUSICVOLUME_KEY);
-			m_MusicButtonTitle.color = ((@int <= 0) ? Color.white : m_ActiveMenuButtonColor);
-			m_MusicMenuIcon.color = ((@int <= 0) ? Color.white : m_ActiveMenuButtonColor);
+			int musicVolumeIndex = PlayerPrefs.GetInt(GAME_MUSICVOLUME_KEY);
+			m_MusicButtonTitle.color = ((musicVolumeIndex <= 0) ? Color.white : m_ActiveMenuButtonColor);
+			m_MusicMenuIcon.color = ((musicVolumeIndex <= 0) ? Color.white : m_ActiveMenuButtonColor);
 		}
 	}
 
@@ -231,9 +231,9 @@ public class menu_BattleOptions : MonoBehaviour
 			Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.TOGGLE);
 			Singleton<AudioManager>.Instance.SetSFXVolume(index);
 			m_SFXButtonTitle.text = Singleton<AudioManager>.Instance.CurrentSFXLevel();
-			int @int = PlayerPrefs.GetInt(GAME_SFXVOLUME_KEY);
-			m_SFXMenuIcon.color = ((@int <= 0) ? Color.white : m_ActiveMenuButtonColor);
-			m_SFXButtonTitle.color = ((@int <= 0) ? Color.white : m_ActiveMenuButtonColor);
+			int sfxVolumeIndex = PlayerPrefs.GetInt(GAME_SFXVOLUME_KEY);
+			m_SFXMenuIcon.color = ((sfxVolumeIndex <= 0) ? Color.white : m_ActiveMenuButtonColor);
+			m_SFXButtonTitle.color = ((sfxVolumeIndex <= 0) ? Color.white : m_ActiveMenuButtonColor);
 		}
 	}
 
@@ -422,12 +422,12 @@ public class menu_BattleOptions : MonoBehaviour
 	public void OnMenuButtonTapped()
 	{
 		Singleton<AudioManager>.Instance.PlayButtonSound(AudioManager.ButtonType.TOGGLE);
-		int @int = PlayerPrefs.GetInt(GAME_SFXVOLUME_KEY);
-		int int2 = PlayerPrefs.GetInt(GAME_MUSICVOLUME_KEY);
-		m_SFXMenuIcon.color = ((@int <= 0) ? Color.white : m_ActiveMenuButtonColor);
-		m_MusicMenuIcon.color = ((int2 <= 0) ? Color.white : m_ActiveMenuButtonColor);
-		m_SFXButtonTitle.color = ((@int <= 0) ? Color.white : m_ActiveMenuButtonColor);
-		m_MusicButtonTitle.color = ((int2 <= 0) ? Color.white : m_ActiveMenuButtonColor);
+		int sfxVolumeIndex = PlayerPrefs.GetInt(GAME_SFXVOLUME_KEY);
+		int musicVolumeIndex = PlayerPrefs.GetInt(GAME_MUSICVOLUME_KEY);
+		m_SFXMenuIcon.color = ((sfxVolumeIndex <= 0) ? Color.white : m_ActiveMenuButtonColor);
+		m_MusicMenuIcon.color = ((musicVolumeIndex <= 0) ? Color.white : m_ActiveMenuButtonColor);
+		m_SFXButtonTitle.color = ((sfxVolumeIndex <= 0) ? Color.white : m_ActiveMenuButtonColor);
+		m_MusicButtonTitle.color = ((musicVolumeIndex <= 0) ? Color.white : m_ActiveMenuButtonColor);
 		if (m_IsMenuOpen)
 		{
 			EnableProperites(b: false);
