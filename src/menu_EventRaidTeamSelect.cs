@@ -266,8 +266,8 @@ public class menu_EventRaidTeamSelect : GameMenu, IGameMenu
     {
         for (int i = 0; i < m_SelectedUserHeroes.Count; i++)
         {
-            int num = (m_SelectedUserHeroes[i].Character == null) ? (-1) : m_SelectedUserHeroes[i].Character.unitID;
-            if (num != m_OriginalTeamUnitIDs[i])
+            int unitID = (m_SelectedUserHeroes[i].Character == null) ? (-1) : m_SelectedUserHeroes[i].Character.unitID;
+            if (unitID != m_OriginalTeamUnitIDs[i])
             {
                 return true;
             }
@@ -387,17 +387,17 @@ public class menu_EventRaidTeamSelect : GameMenu, IGameMenu
     /// </summary>
     private void UpdateUserTeam()
     {
-        int[] array = new int[m_SelectedUserHeroes.Count];
-        for (int i = 0; i < array.Length; i++)
+        int[] unitIDs = new int[m_SelectedUserHeroes.Count];
+        for (int i = 0; i < unitIDs.Length; i++)
         {
-            array[i] = m_SelectedUserHeroes[i].Character.unitID;
+            unitIDs[i] = m_SelectedUserHeroes[i].Character.unitID;
         }
         // The request is sent and the menu closes right away without waiting for the server. The
         // callback receives the same array that was sent.
-        Singleton<RaidEventManager>.Instance.UpdateUserTeam(m_Event.id, array, null);
+        Singleton<RaidEventManager>.Instance.UpdateUserTeam(m_Event.id, unitIDs, null);
         if (m_OnTeamUpdatedCallback != null)
         {
-            m_OnTeamUpdatedCallback(array);
+            m_OnTeamUpdatedCallback(unitIDs);
         }
         CloseMenu();
     }
