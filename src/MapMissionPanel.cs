@@ -110,10 +110,10 @@ public class MapMissionPanel : MonoBehaviour
 		if (rankupIDByBattleID > 0)
 		{
 			int classID = DB.ClassDB.GetRankupItemClass(rankupIDByBattleID);
-			GSCharacter gSCharacter = GSCharacter.ByClassID(classID);
-			if (gSCharacter != null)
+			GSCharacter heroPieceCharacter = GSCharacter.ByClassID(classID);
+			if (heroPieceCharacter != null)
 			{
-				string image = gSCharacter.image;
+				string image = heroPieceCharacter.image;
 				this.m_HeroPieceImage.SetSprite(image, false);
 			}
 		}
@@ -174,10 +174,10 @@ public class MapMissionPanel : MonoBehaviour
 						this.m_EventDecal.gameObject.SetActive(true);
 						if (!Core.Str.IsEmpty(progressionEvent.resourceTooltipID))
 						{
-							TooltipButton component = this.m_EventDecal.GetComponent<TooltipButton>();
-							if (component != null)
+							TooltipButton tooltipButton = this.m_EventDecal.GetComponent<TooltipButton>();
+							if (tooltipButton != null)
 							{
-								component.SetTooltip(progressionEvent.resourceTooltipID);
+								tooltipButton.SetTooltip(progressionEvent.resourceTooltipID);
 							}
 						}
 						break;
@@ -205,28 +205,28 @@ public class MapMissionPanel : MonoBehaviour
 					if (battleByName != null && battleByName.zoneID == battleByID.zoneID)
 					{
 						string sprite = null;
-						string text = null;
+						string tooltipTerm = null;
 						if (!DB.BattleDB.BattleIsBeaten(this.m_BattleID))
 						{
 							sprite = invasionEvent.missionNotBeatenImage;
-							text = "TXT_TT_MissionBadge_HuntNotBeaten";
+							tooltipTerm = "TXT_TT_MissionBadge_HuntNotBeaten";
 						}
 						else if (InvasionEvent.HasBattleBeenSearched(invasionEvent, currentPhase, battleByID.name))
 						{
 							sprite = invasionEvent.missionNotFoundImage;
-							text = "TXT_TT_MissionBadge_HuntNotFound";
+							tooltipTerm = "TXT_TT_MissionBadge_HuntNotFound";
 						}
 						else
 						{
 							sprite = invasionEvent.missionSearchImage;
-							text = "TXT_TT_MissionBadge_Hunt";
+							tooltipTerm = "TXT_TT_MissionBadge_Hunt";
 						}
 						this.m_EventDecal.SetSprite(sprite, false);
 						this.m_EventDecal.gameObject.SetActive(true);
-						TooltipButton component2 = this.m_EventDecal.GetComponent<TooltipButton>();
-						if (component2 != null)
+						TooltipButton tooltipButton = this.m_EventDecal.GetComponent<TooltipButton>();
+						if (tooltipButton != null)
 						{
-							component2.SetCustomTooltip(LocUtil.Localize(invasionEvent.title), LocUtil.Localize(text, new object[]
+							tooltipButton.SetCustomTooltip(LocUtil.Localize(invasionEvent.title), LocUtil.Localize(tooltipTerm, new object[]
 							{
 								LocUtil.Localize(invasionEvent.invasionTargetLoc)
 							}));
@@ -293,18 +293,18 @@ public class MapMissionPanel : MonoBehaviour
 				{
 					for (int i = 0; i < rewardEvent.battles.Count; i++)
 					{
-						GSRewardEventBattle gSRewardEventBattle = rewardEvent.battles[i];
+						GSRewardEventBattle rewardBattle = rewardEvent.battles[i];
 						// A zero in the battle, zone or difficulty field of a reward event acts as
 						// a wildcard for that field.
-						if (gSRewardEventBattle.battleID == 0 || gSRewardEventBattle.battleID == this.m_BattleID)
+						if (rewardBattle.battleID == 0 || rewardBattle.battleID == this.m_BattleID)
 						{
-							if (gSRewardEventBattle.zoneID == 0 || gSRewardEventBattle.zoneID == battleDBItem.zoneID)
+							if (rewardBattle.zoneID == 0 || rewardBattle.zoneID == battleDBItem.zoneID)
 							{
-								if (gSRewardEventBattle.difficulty == 0 || gSRewardEventBattle.difficulty == menu_Map.s_SelectedDifficulty)
+								if (rewardBattle.difficulty == 0 || rewardBattle.difficulty == menu_Map.s_SelectedDifficulty)
 								{
-									if (gSRewardEventBattle.craftingID != 0)
+									if (rewardBattle.craftingID != 0)
 									{
-										list.AddRange(DB.CraftingDB.FlattenCraftQC(gSRewardEventBattle.craftingID));
+										list.AddRange(DB.CraftingDB.FlattenCraftQC(rewardBattle.craftingID));
 									}
 								}
 							}
