@@ -77,26 +77,26 @@ public class listItem_GachaBoxReward : MonoBehaviour
                     List<GSItemAttributes> itemAttributes = DB.ItemDB.GetItemAttributes(item.ID);
                     // A unit item names its hero through its first attribute's val1. With no
                     // attributes there is no hero, and the tile is left without reward visuals.
-                    GSCharacter gSCharacter = (itemAttributes.Count <= 0) ? null : GSCharacter.ByClassID(itemAttributes[0].val1);
-                    if (gSCharacter == null)
+                    GSCharacter character = (itemAttributes.Count <= 0) ? null : GSCharacter.ByClassID(itemAttributes[0].val1);
+                    if (character == null)
                     {
                         Debug.LogError("listItem_GachaReward.Initialize: Cannot find the character given by unit type item \"" + item.name + "\" with id \"" + item.ID + "\".");
                         // Returning here leaves the panels as a previous use of the tile set them.
                         // Only the pull state from above is fresh.
                         return;
                     }
-                    this.InitializedHeroCard(gSCharacter);
+                    this.InitializedHeroCard(character);
                     break;
                 }
             case ItemCategory.UnitPiece:
                 {
-                    GSCharacter gSCharacter = GSCharacter.ByTokenID(item.ID);
-                    if (gSCharacter == null)
+                    GSCharacter character = GSCharacter.ByTokenID(item.ID);
+                    if (character == null)
                     {
                         Debug.LogError("listItem_GachaReward.Initialize: Cannot find the character given by unit piece type item \"" + item.name + "\" with id \"" + item.ID + "\".");
                         return;
                     }
-                    this.InitializedHeroPiece(gSCharacter, count, gachaListItem.multiplier);
+                    this.InitializedHeroPiece(character, count, gachaListItem.multiplier);
                     break;
                 }
             case ItemCategory.GiveCurrency:
@@ -115,11 +115,11 @@ public class listItem_GachaBoxReward : MonoBehaviour
             case ItemCategory.GuildGift:
                 {
                     this.InitializeItem(item, item.img, count, gachaListItem.multiplier);
-                    GSGuildGifts gSGuildGifts = GSGuildGifts.ByNameId(item.name_id);
+                    GSGuildGifts guildGift = GSGuildGifts.ByNameId(item.name_id);
                     // Guild gifts replace the item tooltip set just above with a chance tooltip
                     // listing the possible rewards. The order matters, because InitializeItem
                     // would overwrite it.
-                    this.m_Tooltip.SetChanceTooltip("TXT_UI_Generic_Reward_Possible", gSGuildGifts.reward_item_id);
+                    this.m_Tooltip.SetChanceTooltip("TXT_UI_Generic_Reward_Possible", guildGift.reward_item_id);
                     break;
                 }
             default:
