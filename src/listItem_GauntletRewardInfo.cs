@@ -217,10 +217,10 @@ public class listItem_GauntletRewardInfo : MonoBehaviour
         // If the tile itself is a button, tapping opens the hero page and the tooltip is turned
         // off. Otherwise a hero tooltip is used. Listeners are only added and never cleared, so
         // re-initializing a button tile stacks click handlers.
-        Button component = this.GetComponent<Button>();
-        if (component != null)
+        Button button = this.GetComponent<Button>();
+        if (button != null)
         {
-            component.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnHeroTokenClicked));
+            button.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnHeroTokenClicked));
             this.m_Tooltip.enabled = false;
         }
         else
@@ -236,10 +236,10 @@ public class listItem_GauntletRewardInfo : MonoBehaviour
         this.m_ItemPanel.SetActive(false);
         this.m_HeroPanel.SetActive(true);
         this.m_HeroCard.InitializeStaticCharacter(this.m_StaticCharacter, string.Empty);
-        Button component = this.GetComponent<Button>();
-        if (component != null)
+        Button button = this.GetComponent<Button>();
+        if (button != null)
         {
-            component.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnHeroButtonClicked));
+            button.onClick.AddListener(new UnityEngine.Events.UnityAction(this.OnHeroButtonClicked));
             this.m_Tooltip.enabled = false;
         }
         else
