@@ -158,20 +158,20 @@ public class menu_EventRaidTeamSelect : GameMenu, IGameMenu
     /// </summary>
     private void CreateSelectedUserHero(RaidEventUnitData unitData)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(m_SelectedHeroPrefab, m_SelectedHeroesParent, false);
-        listItem_SelectedRaidEventHero component = gameObject.GetComponent<listItem_SelectedRaidEventHero>();
+        GameObject heroObject = UnityEngine.Object.Instantiate<GameObject>(m_SelectedHeroPrefab, m_SelectedHeroesParent, false);
+        listItem_SelectedRaidEventHero selectedHero = heroObject.GetComponent<listItem_SelectedRaidEventHero>();
         if (unitData != null)
         {
             // Assumes every unit in the saved raid team still exists in the user's units; the
             // dictionary indexer throws if one does not.
             Character character = BlitzHelper.currentUser.units[unitData.UnitID];
-            component.Setup(character, true, new Action<Character>(OnSelectedCharacterClicked), new Action<Character>(OnCharacterHeld));
+            selectedHero.Setup(character, true, new Action<Character>(OnSelectedCharacterClicked), new Action<Character>(OnCharacterHeld));
         }
         else
         {
-            component.Setup(null, false, null, null);
+            selectedHero.Setup(null, false, null, null);
         }
-        m_SelectedUserHeroes.Add(component);
+        m_SelectedUserHeroes.Add(selectedHero);
         m_OriginalTeamUnitIDs.Add((unitData != null) ? unitData.UnitID : -1);
     }
 
