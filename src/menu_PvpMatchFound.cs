@@ -221,7 +221,7 @@ public class menu_PvpMatchFound : GameMenu, IGameMenu
 					// Get the list of characters selected from the hero picker
 					int[] selected = heroPicker.GetSelectedUnits();
 					// Build the "my team" list in selected order
-					List<Character> myTeam = (from id in selected from x in BlitzHelper.currentUser.units.Values where x.unitID == id select x).ToList<Character>();
+					List<Character> myTeam = (from id in selected from x in BlitzHelper.currentUser.units.Values where x.unitID == id select x).ToList();
 
 					//Start Battle!
 					BattleStart.StartMultBattle(myTeam, enemies, respObj.stealTokenCounts, respObj.pvpID, opponent, isFaked);
