@@ -663,16 +663,16 @@ public class submenu_PetInfo : MonoBehaviour
             // Update(0) applies the new animation immediately, so GetCurrent returns the new track
             // and its duration can schedule the hide.
             this.m_PetUpgradeButtonFX.AnimationState.Update(0f);
-            Spine.TrackEntry current = this.m_PetUpgradeButtonFX.AnimationState.GetCurrent(0);
+            Spine.TrackEntry buttonFXTrack = this.m_PetUpgradeButtonFX.AnimationState.GetCurrent(0);
             // The hide delay is the real playback time, e.g. a 1.2 s animation at timeScale 2
             // hides after 0.6 s.
-            base.Invoke("HidePetUpgradeButtonFX", current.animation.duration / current.timeScale);
+            base.Invoke("HidePetUpgradeButtonFX", buttonFXTrack.animation.duration / buttonFXTrack.timeScale);
 
             this.m_PetUpgradeFX.gameObject.SetActive(true);
             this.m_PetUpgradeFX.AnimationState.SetAnimation(0, "Pet_Upgrade", false);
             this.m_PetUpgradeFX.AnimationState.Update(0f);
-            Spine.TrackEntry current2 = this.m_PetUpgradeFX.AnimationState.GetCurrent(0);
-            base.Invoke("HidePetUpgradeFX", current2.animation.duration / current2.timeScale);
+            Spine.TrackEntry upgradeFXTrack = this.m_PetUpgradeFX.AnimationState.GetCurrent(0);
+            base.Invoke("HidePetUpgradeFX", upgradeFXTrack.animation.duration / upgradeFXTrack.timeScale);
 
             if (IntroTutorialManager.isTutorial)
             {
