@@ -627,7 +627,7 @@ public class submenu_PetInfo : MonoBehaviour
                 Singleton<AudioManager>.Instance.PlaySoundAndForget("ui_pets_sell", false);
                 Dictionary<int, long> currency = BlitzHelper.currentUser.currency;
                 // Currency key 2 is the same key that upgrades deduct coins from.
-                currency[2] += (int)this.m_Pet.sellPrice;
+                currency[CurrencyManager.SOFT_CURRENCY_TYPE] += (int)this.m_Pet.sellPrice;
                 CurrencyManager.updateCurrency(currency, "sell pets fake");
                 // The menu reference is looked up again if it has been lost, so the sold pet is
                 // still removed from the list.
@@ -682,7 +682,7 @@ public class submenu_PetInfo : MonoBehaviour
             Dictionary<int, long> currency = BlitzHelper.currentUser.currency;
             // Coins are spent locally and the level is raised per press; the server is told only
             // in FinishUpgrades.
-            currency[2] -= this.m_Pet.upgradeCost;
+            currency[CurrencyManager.SOFT_CURRENCY_TYPE] -= this.m_Pet.upgradeCost;
             CurrencyManager.updateCurrency(currency, "upgrading pets");
             this.m_Pet.level++;
             PetManager.UpgradePet(this.m_Pet, "HeroMenu");

@@ -530,7 +530,7 @@ public class submenu_Pets : GameMenu, IGameMenu
         var currency = BlitzHelper.currentUser.currency;
         // Adds the sale value to the currency in slot 2 before the server request is sent, so the
         // balance changes locally without waiting for a response.
-        currency[2] += price;
+        currency[CurrencyManager.SOFT_CURRENCY_TYPE] += price;
         CurrencyManager.updateCurrency(currency, "Mass Sell Pets");
 
         var ids = new List<int>();
