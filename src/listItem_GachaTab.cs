@@ -38,9 +38,9 @@ public class listItem_GachaTab : MonoBehaviour
         {
             return;
         }
-        GSStoreItems storeItemFaster = DB.StoreDB.GetStoreItemFaster(this.m_GachaBox.StoreItem);
+        GSStoreItems storeItem = DB.StoreDB.GetStoreItemFaster(this.m_GachaBox.StoreItem);
         // If the box has no store entry the tap does nothing, and the switching flag is never set.
-        if (storeItemFaster == null)
+        if (storeItem == null)
         {
             return;
         }
@@ -48,7 +48,7 @@ public class listItem_GachaTab : MonoBehaviour
         VillageManager.Instance.OpenMenu<menu_GachaBox>(VillageManager.MenuType.Menu_EventGachaBox, delegate (menu_GachaBox menu)
         {
             s_SwitchingTabs = false;
-            menu.Setup(storeItemFaster);
+            menu.Setup(storeItem);
         }, null, null, false, true, null);
     }
 
