@@ -1,5 +1,5 @@
 // The scene registry: what each scene of the game holds at its root, as the game's code shows it.
-// Each issue that brings a scene's root class into the build registers that scene here. Roots are
+// A scene is registered here once its root class is in the build. Roots are
 // named, not typeof'd, so that a scene whose root class does not compile yet is only left out (with
 // a line saying so). Also the prefab contents that the game's code shows but never asks a component
 // of (FillStartScenePrefabs, FillBattleScenePrefabs, FillVillageScenePrefabs), since the prefab files are
