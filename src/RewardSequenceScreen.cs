@@ -290,6 +290,7 @@ public class RewardSequenceScreen : GameMenu
 
     private IEnumerator DisplayReward(bool hero = false)
     {
+        this.hero = hero;
         rewardCardItem.HeroGO.SetActive(false);
         rewardCardItem.anim.gameObject.SetActive(false);
         initialTextAreaPosition = textAreaPosition.localPosition;
@@ -638,8 +639,8 @@ public class RewardSequenceScreen : GameMenu
         {
             foreach (KeyValuePair<int, unitDataObj> kvp in response.unitsAdded)
             {
-                // GSCharacter.ByClassID reads kvp.Value without a null check, although
-                // PreCountRewards filters out null values.
+                // A null value is passed over, as PreCountRewards leaves it out of the count.
+                if (kvp.Value == null) continue;
                 GSCharacter c = GSCharacter.ByClassID(kvp.Value.classID);
 
                 if (c != null)
@@ -675,6 +676,7 @@ public class RewardSequenceScreen : GameMenu
             foreach (itemsAddedObj item in response.itemsAdded)
             {
                 var itemData = DB.ItemDB.GetItem(item.itemID);
+                if (itemData == null) continue;
                 // Hero tokens are items in category 11 that map to a character. DoItems shows
                 // every other category, so each item appears once.
                 GSCharacter c = GSCharacter.ByTokenID(itemData.ID);
@@ -694,7 +696,7 @@ public class RewardSequenceScreen : GameMenu
 
                     finalRewards.Add(rci);
                     if (!skipAll)
-                        yield return StartCoroutine(DisplayReward());
+                        yield return StartCoroutine(DisplayReward(true));
                 }
             }
         }
@@ -708,7 +710,7 @@ public class RewardSequenceScreen : GameMenu
         {
             foreach (currAddedObj currencies in response.curAdded)
             {
-                if (currencies.amount > 0)
+                if (currencies != null && currencies.amount > 0)
                 {
                     SetTextDescriptions(string.Empty, ScriptLocalization.TXT_SCRIPTS_Rewards_Resources.ToUpper(), string.Empty, new Color(1, 0.92f, 0.44f, 1f), true);
                     SetCurrencyData(rewardCardItem, currencies);
@@ -730,6 +732,7 @@ public class RewardSequenceScreen : GameMenu
         {
             foreach (Pet _pet in response.petAdded)
             {
+                if (_pet == null) continue;
                 Pet petAdded = Pet.FromServer(_pet);
 
                 if (petAdded != null)

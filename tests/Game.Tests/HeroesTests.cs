@@ -2,6 +2,7 @@
 // a summon, a gacha box, the shop (an unpaid app store purchase and a coin purchase), experience
 // items, a rank-up and an awakening on a hero, a pet equipped and upgraded; then the refusals they rest on.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ServerObjects;
 using UnityEngine;
@@ -421,6 +422,31 @@ public class HeroesTests : GameTest
 		while (DB.ItemDB.GetItem(entry.ItemID).category == (int)ItemCategory.GiveCurrency);
 		Assert.NotEqual(entry.multiplier, entry.Quantity);
 		Assert.Equal(entry.multiplier, answer.itemsAdded.Where(i => i.itemID == entry.ItemID).Sum(i => i.quantity));
+	}
+
+	[Fact]
+	public void AHeroTokenRewardFillsItsBarAndEntriesThatCannotShowArePassedOver()
+	{
+		// Grub's tokens are the card that fills a bar; a null hero, an unknown item, a null currency
+		// and a null pet are left out of the count and are passed over.
+		const int GRUB_TOKEN = 110089;
+		Give(GRUB_TOKEN, 5);
+		ServerObj_Response response = new ServerObj_Response
+		{
+			unitsAdded = new Dictionary<int, unitDataObj> { { 1, null } },
+			itemsAdded = new[] { new itemsAddedObj(1, 1), new itemsAddedObj(GRUB_TOKEN, 5) },
+			curAdded = new[] { null, new currAddedObj(100, COINS) },
+			petAdded = new Pet[] { null },
+		};
+		RewardSequenceScreen screen = null;
+		village.OpenMenu<RewardSequenceScreen>(VillageManager.MenuType.Menu_RewardSequence, menu => { screen = menu; menu.Setup(response, RewardSequenceScreen.Skintype.Treasure); });
+
+		Assert.True(PlayerLoop.RunUntil(() => screen != null && screen.heroTokenFillMenu.progressText.text != "", 300), "no token bar");
+		// A tap during the card fills the bar at once.
+		float fill = screen.heroTokenFillMenu.progressBar.fillAmount;
+		Commands.Click("backgroundButton");
+		Assert.True(screen.heroTokenFillMenu.progressBar.fillAmount > fill, "the tap left the bar");
+		Assert.True(PlayerLoop.RunUntil(() => VillageManager.TryGetMenu<RewardSequenceScreen>() == null, 900), "the reward screen stays");
 	}
 
 	[Fact]
