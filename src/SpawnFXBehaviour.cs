@@ -32,16 +32,12 @@ public class SpawnFXBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// Each enable restarts the countdown. A negative delay plays at once here, and Update then
-    /// never counts.
+    /// Each enable restarts the countdown. A negative delay spawns nothing, and Update then never
+    /// counts.
     /// </summary>
     void OnEnable()
     {
         m_Time = m_DelayTimer;
-        if (m_Time < 0.0f)
-        {
-            PlayFX();
-        }
     }
 
     // Update is called once per frame
