@@ -233,9 +233,6 @@ public class UIAnimationSequence : MonoBehaviour
 	private void StartZoop(int index)
 	{
 		m_ZoopSequence[index].m_Target.ZoopEvent(m_ZoopSequence[index].m_ActiveAfterZoop, m_ZoopSequence[index].m_ZoopDuration, m_ZoopSequence[index].m_ZoopScale, m_ZoopSequence[index].m_AnimationCurve, true);
-        // This invokes the event element with the same index as the zoop element, so the event
-        // array must be at least as long as the zoop array.
-        m_EventSequence[index].m_Event.Invoke();
     }
 
 	private void StartSpineAnimation(int index)
