@@ -200,9 +200,12 @@ public class Character : GSCharacter
 		// number.
 		newCharacter.hp = ((currentHp >= 0f) ? Mathf.Round(currentHp) : newCharacter.maxHP);
 		// Each instance subscribes to static PetManager events so its cached pet is dropped when
-		// pets change; the finalizer removes these handlers.
-		PetManager.OnAnyUpdate += newCharacter.PetsUpdated;
-		PetManager.OnPetActivated += newCharacter.PetActivated;
+		// pets change. The handlers hold it weakly, so it can be collected; the finalizer removes them.
+		WeakReference<Character> weakCharacter = new WeakReference<Character>(newCharacter);
+		newCharacter._onAnyUpdate = delegate (List<Pet> pets, string source) { Character c; if (weakCharacter.TryGetTarget(out c)) c.PetsUpdated(pets, source); };
+		newCharacter._onPetActivated = delegate (Pet pet, string source) { Character c; if (weakCharacter.TryGetTarget(out c)) c.PetActivated(pet, source); };
+		PetManager.OnAnyUpdate += newCharacter._onAnyUpdate;
+		PetManager.OnPetActivated += newCharacter._onPetActivated;
 		return newCharacter;
 	}
 
@@ -233,8 +236,8 @@ public class Character : GSCharacter
 
 	~Character()
 	{
-		PetManager.OnAnyUpdate -= PetsUpdated;
-		PetManager.OnPetActivated -= PetActivated;
+		PetManager.OnAnyUpdate -= _onAnyUpdate;
+		PetManager.OnPetActivated -= _onPetActivated;
 	}
 
 	public int level
@@ -1160,6 +1163,10 @@ public class Character : GSCharacter
 	private Pet _pet;
 
 	private bool _petCached;
+
+	private PetManager.AnyUpdated _onAnyUpdate;
+
+	private PetManager.PetActivated _onPetActivated;
 
 	private bool reviveBlockedPreview;
 

@@ -154,6 +154,23 @@ public class BattleRulesTests : GameTest
 		Assert.True(done, "the turn ended");
 	}
 
+	// A unit made for a battle and dropped after it is not kept alive by its pet listeners.
+	[Fact]
+	public void AUnitNoLongerHeldIsCollected()
+	{
+		WeakReference<Character> unit = MadeAndDropped();
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
+		GC.Collect();
+		Assert.False(unit.TryGetTarget(out _));
+	}
+
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+	static WeakReference<Character> MadeAndDropped()
+	{
+		return new WeakReference<Character>(Character.FromCharacter(GSStaticData<GSCharacter>.ByID("knight"), 0, 1));
+	}
+
 	[Fact]
 	public void TheFastestActsFirstAndSpeedChangesReorderTheNextRound()
 	{
