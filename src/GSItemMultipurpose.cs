@@ -33,7 +33,9 @@ public class GSItemMultipurpose : GSStaticData<GSItemMultipurpose>
 	/// <summary>
 	/// Nullable, so blank columns in the data stay unset rather than becoming zero.
 	/// </summary>
+	[Newtonsoft.Json.JsonProperty("min_value")]
 	public int? min;
+	[Newtonsoft.Json.JsonProperty("max_value")]
 	public int? max;
     public int? weight;
 

@@ -283,14 +283,14 @@ public partial class Messages
 		List<JObject> consume = rows.Where(r => (int)r["action_type"] == 1).ToList();
 		foreach (JObject row in consume)
 		{
-			int amount = (int?)row["max"] ?? 0;
+			int amount = (int?)row["max_value"] ?? 0;
 			if (row["currency_type"].Type != JTokenType.Null && CurrencyHeld(changes.user, (int)row["currency_type"]) < amount) return "not enough currency " + row["currency_type"] + ": " + amount + " needed";
 			int item = ItemByNameID((string)row["item_nameid"]);
 			if (item != 0 && ItemsHeld(changes.user, item) < amount) return "not enough of item " + item + ": " + amount + " needed";
 		}
 		foreach (JObject row in consume)
 		{
-			int amount = (int?)row["max"] ?? 0;
+			int amount = (int?)row["max_value"] ?? 0;
 			if (row["currency_type"].Type != JTokenType.Null) SpendCurrency(changes, (int)row["currency_type"], amount);
 			int item = ItemByNameID((string)row["item_nameid"]);
 			if (item != 0) TakeItem(changes, item, amount);
@@ -302,7 +302,7 @@ public partial class Messages
 		}
 		foreach (JObject row in gains)
 		{
-			int amount = RollBetween((int?)row["min"] ?? 1, (int?)row["max"] ?? 1);
+			int amount = RollBetween((int?)row["min_value"] ?? 1, (int?)row["max_value"] ?? 1);
 			if (row["currency_type"].Type != JTokenType.Null) GiveCurrency(changes, (int)row["currency_type"], amount);
 			int item = ItemByNameID((string)row["item_nameid"]);
 			if (item != 0) GiveItem(changes, item, amount);
