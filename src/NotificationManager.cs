@@ -180,6 +180,11 @@ public class NotificationManager : Singleton<NotificationManager>
         {
             delay2 -= (scheduleTime.Hour - m_RestrictionStart) * 3600;
             delay2 -= scheduleTime.Minute * 60;
+            // The window's start already past: whole hours on to its end the next morning instead.
+            if (delay2 <= 0)
+            {
+                delay2 = delay + (24 - scheduleTime.Hour + m_RestrictionEnd) * 3600;
+            }
         }
         return delay2;
     }
@@ -252,8 +257,7 @@ public class NotificationManager : Singleton<NotificationManager>
 
     void LootTokenNotification()
     {
-        // Instance is dereferenced here before the null check below runs.
-        float lootTokenTime = QuickLootStaminaManager.Instance.GetSecondsUntilFullQuickLootStam();
+        float lootTokenTime = QuickLootStaminaManager.Instance != null ? QuickLootStaminaManager.Instance.GetSecondsUntilFullQuickLootStam() : 0;
         GSNotifications data = GSStaticData<GSNotifications>.ByID("StaminaFullGeneric");
         if (QuickLootStaminaManager.Instance != null && QuickLootStaminaManager.Instance.GetSecondsUntilFullQuickLootStam() > 0)
         {
@@ -358,8 +362,8 @@ public class NotificationManager : Singleton<NotificationManager>
                     {
                         float seconds = DBTimeHelper.SecondsUntilTimestamp(item.expireTs);
 
-                        // Only goals expiring within a week count; the nearest expiry is found but
-                        // the reminder still uses the configured delay.
+                        // Only goals expiring within a week count; the reminder comes at the
+                        // configured delay, or at the nearest expiry if that is sooner.
                         if (seconds > 0 && seconds < 7 * 24 * 60 * 60 && (lowestSeconds < 0 || seconds < lowestSeconds))
                         {
                             lowestSeconds = (int)seconds;
@@ -369,7 +373,7 @@ public class NotificationManager : Singleton<NotificationManager>
                     if (lowestSeconds > 0)
                     {
 
-                        QueueNotification(leftAppWithKeysData.id, leftAppWithKeysData.delaySeconds);
+                        QueueNotification(leftAppWithKeysData.id, Mathf.Min(leftAppWithKeysData.delaySeconds, lowestSeconds));
                         PlayerPrefs.SetString("DailyGoalsExpiring", DateTime.Now.AddSeconds(leftAppWithKeysData.cooldown).ToString());
                     }
                 }
